@@ -1,0 +1,310 @@
+namespace Dorleno
+{
+    /// <summary>
+    /// Each method returns the text of one CREATE PROCEDURE statement. Every procedure validates
+    /// the session first and runs at SERIALIZABLE isolation. It throws its own errors as number
+    /// 99999 with state 51, so a caller can tell them apart from server errors. On any failure it
+    /// rolls back and rethrows.
+    /// </summary>
+    public static class OnlineSQL
+    {
+        /// <summary>
+        /// Builds a script for ONEX.OLNEWBATCH. The new batch takes its rates from the GOODS row,
+        /// and its conversion comes from the item's unit. A batch name must be unique within one
+        /// item. A code is checked the same way only when it is non-empty. It is refused when the
+        /// item's BATCH flag is 'N'.
+        /// </summary>
+        public static string OlNewBatch()
+        {
+            return @"CREATE PROCEDURE ONEX.OLNEWBATCH
+(
+    @OPERATOR INT,
+    @SESSION INT,
+    @GOODS INT,
+    @NAME VARCHAR(30),
+    @CODE VARCHAR(20),
+    @MANDATE DATETIME,
+    @EXPDATE DATETIME,
+    @NID INT OUTPUT
+)
+AS
+
+SET NOCOUNT ON;
+SET XACT_ABORT ON;
+
+DECLARE @GNAME VARCHAR(50);
+DECLARE @UNIT INT;
+DECLARE @BATCH CHAR(1);
+DECLARE @PRATE DECIMAL(18, 4);
+DECLARE @MRP DECIMAL(18, 4);
+DECLARE @COSTRATE DECIMAL(18, 4);
+DECLARE @SRATEA DECIMAL(18, 4);
+DECLARE @SRATEB DECIMAL(18, 4);
+DECLARE @SRATEC DECIMAL(18, 4);
+DECLARE @CONVERSION DECIMAL(18, 4);
+DECLARE @T TABLE (ID INT);
+DECLARE @ENO INT = 99999;
+DECLARE @ERROR VARCHAR(200);
+
+SET @NID = 0;
+
+SET TRANSACTION ISOLATION LEVEL SERIALIZABLE;
+BEGIN TRY
+  BEGIN TRANSACTION;
+  EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION;
+  SELECT @GNAME = NAME, @BATCH = BATCH, @UNIT = UNIT, @PRATE = PRATE, @MRP = MRP, @COSTRATE = COSTRATE, @SRATEA = SRATEA,
+  @SRATEB = SRATEB, @SRATEC = SRATEC FROM ONEX.GOODS WHERE ID = @GOODS;
+  IF @@ROWCOUNT = 0
+  BEGIN
+    SET @ERROR = 'Item not found !';
+    THROW @ENO, @ERROR, 51;
+  END;
+  IF @BATCH = 'N'
+  BEGIN
+    SET @ERROR = @GNAME + CHAR(13) + CHAR(10) + 'is not maintained batch-wise !';
+    THROW @ENO, @ERROR, 51;
+  END;
+
+  SELECT ID FROM ONEX.BATCH WHERE NAME = @NAME AND GOODS = @GOODS;
+  IF @@ROWCOUNT > 0
+  BEGIN
+    SET @ERROR = @NAME + CHAR(13) + CHAR(10) + 'Name already exists !';
+    THROW @ENO, @ERROR, 51;
+  END;
+  IF LEN(@CODE) > 0
+  BEGIN
+    SELECT ID FROM ONEX.BATCH WHERE CODE = @CODE AND GOODS = @GOODS;
+    IF @@ROWCOUNT > 0
+    BEGIN
+      SET @ERROR = @CODE + CHAR(13) + CHAR(10) + 'Code already exists !';
+      THROW @ENO, @ERROR, 51;
+    END;
+  END;
+
+  SELECT @CONVERSION = ONEX.GETCONVERSION(@UNIT);
+  INSERT INTO ONEX.BATCH (GOODS, NAME, MANDATE, EXPDATE, CONVERSION, PRATE, MRP, COSTRATE, SRATEA, SRATEB,
+  SRATEC, DATESORT, CODE)
+  OUTPUT INSERTED.ID INTO @T VALUES
+  (@GOODS, @NAME, @MANDATE, @EXPDATE, @CONVERSION, @PRATE, @MRP, @COSTRATE, @SRATEA, @SRATEB,
+  @SRATEC, ONEX.GETDATESORT(@EXPDATE), @CODE);
+  SELECT @NID = ID FROM @T;
+  EXEC ONEX.NEXTSNO @GOODS, @NID;
+  COMMIT TRANSACTION;
+END TRY
+BEGIN CATCH
+  IF @@TRANCOUNT > 0
+  BEGIN
+    ROLLBACK TRANSACTION;
+  END;
+  THROW;
+END CATCH;
+RETURN;
+            ";
+        }
+
+        public static string OlNewPeople()
+        {
+            return @"CREATE PROCEDURE ONEX.OLNEWPEOPLE
+(
+    @OPERATOR INT,
+    @SESSION INT,
+    @NAME VARCHAR(100),
+    @ACCOUNT INT,
+    @MULTIPLE CHAR(1),
+    @ADA VARCHAR(100),
+    @ADB VARCHAR(100),
+    @CITY VARCHAR(50),
+    @STATE INT,
+    @PIN VARCHAR(10),
+    @MOBILE VARCHAR(50),
+    @TIN VARCHAR(20),
+    @EMAIL VARCHAR(100),
+    @NID INT OUTPUT
+)
+AS
+
+SET NOCOUNT ON;
+SET XACT_ABORT ON;
+
+DECLARE @COUNTRY INT;
+DECLARE @REGISTERED CHAR(1) = 'N';
+DECLARE @POS INT;
+DECLARE @ANAME VARCHAR(50);
+DECLARE @SUBACCOUNT CHAR(1);
+DECLARE @T TABLE (ID INT);
+DECLARE @ENO INT = 99999;
+DECLARE @ERROR VARCHAR(200);
+
+SET @NID = 0;
+
+SET TRANSACTION ISOLATION LEVEL SERIALIZABLE;
+BEGIN TRY
+  BEGIN TRANSACTION;
+  EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION;
+  /* Read Country */
+  SELECT @COUNTRY = INTEGERVALUE FROM ONEX.SETTING WHERE PROPERTY = 'CountryId';
+  IF @@ROWCOUNT = 0
+  BEGIN
+    SET @ERROR = 'Could not find Country !';
+    THROW @ENO, @ERROR, 51;
+  END;
+  IF LEN(LTRIM(RTRIM(@TIN))) > 0
+  BEGIN
+    SET @REGISTERED = 'Y';
+  END;
+  IF @MULTIPLE = 'N'
+  BEGIN
+    SELECT ID FROM ONEX.PEOPLE WHERE NAME = @NAME;
+    IF @@ROWCOUNT > 0
+    BEGIN
+      SET @ERROR = @NAME + CHAR(13) + CHAR(10) + 'already exists !';
+      THROW @ENO, @ERROR, 51;
+    END;
+  END;
+  IF LEN(@MOBILE) > 0
+  BEGIN
+    SELECT ID FROM ONEX.POSADDRESS WHERE MOBILE = @MOBILE;
+    IF @@ROWCOUNT > 0
+    BEGIN
+      SET @ERROR = 'Address with Mobile Number' + CHAR(13) + CHAR(10) + @MOBILE + CHAR(13) + CHAR(10) + 'already exists !';
+      THROW @ENO, @ERROR, 51;
+    END;
+  END;
+  IF @ACCOUNT > 0
+  BEGIN
+    SELECT @ANAME = A.NAME, @SUBACCOUNT = I.SUBACCOUNT FROM ONEX.ACCOUNT AS A INNER JOIN ONEX.ACCOUNTINFO AS I
+    ON I.ACCOUNT = A.ID WHERE A.ID = @ACCOUNT;
+    IF @@ROWCOUNT = 0
+    BEGIN
+      SET @ERROR = 'Selected account is not found !';
+      THROW @ENO, @ERROR, 51;
+    END;
+    IF @SUBACCOUNT = 'N'
+    BEGIN
+      SET @ERROR = 'Account' + CHAR(13) + CHAR(10) + @ANAME + CHAR(13) + CHAR(10) + 'is not allowed to have subaccounts !';
+      THROW @ENO, @ERROR, 51;
+    END;
+  END;
+  IF @STATE > 0
+  BEGIN
+    SELECT NAME FROM ONEX.STATE WHERE ID = @STATE;
+    IF @@ROWCOUNT = 0
+    BEGIN
+      SET @ERROR = 'Selected state is not found !';
+      THROW @ENO, @ERROR, 51;
+    END;
+  END;
+  INSERT INTO ONEX.PEOPLE (NAME, ACCOUNT, COUNTRY, SOUNDEXCODE) OUTPUT INSERTED.ID INTO @T VALUES
+  (@NAME, @ACCOUNT, @COUNTRY, SOUNDEX(@NAME));
+  SELECT @NID = ID FROM @T;
+  DELETE FROM @T;
+  INSERT INTO ONEX.POSADDRESS (NAME, PEOPLE, TIN, REGISTERED, ADDRESSA, ADDRESSB, CITY, STATE, PIN, MOBILE, EMAIL)
+  OUTPUT INSERTED.ID INTO @T VALUES
+  (@NAME, @NID, @TIN, @REGISTERED, @ADA, @ADB, @CITY, @STATE, @PIN, @MOBILE, @EMAIL);
+  SELECT @POS = ID FROM @T;
+  UPDATE ONEX.PEOPLE SET POSADDRESS = @POS WHERE ID = @NID;
+  COMMIT TRANSACTION;
+END TRY
+BEGIN CATCH
+  IF @@TRANCOUNT > 0
+  BEGIN
+    ROLLBACK TRANSACTION;
+  END;
+  THROW;
+END CATCH;
+RETURN;
+            ";
+        }
+
+        /// <summary>
+        /// Builds a script for ONEX.SAVEGOODSIMAGE, which stores only the picture string on the
+        /// item. If no GOODS row matches, it throws error 99999 and rolls back.
+        /// </summary>
+        public static string SaveGoodsImage()
+        {
+            return @"CREATE PROCEDURE ONEX.SAVEGOODSIMAGE
+(
+    @OPERATOR INT,
+    @SESSION INT,
+    @GOODS INT,
+    @PICTURE VARCHAR(200)
+)
+AS
+
+SET NOCOUNT ON;
+SET XACT_ABORT ON;
+
+DECLARE @ENO INT = 99999;
+DECLARE @ERROR VARCHAR(200);
+
+SET TRANSACTION ISOLATION LEVEL SERIALIZABLE;
+BEGIN TRY
+  BEGIN TRANSACTION;
+  EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION;
+  UPDATE ONEX.GOODS SET PICTURE = @PICTURE WHERE ID = @GOODS;
+  IF @@ROWCOUNT = 0
+  BEGIN
+    SET @ERROR = 'Could not find the item !';
+    THROW @ENO, @ERROR, 51;
+  END;
+  COMMIT TRANSACTION;
+END TRY
+BEGIN CATCH
+  IF @@TRANCOUNT > 0
+  BEGIN
+    ROLLBACK TRANSACTION;
+  END;
+  THROW;
+END CATCH;
+RETURN;
+            ";
+        }
+
+        public static string ProductionJournal()
+        {
+            return @"CREATE PROCEDURE ONEX.PRODUCTIONJOURNAL
+(
+    @OPERATOR INT,
+    @SESSION INT,
+    @LOCATION INT,
+    @DATE DATETIME,
+    @REVERSEDATE CHAR(8),
+    @INW ONEX.OLTRANSTYPE READONLY,
+    @OUT ONEX.OLTRANSTYPE READONLY,
+    @NID INT OUTPUT,
+    @NNUMBER VARCHAR(20) OUTPUT
+)
+AS
+
+SET NOCOUNT ON;
+SET XACT_ABORT ON;
+
+SET @NID = 0;
+SET @NNUMBER = '';
+SET TRANSACTION ISOLATION LEVEL SERIALIZABLE;
+BEGIN TRY
+  BEGIN TRANSACTION;
+  EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION;
+  /* Inwards */
+  EXEC ONEX.SAVEOLTRANS @OPERATOR, @SESSION, @LOCATION, 10, 10,
+  @DATE, @REVERSEDATE, 0, 'N', 0, @OPERATOR, 0, @INW, @NID OUTPUT, @NNUMBER OUTPUT;
+  UPDATE ONEX.TRANS SET TILL = 9998 WHERE ID = @NID;
+  /* Outwards */
+
+  EXEC ONEX.SAVEOLTRANS @OPERATOR, @SESSION, @LOCATION, 11, 11,
+  @DATE, @REVERSEDATE, 0, 'N', 0, @OPERATOR, 0, @OUT, @NID OUTPUT, @NNUMBER OUTPUT;
+  UPDATE ONEX.TRANS SET TILL = 9998 WHERE ID = @NID;
+  COMMIT TRANSACTION;
+END TRY
+BEGIN CATCH
+  IF @@TRANCOUNT > 0
+  BEGIN
+    ROLLBACK TRANSACTION;
+  END;
+  THROW;
+END CATCH;
+RETURN;
+            ";
+        }
+    }
+}

@@ -1,0 +1,77 @@
+namespace Dorleno;
+
+public static partial class ViewsSQL
+{
+	/// <summary>
+	/// The UNION with an empty select fixes the column types of this view without adding any rows.
+	/// </summary>
+	public static string AccountView()
+	{
+		return "CREATE VIEW ONEX.ACV AS SELECT A.ID AS ACCOUNT, A.NAME, COALESCE(G.NAME, '') AS GROUPNAME, ONEX.GETACCOUNTRELATION(A.ID) AS RELATION FROM ONEX.ACCOUNT AS A LEFT OUTER JOIN ONEX.ACCOUNTGROUP AS G ON A.ACCOUNTGROUP = G.ID UNION SELECT 0, '', '', '' WHERE 1 = 0;";
+	}
+
+	/// <summary>
+	/// CF falls back to 1 when the unit conversion is not positive. WHOLESALE falls back to the
+	/// retail rate when the wholesale rate is not positive.
+	/// </summary>
+	public static string GoodsView()
+	{
+		return "CREATE VIEW ONEX.MATV AS SELECT G.ID AS MATERIAL, G.NAME, G.BATCH, U.UNIT, U.DIVISION, " +
+			   "IIF(U.CONVERSION > 0, U.CONVERSION, 1) AS CF, " +
+			   "COALESCE(M.RATE, 0) AS GST, COALESCE(B.SRATEA, 0) AS RETAIL, IIF(COALESCE(B.SRATEB, 0) > 0, B.SRATEB, COALESCE(B.SRATEA, 0)) AS WHOLESALE, " +
+			   "COALESCE(ONEX.GETGOODSCBAL(G.ID, 0, 0), 0) AS STOCK, G.TAXINCLUDED " +
+			   "FROM ONEX.GOODS AS G INNER JOIN ONEX.UNIT AS U ON G.UNIT = U.ID LEFT OUTER JOIN ONEX.BATCH AS B ON G.DEFBATCH = B.ID " +
+			   "LEFT OUTER JOIN ONEX.MAINTAX AS M ON G.MAINTAX = M.ID UNION SELECT 0, '', '', '', '', 0, 0, 0, 0, 0, '' WHERE 1 = 0;";
+	}
+
+	public static string BatchView()
+	{
+		return "CREATE VIEW ONEX.BATV AS SELECT B.GOODS AS MATERIAL, B.ID AS BATCH, B.MANDATE, B.EXPDATE, IIF(B.CONVERSION > 0, B.CONVERSION, 1) AS CF, B.SRATEA AS RETAIL, B.SRATEB AS WHOLESALE, COALESCE(ONEX.GETGOODSCBAL(B.GOODS, B.ID, 0), 0) AS STOCK FROM ONEX.BATCH AS B INNER JOIN ONEX.GOODS AS G ON B.GOODS = G.ID UNION SELECT 0, 0, ONEX.TOLOCALDATETIME(GETDATE()), ONEX.TOLOCALDATETIME(GETDATE()), 0, 0, 0, 0 WHERE 1 = 0;";
+	}
+
+	public static string SalesmanView()
+	{
+		return "CREATE VIEW ONEX.SMV AS SELECT S.ID AS SALESMAN, S.NAME, COALESCE(A.MOBILE, '') AS MOBILE FROM ONEX.SALESMAN AS S LEFT OUTER JOIN ONEX.SHORTADDRESS AS A ON S.SHORTADDRESS = A.ID UNION SELECT 0, '', '' WHERE 1 = 0;";
+	}
+
+	/// <summary>
+	/// Only document types up to 9 are exposed here, matching the header and detail views.
+	/// </summary>
+	public static string DocumentView()
+	{
+		return "CREATE VIEW ONEX.DOCV AS SELECT ID AS DOCUMENT, NAME AS DOCNAME, DTYPE AS DOCTYPE FROM ONEX.DOCUMENT WHERE ID <= 9 UNION SELECT 0, '', '' WHERE 1 = 0;";
+	}
+
+	public static string LocationView()
+	{
+		return "CREATE VIEW ONEX.LOCV AS SELECT ID AS LOCATION, NAME FROM ONEX.LOCATION UNION SELECT 0, '' WHERE 1 = 0;";
+	}
+
+	public static string HeaderView()
+	{
+		return "CREATE VIEW ONEX.HEADERV AS SELECT " +
+			   "T.ID AS HEADER, T.LOCATION, T.DOCUMENT, T.DATE, T.NUMBER, T.ACCOUNT, T.TIN, COALESCE(S.NAME, '') AS STATE, " +
+			   "T.SALESMAN, T.AMOUNT, I.ADDRESSA AS ADONE, I.ADDRESSB AS ADTWO, I.CITY, I.PIN " +
+			   "FROM ONEX.TRANS AS T INNER JOIN ONEX.TRANSINFO AS I ON T.ID = I.TRANS " +
+			   "LEFT OUTER JOIN ONEX.STATE AS S ON T.STATE = S.ID WHERE T.TYPE = 'R' AND T.DOCUMENT <= 9 UNION " +
+			   "SELECT 0, 0, 0, ONEX.TOLOCALDATETIME(GETDATE()), '', 0, '', '', 0, 0, '', '', '', '' WHERE 1 = 0;";
+	}
+
+	/// <summary>
+	/// Merges financial lines and inventory lines for documents up to 9. Inventory amounts go to
+	/// debit for types 4, 6 and 9 and to credit for 5, 7 and 8. QUANTITY stays in divisions when
+	/// the line is in divisions; QINUNIT is always in units. UNION without ALL drops identical
+	/// lines.
+	/// </summary>
+	public static string DetailsView()
+	{
+		return "CREATE VIEW ONEX.DETAILV AS " +
+			   "SELECT F.TRANS AS HEADER, 'F' AS TYPE, F.ACCOUNT, F.DEBIT, F.CREDIT, 0 AS MATERIAL, 0 AS BATCH, '' AS UOM, 0 AS QUANTITY, 0 AS QINUNIT, 0 AS GST, 0 AS AMOUNT, 0 AS DISCOUNT " +
+			   "FROM ONEX.FINTRANS AS F WHERE F.TYPE != 'I' AND F.TRANSTYPE = 'R' AND F.DOCUMENT <= 9 UNION " +
+			   "SELECT I.TRANS AS HEADER, 'I' AS TYPE, I.ACCOUNT, IIF(T.DOCUMENT = 4 OR T.DOCUMENT = 6 OR T.DOCUMENT = 9, IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0), 0) AS DEBIT, IIF(T.DOCUMENT = 5 OR T.DOCUMENT = 7 OR T.DOCUMENT = 8, IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0), 0) AS CREDIT, " +
+			   "I.GOODS AS MATERIAL, I.BATCH, IIF(I.DIVISION = 'N', U.UNIT, U.DIVISION) AS UOM, IIF(I.DIVISION = 'Y', I.QUANTITY, I.QUANTITY / IIF(IV.CONVERSION > 0, IV.CONVERSION, 1)) AS QUANTITY, I.QUANTITY / IIF(IV.CONVERSION > 0, IV.CONVERSION, 1) AS QINUNIT, COALESCE(M.RATE, 0) AS GST, IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0) AS AMOUNT, IIF(I.AMDPOSTED = 'Y', I.DPOSTED, 0) AS DISCOUNT " +
+			   "FROM ONEX.INVTRANS AS I INNER JOIN ONEX.TRANS AS T ON I.TRANS = T.ID " +
+			   "LEFT OUTER JOIN ONEX.MAINTAX AS M ON I.MAINTAX = M.ID " +
+			   "INNER JOIN ONEX.GOODS AS G ON I.GOODS = G.ID INNER JOIN ONEX.INVENTORY AS IV ON I.INVENTORY = IV.ID INNER JOIN ONEX.UNIT AS U ON G.UNIT = U.ID WHERE T.TYPE = 'R' AND T.DOCUMENT <= 9 ";
+	}
+}

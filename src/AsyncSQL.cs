@@ -11,7 +11,7 @@ namespace Dorleno
         /// Runs the blocking fill on a thread-pool thread so the caller, for example a UI thread,
         /// can await it without freezing.
         /// </summary>
-        public static Task<DataTable> GetTable(SqlDataAdapter DA)
+        public static Task<DataTable> GetTable(this SqlDataAdapter DA)
         {
             return Task.Run(() =>
             {

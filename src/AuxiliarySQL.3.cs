@@ -8,7 +8,7 @@ namespace Dorleno
     /// CATCH block rolls back and then rethrows, which means the caller always receives the
     /// original error.
     /// </summary>
-    public static class AuxiliarySQL
+    public static partial class AuxiliarySQL
     {
         #region 1.5
 

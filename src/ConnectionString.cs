@@ -6,7 +6,7 @@ namespace Dorleno
     /// <summary>
     /// Static holder of the active server connection string and current database name.
     /// </summary>
-    public class ConnectionString
+    public static class ConnectionString
     {
         public static string Database = "";
         public static string SQLConnectionString = "";
@@ -69,7 +69,7 @@ namespace Dorleno
         /// <summary>
         /// Setting the parameter to null affects only this local copy, not the caller's variable.
         /// </summary>
-        public static void CloseConnection(SqlConnection Connection)
+        public static void CloseConnection(this SqlConnection Connection)
         {
             if (Connection != null)
             {            

@@ -7,9 +7,11 @@ using System.Windows.Shapes;
 
 namespace Dorleno
 {
+#if COPY_ELSEWHERE // both enums are built from Salesman/Dorleno.cs
     public enum IconType { None, Text, Image };
 
     public enum IconState { None, Blank, Due, DueSoon, ActionRequired, Completed, Archived, Edit, Deleted, Spot, Stock };
+#endif
 
     /// <summary>
     /// Base of every grid cell; a cell is bound to one column and fetches its value in GetData.

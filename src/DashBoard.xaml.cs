@@ -1,13 +1,10 @@
 using System;
 using System.IO;
-using Dorleno.Library;
 using System.Windows;
 using Dorleno.Documents;
 using System.Windows.Input;
-using Dorleno.Help.Common;
 using Dorleno.OtherReports;
 using System.Windows.Controls;
-using Dorleno.Library.Common;
 using System.Collections.Generic;
 using Microsoft.Data.SqlClient;
 using Dorleno.QuickReports;
@@ -84,7 +81,7 @@ namespace Dorleno
         /// Only FinBox and GenBox documents own a tab that gets closed here. Other types are only
         /// dropped from the list.
         /// </summary>
-        public void RemoveDocument(DocumentObject doc, bool AddNewDocument = false, Documents.SubDocument subDocument = null)
+        public void RemoveDocument(DocumentObject doc, bool AddNewDocument = false, SubDocument subDocument = null)
         {
             switch (doc.DocumentObjectType)
             {

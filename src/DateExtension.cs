@@ -177,7 +177,7 @@ namespace Dorleno
             return DD + TS;
         }
 
-        public static string GetTime(int InMinutes)
+        public static string GetTime(this int InMinutes)
         {
             // Hours are not wrapped at 24, so 1530 gives "25:30".
             var n1 = (int)Math.Floor(InMinutes / 60.0); 
@@ -189,7 +189,7 @@ namespace Dorleno
             return Date.Hour * 60 + Date.Minute;
         }
 
-        public static DateTime DateFromSQLString(string ds)
+        public static DateTime DateFromSQLString(this string ds)
         {
             var DT = DateTime.Now;
             var parts = ds.Split(new char[] { '-' });

@@ -1,9 +1,7 @@
-using Dorleno.Windows;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Dorleno.Properties;
 using System.Threading.Tasks;
-using Dorleno.Database.SqlServer;
 
 namespace Dorleno
 {

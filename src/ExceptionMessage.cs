@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
 using Microsoft.Data.SqlClient;
-using Dorleno.UtilityClasses;
-using Dorleno.UserUIControl;
-using static Dorleno.UtilityClasses.AlertBox;
+using static Dorleno.AlertBox;
 
 namespace Dorleno
 {
@@ -12,7 +10,7 @@ namespace Dorleno
         /// <summary>
         /// Shows the error to the user and tells the caller whether to force the failed action.
         /// </summary>
-        public static ErrorReturnResult ShowError(Exception Ex, string Title)
+        public static ErrorReturnResult ShowError(this Exception Ex, string Title)
         {
             string _Message;
             MessageBoxButton _MsgButton;

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 
 namespace Dorleno
 {
+#if COPY_ELSEWHERE // this type is built from its own file
     public class DocumentCount
     {
         public int ID { get; set; } = 0;
@@ -18,6 +19,7 @@ namespace Dorleno
         public int PendingCount { get; set; } = 0;
         public decimal PendingAmount { get; set; } = 0;
     }
+#endif
 
     public class GeneralClass
     {

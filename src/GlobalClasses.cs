@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 
 namespace Dorleno
 {
+#if COPY_ELSEWHERE // this type is built from its own file
     public static class StickyBoard
     {
         public static string Name = "";
@@ -29,7 +30,9 @@ namespace Dorleno
 
         public static DocGoodsExport DocGoodsExport = null;
     }
+#endif
 
+#if COPY_ELSEWHERE // this type is built from its own file
     public static class PINDistance
     {
         public static bool SaveDistance(int Location, string PIN, decimal Distance)
@@ -97,7 +100,9 @@ namespace Dorleno
             return distance;
         }
     }
+#endif
 
+#if COPY_ELSEWHERE // this type is built from its own file
     public class RowSubSet
     {
         string Type = "";
@@ -196,6 +201,7 @@ namespace Dorleno
             }
         }
     }
+#endif
 
     public class DocumentCount
     {
@@ -221,6 +227,7 @@ namespace Dorleno
         }
     }
 
+#if COPY_ELSEWHERE // this type is built from its own file
     public class GeneralClass
     {
         public int ID { get; set; }
@@ -279,13 +286,17 @@ namespace Dorleno
         public string Application { get; set; } = "";
         public string Counted { get; set; } = "N";
     }
+#endif
 
+#if COPY_ELSEWHERE // this type is built from its own file
     public class PrintFieldItem
     {
         public string Field { get; set; }
         public string Description { get; set; } = "Invalid Print Field";
     }
+#endif
 
+#if COPY_ELSEWHERE // this type is built from its own file
     public class StoresLedgerParams
     {
         public int Goods = 0;
@@ -301,7 +312,9 @@ namespace Dorleno
         public decimal OStock = 0;
         public decimal OValue = 0;
     }
+#endif
 
+#if COPY_ELSEWHERE // this type is built from its own file
     public class CompanyData
     {
         public string Database { get; set; }
@@ -397,4 +410,5 @@ namespace Dorleno
             return true;
         }
     }
+#endif
 }

@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 using System.IO;
 using System.Windows.Shapes;
 using System.Windows.Xps.Packaging;
-using Dorleno.Windows.Text;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SharedLib;
 using System;
 using System.Collections.Generic;
 using System.Data;

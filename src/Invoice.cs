@@ -2,7 +2,6 @@
 //This is the main class that contains all the data for call body
 
 using Newtonsoft.Json;
-using Dorleno.Win.Utilities;
 using System;
 using System.Collections.Generic;
 

@@ -4,7 +4,7 @@ namespace Dorleno
     /// Holds SQL object definitions as plain strings, to be run against a database that has the
     /// ONEX schema.
     /// </summary>
-    public static class OnlineSQL
+    public static partial class OnlineSQL
     {
         public static string OlGenBoxNG()
         {

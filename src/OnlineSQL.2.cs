@@ -4,7 +4,7 @@ namespace Dorleno
     /// Each method returns one complete batch. CREATE PROCEDURE and CREATE TYPE must be sent alone,
     /// not joined with other statements.
     /// </summary>
-    public static class OnlineSQL
+    public static partial class OnlineSQL
     {
         /// <summary>
         /// Builds the CREATE script for ONEX.OLFINBOXNG. It posts a receipt (type 1), a payment

@@ -3,7 +3,7 @@ namespace Dorleno {
     /// <summary>
     /// Holds SQL scripts that create the database objects used for online sales.
     /// </summary>
-    public static class OnlineSQL {
+    public static partial class OnlineSQL {
 
         public static string SaveOLSalesEx() {
             // Every check and write runs in one SERIALIZABLE transaction with XACT_ABORT on. Any

@@ -4,7 +4,7 @@ namespace Dorleno {
     /// type and the line amount procedure. The type must exist before SAVEOLTRANS is created, since
     /// the procedure takes it as a READONLY parameter.
     /// </summary>
-    public static class OnlineSQL {
+    public static partial class OnlineSQL {
         public static string SaveOLTrans() {
             return "CREATE PROCEDURE ONEX.SAVEOLTRANS (@OPERATOR INT, @SESSION INT, @LOCATION INT, @DOCUMENT INT, @SUBDOCUMENT INT, "
                         + "@DATE DATETIME, @REVERSEDATE CHAR(8), @BOM INT, "

@@ -1,6 +1,6 @@
 namespace Dorleno
 {
-    public static class OnlineSQL
+    public static partial class OnlineSQL
     {
         public static string SaveOLSales()
         {

@@ -14,7 +14,6 @@ using System.Security.Cryptography;
 using System.Windows.Media.Animation;
 using PdfSharpCore.Pdf;
 using PdfSharpCore.Fonts;
-using PdfSharpCore.Pdf.Printing;
 using ZXing.Windows.Compatibility;
 
 namespace Dorleno

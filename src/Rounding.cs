@@ -25,7 +25,7 @@ namespace Dorleno
         /// <summary>
         /// Rounded means half-up to a whole number; Normal defers to Utility.TrimmedDecimals.
         /// </summary>
-        public static decimal GetRounded(decimal Number, RoundedFormats RF = RoundedFormats.Normal)
+        public static decimal GetRounded(this decimal Number, RoundedFormats RF = RoundedFormats.Normal)
         {
             switch (RF)
             {
@@ -94,7 +94,7 @@ namespace Dorleno
         /// <summary>
         /// Rounds to 4 decimals by formatting with F4 and parsing the text back.
         /// </summary>
-        public static decimal FourDigit(decimal Amount)
+        public static decimal FourDigit(this decimal Amount)
         {
             return decimal.Parse(Amount.ToString("F4"));
         }

@@ -889,7 +889,7 @@ namespace Dorleno
         /// Linear search over the loaded documents; returns null when no document has that ID, so
         /// callers must check for null.
         /// </summary>
-        public static Document GetDocument(int Id)
+        public static Document GetDocument(this int Id)
         {
             foreach (var item in Documents)
             {

@@ -250,7 +250,7 @@ namespace Dorleno
             return Sql;
         }
 
-        public static bool IsTaxable(DataRow R)
+        public static bool IsTaxable(this DataRow R)
         {
             // A row is taxable unless either the document or its tax posting is marked 'N'; any
             // other value, including blank, counts as taxable.
@@ -258,17 +258,17 @@ namespace Dorleno
             return true;
         }
 
-        public static bool IsZeroRate(DataRow R)
+        public static bool IsZeroRate(this DataRow R)
         {
             return (string)R["ZERORATE"] == "Y" ? true : false;
         }
 
-        public static bool IsExempt(DataRow R)
+        public static bool IsExempt(this DataRow R)
         {
             return (string)R["EXEMPT"] == "Y" ? true : false;
         }
 
-        public static bool IsRegistered(DataRow R)
+        public static bool IsRegistered(this DataRow R)
         {
             return (string)R["REGISTERED"] == "Y" ? true : false;
         }
@@ -315,12 +315,12 @@ namespace Dorleno
             return true;
         }
 
-        public static bool IsNonGST(DataRow R)
+        public static bool IsNonGST(this DataRow R)
         {
             return (string)R["NONGST"] == "Y" ? true : false;
         }
 
-        public static bool IsTaxableRow(DataRow R)
+        public static bool IsTaxableRow(this DataRow R)
         {
             return ((string)R["TAXPOSTED"] == "Y") ? true : false;
         }
@@ -328,7 +328,7 @@ namespace Dorleno
         /// <summary>
         /// Checks if the entry is a taxable and non free row. It can be a non-GST also.
         /// </summary>
-        public static bool IsCandidateRow(DataRow R)
+        public static bool IsCandidateRow(this DataRow R)
         {
             if (IsTaxable(R))
             {
@@ -342,7 +342,7 @@ namespace Dorleno
         /// Check function already called in the TaxMatrix before getting the taxable
         /// Caller have to get only for taxable prodcucts
         /// </summary>
-        public static decimal GetTaxable(DataRow R)
+        public static decimal GetTaxable(this DataRow R)
         {
             if (IsCandidateRow(R))
             {
@@ -369,7 +369,7 @@ namespace Dorleno
         /// Check function already called in the TaxMatrix before getting the gst name
         /// Caller have to get only for taxable prodcucts
         /// </summary>
-        public static string GetGSTName(DataRow R)
+        public static string GetGSTName(this DataRow R)
         {
             if (IsCandidateRow(R) && !IsNonGST(R)) return ((string)R["GSTNAME"]).Trim();
             return "";
@@ -378,7 +378,7 @@ namespace Dorleno
         /// <summary>
         /// Get the TIN of the first party.
         /// </summary>
-        public static string GetTIN(DataRow R)
+        public static string GetTIN(this DataRow R)
         {
             return ((string)R["TIN"]).Trim();
         }
@@ -386,7 +386,7 @@ namespace Dorleno
         /// <summary>
         /// Get the state code of the second party. 
         /// </summary>
-        public static string GetStateCode(DataRow R)
+        public static string GetStateCode(this DataRow R)
         {
             // The NULL checks guard against these columns being NULL.
             if (R["STATECODE"] == DBNull.Value) return "";
@@ -402,17 +402,17 @@ namespace Dorleno
             return ((string)R["STATENAME"]).Trim();
         }
 
-        public static string GetPort(DataRow R)
+        public static string GetPort(this DataRow R)
         {
             return ((string)R["PORT"]).Trim();
         }
 
-        public static string GetShipBillNo(DataRow R)
+        public static string GetShipBillNo(this DataRow R)
         {
             return ((string)R["BILLNUMBER"]).Trim();
         }
 
-        public static string GetShipBillDate(DataRow R)
+        public static string GetShipBillDate(this DataRow R)
         {
             if (R["BILLDATE"] != DBNull.Value)
                 return GetDateString((DateTime)R["BILLDATE"]);
@@ -424,35 +424,35 @@ namespace Dorleno
             return (DateTime)R["DATE"];
         }
 
-        public static string GetFormattedDate(DataRow R)
+        public static string GetFormattedDate(this DataRow R)
         {
             return GetDateString(GetDate(R));
         }
 
-        public static string GetNumber(DataRow R)
+        public static string GetNumber(this DataRow R)
         {
             // Commas are replaced by spaces, likely so the value cannot split a comma-separated
             // return field.
             return ((string)R["NUMBER"]).Replace(',', ' ').Trim();
         }
 
-        public static string GetParty(DataRow R)
+        public static string GetParty(this DataRow R)
         {
             return ((string)R["PARTY"]).Replace(',', ' ').Trim();
         }
 
-        public static string GetGoodsName(DataRow R)
+        public static string GetGoodsName(this DataRow R)
         {
             return ((string)R["GOODSNAME"]).Replace(',', ' ').Trim();
         }
 
-        public static string GetHSNCode(DataRow R)
+        public static string GetHSNCode(this DataRow R)
         {
             if (R["HSNCODE"] == DBNull.Value) return "";
             return ((string)R["HSNCODE"]).Trim();
         }
 
-        public static string GetUQC(DataRow R)
+        public static string GetUQC(this DataRow R)
         {
             if (R["UQCNAME"] == DBNull.Value) return "";
             return ((string)R["UQCNAME"]).Trim();
@@ -482,7 +482,7 @@ namespace Dorleno
             return conv;
         }
 
-        public static decimal GetQuantityInUnit(DataRow R)
+        public static decimal GetQuantityInUnit(this DataRow R)
         {
             return TaxMatrix.GetQuantity(R) / GetConversion(R);
         }
@@ -504,22 +504,22 @@ namespace Dorleno
             return (string)R["DIVISION"] == "Y" ? true : false;
         }
 
-        public static DealerType GetPartyType(DataRow R)
+        public static DealerType GetPartyType(this DataRow R)
         {
             return PartyType.GetDealerType(((string)R["PARTYTYPE"]).Trim());
         }
 
-        public static decimal GetDocAmount(DataRow R)
+        public static decimal GetDocAmount(this DataRow R)
         {
             return (decimal)R["DOCAMOUNT"];
         }
 
-        public static string GetECom(DataRow R)
+        public static string GetECom(this DataRow R)
         {
             return ((string)R["ECOM"]).Trim();
         }
 
-        public static string GetRCM(DataRow R)
+        public static string GetRCM(this DataRow R)
         {
             return ((string)R["RCM"]).Trim();
         }
@@ -532,7 +532,7 @@ namespace Dorleno
         /// <summary>
         /// Get cess of purchase or expense sales.
         /// </summary>
-        public static decimal GetNormalCess(DataRow R)
+        public static decimal GetNormalCess(this DataRow R)
         {
             foreach (TaxType TT in Settings.TaxSystem.TaxTypes)
             {
@@ -560,7 +560,7 @@ namespace Dorleno
         /// <summary>
         /// Get tax amount for specified type
         /// </summary>
-        public static decimal GetTaxAmount(DataRow R, string Type)
+        public static decimal GetTaxAmount(this DataRow R, string Type)
         {
             foreach (TaxType TT in Settings.TaxSystem.TaxTypes)
             {
@@ -612,7 +612,7 @@ namespace Dorleno
         /// <summary>
         /// Get the entry amount in the invoice including adjustment but after discount
         /// </summary>
-        public static decimal GetAmountAfterDiscount(DataRow R)
+        public static decimal GetAmountAfterDiscount(this DataRow R)
         {
             return GetAmount(R) - GetDiscount(R);
         }
@@ -620,17 +620,17 @@ namespace Dorleno
         /// <summary>
         /// Get the supply type for the entry.
         /// </summary>
-        public static SupplyTypeID GetSupplyType(DataRow R)
+        public static SupplyTypeID GetSupplyType(this DataRow R)
         {
             return (SupplyTypeID)(int)R["SUPPLYTYPE"];
         }
 
-        public static DocumentType GetDocumentType(DataRow R)
+        public static DocumentType GetDocumentType(this DataRow R)
         {
             return Document.GetDocument((int)R["DOCUMENT"]).DocumentType;
         }
 
-        public static bool IsB2CLDCNote(DataRow R)
+        public static bool IsB2CLDCNote(this DataRow R)
         {
             // Always returns false whatever the row or URDLimit.
             bool flag = false;
@@ -653,7 +653,7 @@ namespace Dorleno
             return (string)R["CAPITAL"] == "Y" ? true : false;
         }
 
-        public static bool IsNilRated(DataRow R)
+        public static bool IsNilRated(this DataRow R)
         {
             if (!TaxMatrix.IsNonGST(R))
             {
@@ -666,7 +666,7 @@ namespace Dorleno
             return false;
         }
 
-        public static bool IsZeroOrMoreTaxed(DataRow R)
+        public static bool IsZeroOrMoreTaxed(this DataRow R)
         {
             if (!TaxMatrix.IsNonGST(R))
             {
@@ -713,7 +713,7 @@ namespace Dorleno
             else return Date.ToString(Settings.Global.DateFormatString);
         }
 
-        public static bool IsIntraButInter(DataRow R, string StateCode)
+        public static bool IsIntraButInter(this DataRow R, string StateCode)
         {
             //Check if supply type is interstate and state is same as My place of work
             if (GetSupplyType(R) == SupplyTypeID.INTERSTATE && GetStateCode(R) == StateCode)

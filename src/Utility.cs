@@ -215,7 +215,7 @@ namespace Dorleno
             return true;
         }
 
-        public static int GetDecimals(decimal conversion)
+        public static int GetDecimals(this decimal conversion)
         {
             if (!IsDual(conversion))
                 if (conversion > 0)
@@ -504,7 +504,7 @@ namespace Dorleno
             return sb.ToString();
         }
 
-        public static string GetValidatedSQLText(string SqlString)
+        public static string GetValidatedSQLText(this string SqlString)
         {
             foreach (string item in InvalidStrings)
             {

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SharedLib;
 using System.Collections.Generic;
 
 namespace Dorleno {

@@ -11,9 +11,7 @@ using Microsoft.Data.SqlClient;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CommonLib;
 using Dorleno;
-using Dorleno.Controls;
 
 namespace Dorleno.Accounts
 {

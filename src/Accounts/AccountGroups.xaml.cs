@@ -15,7 +15,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using CommonLib;
 using Dorleno;
 
 namespace Dorleno.Accounts

@@ -9,7 +9,6 @@ using System.Diagnostics;
 using System.Windows.Controls;
 using System.Threading.Tasks;
 
-using static Dorleno.Bantam.Device_Interface;
 
 namespace Dorleno.Communication
 {

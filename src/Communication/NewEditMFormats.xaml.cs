@@ -9,13 +9,11 @@
  */
 namespace Dorleno.Communication;
 
-using Data;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Data;
 using System.Threading.Tasks;
 using System.Windows;
-using Windows;
 
 /// <summary>
 /// Interaction logic for NewEditMFormats.xaml

@@ -10,7 +10,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using Windows;
 using ZXing;
 using ZXing.QrCode;
 /// <summary>

@@ -7,7 +7,6 @@
  */
 namespace Dorleno.Communication;
 
-using Data;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -7,7 +7,6 @@
  * ListType entry, and lookup boxes as their ID.
  */
 using Microsoft.Data.SqlClient;
-using Dorleno.Business;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -3,7 +3,6 @@
  * and saves the choice through ONEX.CHANGEACCOUNTGROUPING, closing only on success.
  */
 using Microsoft.Data.SqlClient;
-using Dorleno.Business;
 using System;
 using System.Windows;
 

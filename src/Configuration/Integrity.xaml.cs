@@ -6,8 +6,6 @@
  * and session.
  */
 using Microsoft.Data.SqlClient;
-using Dorleno.Business;
-using Dorleno.ServerConfiguration;
 using System;
 using System.Windows;
 

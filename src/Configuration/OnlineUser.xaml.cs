@@ -13,8 +13,6 @@ using Microsoft.Data.SqlClient;
 
 using System.Windows;
 
-using WPF.Extensions;
-using Dorleno.Entities;
 
 namespace Dorleno.Configuration
 {

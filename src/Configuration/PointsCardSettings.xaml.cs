@@ -15,7 +15,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
-using WPF.Extensions;
 
 namespace Dorleno.Configuration
 {

@@ -7,7 +7,6 @@
  * the window.
  */
 using Microsoft.Win32;
-using Dorleno.Library.Documents;
 using System;
 using System.Collections.Generic;
 using System.Windows;

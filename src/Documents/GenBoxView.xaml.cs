@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Microsoft.Data.SqlClient;
 using System.Windows.Controls.Primitives;
 using static Dorleno.Documents.GenBox;
-using static Dorleno.Entities.Entity;
 
 namespace Dorleno.Documents {
 	public partial class GenBoxView : Window {

@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Windows;
 
 using Microsoft.Data.SqlClient;
-using static Dorleno.Entities.Entity;
 
 namespace Dorleno.Documents {
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using static Dorleno.Documents.GenBox;
-using static Dorleno.Entities.Entity;
 
 namespace Dorleno.Documents {
 	public partial class GeneralPanel : UserControl {

@@ -6,7 +6,6 @@
  * grid so the rows appear. OK stays disabled until that load has finished, whether it succeeded or
  * failed.
  */
-using BaseClass;
 using System.Windows.Input;
 using System.Windows;
 using System.Data;

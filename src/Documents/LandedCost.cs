@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Dorleno.Configuration;
-using static Dorleno.EssentialFunction;
 
 namespace Dorleno.Documents
 {

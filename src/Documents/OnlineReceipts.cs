@@ -1,6 +1,4 @@
 using Microsoft.Data.SqlClient;
-using Dorleno.Images;
-using DorleNo.Shared.Tables;
 using System;
 using System.Collections.Generic;
 using System.Data;

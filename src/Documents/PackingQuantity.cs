@@ -1,5 +1,3 @@
-using Dorleno.Resources;
-using DorleNo.Shared.Services;
 using System;
 using System.Windows;
 using System.Windows.Controls;

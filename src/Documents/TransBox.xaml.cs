@@ -1,13 +1,7 @@
 using Microsoft.Data.SqlClient;
-using Dorleno.Access;
 using Dorleno.Communication;
 using Dorleno.FinancialReports;
-using Dorleno.Generals;
-using Dorleno.Inventory;
-using Dorleno.InventoryReports;
 using Dorleno.Miscellaneous;
-using Dorleno.POS;
-using Dorleno.POS.POSBox;
 using Dorleno.Printing;
 using System;
 using System.Collections.Generic;

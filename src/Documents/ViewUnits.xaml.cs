@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Dorleno.Miscellaneous;
 using System.Collections.Generic;
-using Dorleno.Inventory;
 
 namespace Dorleno.Documents
 {

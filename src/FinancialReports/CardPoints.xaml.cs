@@ -11,7 +11,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Data.SqlClient;
-using Dorleno.CommonControls;
 using System.Threading.Tasks;
 using Dorleno.Locations;
 

@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Collections.Generic;
 using Dorleno.Accounts;
-using Dorleno.Database;
 using Dorleno.Documents;
 
 namespace Dorleno.FinancialReports

@@ -10,8 +10,6 @@
  */
 global using Microsoft.Data.SqlClient;
 global using Microsoft.Win32.SafeHandles;
-global using Dorleno.Common;
-global using Dorleno.TradeOps;
 global using System;
 global using System.Collections.Generic;
 global using System.Collections.ObjectModel;

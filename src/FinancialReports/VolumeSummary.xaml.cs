@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Data.SqlClient;
 using Dorleno;
-using Dorleno.Defaults;
 using Dorleno.Locations;
 
 namespace Dorleno.FinancialReports;

@@ -2,9 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Dorleno.Person;
-using Dorleno.Group;
-using Dorleno.ThreadMethods;
 
 namespace Dorleno.Goods
 {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Data.SqlClient;
-using Dorleno.CommonDATA;
 using Dorleno.OtherReports;
 using Dorleno.Miscellaneous;
 using Dorleno.Imports;

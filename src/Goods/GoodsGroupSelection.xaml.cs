@@ -7,7 +7,6 @@
  * PELRINEX.GTREE(), indents names by level, and a choice there repositions the main grid and reuses
  * Select. New opens GoodsGroups and can auto-select the group it reports.
  */
-using Dorleno.Security;
 using System;
 using System.Data;
 using System.Windows;
@@ -16,8 +15,6 @@ using System.Windows.Input;
 using Microsoft.Data.SqlClient;
 using System.Threading.Tasks;
 using System.Windows.Media.Animation;
-using Dorleno.Data;
-using Dorleno.Common;
 
 namespace Dorleno.Goods
 {

@@ -16,7 +16,6 @@ using System.Windows.Controls;
 using Microsoft.Data.SqlClient;
 using System.Windows.Input;
 
-using Dorleno.Login;
 using Dorleno.Printing;
 using Dorleno.PropertySystem;
 

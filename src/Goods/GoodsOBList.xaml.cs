@@ -13,7 +13,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Dorleno.Books;
 
 namespace Dorleno.Goods
 {

@@ -20,6 +20,7 @@ namespace Dorleno.Goods
         public Decimal Conversion, Rate;
     }
 
+#if COPY_ELSEWHERE // this type is built from its own file
     public partial class GoodsOB : Window
     {
         /// <summary>
@@ -223,4 +224,5 @@ namespace Dorleno.Goods
             this.Close();
         }
     }
+#endif
 }

@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using PdfSharpCore.Pdf;
 using PdfSharpCore.Drawing;
-using Dorleno.Syncfusion;
 
 namespace Dorleno.Miscellaneous
 {

@@ -12,7 +12,6 @@ using System.Windows.Input;
 using Dorleno;
 using Dorleno.Miscellaneous;
 using Microsoft.Data.SqlClient;
-using Dorleno.ChildForms;
 
 namespace Dorleno.Miscellaneous
 {

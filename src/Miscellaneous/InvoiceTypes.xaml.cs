@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using Dorleno;
 using Dorleno.Miscellaneous;
 using Microsoft.Data.SqlClient;
-using Dorleno.ChildForms;
 
 namespace Dorleno.Miscellaneous
 {

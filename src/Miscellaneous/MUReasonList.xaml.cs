@@ -8,7 +8,6 @@
 using Microsoft.Data.SqlClient;
 using Dorleno;
 using Dorleno.Miscellaneous;
-using Dorleno.Objects;
 using System;
 using System.Windows.Controls;
 

@@ -7,7 +7,6 @@
  * moves the grid onto the row that dialog created.
  */
 using Dorleno;
-using Dorleno.Objects;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -6,7 +6,6 @@
  * and closes, while Escape or Cancel closes without touching it.
  */
 using Dorleno;
-using Dorleno.Objects;
 using System;
 using System.Windows;
 using System.Windows.Controls;

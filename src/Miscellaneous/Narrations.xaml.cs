@@ -6,7 +6,6 @@
  * ONEX.DELETENARRATION, and updates the grid only when no error came back. Every button handler
  * ends by returning focus to the grid.
  */
-using Dorleno.Objects;
 using System;
 using System.Windows;
 using System.Windows.Controls;

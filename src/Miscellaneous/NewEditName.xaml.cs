@@ -11,7 +11,6 @@ using System.Data;
 using System.Windows;
 using Microsoft.Data.SqlClient;
 using System.Windows.Input;
-using Dorleno.Check;
 
 namespace Dorleno.Miscellaneous
 {

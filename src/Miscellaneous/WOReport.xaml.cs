@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Dorleno.Globals;
 
 namespace Dorleno.Miscellaneous
 {

@@ -1,5 +1,4 @@
 using Microsoft.Data.SqlClient;
-using Dorleno.Settings;
 using System;
 using System.Collections.ObjectModel;
 using System.Data;

@@ -1,5 +1,4 @@
 using Microsoft.Data.SqlClient;
-using Dorleno.BasicForms;
 using Dorleno.Locations;
 using System;
 using System.Collections.Generic;

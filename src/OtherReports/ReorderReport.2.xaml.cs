@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Dorleno.Goods;
 using Dorleno.Locations;
-using Dorleno.Common;
 namespace Dorleno.OtherReports
 {
 	public partial class ReorderReport : Window

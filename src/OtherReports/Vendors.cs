@@ -1,6 +1,5 @@
 using Microsoft.Data.SqlClient;
 using Dorleno.Locations;
-using Dorleno.Security;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,4 +1,3 @@
-using Dorleno.Security;
 using System;
 using System.Data;
 using System.Windows;

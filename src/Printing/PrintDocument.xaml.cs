@@ -1,6 +1,4 @@
 using Microsoft.Data.SqlClient;
-using Dorleno.Wpf;
-using Dorleno.Email;
 using System;
 using System.Collections.Generic;
 using System.Data;

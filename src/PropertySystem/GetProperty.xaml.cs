@@ -356,6 +356,7 @@ namespace Dorleno.PropertySystem
         }
     }
 
+#if COPY_ELSEWHERE // this type is built from its own file
     public partial class NewProperty : Window
     {
         /// <summary>
@@ -484,7 +485,9 @@ namespace Dorleno.PropertySystem
             Close();
         }
     }
+#endif
     
+#if COPY_ELSEWHERE // this type is built from its own file
     public partial class PropertySelection : Window
     {
         /// <summary>
@@ -688,4 +691,5 @@ namespace Dorleno.PropertySystem
             PushFocus();
         }
     }
+#endif
 }

@@ -1,5 +1,4 @@
 using Microsoft.Data.SqlClient;
-using Dorleno.Customization;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

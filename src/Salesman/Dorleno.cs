@@ -604,7 +604,9 @@ namespace Dorleno
     {
         FinBox, GenBox, InvBox
     }
+#if COPY_ELSEWHERE // built from DataMap.cs
     public delegate int GetCharge();
+#endif
     public enum IconState
     {
         /// <summary>

@@ -1,0 +1,6 @@
+namespace Dorleno.FinancialReports
+{
+    public class BatchInfo
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dorleno.OtherReports
+{
+    public class ReportPeriod
+    {
+    }
+}

@@ -60,10 +60,10 @@ namespace Dorleno
             set
             {
                 currentPage = value;
-                PrintField field = PrintData.GetPrintField("PageNumber");
-                if (field != null)
+                PrintField @field = PrintData.GetPrintField("PageNumber");
+                if (@field != null)
                 {
-                    field.IntegerValue = currentPage;
+                    @field.IntegerValue = currentPage;
                 }
                 NextPage = currentPage + 1;
 
@@ -76,10 +76,10 @@ namespace Dorleno
             set
             {
                 nextPage = value;
-                PrintField field = PrintData.GetPrintField("NextPageNumber");
-                if (field != null)
+                PrintField @field = PrintData.GetPrintField("NextPageNumber");
+                if (@field != null)
                 {
-                    field.IntegerValue = nextPage;
+                    @field.IntegerValue = nextPage;
                 }
             }
         }

@@ -213,8 +213,8 @@ namespace Dorleno
     {
         public string FontName = Settings.FixedFont;
         public double Margin;
-        public double HeaderFontSize = Settings.CaptionFontSize;
-        public double BodyFontSize = Settings.BodyFontSize;
+        public double HeaderFontSize = (double)Settings.CaptionFontSize;
+        public double BodyFontSize = (double)Settings.BodyFontSize;
         public SolidColorBrush Brush = Brushes.Black;
         public TablePrinting T;
         public int RowsPerPage;
@@ -245,7 +245,7 @@ namespace Dorleno
             T = t;
             // WPF works in 96 device-independent units per inch, so Settings.PageMargin is taken
             // as inches. A value of 0.5 gives 48 units.
-            Margin = 96 * Settings.PageMargin;
+            Margin = 96 * (double)Settings.PageMargin;
             PageSize = pageSize;
             PaginateData();
         }

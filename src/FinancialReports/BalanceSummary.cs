@@ -587,7 +587,7 @@ namespace Dorleno.FinancialReports
                 try
                 {
                     int Account = 0, Group = 0;
-                    Cell P = ASummaryGrid.GetCurrentCell();
+                    DGridBodyCell P = ASummaryGrid.GetCurrentCell();
                     DGridColumn Column = P.Column;
                     DataRow R = ASummaryGrid.GetCurrentDataRow();
                     // Group and account rows store their id in different columns, and the other

@@ -36,7 +36,7 @@ namespace Dorleno.Printing
     {
       try
       {
-        PrintRFIDButton.IsEnabled = Settings.IsRFID;
+        PrintRFIDButton.IsEnabled = Settings.RFIDEnabled;
 
         printDialog = new PrintDialog();
 
@@ -342,7 +342,7 @@ namespace Dorleno.Printing
 
       PrintLabelButton.IsEnabled = PrintForms.Count > 0;
 
-      if (Settings.IsRFID)
+      if (Settings.RFIDEnabled)
       {
         PrintRFIDButton.IsEnabled = PrintForms.Count > 0;
       }

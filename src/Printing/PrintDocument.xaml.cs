@@ -940,7 +940,7 @@ namespace Dorleno.Printing
             int i = 0;
             // The document's InOut decides which special account leads. "O" selects the sales
             // account, anything else the purchase account.
-            SpecialAccount Account = SpecialAccount.GetSpecialAccount(Dorleno.Document.GetDocument(Document).InOut == "O" ? SpecialAccountType.Sales : SpecialAccountType.Purchase);
+            SpecialAccount Account = SpecialAccount.GetSpecialAccount(Dorleno.Document.GetDocument(Document).InOut == "O" ? SpecialAccountType.Sale : SpecialAccountType.Purchase);
             for (int R = 0; R < Accounts.Rows.Count; R++)
             {
                 if ((int)Accounts.Rows[R]["ACCOUNT"] == Account.ID)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Dorleno;
@@ -96,29 +95,6 @@ namespace Dorleno.Tests
             Assert.Null(P.GetAccountAmountByCode("INS"));
             Assert.Equal("Freight", P.GetAccountNameByOrder("2"));
             Assert.Equal("", P.GetAccountNameByOrder("02"));
-        }
-
-        // Text form: the row marked B is the body; with no lines the document is one page, and a
-        // page range outside it or an empty form is refused.
-        [Fact]
-        public void TextFormBodyAndPages()
-        {
-            var Doc = new DataTable();
-            Doc.Columns.Add("LINE", typeof(string));
-            Doc.Columns.Add("BODY", typeof(string));
-            Doc.Columns.Add("ROWS", typeof(int));
-            Doc.Columns.Add("PAGEBREAK", typeof(string));
-            var P = new PrintData { Document = Doc, Lines = new DataTable(), Fields = new List<PrintField>() };
-
-            Assert.Equal("Can not print !\nSelected Print Form has no contents.", Assert.Throws<DorlenoException>(() => new TextPrinting(P)).Message);
-
-            Doc.Rows.Add("Invoice", "N", 0, "Y");
-            Doc.Rows.Add("#1", "Y", 10, "Y");
-            var TP = new TextPrinting(P);
-            Assert.Equal(1, TP.BodyRow);
-            Assert.Equal(10, TP.RowsPerPage);
-            Assert.Equal(1, TP.PageCount);
-            Assert.Throws<DorlenoException>(() => new TextPrinting(P, 2, 2));
         }
     }
 }

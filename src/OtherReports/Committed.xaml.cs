@@ -512,7 +512,7 @@ namespace Dorleno.OtherReports
                 C.IsSortColumn = true;
             }
             C.FillGrid = true;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, COMGrid);
             C.DataType = DGridDataType.String;
@@ -523,7 +523,7 @@ namespace Dorleno.OtherReports
             {
                 C.IsSortColumn = true;
             }
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.IconBox, COMGrid);
             C.Header = "T";
@@ -535,7 +535,7 @@ namespace Dorleno.OtherReports
             C.Function = "CASE WHEN TYPE = 'G' THEN 'Goods' WHEN TYPE = 'S' THEN 'Service' " +
                 "ELSE 'None' END AS ICON";
             C.HorizontalContentAlignment = HorizontalAlignment.Center;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.CheckBox, COMGrid);
             C.Header = "B";
@@ -545,7 +545,7 @@ namespace Dorleno.OtherReports
             // Checked only for 'Y'; the table default 'G' shows as unchecked.
             C.GetBool = (string B) => B == "Y";
             C.HorizontalContentAlignment = HorizontalAlignment.Center;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.CheckBox, COMGrid);
             C.Header = "U";
@@ -554,14 +554,14 @@ namespace Dorleno.OtherReports
             C.FieldName = "IW";
             C.GetBool = (string B) => B == "Y";
             C.HorizontalContentAlignment = HorizontalAlignment.Center;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, COMGrid);
             C.DataType = DGridDataType.String;
             C.Header = "Batch";
             C.Footer = "";
             C.FieldName = "BNAME";
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, COMGrid);
             C.DataType = DGridDataType.String;
@@ -572,14 +572,14 @@ namespace Dorleno.OtherReports
             // The tax name is looked up from MAINTAX by ONEX.GETGOODSMAINTAX when the grid reads
             // rows.
             C.Function = "ONEX.GETGOODSMAINTAX (MAINTAX) AS TNAME";
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, COMGrid);
             C.DataType = DGridDataType.String;
             C.Header = "Unit";
             C.Footer = "";
             C.FieldName = "UNIT";
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, COMGrid);
             C.DataType = DGridDataType.Decimal;
@@ -590,7 +590,7 @@ namespace Dorleno.OtherReports
             C.FormatString = Settings.Global.QuantityFormat;
             C.CoerceDecimal = Utility.CoerceDecimal;
             C.HorizontalContentAlignment = HorizontalAlignment.Right;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, COMGrid);
             C.DataType = DGridDataType.Decimal;
@@ -601,7 +601,7 @@ namespace Dorleno.OtherReports
             C.FormatString = Settings.Global.QuantityFormat;
             C.CoerceDecimal = Utility.CoerceDecimal;
             C.HorizontalContentAlignment = HorizontalAlignment.Right;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, COMGrid);
             C.DataType = DGridDataType.Decimal;
@@ -612,7 +612,7 @@ namespace Dorleno.OtherReports
             C.FormatString = Settings.Global.QuantityFormat;
             C.CoerceDecimal = Utility.CoerceDecimal;
             C.HorizontalContentAlignment = HorizontalAlignment.Right;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, COMGrid);
             C.DataType = DGridDataType.Decimal;
@@ -623,7 +623,7 @@ namespace Dorleno.OtherReports
             C.FormatString = Settings.Global.QuantityFormat;
             C.CoerceDecimal = Utility.CoerceDecimal;
             C.HorizontalContentAlignment = HorizontalAlignment.Right;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, COMGrid);
             C.DataType = DGridDataType.Decimal;
@@ -634,7 +634,7 @@ namespace Dorleno.OtherReports
             C.FormatString = Settings.Global.QuantityFormat;
             C.CoerceDecimal = Utility.CoerceDecimal;
             C.HorizontalContentAlignment = HorizontalAlignment.Right;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             // GOODS, BATCH and ID are hidden but must stay in the grid: Trans_Click reads GOODS
             // and BATCH from the current row, and ID is marked as the grid's primary key.
@@ -645,7 +645,7 @@ namespace Dorleno.OtherReports
             C.FieldName = "GOODS";
             C.Hidden = true;
             C.HorizontalContentAlignment = HorizontalAlignment.Right;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, COMGrid);
             C.DataType = DGridDataType.Integer;
@@ -654,7 +654,7 @@ namespace Dorleno.OtherReports
             C.FieldName = "BATCH";
             C.Hidden = true;
             C.HorizontalContentAlignment = HorizontalAlignment.Right;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, COMGrid);
             C.DataType = DGridDataType.Integer;
@@ -664,7 +664,7 @@ namespace Dorleno.OtherReports
             C.IsPrimaryKey = true;
             C.Hidden = true;
             C.HorizontalContentAlignment = HorizontalAlignment.Right;
-            _ = COMGrid.Columns.Add(C);
+            COMGrid.Columns.Add(C);
 
             // Browses the main work table directly; what the grid shows changes only after
             // GetStockAsync refills it and Reset is called.

@@ -41,7 +41,7 @@ namespace Dorleno.OtherReports
         {
             try
             {
-                if (AccessControl.HasPermission(AccessEntity.Document, Document.GetDocument(10).DocumentType))
+                if (AccessControl.HasPermission(Document.GetDocument(10).DocumentType))
                 {
                     Add.IsEnabled = true;
                     Delete.IsEnabled = true;

@@ -1,6 +1,6 @@
 /*
  * Shows one picture for the ImageEntity and ID set by the caller. On load ImageHelper resolves a
- * file path, and for OnlineGoods a URL is fetched as well. ShowImage uses the URL when it contains
+ * file path, and for Goods a URL is fetched as well. ShowImage uses the URL when it contains
  * "http" and otherwise loads the file path into a BitmapImage. Any load error clears the image and
  * is reported.
  */
@@ -37,8 +37,8 @@ public partial class DisplayImage : Window
             Background = AllColors.WinBackground;
             FullPath = ImageHelper.GetImageFile(ImageEntity, ID);
 
-            // Only online goods get a URL; every other entity always loads from the file path.
-            if (ImageEntity == ImageEntity.OnlineGoods)
+            // Only goods get a URL; every other entity always loads from the file path.
+            if (ImageEntity == ImageEntity.Goods)
             {
                 Url = Utility.GetImageUrl(ID);
             }

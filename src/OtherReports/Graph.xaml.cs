@@ -277,7 +277,7 @@ namespace Dorleno.OtherReports
             Wait.StopWait();
             // For Top graphs the icon becomes a Notes button offering the full result list, and
             // Show_Full checks for that icon before opening it.
-            Wait.IconType = SQLPerid == GraphType.Top ? IconType.Notes : IconType.Graph;
+            Wait.IconType = SQLPerid == GraphType.Top ? IconType.Notes : IconType.BarChart;
             Wait.ToolTip = SQLPerid == GraphType.Top ? "Show All Values" : null;
             IsEnabled = true;
         }

@@ -510,7 +510,7 @@ namespace Dorleno.OtherReports {
 					Params.LocationName = LocationName.Text.Trim();
 					Params.From = From.Date.Value.Date;
 					Params.To = To.Date.Value.Date.GetJustDate();
-					Params.Document = DocumentType.APInvoice;
+					Params.Document = Document.GetDocument("SUI").ID;
 					Params.IsReady = true;
 					GATransactions DataContent = new GATransactions() { Params = Params, Owner = this };
 					DataContent.ShowDialog();

@@ -9,17 +9,6 @@ namespace Dorleno.Miscellaneous
     /// Interaction logic for BJPDetails.xaml
     /// </summary>
 
-    public class BJPDetailSQLParams
-    {
-        public string BJP { get; set; }
-        public string BJPName { get; set; }
-        public int BJPID { get; set; }
-        public string Name { get; set; }
-        public int Account { get; set; }
-        public int Goods { get; set; }
-        public string Transactions { get; set; }
-        public string Details { get; set; }
-    }
     public partial class BJPDetails : Window
     {
         /// <summary>
@@ -306,7 +295,7 @@ namespace Dorleno.Miscellaneous
                     {
                         // The document is loaded by its number and shown with this window as
                         // owner.
-                        DocumentView.ViewDocument(Miscellaneous.Document.GetDocument(Document), DocumentClass.Regular, Trans, this, true);
+                        DocumentView.ViewDocument(Dorleno.Document.GetDocument(Document), DocumentClass.Regular, Trans, this, true);
                     }
                 }
                 catch (Exception Exc)

@@ -29,7 +29,7 @@ namespace Dorleno.Miscellaneous
 
             if (Settings.IsPOS)
             {
-                this.FontSize = Settings.POSFontSize;
+                this.FontSize = (double)Settings.POSFontSize;
             }
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -33,7 +33,7 @@ namespace Dorleno.Miscellaneous
             // is labelled for that.
             this.Title += Params.Goods > 0 ? "Item" : "Category";
             ItemCaption.Text = Params.Goods > 0 ? "Item" : "Category";
-            this.IBox.SettingsIconType = Params.Goods > 0 ? SettingsIconType.Items : SettingsIconType.ItemGroups;
+            this.IBox.SettingsIconType = Params.Goods > 0 ? SettingsIconType.Schemes : SettingsIconType.CategorySchemes;
             GoodsName.Text = Params.Name;
             this.State.ID = Params.State;
             GetData();

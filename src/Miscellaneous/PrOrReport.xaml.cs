@@ -336,7 +336,7 @@
                              R["INWARDS"] = 0;
                              R["OUTWARDS"] = 0;
          
-                             if ((int)R["DOCUMENT"] == (int)Documents.PRODUCTION_INWARD)
+                             if ((int)R["DOCUMENT"] == GlobalFunctions.GetDocumentID(DocumentType.InventoryInwards))
                                  R["INWARDS"] = R["QUANTITY"];
                              else
                                  R["OUTWARDS"] = R["QUANTITY"];
@@ -380,7 +380,7 @@
                                  // A production inward is material coming back rather than being
                                  // consumed, so it reduces the row. An issue of 10 followed by a
                                  // return of 2 leaves PROQ at 8.
-                                 if ((int)R["DOCUMENT"] == (int)Documents.PRODUCTION_INWARD)
+                                 if ((int)R["DOCUMENT"] == GlobalFunctions.GetDocumentID(DocumentType.InventoryInwards))
                                  {
                                      Q *= -1;
                                      V *= -1;
@@ -394,7 +394,7 @@
                                  // For the finished item the sign is reversed: inwards adds to the
                                  // produced quantity and any outward movement of it subtracts.
                                  // Receipts of 100 and 20 with an outward of 5 give 115.
-                                 if ((int)R["DOCUMENT"] == (int)Documents.PRODUCTION_INWARD)
+                                 if ((int)R["DOCUMENT"] == GlobalFunctions.GetDocumentID(DocumentType.InventoryInwards))
                                      PROQuantity += (decimal)R["QUANTITY"];
                                  else
                                      PROQuantity += -1 * (decimal)R["QUANTITY"];

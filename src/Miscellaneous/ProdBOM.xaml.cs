@@ -210,7 +210,7 @@ namespace Dorleno.Miscellaneous
 
             // Start is called only after every column has been added, and SetFilter runs last so
             // the first load is already limited to the current location.
-            BOMGrid.BrowseData = new SQLBrowse(BOMGrid, ConnectionString.Database, Source: "ONEX.PRODBOM");
+            BOMGrid.BrowseData = new SQLBrowse(BOMGrid, ConnectionString.Database, tableName: "ONEX.PRODBOM");
             BOMGrid.Start();
             SetFilter();
         }
@@ -235,8 +235,8 @@ namespace Dorleno.Miscellaneous
             // 'N', and the indeterminate state adds nothing, so both kinds are listed.
             if (Active.IsChecked != null) Where += " AND ACTIVE = '" + (Active.IsChecked.Value ? "Y" : "N") + "'";
 
-            if (string.IsNullOrEmpty(Where)) BOMGrid.RemoveWhere(TableName: "BOM");
-            else BOMGrid.AddWhere(TableName: "BOM", Where);
+            if (string.IsNullOrEmpty(Where)) BOMGrid.RemoveWhere(Key: "BOM");
+            else BOMGrid.AddWhere(Key: "BOM", Where);
 
             // Reset runs after the where clause has been stored under the BOM table name, so the
             // grid shows the new filter.

@@ -214,7 +214,7 @@ namespace Dorleno.Miscellaneous
             };
             ProdBOMSelGrid.Columns.Add(dgcGen);
 
-            ProdBOMSelGrid.BrowseData = new SQLBrowse(ProdBOMSelGrid, ConnectionString.Database, Source: "ONEX.PRODBOM");
+            ProdBOMSelGrid.BrowseData = new SQLBrowse(ProdBOMSelGrid, ConnectionString.Database, tableName: "ONEX.PRODBOM");
             // Key presses in the grid reach ProcessKey, so Enter and Escape act as Select and
             // Cancel.
             ProdBOMSelGrid.ProcessKey = ProcessKey;
@@ -234,8 +234,8 @@ namespace Dorleno.Miscellaneous
 
             if (Active.IsChecked != null) Where += " AND ACTIVE = '" + (Active.IsChecked.Value ? "Y" : "N") + "'";
 
-            if (string.IsNullOrEmpty(Where)) ProdBOMSelGrid.RemoveWhere(TableName: "BOM");
-            else ProdBOMSelGrid.AddWhere(TableName: "BOM", Where);
+            if (string.IsNullOrEmpty(Where)) ProdBOMSelGrid.RemoveWhere(Key: "BOM");
+            else ProdBOMSelGrid.AddWhere(Key: "BOM", Where);
 
             ProdBOMSelGrid.Reset();
         }

@@ -198,9 +198,9 @@ namespace Dorleno.Miscellaneous
             DGC.FieldName = "BALANCE";
             DGC.Function = "ONEX.TILLBALANCE(ID) AS BALANCE";
             DGC.FormatString = Settings.Global.NumberFormat;
-            DGC.CoerceDecimal = delegate(string In)
+            DGC.CoerceDecimal = delegate(ref decimal In, ref bool IsNull)
             {
-                return Utility.CoerceDecimal(In);
+                Utility.CoerceDecimal(ref In, ref IsNull);
             };
             DGC.HorizontalContentAlignment = HorizontalAlignment.Right;
             TillGrid.Columns.Add(DGC);
@@ -231,9 +231,9 @@ namespace Dorleno.Miscellaneous
             DGC.Footer = "";
             DGC.FieldName = "INVOICES";
             DGC.Function = "ONEX.TILLCOUNT(ID) AS INVOICES";
-            DGC.CoerceInteger = delegate(string In)
+            DGC.CoerceInteger = delegate(ref int In, ref bool IsNull)
             {
-                return Utility.CoerceInteger(In);
+                Utility.CoerceInteger(ref In, ref IsNull);
             };
             DGC.HorizontalContentAlignment = HorizontalAlignment.Right;
             TillGrid.Columns.Add(DGC);
@@ -246,9 +246,9 @@ namespace Dorleno.Miscellaneous
             DGC.FieldName = "COLLECTION";
             DGC.Function = "ONEX.TILLCOLLECTION(ID) AS COLLECTION";
             DGC.FormatString = Settings.Global.NumberFormat;
-            DGC.CoerceDecimal = delegate(string In)
+            DGC.CoerceDecimal = delegate(ref decimal In, ref bool IsNull)
             {
-                return Utility.CoerceDecimal(In);
+                Utility.CoerceDecimal(ref In, ref IsNull);
             };
             DGC.HorizontalContentAlignment = HorizontalAlignment.Right;
             TillGrid.Columns.Add(DGC);

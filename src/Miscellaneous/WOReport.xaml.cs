@@ -214,7 +214,7 @@ namespace Dorleno.Miscellaneous
             col.ToolTip = "Date Started";
             col.Footer = "";
             col.FieldName = "STARTED";
-            col.FormatString = Globals.Settings.Global.DateFormatString;
+            col.FormatString = Settings.Global.DateFormatString;
             WORGrid.Columns.Add(col);
 
             col = new DGridColumn(DGridColumnType.TextBox, this.WORGrid);
@@ -223,7 +223,7 @@ namespace Dorleno.Miscellaneous
             col.ToolTip = "Date Expected to Finish";
             col.Footer = "";
             col.FieldName = "PROJECTED";
-            col.FormatString = Dorleno.Globals.Settings.Global.DateFormatString;
+            col.FormatString = Settings.Global.DateFormatString;
             WORGrid.Columns.Add(col);
 
             col = new DGridColumn(DGridColumnType.TextBox, this.WORGrid);
@@ -232,7 +232,7 @@ namespace Dorleno.Miscellaneous
             col.ToolTip = "Date Finished";
             col.Footer = "";
             col.FieldName = "ENDED";
-            col.FormatString = Globals.Settings.Global.DateFormatString;
+            col.FormatString = Settings.Global.DateFormatString;
             WORGrid.Columns.Add(col);
 
             col = new DGridColumn(DGridColumnType.TextBox, this.WORGrid);
@@ -370,7 +370,7 @@ namespace Dorleno.Miscellaneous
                 {
                     // The address opens read-only, keyed by the hidden SHORTADDRESS value of the
                     // current row.
-                    Globals.IOParams P = new Globals.IOParams();
+                    IOParams P = new IOParams();
                     P.IsReadOnly = true;
 
                     var temp = this.WORGrid.GetCurrentFieldValue("SHORTADDRESS");
@@ -407,7 +407,7 @@ namespace Dorleno.Miscellaneous
                     // WOTransactions window.
                     ReportParams P = new ReportParams();
 
-                    Globals.FieldValue temp = this.WORGrid.GetCurrentFieldValue("ID");
+                    FieldValue temp = this.WORGrid.GetCurrentFieldValue("ID");
 
                     if (temp.Present)
                         P.ID = (int) temp.Value;

@@ -1,4 +1,5 @@
 using Microsoft.Data.SqlClient;
+using static Dorleno.Settings;
 using System;
 using System.Collections.ObjectModel;
 using System.Data;

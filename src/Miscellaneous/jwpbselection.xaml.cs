@@ -89,9 +89,9 @@ namespace Dorleno.Miscellaneous
             oColumn.IsSortColumn = true;
             oColumn.FillGrid = true;
             JWPBGrid.Columns.Add(oColumn);
-            // Goods carry a hidden SHORTADDRESS column so Address_Click can read the short address
+            // Job work carries a hidden SHORTADDRESS column so Address_Click can read the short address
             // ID of the current row.
-            if (RetParams.JWPBNType == JWPBNTypes.Goods)
+            if (RetParams.JWPBNType == JWPBNTypes.JobWork)
             {
                 oColumn = new DGridColumn(DGridColumnType.TextBox, JWPBGrid);
                 oColumn.DataType = DGridDataType.Integer;
@@ -126,9 +126,9 @@ namespace Dorleno.Miscellaneous
             JWPBGrid.ProcessKey = new DGridProcessKey(ProcessKey);
             JWPBGrid.BrowseData = new SQLBrowse(JWPBGrid, ConnectionString.Database, "ONEX." + Utility.GetJWPBNTable(RetParams.JWPBNType), null, null);
             JWPBGrid.Start();
-            // Projects and goods are limited to the current Settings.Location. The filter is
+            // Projects and job work are limited to the current Settings.Location. The filter is
             // registered under the key PRO after Start has already run, and Reset follows it.
-            if (RetParams.JWPBNType == JWPBNTypes.Project || RetParams.JWPBNType == JWPBNTypes.Goods)
+            if (RetParams.JWPBNType == JWPBNTypes.Project || RetParams.JWPBNType == JWPBNTypes.JobWork)
             {
                 string strWhere = ("LOCATION = " + Settings.Location.ToString());
                 JWPBGrid.AddWhere("PRO", strWhere);

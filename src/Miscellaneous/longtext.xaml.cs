@@ -49,7 +49,7 @@ namespace Dorleno.Miscellaneous
             // MDWidth is the width meant for the text itself, so padding and border on both sides
             // are added. With MDWidth 400, padding 4 and border 1 on each side, the box is 410
             // wide, and the window sizes its width to that content.
-            LongBox.Width = Settings.MDWidth + LongBox.Padding.Left + LongBox.Padding.Right + LongBox.BorderThickness.Left + LongBox.BorderThickness.Right;
+            LongBox.Width = (double)Settings.MDWidth + LongBox.Padding.Left + LongBox.Padding.Right + LongBox.BorderThickness.Left + LongBox.BorderThickness.Right;
         }
 
         public void GetData()

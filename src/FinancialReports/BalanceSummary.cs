@@ -82,7 +82,7 @@ namespace Dorleno.FinancialReports
         }
         private void List_Options(object sender, SelectionChangedEventArgs e)
         {
-            AccountListOptions = Report.SelectedIndex == 0 ? AccountListOptions.Groups : Report.SelectedIndex == 1 ? AccountListOptions.Accounts : AccountListOptions.Both;
+            AccountListOptions = Report.SelectedIndex == 0 ? AccountListOptions.Groups : Report.SelectedIndex == 1 ? AccountListOptions.Accounts : AccountListOptions.AccountAndGroups;
 
         }
         /// <summary>
@@ -587,7 +587,7 @@ namespace Dorleno.FinancialReports
                 try
                 {
                     int Account = 0, Group = 0;
-                    Cell P = ASummaryGrid.GetCurrentCell();
+                    DGridBodyCell P = ASummaryGrid.GetCurrentCell();
                     DGridColumn Column = P.Column;
                     DataRow R = ASummaryGrid.GetCurrentDataRow();
                     // Group and account rows store their id in different columns, and the other

@@ -132,7 +132,7 @@ public partial class GoodsTransactions : Window
         }
         finally
         {
-            _ = ConnectionString.CloseConnection(Connection);
+            ConnectionString.CloseConnection(Connection);
         }
     }
 
@@ -254,7 +254,7 @@ public partial class GoodsTransactions : Window
             }
             finally
             {
-                _ = ConnectionString.CloseConnection(Connection);
+                ConnectionString.CloseConnection(Connection);
             }
         }
         // An empty BatchItem is always appended and selected last. It is the "no batch" choice, so
@@ -492,7 +492,7 @@ public partial class GoodsTransactions : Window
         }
         else
         {
-            _ = IVTransGrid.RemoveWhere("GG");
+            IVTransGrid.RemoveWhere("GG");
         }
         IVTransGrid.Reset();
         PushFocus();
@@ -628,7 +628,7 @@ public partial class GoodsTransactions : Window
         }
         finally
         {
-            _ = ConnectionString.CloseConnection(Connection);
+            ConnectionString.CloseConnection(Connection);
             Wait.StopWait();
             Message.Visibility = Visibility.Hidden;
             FirstPanel.IsEnabled = true;

@@ -15,7 +15,7 @@ namespace Dorleno.FinancialReports
     {
         public int Location = 0;
         public InventoryParams StockParams = null;
-        public StockListOptions StockListOptions = StockListOptions.Goods;
+        public StockListOptions StockListOptions = StockListOptions.Items;
 
         public DataTable T = null;
         public DataTable Groups = null;
@@ -341,7 +341,7 @@ namespace Dorleno.FinancialReports
             // In the plain goods list, null is returned so the grid uses its default colours. The
             // one GridRowColor instance is shared by every call, so IsItalic is reset each time
             // and Foreground is set on every path that returns it.
-            if (StockListOptions != StockListOptions.Goods)
+            if (StockListOptions != StockListOptions.Items)
             {
                 var Row = (DataRow)o;
                 GridRowColor.IsItalic = false;
@@ -488,7 +488,7 @@ namespace Dorleno.FinancialReports
             decimal TOV = 0;
             decimal TCV = 0;
 
-            if (StockListOptions != StockListOptions.Goods)
+            if (StockListOptions != StockListOptions.Items)
             {
                 // This flag is passed to ExpandGroup as its third argument, which decides whether
                 // item rows are listed under each category. "Categories" lists only category rows
@@ -809,7 +809,7 @@ namespace Dorleno.FinancialReports
         {
             // Index 0 means Goods, index 1 means Categories, and anything else means Categories
             // Expanded. The new choice takes effect on the next Refresh.
-            StockListOptions = this.Goods.SelectedIndex == 0 ? StockListOptions.Goods : this.Goods.SelectedIndex == 1 ? StockListOptions.Categories : StockListOptions.CategoriesExpanded;
+            StockListOptions = this.Goods.SelectedIndex == 0 ? StockListOptions.Items : this.Goods.SelectedIndex == 1 ? StockListOptions.Categories : StockListOptions.ItemAndCategories;
         }
 
         // ------------------------- Stores_Ledger -------------------------

@@ -270,7 +270,7 @@ namespace Dorleno.FinancialReports
                 {
                     // The warning reflects the batch Status, independent of which valuation path
                     // runs.
-                    Status.IconType = (this.B.Status == "Pass") ? IconType.Pass : IconType.Attention;
+                    Status.IconType = (this.B.Status == "Pass") ? IconType.Pass : IconType.Caution;
                     StatusInfo.Text = (this.B.Status == "Pass") ? "" : "Negative Closing/Running Stock or Rate is Zero.";
 
                     if (IsFW())
@@ -314,14 +314,7 @@ namespace Dorleno.FinancialReports
                     // document.
                     if (Trans > 0 && Document > 0)
                     {
-                        DocumentView.ViewDocument
-                        (
-                            Document: Document.GetDocument(),
-                            Parent: this,
-                            DocumentClass: DocumentClass.Regular,
-                            TransactionTable: Trans,
-                            LinkDocument: true
-                        );
+                        DocumentView.ViewDocument(Document.GetDocument(), DocumentClass.Regular, Trans, this, true);
                     }
                 }
                 catch (Exception Ex)

@@ -187,7 +187,7 @@ public partial class VolumeSummary : Window
     {
         // Index 0 is Goods, index 1 is Categories, and anything else is Cross Tab. This only takes
         // effect on the next refresh.
-        StockListOptions = Goods.SelectedIndex == 0 ? StockListOptions.Goods : Goods.SelectedIndex == 1 ? StockListOptions.Categories : StockListOptions.Cross_Tab;
+        StockListOptions = Goods.SelectedIndex == 0 ? StockListOptions.Items : Goods.SelectedIndex == 1 ? StockListOptions.Categories : StockListOptions.ItemAndCategories;
     }
 
     public void BuildTable()
@@ -338,7 +338,7 @@ public partial class VolumeSummary : Window
     {
         // Colouring applies only to the category modes. Goods mode returns null and keeps default
         // colours.
-        if (StockListOptions != StockListOptions.Goods)
+        if (StockListOptions != StockListOptions.Items)
         {
             DataRow Row        = (DataRow)o;
             // GridRowColor is one shared instance, so IsItalic is reset on every call to avoid
@@ -584,7 +584,7 @@ public partial class VolumeSummary : Window
     public bool BuildReport()
     {
         decimal Amount            = 0;
-        if (StockListOptions != StockListOptions.Goods)
+        if (StockListOptions != StockListOptions.Items)
         {
             // Cross Tab lists each item under its category. Categories mode passes false, so only
             // category rows are shown, while items are still counted and their amounts summed.

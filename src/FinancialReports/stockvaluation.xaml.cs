@@ -118,10 +118,10 @@ namespace Dorleno.FinancialReports
             InlinesBuilder.AddLineBreak
             (
                 ControlTitle.AddText("Quantity and value of items with negative stock at the end of a financial year or period will be treated as zero.",
-                    fontstyle: FontStyles.Normal,
-                    fontweight: FontWeights.Normal,
-                    brush: AllColors.LabelBrush,
-                    size: 11
+                    FontStyles.Normal,
+                    FontWeights.Normal,
+                    AllColors.LabelBrush,
+                    11
                 )
             );
         }
@@ -452,7 +452,7 @@ namespace Dorleno.FinancialReports
         {
             if (!IsExternalConnection)
             {
-                _ = ConnectionString.CloseConnection(Connection);
+                ConnectionString.CloseConnection(Connection);
                 Connection = null;
                 IsTables = false;
             }

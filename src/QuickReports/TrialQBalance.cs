@@ -895,7 +895,8 @@ namespace Dorleno.QuickReports
             DC.DrawText(FD, new Point(Left, Top));
             Top += FD.Height;
 
-            FD = PrintHelper.GetFormattedText(Caption, PrintHelper.MediumFontSize, isUnderLined: true);
+            FD = PrintHelper.GetFormattedText(Caption, PrintHelper.MediumFontSize);
+            FD.SetTextDecorations(TextDecorations.Underline);
             DC.DrawText(FD, new Point(Left, Top));
             Top += FD.Height;
 
@@ -1036,28 +1037,28 @@ namespace Dorleno.QuickReports
 
                 if (R["LDEBIT"] != DBNull.Value)
                 {
-                    FD = PrintHelper.GetFormattedText(((decimal)R["LDEBIT"]).ToString(Settings.Global.NumberFormat), isBold: (string)R["BOLD"] == "Y" ? true : false);
+                    FD = PrintHelper.GetFormattedText(((decimal)R["LDEBIT"]).ToString(Settings.Global.NumberFormat), IsBold: (string)R["BOLD"] == "Y" ? true : false);
                     DC.DrawText(FD, new Point(LDebitLeft + AmountWidth - FD.Width, Y));
                 }
 
                 if (R["LCREDIT"] != DBNull.Value)
                 {
-                    FD = PrintHelper.GetFormattedText(((decimal)R["LCREDIT"]).ToString(Settings.Global.NumberFormat), isBold: (string)R["BOLD"] == "Y" ? true : false);
+                    FD = PrintHelper.GetFormattedText(((decimal)R["LCREDIT"]).ToString(Settings.Global.NumberFormat), IsBold: (string)R["BOLD"] == "Y" ? true : false);
                     DC.DrawText(FD, new Point(LCreditLeft + AmountWidth - FD.Width, Y));
                 }
 
-                FD = PrintHelper.GetFormattedText(R["NAME"] != DBNull.Value ? (string)R["NAME"] : "", isBold: (string)R["BOLD"] == "Y" ? true : false);
+                FD = PrintHelper.GetFormattedText(R["NAME"] != DBNull.Value ? (string)R["NAME"] : "", IsBold: (string)R["BOLD"] == "Y" ? true : false);
                 DC.DrawText(FD, new Point(PartLeft, Y));
 
                 if (R["RDEBIT"] != DBNull.Value)
                 {
-                    FD = PrintHelper.GetFormattedText(((decimal)R["RDEBIT"]).ToString(Settings.Global.NumberFormat), isBold: (string)R["BOLD"] == "Y" ? true : false);
+                    FD = PrintHelper.GetFormattedText(((decimal)R["RDEBIT"]).ToString(Settings.Global.NumberFormat), IsBold: (string)R["BOLD"] == "Y" ? true : false);
                     DC.DrawText(FD, new Point(RDebitLeft + AmountWidth - FD.Width, Y));
                 }
 
                 if (R["RCREDIT"] != DBNull.Value)
                 {
-                    FD = PrintHelper.GetFormattedText(((decimal)R["RCREDIT"]).ToString(Settings.Global.NumberFormat), isBold: (string)R["BOLD"] == "Y" ? true : false);
+                    FD = PrintHelper.GetFormattedText(((decimal)R["RCREDIT"]).ToString(Settings.Global.NumberFormat), IsBold: (string)R["BOLD"] == "Y" ? true : false);
                     DC.DrawText(FD, new Point(RCreditLeft + AmountWidth - FD.Width, Y));
                 }
 

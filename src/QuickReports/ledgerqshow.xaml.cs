@@ -35,7 +35,7 @@ namespace Dorleno.QuickReports
                 this.BuildTable();
                 this.StartGrid();
 
-                this.Title = this.Params.Ledger ? Strings.Ledger : Strings.Transactions;
+                this.Title = this.Params.Ledger ? "Ledger" : "Transactions";
                 this.Account.ID = this.Params.Account;
                 this.Account.EntityName = this.Params.AccountName;
                 this.From.OriginalDate = this.Params.Start;
@@ -540,7 +540,7 @@ namespace Dorleno.QuickReports
                 {
                     // The year found by the last draw limits the drill-down to that year's
                     // periods.
-                    AccountBalances balances = new AccountBalances(this.Account.ID, this.Account.EntityName, this.FinancialYear.ID);
+                    FinancialReports.AccountBalances balances = new FinancialReports.AccountBalances(this.Account.ID, this.Account.EntityName, this.FinancialYear.ID);
                     balances.Start();
                     if (balances.IsValid)
                     {

@@ -487,10 +487,10 @@ namespace Dorleno.TaxReports
                 // intra-state and one in any other state must be inter-state.
                 if (Settings.CountryId != (int)TM.Rows[StartRow]["COUNTRY"])
                 {
-                    if (SupplyTypeId != (int)ST.Export)
+                    if (SupplyTypeId != (int)SupplyTypeID.EXPORT)
                     {
                         b = false;
-                        Possibility = Possibility + " [ " + Dorleno.SupplyType.GetSupplyTypeObject(((int)ST.Export)).Description + " ]";
+                        Possibility = Possibility + " [ " + Dorleno.SupplyType.GetSupplyTypeObject(((int)SupplyTypeID.EXPORT)).Description + " ]";
                     }
                 }
                 else
@@ -501,22 +501,22 @@ namespace Dorleno.TaxReports
                         Possibility = Settings.Global.StateType + " is not selected";
                     }
 
-                    if (b && SupplyTypeId != (int)ST.Import)
+                    if (b && SupplyTypeId != (int)SupplyTypeID.EXPORT)
                     {
                         if ((int)TM.Rows[StartRow]["STATE"] == this.StateId)
                         {
-                            if (SupplyTypeId != (int)ST.IntraState)
+                            if (SupplyTypeId != (int)SupplyTypeID.INTRASTATE)
                             {
                                 b = false;
-                                Possibility = Possibility + " [ " + Dorleno.SupplyType.GetSupplyTypeObject(((int)ST.IntraState)).Description + " ]";
+                                Possibility = Possibility + " [ " + Dorleno.SupplyType.GetSupplyTypeObject(((int)SupplyTypeID.INTRASTATE)).Description + " ]";
                             }
                         }
                         else
                         {
-                            if (SupplyTypeId != (int)ST.InterState)
+                            if (SupplyTypeId != (int)SupplyTypeID.INTERSTATE)
                             {
                                 b = false;
-                                Possibility = Possibility + " [ " + Dorleno.SupplyType.GetSupplyTypeObject(((int)ST.InterState)).Description + " ]";
+                                Possibility = Possibility + " [ " + Dorleno.SupplyType.GetSupplyTypeObject(((int)SupplyTypeID.INTERSTATE)).Description + " ]";
                             }
                         }
                     }
@@ -712,7 +712,7 @@ namespace Dorleno.TaxReports
                 // Only the four debit and credit note documents need the original invoice date and
                 // number and a note reason. A null date, a null number or an empty number all
                 // count as missing.
-                if (Document == (int)DOC.IntraStateCreditNote || Document == (int)DOC.InterStateCreditNote || Document == (int)DOC.IntraStateDebitNote || Document == (int)DOC.InterStateDebitNote)
+                if (Document.GetDocument().DCNote)
                 {
                     if (TM.Rows[StartRow]["OINVDATE"] == System.DBNull.Value || TM.Rows[StartRow]["OINVNUMBER"] == System.DBNull.Value || String.IsNullOrEmpty((string)TM.Rows[StartRow]["OINVNUMBER"]))
                     {

@@ -268,7 +268,7 @@ public partial class GSTTSummary : Window
 			}
 			if (transID > 0 && documentID > 0)
 			{
-				DocumentView.ViewDocument(Document.GetDocument(documentID), DocumentClass.Regular, transID, this, viewGR: true);
+				DocumentView.ViewDocument(Document.GetDocument(documentID), DocumentClass.Regular, transID, this, true);
 			}
 		}
 		catch (Exception exc)

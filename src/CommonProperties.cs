@@ -30,7 +30,7 @@ namespace Dorleno
         /// Must run before the Walleye helpers in WinExtension work, since it installs the
         /// WinProperties Tag.
         /// </summary>
-        public static void SetWindowProperties(Window win)
+        public static void SetWindowProperties(this Window win)
         {
             win.SnapsToDevicePixels = true;
 

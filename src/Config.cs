@@ -742,7 +742,7 @@ namespace Dorleno
         }
 
         /// <summary>
-        /// One-letter code for the edit mode. Normal and any unknown value give "N".
+        /// One-letter code for the edit mode. New and any unknown value give "N".
         /// </summary>
         public static string GetDocumentEditModeString(DocumentEditMode documentEditMode)
         {
@@ -752,7 +752,7 @@ namespace Dorleno
                     return "E";
                 case DocumentEditMode.Derive:
                     return "D";
-                case DocumentEditMode.Normal:
+                case DocumentEditMode.New:
                 default:
                     return "N";
             }

@@ -699,7 +699,7 @@ namespace Dorleno
 
             if (this.UsePOS && Settings.IsPOS)
             {
-                this.FontSize = Settings.POSFontSize;
+                this.FontSize = (double)Settings.POSFontSize;
                 if (this.UsePOSRows)
                 {
                     this.Rows = Settings.POSRows;

@@ -26,7 +26,7 @@ namespace Dorleno
         public static Geometry GetGeometry(Geometries g)
         {
             Geometry geometry = null;
-            if (g == Geometries.Circle)
+            if (g == Geometries.Ellipse)
                 geometry = new EllipseGeometry(new Rect(0, 0, 20, 20));
             else if (g == Geometries.Rectangle)
                 geometry = new RectangleGeometry(new Rect(0, 0, 20, 20));

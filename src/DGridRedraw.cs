@@ -45,12 +45,12 @@ namespace Dorleno
 
         public void Initialize()
         {
-            if (Reason == DGridRedrawReason.Add || Reason == DGridRedrawReason.Refresh) 
+            if (Reason == DGridRedrawReason.New || Reason == DGridRedrawReason.Refresh) 
             {
                 Name = BrowseData.GetName(Key);
             }
 
-            if (Reason == DGridRedrawReason.Add)
+            if (Reason == DGridRedrawReason.New)
             {
                 if (string.IsNullOrEmpty(Name)) 
                 {

@@ -288,7 +288,7 @@ namespace Dorleno
             }
             else
             {
-                Library.Utility.UpdateNotice();
+                Utility.UpdateNotice();
             }
         }
 

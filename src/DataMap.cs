@@ -49,10 +49,10 @@ public class SchemeObject
         {
             ReadDataRow(dataSet.Tables["T"].Rows[0]);
             
-            // Card usage is loaded only for a cardholder on a multi-bill Regular scheme that has
+            // Card usage is loaded only for a cardholder on a multi-bill rate (RateDiscount) scheme that has
             // no minimum and a positive maximum cap. In every other case Used keeps whatever value
             // it had before.
-            if (Card > 0 && (!IsSingleBill) && SchemeType == SchemeType.Regular && MinQuantity == decimal.Zero && MaxQuantity > decimal.Zero)
+            if (Card > 0 && (!IsSingleBill) && SchemeType == SchemeType.RateDiscount && MinQuantity == decimal.Zero && MaxQuantity > decimal.Zero)
             {
                 cmd.CommandText = "SELECT SUM(QUANTITY) FROM ONEX.CARDSCHEME WHERE CARDHOLDER = " + Card.ToString() + " AND SCHEME = " + ID.ToString();
                 
@@ -81,9 +81,9 @@ public class SchemeObject
         BeginDate = (DateTime)R["BEGINDATE"];
         EndDate = (DateTime)R["ENDDATE"];
         // Any value other than "Y" counts as false, and any TYPE other than "R" is read as
-        // PriceCut. A NULL in any of these columns makes the cast throw.
+        // QuantityDiscount. A NULL in any of these columns makes the cast throw.
         CardHolder = (string)R["CARDHOLDER"] == "Y" ? true : false;
-        SchemeType = (string)R["TYPE"] == "R" ? SchemeType.Regular : SchemeType.PriceCut;
+        SchemeType = (string)R["TYPE"] == "R" ? SchemeType.RateDiscount : SchemeType.QuantityDiscount;
         OtherGoods = (int)R["OTHERGOODS"];
         Quantity = (decimal)R["QUANTITY"];
         MinQuantity = (decimal)R["MINQUANTITY"];

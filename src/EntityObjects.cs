@@ -103,7 +103,7 @@ namespace Dorleno
                 // any order. If no ID matches, the previous selection stays.
                 for(int i=0; i < Settings.Global.SupplyTypes.Count; i++)
                 {
-                    if(Settings.Global.SupplyTypes[i].ID == (int)SupplyTypeID.Export)
+                    if(Settings.Global.SupplyTypes[i].ID == (int)SupplyTypeID.EXPORT)
                     {
                         GenBox.SupplyTypes.SelectedIndex = i;
                         break;
@@ -130,7 +130,7 @@ namespace Dorleno
                 {
                     for (int i = 0; i < Settings.Global.SupplyTypes.Count; i++)
                     {
-                        if (Settings.Global.SupplyTypes[i].ID == (int)SupplyTypeID.SEZSales)
+                        if (Settings.Global.SupplyTypes[i].ID == (int)SupplyTypeID.SEZ)
                         {
                             GenBox.SupplyTypes.SelectedIndex = i;
                             // Returning here skips the tourist handling below, so an SEZ account
@@ -143,14 +143,14 @@ namespace Dorleno
                     return;
                 }
 
-                SupplyTypeID type = SupplyTypeID.Local;
+                SupplyTypeID type = SupplyTypeID.INTRASTATE;
                 // This compares the state already on GenBox, so ReadBillToData must have updated
                 // GenBox.State before SetSupplyType runs; ReadBillToData calls this last for that
                 // reason.
                 if (GenBox.State.ID != Settings.StateId)
-                    type = SupplyTypeID.Central;
+                    type = SupplyTypeID.INTERSTATE;
                 else
-                    type = SupplyTypeID.Local;
+                    type = SupplyTypeID.INTRASTATE;
 
                 for (int i = 0; i < Settings.Global.SupplyTypes.Count; i++)
                 {

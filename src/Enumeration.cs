@@ -63,7 +63,8 @@ namespace Dorleno
         /// </summary>
         Administrator = 1 << 27,
         RestrictedReports = 1 << 28,
-        Warehouse = 1 << 29
+        Warehouse = 1 << 29,
+        SalesTeam = 1 << 30
 
     }
 }

@@ -689,7 +689,7 @@ namespace Dorleno
 		{
 			get
 			{
-				return Settings.ToolButtonSize;
+				return (double)Settings.ToolButtonSize;
 			}
 		}
 

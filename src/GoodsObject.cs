@@ -909,4 +909,14 @@ namespace Dorleno
             return (T);
         }
     }
+
+    /// <summary>
+    /// Line breaks for the messages built in GoodsObject: MSG parts a name from the words about
+    /// it, SL starts a new line.
+    /// </summary>
+    public static class BaseObject
+    {
+        public const string MSG = "\n";
+        public const string SL = "\n";
+    }
 }

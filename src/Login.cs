@@ -19,7 +19,7 @@ namespace Dorleno {
 
             Company.ToolTip = (!string.IsNullOrEmpty(CompanyName) ? "Company : " + CompanyName + "\n" : "") + "Database : " + ConnectionString.Database;
             Password.KeyDown += PasswordBox_KeyDown;
-            if (Settings.Mode == Modes.Lite) {
+            if (Settings.Mode == LeadMode.Lite) {
                 ModeBox.Text = "L  i  t  e";
                 ModeBox.FontWeight = FontWeights.ExtraLight;
             }
@@ -96,8 +96,8 @@ namespace Dorleno {
                 AccessControl.Reset();
                 AccessControl.Administrator = (string)Command.Parameters["@ADMIN"].Value == "Y" ? true : false;
                 AccessControl.Permissions[(int)AccessEntity.Account] = (int)Command.Parameters["@ACCOUNT"].Value;
-                AccessControl.Permissions[(int)AccessEntity.Good] = (int)Command.Parameters["@GOODS"].Value;
-                AccessControl.Permissions[(int)AccessEntity.Group] = (int)Command.Parameters["@GROUPS"].Value;
+                AccessControl.Permissions[(int)AccessEntity.Goods] = (int)Command.Parameters["@GOODS"].Value;
+                AccessControl.Permissions[(int)AccessEntity.Groups] = (int)Command.Parameters["@GROUPS"].Value;
                 AccessControl.Permissions[(int)AccessEntity.Document] = (int)Command.Parameters["@DOCUMENT"].Value;
                 AccessControl.Permissions[(int)AccessEntity.DocumentCRUD] = (int)Command.Parameters["@DOCUMENTCRUD"].Value;
                 AccessControl.Permissions[(int)AccessEntity.General] = (int)Command.Parameters["@GENERAL"].Value;

@@ -33,7 +33,7 @@ namespace Dorleno
             CompanyList = [];
             Companies.ItemsSource = CompanyList;
             SetControls();
-            if (Settings.Mode == LicensingMode.Lite)
+            if (Settings.Mode == LeadMode.Lite)
             {
                 ModeBox.Text = "L  i  t  e";
                 ModeBox.FontWeight = FontWeights.ExtraLight;
@@ -160,7 +160,7 @@ namespace Dorleno
                     // and IsCloud is false.
                     ConnectionString.SQLConnectionString = dcss[1..];
                     ConnectionString.IsCloud = dcss[..1] != "L";
-                    Server.IconType = ConnectionString.IsCloud ? IconType.Cloud : Dorleno.IconType.Laptop;
+                    Server.IconType = ConnectionString.IsCloud ? IconType.Cloud : Dorleno.IconType.Server;
                 }
             }
             return ReturnValue;

@@ -159,4 +159,16 @@ namespace Dorleno {
             Draw();
         }
     }
+    /// <summary>
+    /// The day of the month a calendar button stands for, kept beside its Content and Tag; 0 for a
+    /// button outside the month.
+    /// </summary>
+    public static class CalendarButtonDay {
+        public static readonly DependencyProperty DayProperty = DependencyProperty.RegisterAttached("Day", typeof(int), typeof(CalendarButtonDay),
+            new PropertyMetadata(0));
+
+        public static void SetDay(this Button button, int day) => button.SetValue(DayProperty, day);
+
+        public static int GetDay(this Button button) => (int)button.GetValue(DayProperty);
+    }
 }

@@ -33,7 +33,7 @@ namespace Dorleno
         {
             bool DoCheck = false;
             bool Done = true;
-            if (G.DocumentClass == DocumentClass.Inventory)
+            if (G.DocumentClass == DocumentClass.Regular)
             {
                 if (G.Document.Balance == "Y")
                 {
@@ -220,7 +220,7 @@ namespace Dorleno
             DataTable SIDs = new DataTable();
             G.SerialStamp = "X";
 
-            if (G.DocumentClass == DocumentClass.Inventory)
+            if (G.DocumentClass == DocumentClass.Regular)
             {
                 if (G.Document.Balance == "Y")
                 {
@@ -378,7 +378,7 @@ namespace Dorleno
             bool Valid = true;
             if (G.Document.DType == "STI" || G.Document.DType == "STO")
             {
-                if (G.DocumentClass == DocumentClass.Inventory)
+                if (G.DocumentClass == DocumentClass.Regular)
                 {
                     if (G.Document.Balance == "Y")
                     {

@@ -23,7 +23,7 @@ namespace Dorleno
             // for it.
             if ((string)menuItem.Header != "Update Database")
             {
-                _ = Utility.UpdateNotice();
+                Utility.UpdateNotice();
             }
 
             try

@@ -89,7 +89,7 @@ namespace Dorleno
             }
         }
 
-        public SQLBrowse(DGrid grid, string dataBase = "", string tableName = "", SqlConnection connection = null, Dictionary<string, string> Wheres = null) : base(grid)
+        public SQLBrowse(DGrid grid, string dataBase = "", string tableName = "", SqlConnection connection = null, Dictionary<string, string> Wheres = null) : base(grid, null)
         {
             BrowseSource = BrowseSource.SQL;
             Initialize(Wheres);
@@ -720,7 +720,7 @@ namespace Dorleno
         public bool RePosition(DGridRedraw ReDraw)
         {
             bool ItWorked = false;
-            if (ReDraw.Action == DGridRedrawAction.Key)
+            if (ReDraw.Action == DGridRedrawAction.Redraw)
             {
                 Table.Rows.Clear();
                 string Cond = string.Format(SQLKeyDown, AllRows, StringOfColumns, TableName, SortColumn, PrimaryKey, ReDraw.Key, Where);

@@ -17,7 +17,7 @@ namespace Dorleno
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            if (Settings.Mode == ProductMode.Lite)
+            if (Settings.Mode == LeadMode.Lite)
             {
                 ModeBox.Text = "L  i  t  e";
                 ModeBox.FontWeight = FontWeights.ExtraLight;

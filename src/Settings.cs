@@ -593,6 +593,16 @@ namespace Dorleno
         public static int BatchBits { get; set; } = 12;
         public static string Indicator { get; set; } = "0";
         public static string CompanyPrefix { get; set; } = "";
+        /// <summary>
+        /// Where EPCs are counted: "B" bin, "W" warehouse, "L" location; "B" when no row is stored,
+        /// as the RFID settings window shows it.
+        /// </summary>
+        public static string EPCLocation { get; set; } = "B";
+        /// <summary>
+        /// RFID labels are in use: the stored RFID switch, which is kept false while RFID is not
+        /// enabled on the server.
+        /// </summary>
+        public static bool IsRFID { get { return RFID; } }
         #endregion
 
         #region "Version Major 47"
@@ -609,6 +619,13 @@ namespace Dorleno
         #region "Version Minor 54.1"
         public static string ISO { get; set; } = "IN";
         public static string ModeHash { get; set; } = "";
+        #endregion
+
+        #region "Sales Team"
+        /// <summary>
+        /// Set by the 'IsSalesTeam' row that the sales-team upgrade adds.
+        /// </summary>
+        public static bool IsSalesTeam { get; set; } = false;
         #endregion
 
         #region "Web Forms"

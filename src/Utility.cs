@@ -1128,6 +1128,44 @@ namespace Dorleno
             return b;
         }
 
+        /// <summary>
+        /// The sales-team salesperson linked to the current user: the user's LEAD salesman
+        /// (OPERATOR.SALESMAN) is the one a sales-team salesperson names in LSALESMAN. Gives
+        /// (false, 0, "") when the user has no such salesperson.
+        /// </summary>
+        public static (bool auth, int user, string name) GetSalesTeamSalesperson()
+        {
+            bool auth = false;
+            int user = 0;
+            string name = "";
+            SqlConnection conn = null;
+            try
+            {
+                conn = ConnectionString.GetConnection();
+                SqlCommand C = new SqlCommand("SELECT S.ID, S.NAME FROM ONEX.OPERATOR AS O INNER JOIN ONEX.S_SALESMAN AS S ON S.LSALESMAN = O.SALESMAN " +
+                    "WHERE O.ID = @OPERATOR AND O.SALESMAN > 0;", conn);
+                C.Parameters.AddWithValue("@OPERATOR", Settings.Operator);
+                using (SqlDataReader R = C.ExecuteReader())
+                {
+                    if (R.Read())
+                    {
+                        auth = true;
+                        user = R.GetInt32(0);
+                        name = R.GetString(1);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                ExceptionMessage.ShowError(e, "Sales Team");
+            }
+            finally
+            {
+                ConnectionString.CloseConnection(conn);
+            }
+            return (auth, user, name);
+        }
+
         public static string GetAccount(int Id)
         {
             string Account = "";

@@ -575,7 +575,7 @@ namespace Dorleno
                 grid.Columns.Add(Column);
             }
 
-            grid.BrowseData = new(grid, list);
+            grid.BrowseData = new BrowseList(grid, list);
             if (!isview)
             {
                 grid.ProcessKey = (DGridProcessKey)GridProcessKey;

@@ -282,7 +282,7 @@ namespace Dorleno
                         // never add items to an earlier chart.
                         ChartArea.Margin = new Thickness(6, 0, 0, 0);
                         ChartArea.Children.Clear();
-                        ChartArea.Children.Add(new BarLineChart(XAxisHeight.Amount)
+                        ChartArea.Children.Add(new BarLineChart((double)XAxisHeight.Amount)
                             { 
                                 StringFormat = ((DGridColumn)YAxis.SelectedItem).FormatString,
                                 SortItems = (bool)Sort.IsChecked

@@ -141,6 +141,12 @@ namespace Dorleno {
       public static DependencyProperty LocationProperty = DependencyProperty.Register("Location", typeof(int), typeof(EntitySelectionBox), new FrameworkPropertyMetadata(0));
       public int Location { get { return (int)GetValue(LocationProperty); } set { SetValue(LocationProperty, value); } }
 
+      /// <summary>
+      /// A sales-team region that narrows the selection window's list; 0 for none.
+      /// </summary>
+      public static DependencyProperty RegionProperty = DependencyProperty.Register("Region", typeof(int), typeof(EntitySelectionBox), new FrameworkPropertyMetadata(0));
+      public int Region { get { return (int)GetValue(RegionProperty); } set { SetValue(RegionProperty, value); } }
+
       public static DependencyProperty CHFactorProperty = DependencyProperty.Register("CHFactor", typeof(decimal), typeof(EntitySelectionBox), new FrameworkPropertyMetadata(0M));
       public decimal CHFactor { get { return (decimal)GetValue(CHFactorProperty); } set { SetValue(CHFactorProperty, value); } }
 
@@ -365,6 +371,7 @@ namespace Dorleno {
       private bool ShowSelectionWindow() {
          var retParams = new ReturnValue();
          retParams.Filter = Filter;
+         retParams.Region = Region;
 
          switch(EntityType) {
             case EntitySelectionBoxType.Account:

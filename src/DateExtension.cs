@@ -54,6 +54,26 @@ namespace Dorleno
             return "DATEFROMPARTS(" + Date.Year + "," + Date.Month + "," + Date.Day + ")";
         }
 
+        /// <summary>
+        /// One part of a date for a label field: "DD" and "MM" two digits, "MMM" the first three
+        /// letters of the month name, "YY" and "YYYY" the year; 5 March 2024 gives 05, 03, Mar,
+        /// 24 and 2024. No date, or another part, gives "".
+        /// </summary>
+        public static string DatePart(this DateTime? Date, string Part)
+        {
+            if (Date == null) return "";
+            DateTime D = Date.Value;
+            switch (Part)
+            {
+                case "DD": return D.Day.ToString().PadLeft(2, '0');
+                case "MM": return D.Month.ToString().PadLeft(2, '0');
+                case "MMM": return D.GetMonthName().Substring(0, 3);
+                case "YY": return (D.Year % 100).ToString().PadLeft(2, '0');
+                case "YYYY": return D.Year.ToString();
+                default: return "";
+            }
+        }
+
         public static DateTime MonthBegin(this DateTime Date)
         {
             return new DateTime(Date.Year, Date.Month, 1);

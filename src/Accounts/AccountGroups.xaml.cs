@@ -305,7 +305,7 @@ namespace Dorleno.Accounts
             {
                 try
                 {
-                    Controls.IOParams Params = new Controls.IOParams();
+                    IOParams Params = new IOParams();
 
                     FieldValue F = GroupGrid.GetCurrentFieldValue("ID");
                     if (F.Present)
@@ -343,7 +343,7 @@ namespace Dorleno.Accounts
             {
                 try
                 {
-                    Controls.IOParams Params = new Controls.IOParams();
+                    IOParams Params = new IOParams();
                     FieldValue F = GroupGrid.GetCurrentFieldValue("ID");
                     FieldValue F1 = GroupGrid.GetCurrentFieldValue("PARENT");
                     FieldValue F2 = GroupGrid.GetCurrentFieldValue("NAME");

@@ -37,8 +37,8 @@ namespace Dorleno.Accounts
         private void Window_Loaded(object sender, RoutedEventArgs e)
 
         {
-            // Any AddressType other than Billing gives the Shipping title.
-            Title = "Select " + (RetParams.AddressType == AddressType.Billing ? "Billing" : "Shipping") + " Address";
+            // Any AddressType other than BillTo gives the Shipping title.
+            Title = "Select " + (RetParams.AddressType == AddressType.BillTo ? "Billing" : "Shipping") + " Address";
 
             Account.Text = RetParams.AccountName;
 
@@ -96,7 +96,7 @@ namespace Dorleno.Accounts
 
             AddressGrid.ProcessKey = ProcessKey;
             // Billing reads ONEX.POSADDRESS and every other type reads ONEX.ADDRESS.
-            AddressGrid.BrowseData = new SQLBrowse(AddressGrid, ConnectionString.Database, "ONEX." + (RetParams.AddressType == AddressType.Billing ? "POSADDRESS" : "ADDRESS"), null, KeyFields);
+            AddressGrid.BrowseData = new SQLBrowse(AddressGrid, ConnectionString.Database, "ONEX." + (RetParams.AddressType == AddressType.BillTo ? "POSADDRESS" : "ADDRESS"), null, KeyFields);
 
             // Columns, key handler and data source are all set before Start is called.
             AddressGrid.Start();

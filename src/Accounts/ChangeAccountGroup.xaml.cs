@@ -146,7 +146,7 @@ namespace Dorleno.Accounts
 
                 // Party type comes back as char(4) with trailing padding, so it is trimmed before
                 // the lookup.
-                Partytype.SelectedIndex = Dorleno.Accounts.PartyType.GetIndex(((string)_Command.Parameters["@PARTYTYPE"].Value).Trim());
+                Partytype.SelectedIndex = PartyType.GetIndex(((string)_Command.Parameters["@PARTYTYPE"].Value).Trim());
 
                 ForeignCurrency.IsChecked = (string)_Command.Parameters["@FOREIGNCURRENCY"].Value == "Y";
 

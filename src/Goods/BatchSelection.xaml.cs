@@ -523,9 +523,9 @@ namespace Dorleno.Goods
                     }
 
                     // The expiry and stock checks run only for a new outward document in the
-                    // Masters class, dated today, on a document type that affects balance. Every
+                    // Regular class, dated today, on a document type that affects balance. Every
                     // other case selects without prompting.
-                    if (this.RetParams.GenBox.Mode == EditMode.Addition && this.RetParams.GenBox.DocumentClass == DocumentClass.Masters && this.RetParams.GenBox.Document.Movement == "O" && this.RetParams.GenBox.DocDate.Date.Value == Settings.Today && this.RetParams.GenBox.Document.Balance == "Y")
+                    if (this.RetParams.GenBox.Mode == DocumentEditMode.New && this.RetParams.GenBox.DocumentClass == DocumentClass.Regular && this.RetParams.GenBox.Document.Movement == "O" && this.RetParams.GenBox.DocDate.Date.Value == Settings.Today && this.RetParams.GenBox.Document.Balance == "Y")
                     {
                         colval = this.BatchGrid.GetCurrentFieldValue("EXPDATE");
                         if (colval.Present)

@@ -49,7 +49,7 @@ namespace Dorleno.Goods
                 try
                 {
                     // Trimmed so that spaces typed before or after the bin number are not stored.
-                    string SC_BinNumber = GetValidatedSQLText(Bin.Text).Trim();
+                    string SC_BinNumber = Utility.GetValidatedSQLText(Bin.Text).Trim();
 
                     Con = ConnectionString.GetConnection();
 

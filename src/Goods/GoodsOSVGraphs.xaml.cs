@@ -172,7 +172,7 @@ namespace Dorleno.Goods
 			ChartArea.Margin = new Thickness(6.0, 0.0, 0.0, 0.0);
 			Count = 0;
 			ChartArea.Children.Clear();
-			ChartArea.Children.Add(new Dorleno.BarLineChart(XAxis.Amount) { StringFormat = Settings.Global.NumberFormat, SortItems = true });
+			ChartArea.Children.Add(new Dorleno.BarLineChart((double)XAxis.Amount) { StringFormat = Settings.Global.NumberFormat, SortItems = true });
 			DrawChartAsync();
 
 		}

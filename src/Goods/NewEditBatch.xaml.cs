@@ -26,8 +26,8 @@ namespace Dorleno.Goods
             {
                 GoodsName.Text = Params.Name;
                 GoodsIcon.IconType = Params.Type == "S"
-                    ? IconType.ServiceRoundYellow
-                    : IconType.GoodsInventory;
+                    ? IconType.Service
+                    : IconType.Goods;
 
                 if (Params.ID > 0)
                 {

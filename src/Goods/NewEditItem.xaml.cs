@@ -38,7 +38,7 @@ namespace Dorleno.Goods
                 GoodsName.Text = Params.Name;
                 // Type "S" shows the service icon; any other value, including null, shows the item
                 // icon.
-                GoodsIcon.IconType = Params.Type == "S" ? IconType.Service : IconType.Item;
+                GoodsIcon.IconType = Params.Type == "S" ? IconType.Service : IconType.Goods;
 
                 // An ID of 0 or below means a new item; a positive ID is an existing row to edit.
                 if (Params.ID > 0)

@@ -82,7 +82,7 @@ namespace Dorleno.Goods
 
                     if (Params.WHTType == WHTTypes.Receipt)
                     {
-                        foreach (Document Document in Documents)
+                        foreach (Document Document in Settings.Documents)
                         {
                             if (Ids.Contains(Document.ID))
                             {
@@ -115,7 +115,7 @@ namespace Dorleno.Goods
 
                 if (Params.WHTType == WHTTypes.Picking)
                 {
-                    foreach (Document Document in Documents)
+                    foreach (Document Document in Settings.Documents)
                     {
                         if (PIds.Contains(Document.ID))
                         {
@@ -311,7 +311,7 @@ namespace Dorleno.Goods
 
         private void DisplayBarcodeStatus()
         {
-            BarIndicator.IconType = BarEnabled ? IconType.LightBulb : IconType.Ban;
+            BarIndicator.IconType = BarEnabled ? IconType.LightBulb : IconType.Stop;
             BarcodeReader.Background = BarEnabled? Brushes.Transparent : Settings.Global.ControlBackground;
         }
 

@@ -23,7 +23,7 @@ namespace Dorleno.Goods
         public NewGoods()
         {
             InitializeComponent();
-            this.SetWindowProperties();
+            CommonProperties.SetWindowProperties(this);
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {

@@ -24,7 +24,7 @@ namespace Dorleno.Goods
         public NewPriceUpdate()
         {
             InitializeComponent();
-            this.SetWindowProperties();
+            CommonProperties.SetWindowProperties(this);
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {

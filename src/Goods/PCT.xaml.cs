@@ -68,7 +68,7 @@ namespace Dorleno.Goods
             C.HorizontalContentAlignment = HorizontalAlignment.Right;
             PCTGrid.Columns.Add(C);
 
-            PCTGrid.BrowseData = new(PCTGrid, ConnectionString.Database, "ONEX.PRICETABLE", null, null);
+            PCTGrid.BrowseData = new SQLBrowse(PCTGrid, ConnectionString.Database, "ONEX.PRICETABLE", null, null);
             PCTGrid.Start();
         }
 

@@ -76,7 +76,7 @@ namespace Dorleno.Goods
             // Key handling is attached before Start so that Enter and Escape act as soon as the
             // grid is live.
             PCTGrid.ProcessKey = new DGridProcessKey(this.ProcessKey);
-            PCTGrid.BrowseData = new(PCTGrid, ConnectionString.Database, "ONEX.PRICETABLE", null, null);
+            PCTGrid.BrowseData = new SQLBrowse(PCTGrid, ConnectionString.Database, "ONEX.PRICETABLE", null, null);
             PCTGrid.Start();
         }
 

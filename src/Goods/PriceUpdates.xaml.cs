@@ -327,7 +327,7 @@ namespace Dorleno.Goods
 
 			// Rows come from ONEX.GOODS; the group and goods filters are added later under the
 			// "GG" and "GF" where keys.
-			PUDGrid.BrowseData = new(PUDGrid, ConnectionString.Database, "ONEX.GOODS", null, null);
+			PUDGrid.BrowseData = new SQLBrowse(PUDGrid, ConnectionString.Database, "ONEX.GOODS", null, null);
 			PUDGrid.ProcessKey = ProcessKey;
 			PUDGrid.Start();
 		}

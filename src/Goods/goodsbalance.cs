@@ -7,6 +7,7 @@ using System.Data;
 
 namespace Dorleno.Goods
 {
+#if COPY_ELSEWHERE // joined into the class Dorleno.GoodsOpeningBalance (Warehouse.cs), which holds every member the callers use
     /// <summary>
     /// Carries the item, batch and unit data from the break-up list into GoodsOB and back. It is a
     /// struct, so the caller must reassign the same field (Params) to see Done and ID after the
@@ -19,6 +20,7 @@ namespace Dorleno.Goods
         public Int32 ID, GoodsId, BatchId;
         public Decimal Conversion, Rate;
     }
+#endif
 
 #if COPY_ELSEWHERE // this type is built from its own file
     public partial class GoodsOB : Window

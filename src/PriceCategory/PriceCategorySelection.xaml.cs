@@ -61,7 +61,7 @@ namespace Dorleno.PriceCategory {
             IDGridColumn.HorizontalContentAlignment = HorizontalAlignment.Right;
             PriceCategoryGrid.Columns.Add(IDGridColumn);
             PriceCategoryGrid.ProcessKey = ProcessKey;
-            PriceCategoryGrid.BrowseData = new SQLBrowse(PriceCategoryGrid, ConnectionString.Database, table: "ONEX.PRICECATEGORY");
+            PriceCategoryGrid.BrowseData = new SQLBrowse(PriceCategoryGrid, ConnectionString.Database, tableName: "ONEX.PRICECATEGORY");
             PriceCategoryGrid.Start();
         }
 

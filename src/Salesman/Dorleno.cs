@@ -380,7 +380,8 @@ namespace Dorleno
         Minus,
         Barcode,
         PlainDocument,
-        SalesTeam
+        SalesTeam,
+        LightBulb
     }
 
     public enum SettingsIconType

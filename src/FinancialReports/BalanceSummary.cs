@@ -82,7 +82,7 @@ namespace Dorleno.FinancialReports
         }
         private void List_Options(object sender, SelectionChangedEventArgs e)
         {
-            AccountListOptions = Report.SelectedIndex == 0 ? AccountListOptions.Groups : Report.SelectedIndex == 1 ? AccountListOptions.Accounts : AccountListOptions.Both;
+            AccountListOptions = Report.SelectedIndex == 0 ? AccountListOptions.Groups : Report.SelectedIndex == 1 ? AccountListOptions.Accounts : AccountListOptions.AccountAndGroups;
 
         }
         /// <summary>

@@ -174,6 +174,7 @@ namespace Dorleno {
       public string AltName = "";
       public SubDocument? SubDocument = null;
       public int Warehouse = 0;
+      public int Region = 0;
       public string WarehouseName = "";
       public bool IsCash = false;
       public int Unit = 0;
@@ -875,6 +876,7 @@ namespace Dorleno {
             case EntitySelectionBoxType.SMSalesman:
                var window48 = new SalesTeam.SMSalesmanSelection { RetParams = retParams };
                retParams.ID = ID;
+               retParams.Region = Region;
                if(ParentWindow != null) window48.Owner = ParentWindow;
                window48.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }

@@ -32,6 +32,7 @@ namespace Dorleno
         public int People = 0;
         public int ControlId = 0;
         public int Warehouse = 0;
+        public int Region = 0;
 
         //Decimal
         public decimal Rate = 0;

@@ -82,7 +82,7 @@ public static class SettingsSwitch
                 }
 				case SettingsIconType.PriceCategory:
                 {
-	                PriceCategory res = new PriceCategory();
+	                Dorleno.Goods.PriceCategory res = new Dorleno.Goods.PriceCategory();
 	                res.Owner = mainWindow;
 	                res.ShowDialog();
 	                break;

@@ -21,7 +21,7 @@ namespace Dorleno.About
             
             // Only Lite mode changes the heading; any other mode keeps the XAML default, which is
             // empty.
-            if (Settings.Mode == SoftMode.Lite)
+            if (Settings.Mode == LeadMode.Lite)
             {
                 ModeBox.Text = "L  i  t  e";
                 ModeBox.FontWeight = FontWeights.ExtraLight;

@@ -69,7 +69,7 @@ public partial class NewEditMFormats : Window
         catch (Exception error)
         {
             this.Invalidate();
-            ExceptionMessage.ShowError(error);
+            ExceptionMessage.ShowError(error, Title);
         }
         MFName.Focus();
     }
@@ -181,7 +181,7 @@ public partial class NewEditMFormats : Window
                 // A failed save clears Done, so the check below keeps the window open for
                 // correction.
                 Params.Done = false;
-                ExceptionMessage.ShowError(error);
+                ExceptionMessage.ShowError(error, Title);
             }
             finally
             {
@@ -242,7 +242,7 @@ public partial class NewEditMFormats : Window
             catch (Exception Error)
             {
                 Done = false;
-                ExceptionMessage.ShowError(Error);
+                ExceptionMessage.ShowError(Error, Title);
             }
             finally
             {

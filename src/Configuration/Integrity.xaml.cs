@@ -67,7 +67,7 @@ public partial class Integrity : Window
             // Runs whether the restore succeeded or failed, so the Exit button, disabled in the
             // markup, always becomes usable.
             Wait.StopWait();
-            Wait.IconType = Done ? IconType.Done : IconType.Error;
+            Wait.IconType = Done ? IconType.Tick : IconType.Error;
             Message.Text = "Restore data integrity" + (Done ? " completed." : " failed. Please try again.");
             ExitButton.IsEnabled = true;
         }

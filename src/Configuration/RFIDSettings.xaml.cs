@@ -12,8 +12,8 @@ namespace Dorleno.Configuration
         {
             BCaption.Text = "Number of Bits for " + Settings.BatchesCaption;
             RFID.IsChecked = Settings.RFID;
-            Filter.Amount = Settings.Filter;
-            Partition.Amount = Settings.Partition;
+            Filter.Amount = (decimal)Settings.Filter;
+            Partition.Amount = (decimal)Settings.Partition;
             BatchBits.Amount = Settings.BatchBits;
             Indicator.Text = Settings.Indicator;
             CompanyPrefix.Text = Settings.CompanyPrefix;

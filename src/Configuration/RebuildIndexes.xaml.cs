@@ -67,7 +67,7 @@ namespace Dorleno.Configuration
             {
                 ConnectionString.CloseConnection(Connection);
                 Wait.StopWait();
-                Wait.IconType = Done ? IconType.Tick : IconType.Cancel;
+                Wait.IconType = Done ? IconType.Tick : IconType.Error;
                 Message.Text = "Update database" + (Done ? " completed." : " failed. Please try again.");
                 ExitButton.IsEnabled = true;
             }

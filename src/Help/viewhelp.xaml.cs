@@ -78,7 +78,7 @@ namespace Dorleno.Help
                 GetTopics(Params.Search.Trim().ToUpper());
                 // Selects the first listed topic of the requested type. Started is true by now, so
                 // the selection change shows that topic.
-                if (Params.Type != HelpTopicType.Unspecified)
+                if (Params.Type != HelpTopicType.None)
                 {
                     for (int i = 0; i < Topics.Count - 1; i++)
                     {

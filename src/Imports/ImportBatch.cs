@@ -93,7 +93,7 @@ public class ImportBatch : Window, IComponentConnector
 	{
 		try
 		{
-			string text = Utility.FileExporer(this, select: true, "CSV");
+			string text = Utility.FileExporer(this, true, "CSV");
 			if (!string.IsNullOrEmpty(text))
 			{
 				FileName = text;

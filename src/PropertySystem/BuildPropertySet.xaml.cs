@@ -72,7 +72,7 @@ namespace Dorleno.PropertySystem
             };
             // Columns are added in display order. The hidden ID column is the primary key that
             // Add_Click reads the selected property from.
-            _ = PropertySetGrid.Columns.Add(g);
+            PropertySetGrid.Columns.Add(g);
             g = new DGridColumn(DGridColumnType.TextBox, PropertySetGrid)
             {
                 DataType = DGridDataType.String,
@@ -81,7 +81,7 @@ namespace Dorleno.PropertySystem
                 FieldName = "TYPE",
                 CoerceString = Lists.GetPropertyType
             };
-            _ = PropertySetGrid.Columns.Add(g);
+            PropertySetGrid.Columns.Add(g);
             g = new DGridColumn(DGridColumnType.TextBox, PropertySetGrid)
             {
                 DataType = DGridDataType.Integer,
@@ -92,7 +92,7 @@ namespace Dorleno.PropertySystem
                 Hidden = true,
                 HorizontalContentAlignment = HorizontalAlignment.Center
             };
-            _ = PropertySetGrid.Columns.Add(g);
+            PropertySetGrid.Columns.Add(g);
 
             PropertySetGrid.BrowseData = new SQLBrowse(PropertySetGrid, ConnectionString.Database, "ONEX.PROPERTY", null, null);
             PropertySetGrid.Start();

@@ -377,7 +377,7 @@ namespace Dorleno.SalesTeam
             }
             if (string.IsNullOrEmpty(_Filter))
             {
-                _ = SCLGrid.RemoveWhere("FIL", true);
+                SCLGrid.RemoveWhere("FIL", true);
             }
             else
             {

@@ -617,7 +617,7 @@ namespace Dorleno.SalesTeam
                 catch (Exception m)
                 {
                     Done = false;
-                    ExceptionMessage.ShowError(m);
+                    ExceptionMessage.ShowError(m, Title);
                 }
                 finally
                 {

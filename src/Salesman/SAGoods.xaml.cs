@@ -47,7 +47,7 @@ namespace Dorleno.Salesman
 
                 // Type "S" selects the salesman icon; any other value, for example "A", selects
                 // the route or area icon.
-                IBox.SettingsIconType = SQL.Params.Type == "S" ? SettingsIconType.SALESMAN : SettingsIconType.AREAORROUTE;
+                IBox.SettingsIconType = SQL.Params.Type == "S" ? SettingsIconType.Salesman : SettingsIconType.Route;
 
                 SACaption.Text = SQL.Params.Caption;
                 SAName.Text = SQL.Params.SAName;

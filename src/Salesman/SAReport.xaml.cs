@@ -31,7 +31,7 @@ namespace Dorleno.Salesman
 
             this.Title = Params.Caption;
             // Report type "S" uses the SARep settings icon. Every other type uses SARep7.
-            IBox.SettingsIconType = Params.Type == "S" ? SettingsIconType.SARep : SettingsIconType.SARep7;
+            IBox.SettingsIconType = Params.Type == "S" ? SettingsIconType.Salesman : SettingsIconType.Route;
 
             Documents = new ObservableCollection<Document>();
 

@@ -32,7 +32,7 @@ namespace Dorleno.Salesman
                 Title = SQL.Params.Caption + " - Transactions";
                 // Only "S" selects the salesman icon; any other type code, including null, shows
                 // the driver icon.
-                IBox.SettingsIconType = SQL.Params.Type == "S" ? SettingsIconType.Salesman : SettingsIconType.Driver;
+                IBox.SettingsIconType = SQL.Params.Type == "S" ? SettingsIconType.Salesman : SettingsIconType.Route;
                 SACaption.Text = SQL.Params.Caption;
                 SAName.Text = SQL.Params.SAName;
                 TType.Text = SQL.Params.Document.Name;

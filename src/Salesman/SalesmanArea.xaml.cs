@@ -33,8 +33,8 @@ namespace Dorleno.Salesman
         {
             // Title is set before StartGrid so error captions and the delete prompt, which both
             // embed Title, already name the right kind of record.
-            Title = AreaSalesman == AreaSalesman.AreaOrRoute ? "Route or Area" : "Salesman";
-            WindowIcon.SettingsIconType = AreaSalesman == AreaSalesman.AreaOrRoute ? SettingsIconType.AREAORROUTE : SettingsIconType.SALESMAN;
+            Title = AreaSalesman == AreaSalesman.Area ? "Route or Area" : "Salesman";
+            WindowIcon.SettingsIconType = AreaSalesman == AreaSalesman.Area ? SettingsIconType.Route : SettingsIconType.Salesman;
             try
             {
                 StartGrid();
@@ -212,7 +212,7 @@ namespace Dorleno.Salesman
                             SqlCommand.Parameters.AddWithValue("@ID", (int)V1.Value);
                             // The flag is "A" for routes or areas and "S" for salesmen, matching
                             // the table the grid was browsing.
-                            SqlCommand.Parameters.AddWithValue("@SA", AreaSalesman == AreaSalesman.AreaOrRoute ? "A": "S");
+                            SqlCommand.Parameters.AddWithValue("@SA", AreaSalesman == AreaSalesman.Area ? "A": "S");
                             SqlCommand.ExecuteNonQuery();
                         }
                         catch (Exception E)

@@ -82,7 +82,7 @@ public static class SettingsSwitch
                 }
 				case SettingsIconType.PriceCategory:
                 {
-	                Dorleno.Goods.PriceCategory res = new Dorleno.Goods.PriceCategory();
+	                Goods.PriceCategory res = new Goods.PriceCategory();
 	                res.Owner = mainWindow;
 	                res.ShowDialog();
 	                break;

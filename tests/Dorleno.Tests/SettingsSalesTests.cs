@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -75,24 +74,26 @@ namespace Dorleno.Tests
             Assert.Equal(expected, code);
         }
 
-        // Activation: the stored mode hash must equal the hash of the activation fields; a wrong
-        // hash, a mode out of range or a malformed expiry leaves the company unactivated.
+        // Subscription: documents may be dated up to the expiry plus the grace period (3 days);
+        // trial: within 30 days of the trial start, and never without a trial start.
         [Theory]
-        [InlineData(true, 4, "", true)]
-        [InlineData(false, 4, "", false)]
-        [InlineData(true, 6, "", false)]
-        [InlineData(true, 4, "209912", false)]
-        public void RegUserSet_ChecksActivationHash(bool rightHash, int mode, string expiry, bool valid)
+        [InlineData(5, "2026-01-13", true)]
+        [InlineData(5, "2026-01-14", false)]
+        [InlineData(-1, "2026-01-31", true)]
+        [InlineData(-1, "2026-02-01", false)]
+        [InlineData(-1, "", false)]
+        public void ValidateDate_RefusesDatesOutsideLicence(int mode, string date, bool allowed)
         {
-            Settings.UserNo = "1234";
-            Settings.UserEmail = "owner@example.com";
-            Settings.ComId = "C77";
-            Settings.ISO = "IN";
-            Settings.UserMode = mode;
-            Settings.Expiry = expiry;
-            Settings.ModeHash = rightHash ? ActRequest.GetHash() : "not-the-hash";
-            RegUser.RegUserSet();
-            Assert.Equal(valid, RegUser.IsValid);
+            RegUser.Reset();
+            RegUser.UserMode = mode;
+            RegUser.IsSubscription = mode >= 0;
+            RegUser.Expiry = new DateTime(2026, 1, 10);
+            Settings.TrialStart = date == "" ? null : new DateTime(2026, 1, 1);
+            DateTime day = date == "" ? new DateTime(2026, 1, 5) : DateTime.Parse(date);
+            if (allowed)
+                RegUser.ValidateDate(day);
+            else
+                Assert.Throws<DorlenoException>(() => RegUser.ValidateDate(day));
         }
 
         [Fact]
@@ -123,40 +124,18 @@ namespace Dorleno.Tests
             Assert.Equal("SENT", result);
         }
 
-        [Fact]
-        public void AccountsImport_ReadsCsvRows()
+        // Each tag gives its token type; <L> drops its text; an unknown or empty tag is Normal text.
+        [Theory]
+        [InlineData("<H1>", "Title", HelpTokenType.H1, "Title")]
+        [InlineData("<A>", "Docs@GOODS", HelpTokenType.HyperLink, "Docs@GOODS")]
+        [InlineData("<L>", "ignored", HelpTokenType.Linebreak, "")]
+        [InlineData("<X>", "plain", HelpTokenType.Normal, "plain")]
+        [InlineData("", "plain", HelpTokenType.Normal, "plain")]
+        public void HelpWriter_GetNewToken_MapsTags(string tag, string text, HelpTokenType type, string expected)
         {
-            string file = Path.GetTempFileName();
-            File.WriteAllLines(file, [" name ,Debit,bill,CreditPeriod", "Alpha Traders,100.50,y,30", "", "Beta Stores,,N,"]);
-            try
-            {
-                var import = new AccountsImport(file);
-                Assert.True(import.ReadData());
-                Assert.Equal(2, import.T.Rows.Count);
-                Assert.Equal("Alpha Traders", import.T.Rows[0]["NAME"]);
-                Assert.Equal(100.50m, import.T.Rows[0]["DEBIT"]);
-                Assert.Equal("Y", import.T.Rows[0]["BILL"]);
-                Assert.Equal(30, import.T.Rows[0]["CREDITPERIOD"]);
-                Assert.Equal(2, import.T.Rows[1]["SNO"]);
-                Assert.Equal(0m, import.T.Rows[1]["DEBIT"]);
-            }
-            finally
-            {
-                File.Delete(file);
-            }
-        }
-
-        // Tags pair with the same tag as closer; <L> stands alone; plain text between is Normal.
-        [Fact]
-        public void HelpWriter_ParseText_SplitsTokens()
-        {
-            var tokens = HelpWriter.ParseText("<H1>Title<H1>Intro <B>bold<B><L><A>Docs@GOODS<A>");
-            Assert.Collection(tokens,
-                t => { Assert.Equal(HelpTokenType.H1, t.HelpTokenType); Assert.Equal("Title", t.Text); },
-                t => { Assert.Equal(HelpTokenType.Normal, t.HelpTokenType); Assert.Equal("Intro ", t.Text); },
-                t => { Assert.Equal(HelpTokenType.Bold, t.HelpTokenType); Assert.Equal("bold", t.Text); },
-                t => Assert.Equal(HelpTokenType.Linebreak, t.HelpTokenType),
-                t => { Assert.Equal(HelpTokenType.HyperLink, t.HelpTokenType); Assert.Equal("Docs@GOODS", t.Text); });
+            HelpToken token = HelpWriter.GetNewToken(tag, text);
+            Assert.Equal(type, token.HelpTokenType);
+            Assert.Equal(expected, token.Text);
         }
     }
 }

@@ -180,7 +180,6 @@ namespace Dorleno {
       public string AltName = "";
       public SubDocument? SubDocument = null;
       public int Warehouse = 0;
-      public int Region = 0;
       public string WarehouseName = "";
       public bool IsCash = false;
       public int Unit = 0;

@@ -629,7 +629,7 @@ namespace Dorleno
         #endregion
 
         #region "Web Forms"
-        public static FullMode FullModeWindow = null;
+        public static FullMode FullModeWindow;
         #endregion
 
         public static Country Country = null;

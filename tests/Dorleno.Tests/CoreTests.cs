@@ -3,6 +3,9 @@ using System.Globalization;
 using Dorleno;
 using Xunit;
 
+// Every test class sets the program's static settings (Settings, RFIDDecoder), so none run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Dorleno.Tests
 {
     /// <summary>

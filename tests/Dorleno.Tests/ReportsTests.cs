@@ -156,7 +156,7 @@ namespace Dorleno.Tests
         [InlineData(0, 50, 1, 50)]
         public void FIFOLayer_RateIsValuePerUnit(decimal quantity, decimal value, decimal layerQuantity, decimal rate)
         {
-            var layer = new FIFOIn(quantity, value);
+            var layer = new FinancialReports.FIFOIn(quantity, value);
 
             Assert.Equal(layerQuantity, layer.Quantity);
             Assert.Equal(rate, layer.Rate);

@@ -215,7 +215,7 @@ namespace Dorleno
             int Count = 0;
             decimal Amount = 0;
 
-            // Every range starts at today; Daily keeps these values until it swaps them for the
+            // Every range starts at today; Session keeps these values until it swaps them for the
             // login date below.
             DateTime TODAY = Settings.Today.Value.GetJustDate();
             DateTime BD = TODAY;
@@ -234,9 +234,9 @@ namespace Dorleno
                 Connection = await ConnectionString.GetConnectionAsync();
                 SqlCommand Command = new SqlCommand("", Connection);
 
-                // Daily counts by login session rather than by date, so BD and ED only carry the
+                // Session counts by login session rather than by date, so BD and ED only carry the
                 // login time back to the caller.
-                if (report == ReportDuration.Daily)
+                if (report == ReportDuration.Session)
                 {
                     BD = Settings.LoggedIn;
                     ED = Settings.LoggedIn;

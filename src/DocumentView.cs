@@ -30,8 +30,8 @@ namespace Dorleno
 
                 switch (document.DocumentType)
                 {
-                    case DocumentType.BankPayment:
-                    case DocumentType.BankReceipt:
+                    case DocumentType.Payment:
+                    case DocumentType.Receipt:
                     case DocumentType.Journal:
                         FinBoxParams F = new FinBoxParams(ID, document, documentClass, IsViewMode);
                         FinBoxView FinBox = new FinBoxView { Params = F, Owner = window };

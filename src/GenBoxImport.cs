@@ -241,7 +241,7 @@ namespace Dorleno
                     // Checking if the transaction is a SUPPLIESOUTWARDS, then trying to read the scheme and update current scheme
                     // Done only if the transaction date is today
 
-                    if (M.HasScheme && G.Mode == 0 && G.DocumentClass == DocumentClass.SUPPLIESOUTWARDS && G.Document.DocumentType == DocumentType.SuppliesOutwards && G.DocDate.Date.Value == Settings.Today)
+                    if (M.HasScheme && G.Mode == 0 && G.DocumentClass == DocumentClass.Regular && G.Document.DocumentType == DocumentType.SuppliesOutwards && G.DocDate.Date.Value == Settings.Today)
                     {
                         M.HasScheme = false;
                         int Scheme = EntityObjects.GetScheme(M.ID, InventoryLocation.GetState(M.Location), Connection);

@@ -246,26 +246,26 @@ namespace Dorleno
                 G.NarrationPanel.Description.Text = (string)T.Rows[0]["DESCRIPTION"];
                 // The lookups are refreshed only after every ID has been set, so each control
                 // resolves its display data from the saved ID and not from a default.
-                G.PrintPanel.DocName.ReadMemoryData(Refresh: true);
-                G.PrintPanel.PrintForm.ReadMemoryData(Refresh: true);
-                G.AddressPanel.Relation.ReadMemoryData(Refresh: true);
+                G.PrintPanel.DocName.ReadMemoryData(RaiseEvent: true);
+                G.PrintPanel.PrintForm.ReadMemoryData(RaiseEvent: true);
+                G.AddressPanel.Relation.ReadMemoryData(RaiseEvent: true);
                 G.People.ReadData();
-                G.Salesman.ReadMemoryData(Refresh: true);
-                G.Route.ReadMemoryData(Refresh: true);
+                G.Salesman.ReadMemoryData(RaiseEvent: true);
+                G.Route.ReadMemoryData(RaiseEvent: true);
                 G.Card.ReadData();
                 G.Consultant.ReadData();
                 G.GeneralPanel.JobWork.ReadData();
                 G.GeneralPanel.WorkOrder.ReadData();
                 G.GeneralPanel.Project.ReadData();
                 G.GeneralPanel.BOM.ReadData();
-                G.GeneralPanel.MovementType.ReadMemoryData(Refresh: true);
+                G.GeneralPanel.MovementType.ReadMemoryData(RaiseEvent: true);
                 G.GeneralPanel.NoteReason.ReadData();
                 G.GeneralPanel.InvoiceType.ReadData();
-                G.GeneralPanel.PriceCategory.ReadMemoryData(Refresh: true);
+                G.GeneralPanel.PriceCategory.ReadMemoryData(RaiseEvent: true);
                 G.TaxPanel.TaxAdjustment.ReadData();
                 G.TaxPanel.TaxRule.ReadData();
-                G.TaxPanel.MainTax.ReadMemoryData(Refresh: true);
-                G.State.ReadMemoryData(Refresh: true);
+                G.TaxPanel.MainTax.ReadMemoryData(RaiseEvent: true);
+                G.State.ReadMemoryData(RaiseEvent: true);
                 G.SalesType.ReadData();
                 G.InterLocTransfer.Tloc = ((string)T.Rows[0]["TLOC"] == "Y") ? true : false;
                 G.InterLocTransfer.Dloc = (int)T.Rows[0]["DLOC"];
@@ -282,7 +282,7 @@ namespace Dorleno
                 // A derived invoice that updates the balance of a bill-wise party must always go
                 // through bill allocation, even if the parent was saved without it.
                 if (G.EntityObjects.Account.Billwise &&
-                    G.DocumentClass == DocumentClass.Invoice &&
+                    G.DocumentClass == DocumentClass.Regular &&
                     G.Document.Balance == "Y" &&
                     G.Mode == DocumentEditMode.Derive)
                     G.EntityObjects.Account.BillAllocated = true;
@@ -398,10 +398,10 @@ namespace Dorleno
                 // previous value.
                 if (T.Rows[0]["PROPERTIES"] != System.DBNull.Value)
                     G.XMLProperties = (string)T.Rows[0]["PROPERTIES"];
-                G.DeliveryPanel.ShipState.ReadMemoryData(Refresh: true);
+                G.DeliveryPanel.ShipState.ReadMemoryData(RaiseEvent: true);
                 G.DeliveryPanel.ShipCountry.ReadData();
-                G.DeliveryPanel.ShipMethod.ReadMemoryData(Refresh: true);
-                G.DeliveryPanel.Transporter.ReadMemoryData(Refresh: true);
+                G.DeliveryPanel.ShipMethod.ReadMemoryData(RaiseEvent: true);
+                G.DeliveryPanel.Transporter.ReadMemoryData(RaiseEvent: true);
                 G.DeliveryPanel.InOut.ReadData();
                 G.DeliveryPanel.VehicleType.ReadData();
                 G.DeliveryPanel.EwayCancel.ReadData();
@@ -459,7 +459,7 @@ namespace Dorleno
             //
             List<GoodsObject> LG = new List<GoodsObject>();
             // Filtering by G.Location is why ReadTrans must have run before this.
-            SqlCommand Command = new SqlCommand(GoodsObject.GetSql(Type: 0, LocationOnly: G.Location, Transaction: Trans), G.Connection);
+            SqlCommand Command = new SqlCommand(GoodsObject.GetSql(Goods: 0, Location: G.Location, Trans: Trans), G.Connection);
             Command.Transaction = ReadTransaction;
             SqlDataAdapter Adapter = new SqlDataAdapter(Command);
             DataTable T = await AsyncSQL.GetTable(Adapter);
@@ -481,7 +481,7 @@ namespace Dorleno
             //
             // Read Batches.
             //
-            Command.CommandText = BatchObject.GetSql(Type: 0, Goods: 0, LocationOnly: G.Location, Transaction: Trans);
+            Command.CommandText = BatchObject.GetSql(Goods: 0, Batch: 0, Location: G.Location, Trans: Trans);
             T = await AsyncSQL.GetTable(Adapter);
             if (T.Rows.Count > 0)
             {
@@ -959,7 +959,7 @@ namespace Dorleno
                 Command.Parameters.AddWithValue("@SERIES", G.SubDocument.Series);
                 // Only invoices of documents that keep a balance ask the procedure to update
                 // balances.
-                if (G.Document.Balance == "Y" && G.DocumentClass == DocumentClass.Invoice)
+                if (G.Document.Balance == "Y" && G.DocumentClass == DocumentClass.Regular)
                 {
                     Command.Parameters.AddWithValue("@UPDATE", "Y");
                 }
@@ -1060,7 +1060,7 @@ namespace Dorleno
             finally
             {
                 // The connection is closed on every path, including a failed save.
-                _ = ConnectionString.CloseConnection(X);
+                ConnectionString.CloseConnection(X);
                 if (PM is not null)
                 {
                     PM.Close();
@@ -1277,7 +1277,7 @@ namespace Dorleno
                         // The in-memory stock check only covers a new outward invoice that updates
                         // the balance and is dated today, since the batch stock is only reliable
                         // for the current date. The expiry warnings fall under the same condition.
-                        if (G.Document.Movement == "O" && G.DocumentClass == DocumentClass.Invoice && G.Mode == DocumentEditMode.New && G.Document.Balance == "Y" && G.DocDate.Date == Settings.Today)
+                        if (G.Document.Movement == "O" && G.DocumentClass == DocumentClass.Regular && G.Mode == DocumentEditMode.New && G.Document.Balance == "Y" && G.DocDate.Date == Settings.Today)
                         {
                             // When RunStock is set, stock is checked instead by
                             // NegativeStock.CheckStock further down.

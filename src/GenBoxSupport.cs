@@ -92,10 +92,10 @@ namespace Dorleno
 
             // The bill panel shows only for billwise accounts on invoice documents that carry a
             // balance. New documents allocate by default.
-            if (G.EntityObjects.Account.Billwise && G.DocumentClass == DocumentClass.Invoice && G.Document.Balance == "Y")
+            if (G.EntityObjects.Account.Billwise && G.DocumentClass == DocumentClass.Regular && G.Document.Balance == "Y")
             {
                 G.Bill.Visibility = System.Windows.Visibility.Visible;
-                if (G.Mode == DocMode.New)
+                if (G.Mode == DocumentEditMode.New)
                     G.EntityObjects.Account.BillAllocated = true;           // Allocate By Default
             }
 
@@ -200,7 +200,7 @@ namespace Dorleno
 
         public static void CreditToCash(Documents.GenBox G)
         {
-            if ((Settings.IsCash) && (G.Account.ID > 1) && (G.DocumentClass == DocumentClass.Invoice) && (G.Document.DType == "SUO"))
+            if ((Settings.IsCash) && (G.Account.ID > 1) && (G.DocumentClass == DocumentClass.Regular) && (G.Document.DType == "SUO"))
             {
                 if (AlertBox.MessageBoxEx("Convert\nCredit Sale to Cash Sale\nbefore saving ?", "Credit Sale", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {
@@ -643,7 +643,7 @@ namespace Dorleno
 
         public static bool IsSchemable(Documents.GenBox G)
         {
-            if (G.Document.DocumentType == DocumentType.SuppliesOutwards && G.DocumentClass == DocumentClass.Invoice)
+            if (G.Document.DocumentType == DocumentType.SuppliesOutwards && G.DocumentClass == DocumentClass.Regular)
                 return true;
             else
                 return false;
@@ -1004,9 +1004,9 @@ namespace Dorleno
                     }
                 }
 
-                // The total row discount is posted as one automatic line. It goes to the round
-                // account on outward documents and to due-from on inward ones.
-                SpecialAccount SA = SpecialAccount.GetSpecialAccount(G.Document.InOut == "O" ? SpecialAccountType.Round : SpecialAccountType.DueFrom);
+                // The total row discount is posted as one automatic line. It goes to the discount
+                // allowed account on outward documents and to discount received on inward ones.
+                SpecialAccount SA = SpecialAccount.GetSpecialAccount(G.Document.InOut == "O" ? SpecialAccountType.DiscountAllowed : SpecialAccountType.DiscountReceived);
 
                 FinanceObject F1 = null;
                 if (AR > 0)

@@ -44,5 +44,14 @@ namespace Dorleno
 
             return T;
         }
+
+        /// <summary>
+        /// Appends a Run in the normal style and weight with the given brush, at the default size and
+        /// font of the full overload.
+        /// </summary>
+        public static TextBlock AddText(this TextBlock T, string S, SolidColorBrush brush)
+        {
+            return T.AddText(S, FontStyles.Normal, FontWeights.Normal, brush);
+        }
     }
 }

@@ -44,7 +44,7 @@ namespace Dorleno
                 {
                     // Every detail line is added with the same fixed extra arguments. Only goods,
                     // batch, quantity, discount and rate vary from row to row.
-                    _ = Import.AddItem((int)R["GOODS"], (int)R["BATCH"], (decimal)R["QUANTITY"], 0.0M, "N", "N", (decimal)R["DISCOUNT"], (decimal)R["RATE"], 0, "");
+                    Import.AddItem((int)R["GOODS"], (int)R["BATCH"], (decimal)R["QUANTITY"], 0.0M, "N", "N", (decimal)R["DISCOUNT"], (decimal)R["RATE"], 0, "");
                 }
 
                 // The import is started without being awaited, so any error it raises later is not
@@ -73,7 +73,7 @@ namespace Dorleno
 
                 foreach (DataRow R in Details.Rows)
                 {
-                    _ = Import.AddItem((int)R["GOODS"], (int)R["BATCH"], (decimal)R["QUANTITY"], 0.0M, "N", "N", (decimal)R["DISCOUNT"], (decimal)R["RATE"], 0, "");
+                    Import.AddItem((int)R["GOODS"], (int)R["BATCH"], (decimal)R["QUANTITY"], 0.0M, "N", "N", (decimal)R["DISCOUNT"], (decimal)R["RATE"], 0, "");
                 }
 
                 await Import.ImportAsync(false, 0, false, true);

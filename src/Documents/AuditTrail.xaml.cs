@@ -146,7 +146,7 @@ namespace Dorleno.Documents
 					{
 						// The current version opens as a ledger document; earlier versions open
 						// from the audit records.
-						DocumentView.ViewDocument(Document.GetDocument(Doc), Status == "Y" ? DocumentClass.Ledger : DocumentClass.Audit, ID, this, true);
+						DocumentView.ViewDocument(Document.GetDocument(Doc), Status == "Y" ? DocumentClass.Regular : DocumentClass.Deleted, ID, this, true);
 					}
 				} catch (Exception x)
 				{

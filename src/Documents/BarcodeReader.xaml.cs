@@ -28,9 +28,9 @@ namespace Dorleno.Documents
 
 		bool allScanEnabled = false;
 		/// <summary>
-		/// Star marks all-column scan as on, Star2 as off.
+		/// SelectAll marks all-column scan as on, SelectNone as off.
 		/// </summary>
-		public bool AllScanEnabled { get { return allScanEnabled; } set { allScanEnabled = value; AllScan.IconType = allScanEnabled ? IconType.Star : IconType.Star2; } }
+		public bool AllScanEnabled { get { return allScanEnabled; } set { allScanEnabled = value; AllScan.IconType = allScanEnabled ? IconType.SelectAll : IconType.SelectNone; } }
 
 		DispatcherTimer Timer;
 		public bool StartedReading = false;

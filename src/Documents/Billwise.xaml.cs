@@ -362,7 +362,7 @@ namespace Dorleno.Documents
             BillwiseGrid.Columns.Add(Column);
 
             if (Settings.Global.BillDiscount &&
-                Params.DocumentEditMode == EditMode.Normal && !Params.IsBill)
+                Params.DocumentEditMode == DocumentEditMode.New && !Params.IsBill)
 
             {
                 Column = new DGridColumn(DGridColumnType.TextBox, BillwiseGrid);

@@ -172,7 +172,7 @@ namespace Dorleno.Documents
             DocDate.IsEnabled = AccessControl.HasPermission(AccessEntity.DocumentCRUD, AccessToken.Date);
 
             //AUTOSAVE PARKED JOURNALS
-            if (Settings.Global.AutoSaveParkedDocs == true && Document.DType == JOURNAL && Mode == DocumentEditMode.New && DocumentClass == DocumentClass.Document)
+            if (Settings.Global.AutoSaveParkedDocs == true && Document.DType == JOURNAL && Mode == DocumentEditMode.New && DocumentClass == DocumentClass.Regular)
                 await ReadParkedJournalAsync();
             PartyAccount.SubDocument = SubDocument;
             PartyAccount.IsCash = true;
@@ -201,7 +201,7 @@ namespace Dorleno.Documents
         {
             // The date is remembered only after saving a new, real document. View and update saves
             // leave the session date alone.
-            if (AccessControl.HasPermission(AccessEntity.DocumentCRUD, AccessToken.Date) && Mode == DocumentEditMode.New && DocumentClass == DocumentClass.Document)
+            if (AccessControl.HasPermission(AccessEntity.DocumentCRUD, AccessToken.Date) && Mode == DocumentEditMode.New && DocumentClass == DocumentClass.Regular)
                 Settings.CurrentDate = DocDate.Date;
         }
 
@@ -300,7 +300,7 @@ namespace Dorleno.Documents
                     break;
 
                 case DocumentEditMode.View:
-                case DocumentEditMode.Update:
+                case DocumentEditMode.Edit:
 
                     Done = await FinBoxRead.ReadDocument(this, ParentId);
 
@@ -329,7 +329,7 @@ namespace Dorleno.Documents
             SubCaption.Content = SubDocument.Name;
             DocTypeMode.Content = DocumentClass.ToString() + " [ " + Mode.ToString() + " ]";
             LocationCaption.Text = InventoryLocation.GetLocation(Location);
-            if (Document.DType == RECEIPT && DocumentClass == DocumentClass.Document
+            if (Document.DType == RECEIPT && DocumentClass == DocumentClass.Regular
                 && Mode == DocumentEditMode.New)
                 OnlineReceipt.Visibility = Visibility.Visible;
             UpdateDisplay();
@@ -699,7 +699,7 @@ namespace Dorleno.Documents
 
                 // Bill tracking is offered only on balance-updating real documents. It starts as
                 // allocated for new documents only, so edits keep the choice that was loaded.
-                if (Billwise == true && DocumentClass == DocumentClass.Document && Document.Balance == "Y")
+                if (Billwise == true && DocumentClass == DocumentClass.Regular && Document.Balance == "Y")
                 {
                     Bill.Visibility = Visibility.Visible;
                     if (Mode == DocumentEditMode.New)
@@ -1760,7 +1760,7 @@ namespace Dorleno.Documents
                 Write.Parameters.AddWithValue("@NUMBER", DocNo.Text);
                 Write.Parameters.AddWithValue("@SERIES", SubDocument.Series);
                 // Only balance-updating real documents ask the procedure to update balances.
-                if (Document.Balance == "Y" && DocumentClass == DocumentClass.Document)
+                if (Document.Balance == "Y" && DocumentClass == DocumentClass.Regular)
                     Write.Parameters.AddWithValue("@UPDATE", "Y");
                 else
                     Write.Parameters.AddWithValue("@UPDATE", "N");
@@ -1847,7 +1847,7 @@ namespace Dorleno.Documents
         {
             // After a save, a fresh document opens only when this is the dashboard's single open
             // document and its list shows this same document type and class.
-            if (Mode == DocumentEditMode.New && DocumentClass == DocumentClass.Document && SubDocument.AutoNew == true &&
+            if (Mode == DocumentEditMode.New && DocumentClass == DocumentClass.Regular && SubDocument.AutoNew == true &&
                 (DashBoard.IsDashBoard == true && DashBoard.TransBox != null && DashBoard.Count == 1 &&
                 DashBoard.TransBox.Document == Document && DashBoard.TransBox.DocumentClass == DocumentClass))
             {

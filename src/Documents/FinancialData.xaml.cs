@@ -76,7 +76,7 @@ namespace Dorleno.Documents
 			catch (System.Exception ex)
 			{
 				WinExtension.Invalidate (this);
-				Dorleno.Library.ExceptionMessage.ShowError (ex, this.Title);
+				ExceptionMessage.ShowError (ex, this.Title);
 			}
 			// Runs whether or not grid setup failed.
 			PushFocus();

@@ -98,7 +98,7 @@ namespace Dorleno.Documents
             if (Settings.IsPOS)
             {
                 // Adjust control size
-                FontSize = Settings.POSFontSize;
+                FontSize = (double)Settings.POSFontSize;
             }
 
             // Set Process Keys Object
@@ -165,9 +165,9 @@ namespace Dorleno.Documents
         {
             if (AccessControl.HasPermission(AccessEntity.DocumentCRUD, AccessToken.Date))
             {
-                if (Mode == DocumentEditMode.Add)
+                if (Mode == DocumentEditMode.New)
                 {
-                    if (DocumentClass == DocumentClass.Document)
+                    if (DocumentClass == DocumentClass.Regular)
                     {
                         Settings.CurrentDate = DocDate.Date;
                     }
@@ -303,7 +303,7 @@ namespace Dorleno.Documents
             PushFocus();
 
             // Auto Save Parked Documents
-            if (Settings.Global.AutoSaveParkedDocs && Mode == DocumentEditMode.Add && DocumentClass == DocumentClass.Document)
+            if (Settings.Global.AutoSaveParkedDocs && Mode == DocumentEditMode.New && DocumentClass == DocumentClass.Regular)
             {
                 // When auto-saving parked documents, each new Add document imports and saves the
                 // next parked document on its own, chaining one document after another.
@@ -360,7 +360,7 @@ namespace Dorleno.Documents
             switch ((int)Mode)
             {
                 // Add 
-                case (int)DocumentEditMode.Add:
+                case (int)DocumentEditMode.New:
                     {
                         FinanceObject.AddObject(OtherList);
                         InvetoryObject.AddObject(MainList, this);
@@ -401,7 +401,7 @@ namespace Dorleno.Documents
             }
 
             // Icon,Caption
-            DocIcon.IconType = Document.Movement == "I" ? IconType.Inward : IconType.Outward ;
+            DocIcon.IconType = Document.Movement == "I" ? IconType.Purchase : IconType.Sales ;
             Caption.Text = Document.Name;
 
             // SubDocument and Mode
@@ -415,12 +415,12 @@ namespace Dorleno.Documents
             // Auto Land is ticked by default only for a new SUI when Settings.AutoLand is on.
             if (Document.DType == "SUI" || Document.DType == "CNI" || Document.DType == "STI")
             {
-                if (DocumentClass == DocumentClass.Document)
+                if (DocumentClass == DocumentClass.Regular)
                 {
                     LandedCost.Visibility = Visibility.Visible;
                     AutoLand.Visibility = Visibility.Visible;
                     AutoLand.ToolTip = "Calculate and Save\nLanded Cost (Standard Cost) Automatically";
-                    if (Document.DType == "SUI" && Settings.AutoLand && Mode == DocumentEditMode.Add)
+                    if (Document.DType == "SUI" && Settings.AutoLand && Mode == DocumentEditMode.New)
                     {
                         AutoLand.IsChecked = true;
                     }
@@ -428,7 +428,7 @@ namespace Dorleno.Documents
             }
 
             // Online Order
-            if (Document.DType == "SUO" && DocumentClass == DocumentClass.Document && Mode == DocumentEditMode.Add)
+            if (Document.DType == "SUO" && DocumentClass == DocumentClass.Regular && Mode == DocumentEditMode.New)
             {
                 OnlineOrder.Visibility = Visibility.Visible;
                 RecurInv.Visibility = Visibility.Visible;
@@ -801,7 +801,7 @@ namespace Dorleno.Documents
                     // Account
                     EntityObjects.Account.ReadAccount(Account.ID, Connection, 0, 0, true);
                     // Others...only basic doc, outwards and new
-                    if (Account.ID > 1 && DocumentClass == DocumentClass.Document && Mode == DocumentEditMode.Add && Document.DType == "SUO")
+                    if (Account.ID > 1 && DocumentClass == DocumentClass.Regular && Mode == DocumentEditMode.New && Document.DType == "SUO")
                     {
                         // Prefill Salesman, Area, Consultant if selected in configuration
                         if (Salesman.ID == 0 && Settings.Salesman > 0)
@@ -1130,7 +1130,7 @@ namespace Dorleno.Documents
                             Any.Add(I);
                         }
                         // Tag Points to Scheme transactions
-                        if (Card.ID > 0 && I.Goods.CurrentScheme.SchemeType == SchemeType.Standard)
+                        if (Card.ID > 0 && I.Goods.CurrentScheme.SchemeType == SchemeType.RateDiscount)
                         {
                             I.CardID = Card.ID;
                             I.SchemeID = I.Goods.CurrentScheme.ID;
@@ -1514,7 +1514,7 @@ namespace Dorleno.Documents
 
                             // Save and Print
 
-                            if (DocumentClass == DocumentClass.Document && Mode == DocumentEditMode.Add && SubDocument.PrintOnSave)
+                            if (DocumentClass == DocumentClass.Regular && Mode == DocumentEditMode.New && SubDocument.PrintOnSave)
                             {
                                 DashBoard.TransBox.PrintDocument(Token.ID, true);
                             }
@@ -1729,7 +1729,7 @@ namespace Dorleno.Documents
             // Auto-new needs a new document, auto-new on the sub-document, the dashboard as host
             // with exactly one document open, and the open list showing this same document and
             // class.
-            if (Mode == DocumentEditMode.Add && DocumentClass == DocumentClass.Document && SubDocument.AutoNew
+            if (Mode == DocumentEditMode.New && DocumentClass == DocumentClass.Regular && SubDocument.AutoNew
                 && DashBoard.IsDashBoard && DashBoard.TransBox != null && DashBoard.Count == 1 
                 && DashBoard.TransBox.Document == Document && DashBoard.TransBox.DocumentClass == DocumentClass)
             {
@@ -2435,7 +2435,7 @@ namespace Dorleno.Documents
         public bool UpdateNewPrice()
         {
             bool Result = true;
-            if (DocumentClass == DocumentClass.Document)
+            if (DocumentClass == DocumentClass.Regular)
             {
                 bool Required = false;
                 if (Document.DocumentType == DocumentType.SuppliesInwards && Settings.PurchasePrice)

@@ -15,7 +15,7 @@ namespace Dorleno.Documents {
 			this.InitializeComponent();
 
 			CommonProperties.SetWindowProperties(this);
-			if (Settings.IsPOS) this.FontSize = Settings.POSFontSize;
+			if (Settings.IsPOS) this.FontSize = (double)Settings.POSFontSize;
 		}
 
 		private void Window_Loaded(object sender, RoutedEventArgs e) {

@@ -61,7 +61,7 @@ namespace Dorleno.Documents
                 // empty export is ignored.
                 if (Trans > 0 && Document > 0)
                 {
-                    DocumentView.ViewDocument(Dorleno.Documents.Document.GetDocument(Document), DocumentClass.Regular, Trans, this, true);
+                    DocumentView.ViewDocument(Dorleno.Document.GetDocument(Document), DocumentClass.Regular, Trans, this, true);
                 }
             }
             catch (Exception Ex)

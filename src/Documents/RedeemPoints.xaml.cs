@@ -11,7 +11,7 @@ namespace Dorleno.Documents
             InitializeComponent();
             CommonProperties.SetWindowProperties(this);
             if (Settings.IsPOS)
-                FontSize = Settings.POSFontSize;
+                FontSize = (double)Settings.POSFontSize;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -98,7 +98,7 @@ namespace Dorleno.Documents
                         {
                             // When points are not a bill discount, the value is posted to the
                             // Redeem expense account as a separate entry.
-                            _ = GenBoxSupport.AddAccount(G, Settings.Redeem, Discount, 0);
+                            GenBoxSupport.AddAccount(G, Settings.Redeem, Discount, 0);
                             Close();
                         }
                         else 

@@ -85,7 +85,7 @@ namespace Dorleno.Documents
                 ImportItemSelGrid.Columns.Add(C);
                 // The grid edits the shared StickyBoard.DocGoodsExport table in place, so
                 // selections are read from there after this window closes.
-                ImportItemSelGrid.BrowseData = new BrowseTable.BrowseTable(ImportItemSelGrid, StickyBoard.DocGoodsExport.T);
+                ImportItemSelGrid.BrowseData = new BrowseTable(ImportItemSelGrid, StickyBoard.DocGoodsExport.T);
                 ImportItemSelGrid.ProcessKey = GridProcessKey;
                 ImportItemSelGrid.Start();
             }

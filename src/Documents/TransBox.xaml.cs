@@ -37,7 +37,7 @@ namespace Dorleno.Documents
             InitializeComponent();
             if (Settings.IsPOS)
             {
-                FontSize = Settings.POSFontSize;
+                FontSize = (double)Settings.POSFontSize;
             }
         }
         #region Grid

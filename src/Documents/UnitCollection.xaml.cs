@@ -90,7 +90,7 @@ namespace Dorleno.Documents
                 {
                     // Check for Duplicates
 
-                    foreach (var G in I.GenBox.MainList)
+                    foreach (InvetoryObject G in I.GenBox.MainList)
                     {
                         // Scans every line of the document, this one included, by unit ID:
                         // choosing ID 42 while any line already holds 42 throws, and the unit is

@@ -31,7 +31,7 @@ namespace Dorleno.Documents
             // near the top-left corner.
             if (Settings.IsPOS)
             {
-                this.FontSize = Settings.POSFontSize;
+                this.FontSize = (double)Settings.POSFontSize;
                 this.WindowStartupLocation = WindowStartupLocation.Manual;
                 this.Top = 12;
                 this.Left = 12;

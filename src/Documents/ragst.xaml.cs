@@ -13,7 +13,7 @@ namespace Dorleno.Documents
         public RAGST()
         {
             InitializeComponent();
-            this.SetWindowProperties();
+            CommonProperties.SetWindowProperties(this);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

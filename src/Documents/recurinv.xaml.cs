@@ -19,7 +19,7 @@ namespace Dorleno.Documents
         public RecurInv()
         {
             InitializeComponent();
-            this.SetWindowProperties();
+            CommonProperties.SetWindowProperties(this);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

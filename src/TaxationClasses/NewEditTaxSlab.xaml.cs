@@ -160,7 +160,7 @@ namespace Dorleno.TaxationClasses
             }
 
             // A single warning covers every failed rule, without saying which row broke it.
-            if (!Valid) Shared.AlertBox.MessageBoxEx("Invalid input !", Title, MessageBoxButton.OK, MessageBoxImage.Warning, false);
+            if (!Valid) AlertBox.MessageBoxEx("Invalid input !", Title, MessageBoxButton.OK, MessageBoxImage.Warning, false);
 
             return Valid;
         }

@@ -139,6 +139,21 @@ namespace Dorleno.Tests
         }
 
         [Theory]
+        [InlineData(2, "Y", "N", "", "B2B")]
+        [InlineData(2, "N", "N", "", "B2C")]
+        [InlineData(2, "Y", "N", "DEX", "DEXP")]
+        [InlineData(3, "Y", "Y", "SEZ", "SEZWOP")]
+        [InlineData(4, "N", "N", "", "EXPWP")]
+        public void EInvoiceSupplyTypeFollowsTheDocument(int supplyType, string registered, string zeroRated, string partyType, string expected)
+        {
+            var D = new DocumentData(1) { SupplyType = new SupplyType { ID = supplyType } };
+            D.TRANS = new System.Data.DataTable();
+            foreach (var c in new[] { "REGISTERED", "ZERORATE", "PARTYTYPE" }) D.TRANS.Columns.Add(c, typeof(string));
+            D.TRANS.Rows.Add(registered, zeroRated, partyType);
+            Assert.Equal(expected, D.GetSupplyType());
+        }
+
+        [Theory]
         [InlineData(" 560001 ", 560001)]
         [InlineData("", 0)]
         [InlineData("56A001", -1)]

@@ -1004,9 +1004,9 @@ namespace Dorleno
                     }
                 }
 
-                // The total row discount is posted as one automatic line. It goes to the discount
-                // allowed account on outward documents and to discount received on inward ones.
-                SpecialAccount SA = SpecialAccount.GetSpecialAccount(G.Document.InOut == "O" ? SpecialAccountType.DiscountAllowed : SpecialAccountType.DiscountReceived);
+                // The total row discount is posted as one automatic line. It goes to the round-off
+                // account on outward documents and to discount received on inward ones.
+                SpecialAccount SA = SpecialAccount.GetSpecialAccount(G.Document.InOut == "O" ? SpecialAccountType.RoundOff : SpecialAccountType.DiscountReceived);
 
                 FinanceObject F1 = null;
                 if (AR > 0)

@@ -599,10 +599,9 @@ namespace Dorleno
         /// </summary>
         public static string EPCLocation { get; set; } = "B";
         /// <summary>
-        /// RFID labels are in use: the stored RFID switch, which is kept false while RFID is not
-        /// enabled on the server.
+        /// RFID is enabled for the company: the RFIDEnabled setting, as the function ONEX.ISRFID reads it.
         /// </summary>
-        public static bool IsRFID { get { return RFID; } }
+        public static bool IsRFID { get { return RFIDEnabled; } }
         #endregion
 
         #region "Version Major 47"

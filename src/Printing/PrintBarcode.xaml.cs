@@ -36,7 +36,7 @@ namespace Dorleno.Printing
     {
       try
       {
-        PrintRFIDButton.IsEnabled = Settings.RFIDEnabled;
+        PrintRFIDButton.IsEnabled = Settings.IsRFID;
 
         printDialog = new PrintDialog();
 
@@ -342,7 +342,7 @@ namespace Dorleno.Printing
 
       PrintLabelButton.IsEnabled = PrintForms.Count > 0;
 
-      if (Settings.RFIDEnabled)
+      if (Settings.IsRFID)
       {
         PrintRFIDButton.IsEnabled = PrintForms.Count > 0;
       }

@@ -9,6 +9,19 @@ namespace Dorleno.Miscellaneous
     /// Interaction logic for BJPDetails.xaml
     /// </summary>
 
+#if COPY_ELSEWHERE // built from BJPDetailSQL.cs (Dorleno.BJPDetailSQLParams), whose constructor the callers use
+    public class BJPDetailSQLParams
+    {
+        public string BJP { get; set; }
+        public string BJPName { get; set; }
+        public int BJPID { get; set; }
+        public string Name { get; set; }
+        public int Account { get; set; }
+        public int Goods { get; set; }
+        public string Transactions { get; set; }
+        public string Details { get; set; }
+    }
+#endif
     public partial class BJPDetails : Window
     {
         /// <summary>

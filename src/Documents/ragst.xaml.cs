@@ -13,7 +13,7 @@ namespace Dorleno.Documents
         public RAGST()
         {
             InitializeComponent();
-            CommonProperties.SetWindowProperties(this);
+            this.SetWindowProperties();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -19,7 +19,7 @@ namespace Dorleno.Documents
         public RecurInv()
         {
             InitializeComponent();
-            CommonProperties.SetWindowProperties(this);
+            this.SetWindowProperties();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -16,7 +16,7 @@ namespace Dorleno.Goods {
 		public BatchOBList() {
 			InitializeComponent();
 
-			CommonProperties.SetWindowProperties(this);
+			this.SetWindowProperties();
 		}
 		private void Window_Loaded(object sender, System.Windows.RoutedEventArgs e) {
 			this.Goods.Text = Params.Goods;

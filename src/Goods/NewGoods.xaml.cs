@@ -23,7 +23,7 @@ namespace Dorleno.Goods
         public NewGoods()
         {
             InitializeComponent();
-            CommonProperties.SetWindowProperties(this);
+            this.SetWindowProperties();
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {

@@ -24,7 +24,7 @@ namespace Dorleno.Goods
         public NewPriceUpdate()
         {
             InitializeComponent();
-            CommonProperties.SetWindowProperties(this);
+            this.SetWindowProperties();
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {

@@ -311,7 +311,7 @@ namespace Dorleno.Goods
 
         private void DisplayBarcodeStatus()
         {
-            BarIndicator.IconType = BarEnabled ? IconType.LightBulb : IconType.Stop;
+            BarIndicator.IconType = BarEnabled ? IconType.Tick : IconType.Stop;
             BarcodeReader.Background = BarEnabled? Brushes.Transparent : Settings.Global.ControlBackground;
         }
 

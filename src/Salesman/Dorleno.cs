@@ -380,8 +380,7 @@ namespace Dorleno
         Minus,
         Barcode,
         PlainDocument,
-        SalesTeam,
-        LightBulb
+        SalesTeam
     }
 
     public enum SettingsIconType

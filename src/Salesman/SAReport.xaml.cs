@@ -30,7 +30,7 @@ namespace Dorleno.Salesman
                 ChangeLocation.Visibility = Visibility.Collapsed;
 
             this.Title = Params.Caption;
-            // Report type "S" uses the SARep settings icon. Every other type uses SARep7.
+            // Report type "S" uses the salesman settings icon. Every other type uses the route icon.
             IBox.SettingsIconType = Params.Type == "S" ? SettingsIconType.Salesman : SettingsIconType.Route;
 
             Documents = new ObservableCollection<Document>();

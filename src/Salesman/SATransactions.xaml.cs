@@ -31,7 +31,7 @@ namespace Dorleno.Salesman
             {
                 Title = SQL.Params.Caption + " - Transactions";
                 // Only "S" selects the salesman icon; any other type code, including null, shows
-                // the driver icon.
+                // the route icon.
                 IBox.SettingsIconType = SQL.Params.Type == "S" ? SettingsIconType.Salesman : SettingsIconType.Route;
                 SACaption.Text = SQL.Params.Caption;
                 SAName.Text = SQL.Params.SAName;

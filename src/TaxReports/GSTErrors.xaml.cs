@@ -712,7 +712,7 @@ namespace Dorleno.TaxReports
                 // Only the four debit and credit note documents need the original invoice date and
                 // number and a note reason. A null date, a null number or an empty number all
                 // count as missing.
-                if (Document.GetDocument().DCNote)
+                if (Document.GetDocument()?.DCNote == true)
                 {
                     if (TM.Rows[StartRow]["OINVDATE"] == System.DBNull.Value || TM.Rows[StartRow]["OINVNUMBER"] == System.DBNull.Value || String.IsNullOrEmpty((string)TM.Rows[StartRow]["OINVNUMBER"]))
                     {

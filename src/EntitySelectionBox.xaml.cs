@@ -882,7 +882,6 @@ namespace Dorleno {
             case EntitySelectionBoxType.SMSalesman:
                var window48 = new SalesTeam.SMSalesmanSelection { RetParams = retParams };
                retParams.ID = ID;
-               retParams.Region = Region;
                if(ParentWindow != null) window48.Owner = ParentWindow;
                window48.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }

@@ -2525,55 +2525,6 @@ namespace Dorleno
                 "RETURN;";
         }
 
-		public static string NETarget() {
-			return "CREATE PROCEDURE ONEX.NES_TARGET " +
-"  (@OPERATOR INT, @SESSION INT, @TYPE CHAR(1), @ENTITY INT, @PERIOD CHAR(1), @AMOUNT DECIMAL(18, 4), @VISITS INT, @CUSTOMERS INT) " +
-"AS " +
-"SET NOCOUNT ON; " +
-"SET XACT_ABORT ON; " +
-"DECLARE @ENO INT = 99999; " +
-"DECLARE @ERROR VARCHAR(200); " +
-"SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; " +
-"BEGIN TRY " +
-"  BEGIN TRANSACTION; " +
-"  EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; " +
-"  IF @TYPE = 'R' " +
-"  BEGIN " +
-"    SELECT NAME FROM ONEX.S_REGION WHERE ID = @ENTITY; " +
-"    IF @@ROWCOUNT = 0 " +
-"    BEGIN " +
-"      SET @ERROR = 'Invalid Region !'; " +
-"      THROW @ENO, @ERROR, 51; " +
-"    END; " +
-"  END; " +
-"  ELSE " +
-"  BEGIN " +
-"    SELECT NAME FROM ONEX.S_SALESMAN WHERE ID = @ENTITY; " +
-"    IF @@ROWCOUNT = 0 " +
-"    BEGIN " +
-"      SET @ERROR = 'Invalid Salesman !'; " +
-"      THROW @ENO, @ERROR, 51; " +
-"    END; " +
-"  END; " +
-"  SELECT AMOUNT FROM ONEX.S_TARGET WHERE TYPE = @TYPE AND ENTITY = @ENTITY; " +
-"  IF @@ROWCOUNT = 0 " +
-"  BEGIN " +
-"    INSERT INTO ONEX.S_TARGET (TYPE, ENTITY) VALUES (@TYPE, @ENTITY); " +
-"  END; " +
-"  UPDATE ONEX.S_TARGET SET PERIOD = @PERIOD, AMOUNT = @AMOUNT, VISITS = @VISITS, CUSTOMERS = @CUSTOMERS " +
-"  WHERE TYPE = @TYPE AND ENTITY = @ENTITY; " +
-"  COMMIT TRANSACTION; " +
-"END TRY " +
-"BEGIN CATCH " +
-"  IF @@TRANCOUNT > 0 " +
-"  BEGIN " +
-"    ROLLBACK TRANSACTION; " +
-"  END; " +
-"  THROW; " +
-"END CATCH; " +
-"RETURN;";
-		}
-
         // Update Geolocations * *
         public static string NEGLocation()
         {

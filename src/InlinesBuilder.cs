@@ -53,5 +53,22 @@ namespace Dorleno
         {
             return T.AddText(S, FontStyles.Normal, FontWeights.Normal, brush);
         }
+
+        /// <summary>
+        /// Appends a Run of plain text; the style, weight and colour are set only where given, so the
+        /// rest comes from the TextBlock.
+        /// </summary>
+        public static TextBlock AddText(this TextBlock T, string S, FontStyle? L = null, FontWeight? W = null, SolidColorBrush color = null)
+        {
+            Run R = new Run(S);
+            if (L.HasValue)
+                R.FontStyle = L.Value;
+            if (W.HasValue)
+                R.FontWeight = W.Value;
+            if (color != null)
+                R.Foreground = color;
+            T.Inlines.Add(R);
+            return T;
+        }
     }
 }

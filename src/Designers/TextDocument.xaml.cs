@@ -118,29 +118,29 @@ namespace Dorleno.Designers
             HelpBox.ToolTip =
             new TextBlock().
             AddLineBreak().
-            AddText("Select a row as the body of the document by checking its ", FontStyles.Normal, FontWeights.Normal, Brushes.Black).
-            AddText("B", FontStyles.Normal, FontWeights.Normal, Brushes.OrangeRed).
-            AddText(" column.", FontStyles.Normal, FontWeights.Normal, Brushes.Black).
+            AddText("Select a row as the body of the document by checking its ").
+            AddText("B", color: Brushes.OrangeRed).
+            AddText(" column.").
             AddLineBreak().
-            AddText("Enter the number of the rows for the body in the ", FontStyles.Normal, FontWeights.Normal, Brushes.Black).
-            AddText("Rows", FontStyles.Normal, FontWeights.Normal, Brushes.OrangeRed).
-            AddText(" column of the body row.", FontStyles.Normal, FontWeights.Normal, Brushes.Black).
-            AddLineBreak().
-            AddLineBreak().
-            AddText("Type ", FontStyles.Normal, FontWeights.Normal, Brushes.Black).
-            AddText("#", FontStyles.Normal, FontWeights.Normal, Brushes.OrangeRed).
-            AddText(" before a number to represent a field. Example ", FontStyles.Normal, FontWeights.Normal, Brushes.Black).
-            AddText("#12", FontStyles.Normal, FontWeights.Normal, Brushes.OrangeRed).
-            AddText(".", FontStyles.Normal, FontWeights.Normal, Brushes.Black).
-            AddLineBreak().
-            AddText("Click on ", FontStyles.Normal, FontWeights.Normal, Brushes.Black).
-            AddText("Fields", FontStyles.Normal, FontWeights.Normal, Brushes.OrangeRed).
-            AddText(" to set the properties of a field.", FontStyles.Normal, FontWeights.Normal, Brushes.Black).
+            AddText("Enter the number of the rows for the body in the ").
+            AddText("Rows", color: Brushes.OrangeRed).
+            AddText(" column of the body row.").
             AddLineBreak().
             AddLineBreak().
-            AddText("To view the details of all fields in a row, select it", FontStyles.Normal, FontWeights.Normal, Brushes.Navy).
+            AddText("Type ").
+            AddText("#", color: Brushes.OrangeRed).
+            AddText(" before a number to represent a field. Example ").
+            AddText("#12", color: Brushes.OrangeRed).
+            AddText(".").
             AddLineBreak().
-            AddText("and click on it with the right mouse button.", FontStyles.Normal, FontWeights.Normal, Brushes.Navy).
+            AddText("Click on ").
+            AddText("Fields", color: Brushes.OrangeRed).
+            AddText(" to set the properties of a field.").
+            AddLineBreak().
+            AddLineBreak().
+            AddText("To view the details of all fields in a row, select it", color: Brushes.Navy).
+            AddLineBreak().
+            AddText("and click on it with the right mouse button.", color: Brushes.Navy).
             AddLineBreak();
             
             #endregion

@@ -42,9 +42,9 @@
                     // Each label is followed by its value drawn with the highlight brush, and
                     // AddLineBreak starts the next pair. For a balance, the side text from Params
                     // follows the formatted amount after one space, as in "1,500.00 " plus OSide.
-                    Detail.AddText ( "Period : ", FontStyles.Normal, FontWeights.Normal, Settings.Global.LabelBrush ).AddText ( Params.From.ToString ( Settings.Global.DateFormatString ) + " To " + Params.To.ToString ( Settings.Global.DateFormatString ), FontStyles.Normal, FontWeights.Normal, X );
-                    Detail.AddLineBreak ().AddText ( "Opening Balance : ", FontStyles.Normal, FontWeights.Normal, Settings.Global.LabelBrush ).AddText ( Params.Opening.ToString ( Settings.Global.NumberFormat ) + " " + Params.OSide, FontStyles.Normal, FontWeights.Normal, X );
-                    Detail.AddLineBreak ().AddText ( "Closing Balance : ", FontStyles.Normal, FontWeights.Normal, Settings.Global.LabelBrush ).AddText ( Params.Closing.ToString ( Settings.Global.NumberFormat ) + " " + Params.CSide, FontStyles.Normal, FontWeights.Normal, X );
+                    Detail.AddText ( "Period : " ).AddText ( Params.From.ToString ( Settings.Global.DateFormatString ) + " To " + Params.To.ToString ( Settings.Global.DateFormatString ), brush: X );
+                    Detail.AddLineBreak ().AddText ( "Opening Balance : " ).AddText ( Params.Opening.ToString ( Settings.Global.NumberFormat ) + " " + Params.OSide, brush: X );
+                    Detail.AddLineBreak ().AddText ( "Closing Balance : " ).AddText ( Params.Closing.ToString ( Settings.Global.NumberFormat ) + " " + Params.CSide, brush: X );
 
                     HelpBox.ToolTip = Document.GetVisuals ();
 

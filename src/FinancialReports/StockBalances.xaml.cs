@@ -71,9 +71,9 @@
 
                     // Three label and value pairs are written, with each value in the highlight
                     // brush: the date range, the transaction type and the location name.
-                    Detail.AddText ( "Period : ", FontStyles.Normal, FontWeights.Normal, Settings.Global.LabelBrush ).AddText ( Params.From.ToString ( Settings.Global.DateFormatString ) + " To " + Params.To.ToString ( Settings.Global.DateFormatString ), FontStyles.Normal, FontWeights.Normal, X );
-                    Detail.AddLineBreak ().AddText ( "Transaction Type : ", FontStyles.Normal, FontWeights.Normal, Settings.Global.LabelBrush ).AddText ( Params.TransactionType, FontStyles.Normal, FontWeights.Normal, X );
-                    Detail.AddLineBreak ().AddText ( "Location : ", FontStyles.Normal, FontWeights.Normal, Settings.Global.LabelBrush ).AddText ( Params.LocationName, FontStyles.Normal, FontWeights.Normal, X );
+                    Detail.AddText ( "Period : " ).AddText ( Params.From.ToString ( Settings.Global.DateFormatString ) + " To " + Params.To.ToString ( Settings.Global.DateFormatString ), brush: X );
+                    Detail.AddLineBreak ().AddText ( "Transaction Type : " ).AddText ( Params.TransactionType, brush: X );
+                    Detail.AddLineBreak ().AddText ( "Location : " ).AddText ( Params.LocationName, brush: X );
                 }
 
                 private void OK_Click ( object sender, RoutedEventArgs e )

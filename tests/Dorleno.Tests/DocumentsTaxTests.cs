@@ -420,5 +420,31 @@ namespace Dorleno.Tests
                     "billLists[0].cessValue", "billLists[0].totInvValue", "billLists[0].OthValue"));
             Assert.Equal("8473 1.000 0.00 18.000 1.000", Values(json, "billLists[0].itemList[1].hsnCode", "billLists[0].itemList[1].quantity", "billLists[0].itemList[1].taxableAmount", "billLists[0].itemList[0].igstRate", "billLists[0].itemList[0].cessRate"));
         }
+
+        // GST slabs: the bands are read in order and a zero rate ends the chain; in the slab list
+        // "(None)" follows the slabs and maps to slab 0 both ways.
+        [Theory]
+        [InlineData(5, 12, 0, "0:5 1000:12")]
+        [InlineData(5, 0, 18, "0:5")]
+        public void SlabBandsStopAtTheFirstEmptyRateAndNoneFollowsTheSlabs(int taxA, int taxB, int taxD, string expected)
+        {
+            var T = new System.Data.DataTable();
+            foreach (var c in new[] { "ID", "TAXA", "TAXB", "TAXC", "TAXD" }) T.Columns.Add(c, typeof(int));
+            foreach (var c in new[] { "STARTB", "STARTC", "STARTD" }) T.Columns.Add(c, typeof(decimal));
+            T.Columns.Add("NAME", typeof(string));
+            var R = T.Rows.Add(7, taxA, taxB, 0, taxD, 1000M, 2500M, 5000M, "Garments");
+            var G = new GSTSlabs();
+            GSTSlabs.ReadRow(R, G);
+            Assert.Equal(expected, string.Join(" ", G.Slabs.Select(b => b.Amount.ToString("0") + ":" + b.MainTax)));
+
+            var saved = Settings.TaxSlabs;
+            try
+            {
+                Settings.TaxSlabs = new List<GSTSlabs> { G };
+                Assert.Equal(new[] { "Garments", "(None)" }, GSTSlabs.GetSlabList());
+                Assert.Equal((7, 0, 0, 1), (GSTSlabs.GetTaxSlab(0), GSTSlabs.GetTaxSlab(1), GSTSlabs.GetSlabIndex(7), GSTSlabs.GetSlabIndex(0)));
+            }
+            finally { Settings.TaxSlabs = saved; }
+        }
     }
 }

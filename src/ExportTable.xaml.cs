@@ -765,7 +765,8 @@ namespace Dorleno
         {
             try
             {
-                Marshal.ReleaseComObject(obj);
+                if (Marshal.IsComObject(obj))
+                    Marshal.ReleaseComObject(obj);
                 obj = null;
             }
             catch (Exception E)

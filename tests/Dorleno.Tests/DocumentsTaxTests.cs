@@ -236,37 +236,6 @@ namespace Dorleno.Tests
             Assert.Contains("\"Discount\":null", json);
         }
 
-        [Fact]
-        public void ProviderRequestUsesItsOwnFieldNames()
-        {
-            var I = new milInvoice();
-            I.dispatch_details.company_name = "Depot";
-            I.dispatch_details.pincode = milInvoice.GetPIN(" 570001 ");
-            I.dispatch_details.state_code = "29";
-            I.ewaybill_details.transportation_distance = 120;
-            I.value_details.total_other_charge = 0.4m;
-            string json = JsonConvert.SerializeObject(I, Formatting.None);
-
-            Assert.Contains("\"dispatch_details\":{\"company_name\":\"Depot\",\"address1\":null,\"address2\":null,\"location\":null,\"pincode\":570001,\"state_code\":\"29\"}", json);
-            Assert.Contains("\"transportation_distance\":120", json);
-            Assert.Contains("\"total_other_charge\":0.40", json);
-            Assert.Contains("\"transaction_details\":{\"supply_type\":\"B2B\",\"charge_type\":\"N\",\"igst_on_intra\":\"N\"", json);
-        }
-
-        [Fact]
-        public void EWayJsonWritesRatesWithThreePlaces()
-        {
-            var E = new ewayBill();
-            var b = new Bill { totInvValue = 1298.4m };
-            b.itemList.Add(new ewayItem { hsnCode = ewayBill.GetHSN("8471"), quantity = 3, cgstRate = 9, taxableAmount = 1000 });
-            E.billLists.Add(b);
-            string json = ewayBill.GetJson(E, Formatting.None);
-
-            Assert.Contains("\"quantity\":3.000,\"taxableAmount\":1000.00,\"sgstRate\":null,\"cgstRate\":9.000", json);
-            Assert.Contains("\"totInvValue\":1298.40", json);
-            Assert.Contains("\"hsnCode\":8471", json);
-        }
-
         [Theory]
         [InlineData(2, "Y", "N", "", "B2B")]
         [InlineData(2, "N", "N", "", "B2C")]

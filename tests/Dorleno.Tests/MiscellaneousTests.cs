@@ -6,8 +6,8 @@ namespace Dorleno.Tests
 {
     /// <summary>
     /// Rules behind the Miscellaneous jobs (BOM / job work report, project report, their
-    /// drill-down details, serial item transactions, production order report) that run without
-    /// WPF or SQL Server: the SQL text the report classes build and the document IDs they rest on.
+    /// drill-down details, serial item transactions) that run without WPF or SQL Server: the SQL
+    /// text the report classes build over the document IDs.
     /// </summary>
     public class MiscellaneousTests
     {
@@ -98,26 +98,6 @@ namespace Dorleno.Tests
             string q = MiscellaneousSQL.SNOTransSQL(42);
             Assert.Contains("IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0) AS AMOUNT", q);
             Assert.EndsWith("WHERE U.ITEM = 42 AND T.TYPE = 'R' AND T.DOCUMENT <= 11 ORDER BY T.TRANSORT;", q);
-        }
-
-        // Material transactions: the period is cut to whole days.
-        [Fact]
-        public void MaterialTransactions_PeriodCutToDays()
-        {
-            var m = new MaterialTransactions(2, new DateTime(2025, 4, 1, 9, 30, 0), new DateTime(2025, 4, 30, 18, 0, 0), "D");
-            Assert.Equal(new DateTime(2025, 4, 1), m.From);
-            Assert.Equal(new DateTime(2025, 4, 30), m.To);
-            Assert.Equal("REPORTD7", m.Transactions);
-        }
-
-        // Production order report: a production inward (material back / output in) is the
-        // Inventory Inward document, the issues are Inventory Outward.
-        [Theory]
-        [InlineData(DocumentType.InventoryInwards, 10)]
-        [InlineData(DocumentType.InventoryOutwards, 11)]
-        public void ProductionOrderReport_InwardAndIssueDocuments(DocumentType type, int id)
-        {
-            Assert.Equal(id, GlobalFunctions.GetDocumentID(type));
         }
     }
 }

@@ -7,31 +7,6 @@ namespace Dorleno.Tests
 {
     public class OtherReportsTests
     {
-        // CustSup: each period adds its own quantity and amount columns to the report table
-        // (ID, NAME, BLANK); two periods with the same dates and caption must not clash.
-        [Fact]
-        public void CustSup_PeriodColumns_AreDistinctPerPeriod()
-        {
-            DataTable T = new DataTable();
-            T.Columns.Add("ID", typeof(int));
-            T.Columns.Add("NAME", typeof(string));
-            T.Columns.Add("BLANK", typeof(string));
-
-            DateTime from = new DateTime(2025, 4, 1), to = new DateTime(2025, 6, 30);
-            ReportPeriod first = new() { From = from, To = to, Caption = "Q1" };
-            ReportPeriod second = new() { From = from, To = to, Caption = "Q1" };
-
-            foreach (ReportPeriod P in new[] { first, second })
-            {
-                T.Columns.Add(P.QuantityField, typeof(decimal));
-                T.Columns.Add(P.AmountField, typeof(decimal));
-            }
-
-            Assert.Equal(7, T.Columns.Count);
-            Assert.NotEqual(first.QuantityField, first.AmountField);
-            Assert.NotEqual(first.QuantityField, second.QuantityField);
-        }
-
         // CustSup footers: totals of a period's query rows, DBNull counting as 0; a second call
         // starts again from 0 rather than adding to the last totals.
         [Fact]

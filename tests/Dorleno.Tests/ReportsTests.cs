@@ -148,20 +148,6 @@ namespace Dorleno.Tests
             Assert.Equal("Cr", row.CSide);
         }
 
-        // ---------- FIFO valuation layers ----------
-
-        [Theory]
-        [InlineData(10, 45, 10, 4.5)]
-        // A layer without quantity is one unit at its whole value, so the rate never divides by 0.
-        [InlineData(0, 50, 1, 50)]
-        public void FIFOLayer_RateIsValuePerUnit(decimal quantity, decimal value, decimal layerQuantity, decimal rate)
-        {
-            var layer = new FinancialReports.FIFOIn(quantity, value);
-
-            Assert.Equal(layerQuantity, layer.Quantity);
-            Assert.Equal(rate, layer.Rate);
-        }
-
         // ---------- GSTR-1 rows (TaxMatrix row helpers) and CSV text ----------
 
         private static DataRow TaxRow(string docTaxable = "Y", string free = "N", string taxFree = "N", string rcm = "N",

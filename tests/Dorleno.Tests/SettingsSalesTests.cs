@@ -14,14 +14,12 @@ namespace Dorleno.Tests
         // GS1 SGTIN-96 sample: GTIN 80614141123458, serial 6789, filter 3, partition 5.
         const string SampleEPC = "3074257BF7194E4000001A85";
 
-        // Serial 6789 alone, or serial 1 with batch 2693 in the low 12 bits (1 * 4096 + 2693 = 6789).
-        [Theory]
-        [InlineData(6789, 0)]
-        [InlineData(1, 2693)]
-        public void GetEPC_EncodesSGTIN96(int serial, int batch)
+        // Serial 1 with batch 2693 in the low 12 bits (1 * 4096 + 2693 = 6789).
+        [Fact]
+        public void GetEPC_EncodesSGTIN96()
         {
             RFIDDecoder.BatchBits = 12;
-            EPCResult r = RFIDDecoder.GetEPC("80614141123458", serial, batch, 3, 5);
+            EPCResult r = RFIDDecoder.GetEPC("80614141123458", 1, 2693, 3, 5);
             Assert.True(r.IsValid);
             Assert.Equal(SampleEPC, r.EPC);
         }

@@ -72,6 +72,7 @@ namespace Dorleno.FinancialReports
             SupplyTypes.Add(new SupplyType { ID = 0, Name = "(All Supply Types)" });
             SupplyType.ItemsSource = SupplyTypes;
             SupplyType.SelectedIndex = SupplyTypes.Count - 1;
+            TaxType.ItemsSource = Settings.TaxSystem.TaxTypes;
             try { StartGrid(); }
 			catch (Exception ex) { ExceptionMessage.ShowError(ex, Title); }
             Started = true;

@@ -557,7 +557,7 @@ namespace Dorleno.FinancialReports
         private void Entity_Click(object sender, RoutedEventArgs e)
         {
             GDRParams Params = GetGDRParams();
-            // Each side button's Tag is an integer string, from "0" for Customer to "9" for Link,
+            // Each side button's Tag is an integer string, from "0" for Category to "9" for Link,
             // cast to GoodsDocumentReport. Its caption becomes the Entity label.
             Params.GoodsDocumentReport = (GoodsDocumentReport)int.Parse((string)((Button)sender).Tag);
             Params.Entity = (string)((Button)sender).Content;

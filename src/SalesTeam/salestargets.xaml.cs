@@ -35,7 +35,7 @@ namespace Dorleno.SalesTeam
         /// Scratch table that holds the tree shown in the grid. It is dropped and re-created each
         /// time the window loads.
         /// </summary>
-        private string TableName = "PELRINEX." + Utility.GetReportTableName("A");
+        private string TableName = "ONEX." + Utility.GetReportTableName("A");
         public DGridRowColor GridRowColor;
 
         public SalesTargets()
@@ -164,7 +164,7 @@ namespace Dorleno.SalesTeam
 
                 // In region view only TYPE 'R' rows are kept. The grid still sorts on ORDINAL
                 // itself (IsSortColumn).
-                Sql = "INSERT INTO " + TableName + " SELECT * FROM PELRINEX.S_SALESMANTREE(@SALESMAN) " + (IsRex ? "WHERE TYPE = 'R' " : "") + "ORDER BY ORDINAL;";
+                Sql = "INSERT INTO " + TableName + " SELECT * FROM ONEX.S_SALESMANTREE(@SALESMAN) " + (IsRex ? "WHERE TYPE = 'R' " : "") + "ORDER BY ORDINAL;";
                 Command.CommandText = Sql;
                 // The same command is reused. The DELETE had no parameters, so @SALESMAN is the
                 // only one in the collection.
@@ -242,7 +242,7 @@ namespace Dorleno.SalesTeam
                 Header = "Period",
                 Footer = "",
                 FieldName = "PD",
-                Function = "PELRINEX.S_PERIOD('" + (IsRex ? "Y" : "N") + "', TYPE, REGION, SALESMAN) AS PD",
+                Function = "ONEX.S_PERIOD('" + (IsRex ? "Y" : "N") + "', TYPE, REGION, SALESMAN) AS PD",
             };
 
             TargetGrid.Columns.Add(C);
@@ -254,7 +254,7 @@ namespace Dorleno.SalesTeam
                 ToolTip = "Count of Customer Visits",
                 Footer = "",
                 FieldName = "VI",
-                Function = "PELRINEX.S_VOC('" + (IsRex ? "Y" : "N") + "', 'V', TYPE, REGION, SALESMAN) AS VI",
+                Function = "ONEX.S_VOC('" + (IsRex ? "Y" : "N") + "', 'V', TYPE, REGION, SALESMAN) AS VI",
                 CoerceInteger = Utility.CoerceInteger,
                 HorizontalContentAlignment = HorizontalAlignment.Right
             };
@@ -268,7 +268,7 @@ namespace Dorleno.SalesTeam
                 ToolTip = "Number of Sales Orders",
                 Footer = "",
                 FieldName = "SO",
-                Function = "PELRINEX.S_VOC ('" + (IsRex ? "Y" : "N") + "', 'O', TYPE, REGION, SALESMAN) AS SO",
+                Function = "ONEX.S_VOC ('" + (IsRex ? "Y" : "N") + "', 'O', TYPE, REGION, SALESMAN) AS SO",
                 CoerceInteger = Utility.CoerceInteger,
                 HorizontalContentAlignment = HorizontalAlignment.Right
             };
@@ -282,7 +282,7 @@ namespace Dorleno.SalesTeam
                 ToolTip = "Sum of Sales Order Amounts",
                 Footer = "",
                 FieldName = "OA",
-                Function = "PELRINEX.S_AMOUNT('" + (IsRex ? "Y" : "N") + "', TYPE, REGION, SALESMAN) AS OA",
+                Function = "ONEX.S_AMOUNT('" + (IsRex ? "Y" : "N") + "', TYPE, REGION, SALESMAN) AS OA",
                 FormatString = Settings.Global.NumberFormat,
                 CoerceDecimal = Utility.CoerceDecimal,
                 HorizontalContentAlignment = HorizontalAlignment.Right
@@ -297,7 +297,7 @@ namespace Dorleno.SalesTeam
                 ToolTip = "Count of New Leads",
                 Footer = "",
                 FieldName = "NL",
-                Function = "PELRINEX.S_VOC('" + (IsRex ? "Y" : "N") + "', 'C', TYPE, REGION, SALESMAN) AS NL",
+                Function = "ONEX.S_VOC('" + (IsRex ? "Y" : "N") + "', 'C', TYPE, REGION, SALESMAN) AS NL",
                 CoerceInteger = Utility.CoerceInteger,
                 HorizontalContentAlignment = HorizontalAlignment.Right
             };
@@ -501,7 +501,7 @@ namespace Dorleno.SalesTeam
                         }
 
                         Connection = ConnectionString.GetConnection();
-                        SqlCommand Command = new("SELECT * FROM PELRINEX.S_TARGET WHERE REX = '" + (IsRex ? "Y" : "N") + "' AND REGION = @REGION AND SALESMAN = @SALESMAN;", Connection)
+                        SqlCommand Command = new("SELECT * FROM ONEX.S_TARGET WHERE REX = '" + (IsRex ? "Y" : "N") + "' AND REGION = @REGION AND SALESMAN = @SALESMAN;", Connection)
                         {
                             CommandTimeout = 0
                         };
@@ -592,7 +592,7 @@ namespace Dorleno.SalesTeam
                     // Disabling the panel during the save blocks a second click on Save.
                     TargetBorder.IsEnabled = false;
                     Connection = ConnectionString.GetConnection();
-                    SqlCommand Command = new("EXEC PELRINEX.ES_TARGET @OPERATOR, @SESSION, @REGION, @SALESMAN, @REX, @PERIOD, @VISITS, @ORDERS, @AMOUNT, @CUSTOMERS; ", Connection)
+                    SqlCommand Command = new("EXEC ONEX.ES_TARGET @OPERATOR, @SESSION, @REGION, @SALESMAN, @REX, @PERIOD, @VISITS, @ORDERS, @AMOUNT, @CUSTOMERS; ", Connection)
                     {
                         CommandTimeout = 0
                     };

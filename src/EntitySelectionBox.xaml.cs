@@ -893,6 +893,21 @@ namespace Dorleno {
                window49.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
+            case EntitySelectionBoxType.SMCity:
+            case EntitySelectionBoxType.SMRoute:
+            case EntitySelectionBoxType.SMPartner:
+            case EntitySelectionBoxType.Location:
+               retParams.ID = ID;
+               Window window50 = EntityType switch {
+                  EntitySelectionBoxType.SMCity => new SalesTeam.CitySelection { RetParams = retParams },
+                  EntitySelectionBoxType.SMRoute => new SalesTeam.SMRouteSelection { RetParams = retParams },
+                  EntitySelectionBoxType.SMPartner => new SalesTeam.PartnerSelection { RetParams = retParams },
+                  _ => new Locations.LocationSelection { RetParams = retParams }
+               };
+               if(ParentWindow != null) window50.Owner = ParentWindow;
+               window50.ShowDialog();
+               if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
+            break;
          }
          // Returns true when the user cancelled. Callers treat false as "a new value was
          // accepted". The name is the opposite of what a "success" flag would suggest, so keep
@@ -1118,6 +1133,18 @@ namespace Dorleno {
                case EntitySelectionBoxType.SMRegion:
                   query = "SELECT * FROM ONEX.S_REGION WHERE ID = @ID;";
                break;
+               case EntitySelectionBoxType.SMCity:
+                  query = "SELECT NAME FROM ONEX.S_CITY WHERE ID = @ID;";
+               break;
+               case EntitySelectionBoxType.SMRoute:
+                  query = "SELECT NAME FROM ONEX.S_ROUTE WHERE ID = @ID;";
+               break;
+               case EntitySelectionBoxType.SMPartner:
+                  query = "SELECT NAME FROM ONEX.S_PARTNER WHERE ID = @ID;";
+               break;
+               case EntitySelectionBoxType.Location:
+                  query = "SELECT NAME FROM ONEX.LOCATION WHERE ID = @ID;";
+               break;
             }
             if(string.IsNullOrEmpty(query) == false) {
                SqlConnection cnn = null;
@@ -1329,6 +1356,10 @@ namespace Dorleno {
                            EntityName = (string)table.Rows[0]["NAME"];
                         break;
                         case EntitySelectionBoxType.SMRegion:
+                        case EntitySelectionBoxType.SMCity:
+                        case EntitySelectionBoxType.SMRoute:
+                        case EntitySelectionBoxType.SMPartner:
+                        case EntitySelectionBoxType.Location:
                            EntityName = (string)table.Rows[0]["NAME"];
                         break;
                      }

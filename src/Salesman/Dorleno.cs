@@ -142,7 +142,11 @@ namespace Dorleno
         Till,
         BOM,
         SMSalesman,
-        SMRegion
+        SMRegion,
+        SMCity,
+        SMRoute,
+        SMPartner,
+        Location
     }
     public enum NameTable
     {

@@ -594,8 +594,8 @@ namespace Dorleno
         public static string Indicator { get; set; } = "0";
         public static string CompanyPrefix { get; set; } = "";
         /// <summary>
-        /// Where EPCs are counted: "B" bin, "W" warehouse, "L" location; "B" when no row is stored,
-        /// as the RFID settings window shows it.
+        /// Where EPCs are counted at the current location: "B" bin, "W" warehouse, "L" location;
+        /// the location's LOCTYPE, as ReadEPCLocation reads it and the RFID settings window saves it.
         /// </summary>
         public static string EPCLocation { get; set; } = "B";
         /// <summary>
@@ -818,6 +818,11 @@ namespace Dorleno
             if (IsValidVersion(6, 25))
                 WMessageFormat.GetMessageFormats(Connection, MFormats);
 
+            // Login, a location change and the RFID settings window all reload here once the
+            // location is set; LOCTYPE exists from version 6.73.
+            if (IsValidVersion(6, 73))
+                ReadEPCLocation(Connection);
+
             // Runs after the document lists are loaded because the transaction list is built from
             // them.
             WarehouseMethods.BuildWTransactions();
@@ -866,6 +871,17 @@ namespace Dorleno
             RFIDDecoder.BatchBits = BatchBits;
             RFIDDecoder.Indicator = Indicator;
             RFIDDecoder.CompanyPrefix = CompanyPrefix;
+        }
+
+        /// <summary>
+        /// Takes EPCLocation from the current location's LOCTYPE; an unknown location leaves it as it is.
+        /// </summary>
+        public static void ReadEPCLocation(SqlConnection Connection)
+        {
+            SqlCommand Command = new SqlCommand("SELECT LOCTYPE FROM ONEX.LOCATION WHERE ID = @ID;", Connection);
+            Command.Parameters.AddWithValue("@ID", Location);
+            if (Command.ExecuteScalar() is string LocType)
+                EPCLocation = LocType;
         }
 
         /// <summary>

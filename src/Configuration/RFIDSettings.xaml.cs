@@ -83,8 +83,10 @@ namespace Dorleno.Configuration
                     Command.Parameters.AddWithValue("@INDICATOR", Indicator);
                     Command.Parameters.AddWithValue("@COMPANYPREFIX", CompanyPrefix);
                     Command.Parameters.AddWithValue("@LOCATION", Settings.Location);
-                    Command.Parameters.AddWithValue("@EPCLOCATION", (EPCLocation.SelectedIndex == 0 ? "B" : (EPCLocation.SelectedIndex == 1 ? "W" : "L")));
+                    string LocType = EPCLocation.SelectedIndex == 0 ? "B" : (EPCLocation.SelectedIndex == 1 ? "W" : "L");
+                    Command.Parameters.AddWithValue("@EPCLOCATION", LocType);
                     Command.ExecuteNonQuery();
+                    Settings.EPCLocation = LocType;
                     Done = true;
                 }
             }

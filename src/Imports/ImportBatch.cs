@@ -16,7 +16,7 @@ using System.Windows.Markup;
 
 namespace Dorleno.Imports;
 
-public class ImportBatch : Window, IComponentConnector
+public partial class ImportBatch : Window, IComponentConnector
 {
 	private DataTable UNIT;
 
@@ -33,38 +33,6 @@ public class ImportBatch : Window, IComponentConnector
 	private bool IsValid;
 
 	private string FileName = "";
-
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	internal Border Window_NoBorder;
-
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	internal Grid Container_Grid;
-
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	internal TextBlock Caption;
-
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	internal TextBlock LocationName;
-
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	internal Button SelectFile;
-
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	internal TextBlock ImportFile;
-
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	internal TextBlock Message;
-
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	internal IconBox Wait;
-
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	internal Button ImportButton;
-
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	internal IconBox HelpBox;
-
-	private bool _contentLoaded;
 
 	public ImportBatch()
 	{
@@ -737,75 +705,5 @@ public class ImportBatch : Window, IComponentConnector
 			Saved = false;
 		}
 		return Saved;
-	}
-
-	[DebuggerNonUserCode]
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	public void InitializeComponent()
-	{
-		if (!_contentLoaded)
-		{
-			_contentLoaded = true;
-			Uri resourceLocator = new Uri("/Dorleno;component/imports/importbatch.xaml", UriKind.Relative);
-			Application.LoadComponent(this, resourceLocator);
-		}
-	}
-
-	[DebuggerNonUserCode]
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	internal Delegate _CreateDelegate(Type delegateType, string handler)
-	{
-		return Delegate.CreateDelegate(delegateType, this, handler);
-	}
-
-	[DebuggerNonUserCode]
-	[GeneratedCode("PresentationBuildTasks", "9.0.15.0")]
-	[EditorBrowsable(EditorBrowsableState.Never)]
-	void IComponentConnector.Connect(int connectionId, object target)
-	{
-		switch (connectionId)
-		{
-		case 1:
-			((ImportBatch)target).Loaded += Window_Loaded;
-			break;
-		case 2:
-			Window_NoBorder = (Border)target;
-			break;
-		case 3:
-			Container_Grid = (Grid)target;
-			break;
-		case 4:
-			Caption = (TextBlock)target;
-			break;
-		case 5:
-			LocationName = (TextBlock)target;
-			break;
-		case 6:
-			SelectFile = (Button)target;
-			SelectFile.Click += Select_File;
-			break;
-		case 7:
-			ImportFile = (TextBlock)target;
-			break;
-		case 8:
-			Message = (TextBlock)target;
-			break;
-		case 9:
-			Wait = (IconBox)target;
-			break;
-		case 10:
-			((Button)target).Click += Cancel_Click;
-			break;
-		case 11:
-			ImportButton = (Button)target;
-			ImportButton.Click += Import_Click;
-			break;
-		case 12:
-			HelpBox = (IconBox)target;
-			break;
-		default:
-			_contentLoaded = true;
-			break;
-		}
 	}
 }

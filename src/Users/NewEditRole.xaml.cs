@@ -183,6 +183,7 @@ namespace Dorleno.Users
             OV.IsChecked = ((General & (int)AccessToken.MessageLog) > 0);
             RR.IsChecked = ((General & (int)AccessToken.RestrictedReports) > 0);
             WH.IsChecked = ((General & (int)AccessToken.Warehouse) > 0);
+            ST.IsChecked = ((General & (int)AccessToken.SalesTeam) > 0);
             OA.IsChecked = ((General & (int)AccessToken.Administrator) > 0);
         }
 
@@ -256,6 +257,7 @@ namespace Dorleno.Users
             SetBit(ref General, AccessToken.MessageLog, OV.IsChecked.Value);
             SetBit(ref General, AccessToken.RestrictedReports, RR.IsChecked.Value);
             SetBit(ref General, AccessToken.Warehouse, WH.IsChecked.Value);
+            SetBit(ref General, AccessToken.SalesTeam, ST.IsChecked.Value);
             SetBit(ref General, AccessToken.Administrator, OA.IsChecked.Value);
         }
 

@@ -137,5 +137,16 @@ namespace Dorleno.Tests
             Assert.Equal(type, token.HelpTokenType);
             Assert.Equal(expected, token.Text);
         }
+
+        // RFID settings' Save passes ten arguments, the last two the location and its EPC location.
+        [Fact]
+        public void RFIDSetting_TakesTenArgumentsAndStoresLocType()
+        {
+            string sql = SettingsSQL.RFIDSettings();
+            string head = sql.Substring(0, sql.IndexOf(") AS "));
+            Assert.Equal(10, head.Split('@').Length - 1);
+            Assert.EndsWith("@LOCATION INT, @EPCLOCATION CHAR(1)", head);
+            Assert.Contains("UPDATE ONEX.LOCATION SET LOCTYPE = @EPCLOCATION WHERE ID = @LOCATION;", sql);
+        }
     }
 }

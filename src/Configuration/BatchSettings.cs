@@ -107,7 +107,7 @@ namespace Dorleno.Configuration
 
                 command.Parameters.AddWithValue("@SESSION", Settings.Session);
 
-                command.Parameters.AddWithValue("@SIMPLEBATCH", this.BatchName.SelectedIndex > 0 ? "Y" : "N");
+                command.Parameters.AddWithValue("@SIMPLEBATCH", this.Simple.IsChecked.GetValueOrDefault() ? "Y" : "N");
 
                 command.Parameters.AddWithValue("@BATCHNAME", this.BatchName.SelectedIndex);
 

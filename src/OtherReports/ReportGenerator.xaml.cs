@@ -308,7 +308,7 @@ namespace Dorleno.OtherReports
             // The date bounds are passed as @FROM and @TO, while DId and Location are typed
             // integers added to the text directly. A location of zero means all locations and adds
             // no condition.
-            InvTable = " FROM PELRINEX.INVTRANS AS I INNER JOIN PELRINEX.TRANS AS T ON I.TRANS = T.ID " + "INNER JOIN PELRINEX.INVENTORY AS IV ON I.INVENTORY = IV.ID " + GoodsFilter() + " INNER JOIN PELRINEX.BATCH AS B ON IV.BATCH = B.ID " + "WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + (Location > 0 ? " AND T.LOCATION = " + Location.ToString() : "");
+            InvTable = " FROM ONEX.INVTRANS AS I INNER JOIN ONEX.TRANS AS T ON I.TRANS = T.ID " + "INNER JOIN ONEX.INVENTORY AS IV ON I.INVENTORY = IV.ID " + GoodsFilter() + " INNER JOIN ONEX.BATCH AS B ON IV.BATCH = B.ID " + "WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + (Location > 0 ? " AND T.LOCATION = " + Location.ToString() : "");
 
             // COST and MARGIN are only computed for document 7; every other document writes zero
             // to both, so MPERCENT stays zero and the margin totals stay zero. Amount, discount
@@ -324,7 +324,7 @@ namespace Dorleno.OtherReports
                 Sql += " GROUP BY " + GroupBy;
             }
 
-            Sql = "INSERT INTO PELRINEX." + TableName + " (EID, GOODS, QUANTITY, AMOUNT, DISCOUNT, COST, MARGIN) " + Sql;
+            Sql = "INSERT INTO ONEX." + TableName + " (EID, GOODS, QUANTITY, AMOUNT, DISCOUNT, COST, MARGIN) " + Sql;
 
             return Sql;
         }
@@ -340,7 +340,7 @@ namespace Dorleno.OtherReports
             {
                 // The filter text from the goods filter is placed directly inside the subquery's
                 // WHERE clause. An empty filter adds no join, so all goods are included.
-                F = "INNER JOIN (SELECT ID FROM PELRINEX.GOODS WHERE " + SelectedFilter + ") AS G" + " ON IV.GOODS = G.ID";
+                F = "INNER JOIN (SELECT ID FROM ONEX.GOODS WHERE " + SelectedFilter + ") AS G" + " ON IV.GOODS = G.ID";
             }
             return F;
         }
@@ -353,13 +353,13 @@ namespace Dorleno.OtherReports
             {
                 // The summary table holds one row per group: EID is the grouped entity, and
                 // BALANCE and SIDE are used only by the financial summary.
-                SB.Append("CREATE TABLE PELRINEX." + TableName + " " + "(ID INT IDENTITY PRIMARY KEY CLUSTERED, " + "EID INT DEFAULT 0, " + "NAME VARCHAR(100) DEFAULT '', " + "CASH CHAR(1) DEFAULT 'N', " + "GOODS INT DEFAULT 0, " + "GOODSGROUP INT DEFAULT 0, " + "GOODSNAME VARCHAR(50) DEFAULT '', " + "UNIT INT DEFAULT 0, " + "UNITNAME VARCHAR(20) DEFAULT '', " + "QUANTITY DECIMAL(18,4) DEFAULT 0, " + "AMOUNT DECIMAL(18,4) DEFAULT 0, " + "DEBIT DECIMAL(18,4) DEFAULT 0, " + "CREDIT DECIMAL(18,4) DEFAULT 0, " + "DISCOUNT DECIMAL(18,4) DEFAULT 0, " + "COST DECIMAL(18,4) DEFAULT 0, " + "MARGIN DECIMAL(18,4) DEFAULT 0, " + "BALANCE DECIMAL(18,4) DEFAULT 0, " + "SIDE VARCHAR(2) DEFAULT '', " + "MPERCENT DECIMAL(18,4) DEFAULT 0)");
+                SB.Append("CREATE TABLE ONEX." + TableName + " " + "(ID INT IDENTITY PRIMARY KEY CLUSTERED, " + "EID INT DEFAULT 0, " + "NAME VARCHAR(100) DEFAULT '', " + "CASH CHAR(1) DEFAULT 'N', " + "GOODS INT DEFAULT 0, " + "GOODSGROUP INT DEFAULT 0, " + "GOODSNAME VARCHAR(50) DEFAULT '', " + "UNIT INT DEFAULT 0, " + "UNITNAME VARCHAR(20) DEFAULT '', " + "QUANTITY DECIMAL(18,4) DEFAULT 0, " + "AMOUNT DECIMAL(18,4) DEFAULT 0, " + "DEBIT DECIMAL(18,4) DEFAULT 0, " + "CREDIT DECIMAL(18,4) DEFAULT 0, " + "DISCOUNT DECIMAL(18,4) DEFAULT 0, " + "COST DECIMAL(18,4) DEFAULT 0, " + "MARGIN DECIMAL(18,4) DEFAULT 0, " + "BALANCE DECIMAL(18,4) DEFAULT 0, " + "SIDE VARCHAR(2) DEFAULT '', " + "MPERCENT DECIMAL(18,4) DEFAULT 0)");
             }
             else
             {
                 // The transaction table holds one row per line. QINP is the quantity in the
                 // converted unit and DIVISION records which unit QUANTITY is in.
-                SB.Append("CREATE TABLE PELRINEX." + TableName + " " + "(ID INT IDENTITY PRIMARY KEY CLUSTERED, " + "TRANS INT DEFAULT 0, " + "DOCUMENT INT DEFAULT 0, " + "TRANSORT VARCHAR(30) DEFAULT '', " + "DATE DATETIME, " + "NUMBER VARCHAR(20) DEFAULT '', " + "ACCOUNT INT DEFAULT 0, " + "ACCOUNTNAME VARCHAR(50) DEFAULT '', " + "CASH CHAR(1) DEFAULT 'N', " + "GOODS INT DEFAULT 0, " + "GOODSNAME VARCHAR(50) DEFAULT '', " + "DIVISION CHAR(1) DEFAULT 'N', " + "UNITNAME VARCHAR(20) DEFAULT '', " + "QUANTITY DECIMAL(18,4) DEFAULT 0, " + "QINP DECIMAL(18,4) DEFAULT 0, " + "AMOUNT DECIMAL(18,4) DEFAULT 0, " + "DEBIT DECIMAL(18,4) DEFAULT 0, " + "CREDIT DECIMAL(18,4) DEFAULT 0, " + "DISCOUNT DECIMAL(18,4) DEFAULT 0, " + "COST DECIMAL(18,4) DEFAULT 0, " + "MARGIN DECIMAL(18,4) DEFAULT 0, " + "MPERCENT DECIMAL(18,4) DEFAULT 0)");
+                SB.Append("CREATE TABLE ONEX." + TableName + " " + "(ID INT IDENTITY PRIMARY KEY CLUSTERED, " + "TRANS INT DEFAULT 0, " + "DOCUMENT INT DEFAULT 0, " + "TRANSORT VARCHAR(30) DEFAULT '', " + "DATE DATETIME, " + "NUMBER VARCHAR(20) DEFAULT '', " + "ACCOUNT INT DEFAULT 0, " + "ACCOUNTNAME VARCHAR(50) DEFAULT '', " + "CASH CHAR(1) DEFAULT 'N', " + "GOODS INT DEFAULT 0, " + "GOODSNAME VARCHAR(50) DEFAULT '', " + "DIVISION CHAR(1) DEFAULT 'N', " + "UNITNAME VARCHAR(20) DEFAULT '', " + "QUANTITY DECIMAL(18,4) DEFAULT 0, " + "QINP DECIMAL(18,4) DEFAULT 0, " + "AMOUNT DECIMAL(18,4) DEFAULT 0, " + "DEBIT DECIMAL(18,4) DEFAULT 0, " + "CREDIT DECIMAL(18,4) DEFAULT 0, " + "DISCOUNT DECIMAL(18,4) DEFAULT 0, " + "COST DECIMAL(18,4) DEFAULT 0, " + "MARGIN DECIMAL(18,4) DEFAULT 0, " + "MPERCENT DECIMAL(18,4) DEFAULT 0)");
             }
 
             return SB.ToString();
@@ -489,7 +489,7 @@ namespace Dorleno.OtherReports
 
                 // The work table is dropped and then created again on every run, so earlier
                 // results are never mixed into this report.
-                Sql = "IF OBJECT_ID('PELRINEX." + TableName + "','U') IS NOT NULL DROP TABLE PELRINEX." + TableName + "; ";
+                Sql = "IF OBJECT_ID('ONEX." + TableName + "','U') IS NOT NULL DROP TABLE ONEX." + TableName + "; ";
 
                 SqlCommand Command = new SqlCommand(Sql, Connection);
 
@@ -519,7 +519,7 @@ namespace Dorleno.OtherReports
                 // Table must be set by GetSql before this line, because it names the entity table
                 // joined on EID. Only the account table has a CASH column, so CASH is copied only
                 // for account grouping. Rows whose EID has no match keep an empty NAME.
-                Command.CommandText = "UPDATE PELRINEX." + TableName + " SET NAME = E.NAME" + (Table == "ACCOUNT" ? ", CASH = E.CASH " : " ") + "FROM PELRINEX." + TableName + " AS R INNER JOIN PELRINEX." + Table + " AS E ON R.EID = E.ID";
+                Command.CommandText = "UPDATE ONEX." + TableName + " SET NAME = E.NAME" + (Table == "ACCOUNT" ? ", CASH = E.CASH " : " ") + "FROM ONEX." + TableName + " AS R INNER JOIN ONEX." + Table + " AS E ON R.EID = E.ID";
 
                 await Command.ExecuteNonQueryAsync();
 
@@ -527,16 +527,16 @@ namespace Dorleno.OtherReports
                 // default 'N' until it is copied from the account.
                 if (Cash.IsChecked == true)
                 {
-                    Command.CommandText = "DELETE FROM PELRINEX." + TableName + " WHERE CASH = 'Y';";
+                    Command.CommandText = "DELETE FROM ONEX." + TableName + " WHERE CASH = 'Y';";
                     await Command.ExecuteNonQueryAsync();
                 }
 
                 if (IsGoods)
                 {
-                    Command.CommandText = "UPDATE PELRINEX." + TableName + " SET GOODSNAME = E.NAME, UNIT = E.UNIT, GOODSGROUP = E.GOODSGROUP " + "FROM PELRINEX." + TableName + " AS R INNER JOIN PELRINEX.GOODS AS E ON R.GOODS = E.ID";
+                    Command.CommandText = "UPDATE ONEX." + TableName + " SET GOODSNAME = E.NAME, UNIT = E.UNIT, GOODSGROUP = E.GOODSGROUP " + "FROM ONEX." + TableName + " AS R INNER JOIN ONEX.GOODS AS E ON R.GOODS = E.ID";
                     await Command.ExecuteNonQueryAsync();
 
-                    Command.CommandText = "UPDATE PELRINEX." + TableName + " SET UNITNAME = E.UNIT FROM PELRINEX." + TableName + " AS R INNER JOIN PELRINEX.UNIT AS E ON R.UNIT = E.ID";
+                    Command.CommandText = "UPDATE ONEX." + TableName + " SET UNITNAME = E.UNIT FROM ONEX." + TableName + " AS R INNER JOIN ONEX.UNIT AS E ON R.UNIT = E.ID";
                     await Command.ExecuteNonQueryAsync();
                 }
 
@@ -545,7 +545,7 @@ namespace Dorleno.OtherReports
                     // Margin is shown as a percentage of cost, and rows with no cost are skipped
                     // to avoid dividing by zero. For example, a margin of 25 on a cost of 100
                     // gives 25.
-                    Command.CommandText = "UPDATE PELRINEX." + TableName + " SET MPERCENT = (MARGIN * 100) / COST WHERE COST > 0";
+                    Command.CommandText = "UPDATE ONEX." + TableName + " SET MPERCENT = (MARGIN * 100) / COST WHERE COST > 0";
 
                     await Command.ExecuteNonQueryAsync();
                 }
@@ -554,7 +554,7 @@ namespace Dorleno.OtherReports
 
                 Amount = 0;
 
-                Sql = "SELECT SUM(AMOUNT) FROM PELRINEX." + TableName;
+                Sql = "SELECT SUM(AMOUNT) FROM ONEX." + TableName;
 
                 Command.CommandText = Sql;
                 var Ret = await Command.ExecuteScalarAsync();
@@ -568,7 +568,7 @@ namespace Dorleno.OtherReports
 
                 Discount = 0;
 
-                Sql = "SELECT SUM(DISCOUNT) FROM PELRINEX." + TableName;
+                Sql = "SELECT SUM(DISCOUNT) FROM ONEX." + TableName;
 
                 Command.CommandText = Sql;
                 Ret = await Command.ExecuteScalarAsync();
@@ -580,7 +580,7 @@ namespace Dorleno.OtherReports
 
                 Cost = 0;
 
-                Sql = "SELECT SUM(COST) FROM PELRINEX." + TableName;
+                Sql = "SELECT SUM(COST) FROM ONEX." + TableName;
 
                 Command.CommandText = Sql;
                 Ret = await Command.ExecuteScalarAsync();
@@ -592,7 +592,7 @@ namespace Dorleno.OtherReports
 
                 TotalMargin = 0;
 
-                Sql = "SELECT SUM(MARGIN) FROM PELRINEX." + TableName;
+                Sql = "SELECT SUM(MARGIN) FROM ONEX." + TableName;
 
                 Command.CommandText = Sql;
                 Ret = await Command.ExecuteScalarAsync();
@@ -602,7 +602,7 @@ namespace Dorleno.OtherReports
                     TotalMargin = (decimal)Ret;
                 }
 
-                Sql = "SELECT * FROM PELRINEX." + TableName + " ORDER BY NAME, GOODSNAME;";
+                Sql = "SELECT * FROM ONEX." + TableName + " ORDER BY NAME, GOODSNAME;";
 
                 Command.Parameters.Clear();
 
@@ -680,7 +680,7 @@ namespace Dorleno.OtherReports
 
                 Connection = await ConnectionString.GetConnectionAsync();
 
-                Sql = "IF OBJECT_ID('PELRINEX." + TableName + "','U') IS NOT NULL DROP TABLE PELRINEX." + TableName + "; ";
+                Sql = "IF OBJECT_ID('ONEX." + TableName + "','U') IS NOT NULL DROP TABLE ONEX." + TableName + "; ";
 
                 SqlCommand Command = new SqlCommand(Sql, Connection);
 
@@ -699,7 +699,7 @@ namespace Dorleno.OtherReports
                 // period still appear with zero debit and credit.
                 if (Route.ID > 0 || Salesman.ID > 0)
                 {
-                    Sql = "INSERT INTO PELRINEX." + TableName + " (EID, NAME, CASH) " + "SELECT A.ID, A.NAME, A.CASH " + "FROM PELRINEX.ACCOUNT AS A INNER JOIN PELRINEX.ACCOUNTINFO AS I " + "ON I.ACCOUNT = A.ID WHERE A.TYPE NOT IN ('I', 'A')";
+                    Sql = "INSERT INTO ONEX." + TableName + " (EID, NAME, CASH) " + "SELECT A.ID, A.NAME, A.CASH " + "FROM ONEX.ACCOUNT AS A INNER JOIN ONEX.ACCOUNTINFO AS I " + "ON I.ACCOUNT = A.ID WHERE A.TYPE NOT IN ('I', 'A')";
 
                     if (Route.ID > 0)
                     {
@@ -721,7 +721,7 @@ namespace Dorleno.OtherReports
                     // Without a route or salesman, only accounts that have financial lines of this
                     // document in the period are listed. Account types 'I' and 'A' are always left
                     // out.
-                    Sql = "INSERT INTO PELRINEX." + TableName + " (EID, NAME, CASH) SELECT ID, NAME, CASH FROM PELRINEX.ACCOUNT " + "WHERE TYPE NOT IN ('I', 'A') AND ID IN " + "(SELECT DISTINCT F.ACCOUNT FROM PELRINEX.TRANS AS T INNER JOIN PELRINEX.FINTRANS AS F ON T.ID = F.TRANS " + "WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + ")";
+                    Sql = "INSERT INTO ONEX." + TableName + " (EID, NAME, CASH) SELECT ID, NAME, CASH FROM ONEX.ACCOUNT " + "WHERE TYPE NOT IN ('I', 'A') AND ID IN " + "(SELECT DISTINCT F.ACCOUNT FROM ONEX.TRANS AS T INNER JOIN ONEX.FINTRANS AS F ON T.ID = F.TRANS " + "WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + ")";
 
                     Command.Parameters.AddWithValue("@FROM", FromDate);
                     Command.Parameters.AddWithValue("@TO", ToDate);
@@ -733,7 +733,7 @@ namespace Dorleno.OtherReports
 
                 if (Cash.IsChecked == true)
                 {
-                    Command.CommandText = "DELETE FROM PELRINEX." + TableName + " WHERE CASH = 'Y';";
+                    Command.CommandText = "DELETE FROM ONEX." + TableName + " WHERE CASH = 'Y';";
                     await Command.ExecuteNonQueryAsync();
                 }
 
@@ -743,7 +743,7 @@ namespace Dorleno.OtherReports
 
                 // The correlated SUM gives NULL for accounts with no matching lines, which
                 // overwrites the column's default of zero.
-                Sql = "UPDATE PELRINEX." + TableName + " SET DEBIT = (SELECT SUM(F.DEBIT) FROM PELRINEX.TRANS AS T INNER JOIN PELRINEX.FINTRANS AS F ON T.ID = F.TRANS " + "WHERE F.ACCOUNT = R.EID AND T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + ") " + "FROM PELRINEX." + TableName + " AS R";
+                Sql = "UPDATE ONEX." + TableName + " SET DEBIT = (SELECT SUM(F.DEBIT) FROM ONEX.TRANS AS T INNER JOIN ONEX.FINTRANS AS F ON T.ID = F.TRANS " + "WHERE F.ACCOUNT = R.EID AND T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + ") " + "FROM ONEX." + TableName + " AS R";
 
                 Command.CommandText = Sql;
 
@@ -752,7 +752,7 @@ namespace Dorleno.OtherReports
 
                 await Command.ExecuteNonQueryAsync();
 
-                Sql = "UPDATE PELRINEX." + TableName + " SET CREDIT = (SELECT SUM(F.CREDIT) FROM PELRINEX.TRANS AS T INNER JOIN PELRINEX.FINTRANS AS F ON T.ID = F.TRANS " + "WHERE F.ACCOUNT = R.EID AND T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + ") " + "FROM PELRINEX." + TableName + " AS R";
+                Sql = "UPDATE ONEX." + TableName + " SET CREDIT = (SELECT SUM(F.CREDIT) FROM ONEX.TRANS AS T INNER JOIN ONEX.FINTRANS AS F ON T.ID = F.TRANS " + "WHERE F.ACCOUNT = R.EID AND T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + ") " + "FROM ONEX." + TableName + " AS R";
 
                 Command.CommandText = Sql;
 
@@ -762,7 +762,7 @@ namespace Dorleno.OtherReports
 
                 // BALANCE is computed as of the end date for every account row, whatever the
                 // period's start date is.
-                Sql = "UPDATE PELRINEX." + TableName + " SET BALANCE = PELRINEX.GETACCOUNTBAL (EID, @DATE, @TYPE, @GROUPING)";
+                Sql = "UPDATE ONEX." + TableName + " SET BALANCE = ONEX.GETACCOUNTBAL (EID, @DATE, @TYPE, @GROUPING)";
 
                 Command.CommandText = Sql;
 
@@ -777,19 +777,19 @@ namespace Dorleno.OtherReports
                 // SIDE has to be set while BALANCE still carries its sign. The next statement
                 // makes BALANCE non-negative, so running the two in the other order would mark
                 // every row 'Dr'.
-                Sql = "UPDATE PELRINEX." + TableName + " SET SIDE = IIF(BALANCE >= 0, 'Dr', 'Cr');";
+                Sql = "UPDATE ONEX." + TableName + " SET SIDE = IIF(BALANCE >= 0, 'Dr', 'Cr');";
 
                 Command.CommandText = Sql;
 
                 await Command.ExecuteNonQueryAsync();
 
-                Sql = "UPDATE PELRINEX." + TableName + " SET BALANCE = IIF(BALANCE >= 0, BALANCE, -1 * BALANCE);";
+                Sql = "UPDATE ONEX." + TableName + " SET BALANCE = IIF(BALANCE >= 0, BALANCE, -1 * BALANCE);";
 
                 Command.CommandText = Sql;
 
                 await Command.ExecuteNonQueryAsync();
 
-                Sql = "SELECT * FROM PELRINEX." + TableName + " ORDER BY NAME;";
+                Sql = "SELECT * FROM ONEX." + TableName + " ORDER BY NAME;";
 
                 Command.CommandText = Sql;
 
@@ -878,13 +878,13 @@ namespace Dorleno.OtherReports
             // in one unit. For the margin, the cost rate falls back from the line's cost rate, to
             // its old cost rate, then to the batch cost rate, and finally to the batch purchase
             // rate.
-            string Sql = "IV.GOODS, I.DIVISION, IIF(I.DIVISION = 'Y', I.QUANTITY, I.QUANTITY / IIF(IV.CONVERSION > 0, IV.CONVERSION, 1)) AS QUANTITY, " + "IIF(IV.CONVERSION > 0, I.QUANTITY / IV.CONVERSION, I.QUANTITY) AS QINP, " + "IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0) AS AMOUNT, " + "IIF(I.AMDPOSTED = 'Y', I.DPOSTED, 0) AS DISCOUNT, " + (DId == 7 ? ReportsSQL.LineCost() + " AS COST" : "0 AS COST") + ", " + (DId == 7 ? "IIF(I.AMDPOSTED = 'Y', (I.AMOUNT - I.DPOSTED) - (IIF(IV.CONVERSION > 0, I.QUANTITY / IV.CONVERSION, I.QUANTITY) * " + "IIF(IIF(I.COSTRATE > 0, I.COSTRATE, I.OLDCOSTRATE) > 0, IIF(I.COSTRATE > 0, I.COSTRATE, I.OLDCOSTRATE), IIF(B.COSTRATE > 0, B.COSTRATE, B.PRATE))), 0) AS MARGIN" : "0 AS MARGIN") + " FROM PELRINEX.INVTRANS AS I INNER JOIN PELRINEX.TRANS AS T ON I.TRANS = T.ID " + "INNER JOIN PELRINEX.INVENTORY AS IV ON I.INVENTORY = IV.ID " + GoodsFilter() + " INNER JOIN PELRINEX.BATCH AS B ON IV.BATCH = B.ID " + "WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + (Location > 0 ? " AND T.LOCATION = " + Location.ToString() : "");
+            string Sql = "IV.GOODS, I.DIVISION, IIF(I.DIVISION = 'Y', I.QUANTITY, I.QUANTITY / IIF(IV.CONVERSION > 0, IV.CONVERSION, 1)) AS QUANTITY, " + "IIF(IV.CONVERSION > 0, I.QUANTITY / IV.CONVERSION, I.QUANTITY) AS QINP, " + "IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0) AS AMOUNT, " + "IIF(I.AMDPOSTED = 'Y', I.DPOSTED, 0) AS DISCOUNT, " + (DId == 7 ? ReportsSQL.LineCost() + " AS COST" : "0 AS COST") + ", " + (DId == 7 ? "IIF(I.AMDPOSTED = 'Y', (I.AMOUNT - I.DPOSTED) - (IIF(IV.CONVERSION > 0, I.QUANTITY / IV.CONVERSION, I.QUANTITY) * " + "IIF(IIF(I.COSTRATE > 0, I.COSTRATE, I.OLDCOSTRATE) > 0, IIF(I.COSTRATE > 0, I.COSTRATE, I.OLDCOSTRATE), IIF(B.COSTRATE > 0, B.COSTRATE, B.PRATE))), 0) AS MARGIN" : "0 AS MARGIN") + " FROM ONEX.INVTRANS AS I INNER JOIN ONEX.TRANS AS T ON I.TRANS = T.ID " + "INNER JOIN ONEX.INVENTORY AS IV ON I.INVENTORY = IV.ID " + GoodsFilter() + " INNER JOIN ONEX.BATCH AS B ON IV.BATCH = B.ID " + "WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + (Location > 0 ? " AND T.LOCATION = " + Location.ToString() : "");
 
             Sql = AddFilters(Sql);
 
             Sql = "SELECT T.ID, T.DOCUMENT, T.TRANSORT, T.DATE, T.NUMBER, T.ACCOUNT, " + Sql;
 
-            Sql = "INSERT INTO PELRINEX." + TableName + " (TRANS, DOCUMENT, TRANSORT, DATE, NUMBER, ACCOUNT, GOODS, DIVISION, " + "QUANTITY, QINP, AMOUNT, DISCOUNT, COST, MARGIN) " + Sql;
+            Sql = "INSERT INTO ONEX." + TableName + " (TRANS, DOCUMENT, TRANSORT, DATE, NUMBER, ACCOUNT, GOODS, DIVISION, " + "QUANTITY, QINP, AMOUNT, DISCOUNT, COST, MARGIN) " + Sql;
 
             return Sql;
         }
@@ -919,7 +919,7 @@ namespace Dorleno.OtherReports
 
                 Connection = await ConnectionString.GetConnectionAsync();
 
-                Sql = "IF OBJECT_ID('PELRINEX." + TableName + "','U') IS NOT NULL DROP TABLE PELRINEX." + TableName + "; ";
+                Sql = "IF OBJECT_ID('ONEX." + TableName + "','U') IS NOT NULL DROP TABLE ONEX." + TableName + "; ";
 
                 SqlCommand Command = new SqlCommand(Sql, Connection);
 
@@ -945,26 +945,26 @@ namespace Dorleno.OtherReports
 
                 Command.Parameters.Clear();
 
-                Command.CommandText = "UPDATE PELRINEX." + TableName + " SET ACCOUNTNAME = A.NAME, CASH = A.CASH " + "FROM PELRINEX." + TableName + " AS R INNER JOIN PELRINEX.ACCOUNT AS A ON R.ACCOUNT = A.ID";
+                Command.CommandText = "UPDATE ONEX." + TableName + " SET ACCOUNTNAME = A.NAME, CASH = A.CASH " + "FROM ONEX." + TableName + " AS R INNER JOIN ONEX.ACCOUNT AS A ON R.ACCOUNT = A.ID";
 
                 await Command.ExecuteNonQueryAsync();
 
                 if (Cash.IsChecked == true)
                 {
-                    Command.CommandText = "DELETE FROM PELRINEX." + TableName + " WHERE CASH = 'Y';";
+                    Command.CommandText = "DELETE FROM ONEX." + TableName + " WHERE CASH = 'Y';";
                     await Command.ExecuteNonQueryAsync();
                 }
 
                 // UNITNAME follows the unit the quantity was recorded in: the unit name when
                 // DIVISION is 'N', and the unit's division name otherwise. Goods without a unit
                 // row keep an empty name.
-                Command.CommandText = "UPDATE PELRINEX." + TableName + " SET GOODSNAME = G.NAME, UNITNAME = IIF(R.DIVISION = 'N', U.UNIT, U.DIVISION) " + "FROM PELRINEX." + TableName + " AS R INNER JOIN PELRINEX.GOODS AS G ON R.GOODS = G.ID INNER JOIN PELRINEX.UNIT AS U ON G.UNIT = U.ID;";
+                Command.CommandText = "UPDATE ONEX." + TableName + " SET GOODSNAME = G.NAME, UNITNAME = IIF(R.DIVISION = 'N', U.UNIT, U.DIVISION) " + "FROM ONEX." + TableName + " AS R INNER JOIN ONEX.GOODS AS G ON R.GOODS = G.ID INNER JOIN ONEX.UNIT AS U ON G.UNIT = U.ID;";
 
                 await Command.ExecuteNonQueryAsync();
 
                 if (DId == 7)
                 {
-                    Command.CommandText = "UPDATE PELRINEX." + TableName + " SET MPERCENT = (MARGIN * 100) / COST WHERE COST > 0";
+                    Command.CommandText = "UPDATE ONEX." + TableName + " SET MPERCENT = (MARGIN * 100) / COST WHERE COST > 0";
 
                     await Command.ExecuteNonQueryAsync();
                 }
@@ -973,7 +973,7 @@ namespace Dorleno.OtherReports
 
                 Quantity = 0;
 
-                Sql = "SELECT SUM(QINP) FROM PELRINEX." + TableName;
+                Sql = "SELECT SUM(QINP) FROM ONEX." + TableName;
 
                 Command.CommandText = Sql;
                 var Ret = await Command.ExecuteScalarAsync();
@@ -985,7 +985,7 @@ namespace Dorleno.OtherReports
 
                 Amount = 0;
 
-                Sql = "SELECT SUM(AMOUNT) FROM PELRINEX." + TableName;
+                Sql = "SELECT SUM(AMOUNT) FROM ONEX." + TableName;
 
                 Command.CommandText = Sql;
                 Ret = await Command.ExecuteScalarAsync();
@@ -997,7 +997,7 @@ namespace Dorleno.OtherReports
 
                 Discount = 0;
 
-                Sql = "SELECT SUM(DISCOUNT) FROM PELRINEX." + TableName;
+                Sql = "SELECT SUM(DISCOUNT) FROM ONEX." + TableName;
 
                 Command.CommandText = Sql;
                 Ret = await Command.ExecuteScalarAsync();
@@ -1009,7 +1009,7 @@ namespace Dorleno.OtherReports
 
                 Cost = 0;
 
-                Sql = "SELECT SUM(COST) FROM PELRINEX." + TableName;
+                Sql = "SELECT SUM(COST) FROM ONEX." + TableName;
 
                 Command.CommandText = Sql;
                 Ret = await Command.ExecuteScalarAsync();
@@ -1021,7 +1021,7 @@ namespace Dorleno.OtherReports
 
                 TotalMargin = 0;
 
-                Sql = "SELECT SUM(MARGIN) FROM PELRINEX." + TableName;
+                Sql = "SELECT SUM(MARGIN) FROM ONEX." + TableName;
 
                 Command.CommandText = Sql;
                 Ret = await Command.ExecuteScalarAsync();
@@ -1109,7 +1109,7 @@ namespace Dorleno.OtherReports
 
                 Connection = await ConnectionString.GetConnectionAsync();
 
-                Sql = "IF OBJECT_ID('PELRINEX." + TableName + "','U') IS NOT NULL DROP TABLE PELRINEX." + TableName + "; ";
+                Sql = "IF OBJECT_ID('ONEX." + TableName + "','U') IS NOT NULL DROP TABLE ONEX." + TableName + "; ";
 
                 SqlCommand Command = new SqlCommand(Sql, Connection);
 
@@ -1117,7 +1117,7 @@ namespace Dorleno.OtherReports
 
                 await Command.ExecuteNonQueryAsync();
 
-                Sql = "IF OBJECT_ID('PELRINEX." + AccountTable + "','U') IS NOT NULL DROP TABLE PELRINEX." + AccountTable + "; ";
+                Sql = "IF OBJECT_ID('ONEX." + AccountTable + "','U') IS NOT NULL DROP TABLE ONEX." + AccountTable + "; ";
                 Command.CommandText = Sql;
 
                 await Command.ExecuteNonQueryAsync();
@@ -1130,7 +1130,7 @@ namespace Dorleno.OtherReports
 
                 // This is a scratch list of qualifying account IDs, used to limit the transaction
                 // insert below when no single account is chosen.
-                Sql = "CREATE TABLE PELRINEX." + AccountTable + " " + "(ACCOUNT INT DEFAULT 0, " + "CASH CHAR(1) DEFAULT 'N')";
+                Sql = "CREATE TABLE ONEX." + AccountTable + " " + "(ACCOUNT INT DEFAULT 0, " + "CASH CHAR(1) DEFAULT 'N')";
 
                 Command.CommandText = Sql;
 
@@ -1140,7 +1140,7 @@ namespace Dorleno.OtherReports
                 {
                     if (Route.ID > 0 || Salesman.ID > 0)
                     {
-                        Sql = "INSERT INTO PELRINEX." + AccountTable + " (ACCOUNT, CASH) " + "SELECT A.ID, A.CASH " + "FROM PELRINEX.ACCOUNT AS A INNER JOIN PELRINEX.ACCOUNTINFO AS I " + "ON I.ACCOUNT = A.ID WHERE A.TYPE NOT IN ('I', 'A')";
+                        Sql = "INSERT INTO ONEX." + AccountTable + " (ACCOUNT, CASH) " + "SELECT A.ID, A.CASH " + "FROM ONEX.ACCOUNT AS A INNER JOIN ONEX.ACCOUNTINFO AS I " + "ON I.ACCOUNT = A.ID WHERE A.TYPE NOT IN ('I', 'A')";
 
                         if (Route.ID > 0)
                         {
@@ -1159,7 +1159,7 @@ namespace Dorleno.OtherReports
 
                     else
                     {
-                        Sql = "INSERT INTO PELRINEX." + AccountTable + " (ACCOUNT, CASH) SELECT ID, CASH FROM PELRINEX.ACCOUNT " + "WHERE TYPE NOT IN ('I', 'A') AND ID IN " + "(SELECT DISTINCT F.ACCOUNT FROM PELRINEX.TRANS AS T INNER JOIN PELRINEX.FINTRANS AS F ON T.ID = F.TRANS " + "WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + ")";
+                        Sql = "INSERT INTO ONEX." + AccountTable + " (ACCOUNT, CASH) SELECT ID, CASH FROM ONEX.ACCOUNT " + "WHERE TYPE NOT IN ('I', 'A') AND ID IN " + "(SELECT DISTINCT F.ACCOUNT FROM ONEX.TRANS AS T INNER JOIN ONEX.FINTRANS AS F ON T.ID = F.TRANS " + "WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + ")";
 
                         Command.Parameters.AddWithValue("@FROM", FromDate);
                         Command.Parameters.AddWithValue("@TO", ToDate);
@@ -1171,7 +1171,7 @@ namespace Dorleno.OtherReports
 
                     if (Cash.IsChecked == true)
                     {
-                        Command.CommandText = "DELETE FROM PELRINEX." + AccountTable + " WHERE CASH = 'Y';";
+                        Command.CommandText = "DELETE FROM ONEX." + AccountTable + " WHERE CASH = 'Y';";
                         await Command.ExecuteNonQueryAsync();
                     }
                 }
@@ -1187,7 +1187,7 @@ namespace Dorleno.OtherReports
                 // column and F.DEBIT in the CREDIT column, so a reader of DEBIT or CREDIT gets the
                 // opposite side of the ledger line. If a specific account is chosen, only that
                 // account is used and the work account list is left empty.
-                Sql = "INSERT INTO PELRINEX." + TableName + "(TRANS, DOCUMENT, TRANSORT, DATE, NUMBER, ACCOUNT, DEBIT, CREDIT) SELECT " + "T.ID, T.DOCUMENT, T.TRANSORT, T.DATE, T.NUMBER, F.ACCOUNT, F.CREDIT, F.DEBIT FROM " + "PELRINEX.TRANS AS T INNER JOIN PELRINEX.FINTRANS AS F ON T.ID = F.TRANS WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + (Account.ID == 0 ? " AND F.ACCOUNT IN (SELECT ACCOUNT FROM PELRINEX." + AccountTable + ")" : " AND F.ACCOUNT = " + Account.ID.ToString()) + (Location > 0 ? " AND T.LOCATION = " + Location.ToString() : "") + ";";
+                Sql = "INSERT INTO ONEX." + TableName + "(TRANS, DOCUMENT, TRANSORT, DATE, NUMBER, ACCOUNT, DEBIT, CREDIT) SELECT " + "T.ID, T.DOCUMENT, T.TRANSORT, T.DATE, T.NUMBER, F.ACCOUNT, F.CREDIT, F.DEBIT FROM " + "ONEX.TRANS AS T INNER JOIN ONEX.FINTRANS AS F ON T.ID = F.TRANS WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + (Account.ID == 0 ? " AND F.ACCOUNT IN (SELECT ACCOUNT FROM ONEX." + AccountTable + ")" : " AND F.ACCOUNT = " + Account.ID.ToString()) + (Location > 0 ? " AND T.LOCATION = " + Location.ToString() : "") + ";";
 
                 Command.Parameters.AddWithValue("@FROM", FromDate);
                 Command.Parameters.AddWithValue("@TO", ToDate);
@@ -1198,7 +1198,7 @@ namespace Dorleno.OtherReports
 
                 Command.Parameters.Clear();
 
-                Command.CommandText = "UPDATE PELRINEX." + TableName + " SET ACCOUNTNAME = A.NAME " + "FROM PELRINEX." + TableName + " AS R INNER JOIN PELRINEX.ACCOUNT AS A ON R.ACCOUNT = A.ID";
+                Command.CommandText = "UPDATE ONEX." + TableName + " SET ACCOUNTNAME = A.NAME " + "FROM ONEX." + TableName + " AS R INNER JOIN ONEX.ACCOUNT AS A ON R.ACCOUNT = A.ID";
 
                 await Command.ExecuteNonQueryAsync();
 

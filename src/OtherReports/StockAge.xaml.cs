@@ -700,8 +700,8 @@ namespace Dorleno.OtherReports
             if (AgeGrid.HasRows())
             {
                 string info = "Period : " + Settings.StartAllDate.Value.GetJustDate().ToString(Settings.Global.DateFormatString) + " To " + Date.Date.Value.Date.GetJustDate().ToString(Settings.Global.DateFormatString);
-                info += "\nCategory : " + (Groups.ID > 0 ? Groups.Name : "All");
-                info += "\n" + Settings.Global.Manufacturer + " : " + (Company.ID > 0 ? Company.Name : "All");
+                info += "\nCategory : " + (Groups.ID > 0 ? Groups.EntityName : "All");
+                info += "\n" + Settings.Global.Manufacturer + " : " + (Company.ID > 0 ? Company.EntityName : "All");
                 info += "\nLocation : " + LocationName.Text;
                 StockAgeCol Age = new()
                 {

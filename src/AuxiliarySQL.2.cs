@@ -90,6 +90,8 @@ namespace Dorleno
       await Command.ExecuteNonQueryAsync();
       Command.CommandText = CommonSQL.RemoveProcedureSQL("ONEX.DELETEPROJECT");
       await Command.ExecuteNonQueryAsync();
+      Command.CommandText = CommonSQL.RemoveProcedureSQL("ONEX.DELETEBJP");
+      await Command.ExecuteNonQueryAsync();
       Command.CommandText = CommonSQL.RemoveProcedureSQL("ONEX.NEWEDITPRODUCTION");
       await Command.ExecuteNonQueryAsync();
       Command.CommandText = CommonSQL.RemoveProcedureSQL("ONEX.DELETEPRODUCTION");

@@ -233,6 +233,47 @@ namespace Dorleno {
                 "END CATCH; " +
                 "RETURN;";
         }
+        public static string DeleteBJP() {
+            // @TYPE as in BOMJob: 'J' a job (TRANS.JOBWORK), 'P' a project (TRANS.PROJECT), any other a BoM (TRANS.BOM).
+            return
+                "CREATE PROCEDURE ONEX.DELETEBJP (@OPERATOR INT, @SESSION INT, @TYPE CHAR(1), @ID INT) AS " +
+                "SET NOCOUNT ON; SET XACT_ABORT ON; " +
+                "DECLARE @NAME VARCHAR(50); DECLARE @WHAT VARCHAR(20); DECLARE @MESSAGE VARCHAR(200); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); " +
+                "SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; " +
+                "BEGIN TRY " +
+                "  BEGIN TRANSACTION; " +
+                "  EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; " +
+                "  SET @WHAT = IIF(@TYPE = 'J', 'Job', IIF(@TYPE = 'P', 'Project', 'Bill of Material')); " +
+                "  IF @TYPE = 'J' SELECT @NAME = NAME FROM ONEX.JOB WHERE ID = @ID; " +
+                "  ELSE IF @TYPE = 'P' SELECT @NAME = NAME FROM ONEX.PROJECT WHERE ID = @ID; " +
+                "  ELSE SELECT @NAME = NAME FROM ONEX.BOM WHERE ID = @ID; " +
+                "  IF @NAME IS NULL " +
+                "  BEGIN " +
+                "    SET @ERROR = @WHAT + '\nis not available now !'; " +
+                "    THROW @ENO, @ERROR, 51; " +
+                "  END; " +
+                "  IF EXISTS (SELECT ID FROM ONEX.TRANS WHERE (@TYPE = 'J' AND JOBWORK = @ID) OR (@TYPE = 'P' AND PROJECT = @ID) OR (@TYPE NOT IN ('J', 'P') AND BOM = @ID)) " +
+                "  BEGIN " +
+                "    SET @ERROR = @NAME + '\nCan not delete this ' + @WHAT + ' !\nOne or more Transactions use it.'; " +
+                "    THROW @ENO, @ERROR, 51; " +
+                "  END; " +
+                "  IF @TYPE = 'J' DELETE FROM ONEX.JOB WHERE ID = @ID; " +
+                "  ELSE IF @TYPE = 'P' DELETE FROM ONEX.PROJECT WHERE ID = @ID; " +
+                "  ELSE DELETE FROM ONEX.BOM WHERE ID = @ID; " +
+                "  DELETE FROM ONEX.BOMDETAIL WHERE BJ = @TYPE AND BOMJOB = @ID; " +
+                "  SET @MESSAGE = 'Deleted ' + @WHAT + ' : ' + @NAME; " +
+                "  EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; " +
+                "  COMMIT TRANSACTION; " +
+                "END TRY " +
+                "BEGIN CATCH " +
+                "  IF @@TRANCOUNT > 0 " +
+                "  BEGIN " +
+                "    ROLLBACK TRANSACTION; " +
+                "  END; " +
+                "  THROW; " +
+                "END CATCH; " +
+                "RETURN;";
+        }
         public static string NewEditBudgets() {
             return
                 "CREATE PROCEDURE ONEX.NEWEDITBUDGETS (@OPERATOR INT, @SESSION INT, @ID INT, @NAME VARCHAR(100), @SIDE CHAR(1), @DOCUMENT INT, @ACCOUNTGROUP INT, @NID INT OUTPUT) AS " +

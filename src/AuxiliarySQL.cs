@@ -141,6 +141,9 @@ namespace Dorleno
             Command.CommandText = DeleteProject();
             await Command.ExecuteNonQueryAsync();
 
+            Command.CommandText = DeleteBJP();
+            await Command.ExecuteNonQueryAsync();
+
             Command.CommandText = NewEditProduction();
             await Command.ExecuteNonQueryAsync();
 

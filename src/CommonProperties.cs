@@ -55,7 +55,8 @@ namespace Dorleno
             if (NoBorder != null)
                 NoBorder.BorderThickness = new Thickness(0);
 
-            if (Settings.ShowWindowTitleBar)
+            // A transparent window must keep WindowStyle None (WPF throws otherwise), so it keeps its own title bar.
+            if (Settings.ShowWindowTitleBar && !win.AllowsTransparency)
             {
                 Grid G = (Grid)win.FindName("Container_Grid");
 

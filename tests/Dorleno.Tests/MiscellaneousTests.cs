@@ -119,5 +119,17 @@ namespace Dorleno.Tests
         {
             Assert.Equal(id, GlobalFunctions.GetDocumentID(type));
         }
+
+        // Deleting a job, project or BoM (BOMJob): the procedure takes BOMJob's four parameters,
+        // keeps a row that transactions use, and removes the BoM/job lines with it.
+        [Fact]
+        public void DeleteBJP_KeepsUsedRowsAndDropsLines()
+        {
+            string q = AuxiliarySQL.DeleteBJP();
+            Assert.StartsWith("CREATE PROCEDURE ONEX.DELETEBJP (@OPERATOR INT, @SESSION INT, @TYPE CHAR(1), @ID INT)", q);
+            Assert.Contains("IF EXISTS (SELECT ID FROM ONEX.TRANS WHERE (@TYPE = 'J' AND JOBWORK = @ID) OR (@TYPE = 'P' AND PROJECT = @ID) OR (@TYPE NOT IN ('J', 'P') AND BOM = @ID))", q);
+            Assert.Contains("DELETE FROM ONEX.BOMDETAIL WHERE BJ = @TYPE AND BOMJOB = @ID;", q);
+            Assert.True(q.IndexOf("VALIDATESESSION") < q.IndexOf("ONEX.TRANS") && q.IndexOf("ONEX.TRANS") < q.IndexOf("DELETE FROM ONEX.JOB"));
+        }
     }
 }

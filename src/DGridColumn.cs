@@ -447,7 +447,7 @@ namespace Dorleno
                 else
                 {
                     cell.Foreground = Grid.CellForeground;
-                    cell.Background = Grid.CellForeground;
+                    cell.Background = Grid.CellBackground;
                 }
                 if (DGridColumnProperties != null)
                 {

@@ -76,6 +76,8 @@ namespace Dorleno
                 if (File.Exists(FileName)) File.Delete(FileName);
                 string Sql = "BACKUP DATABASE @Database TO DISK = @FileName WITH NAME = N'COREBA', STATS=1, CHECKSUM;";
                 Connection = await ConnectionString.GetConnectionAsync();
+                // STATS=1 reports each percent done as an info message.
+                Connection.InfoMessage += Connection_InfoMessage;
                 SqlCommand Command = new SqlCommand(Sql, Connection);
                 Command.Parameters.AddWithValue("@Database", CompanyData.Database);
                 Command.Parameters.AddWithValue("@FileName", FileName);
@@ -127,6 +129,7 @@ namespace Dorleno
 
         public void WriteMessage(string Msg)
         {
+            Message.Text = Msg;
         }
 
         public void InvokeWrite(string Msg)

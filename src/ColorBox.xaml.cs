@@ -1,5 +1,7 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace Dorleno;
 
@@ -32,6 +34,8 @@ public partial class ColorBox : UserControl
     public ColorBox()
     {
         InitializeComponent();
+        // The named colours; Color holds the chosen name.
+        ColorList.ItemsSource = typeof(Colors).GetProperties().Select(p => p.Name);
     }
 
     /// <summary>

@@ -57,6 +57,12 @@ namespace Dorleno
             ShowStatusBar.IsChecked = Settings.StatusBar;
             ShowHideToolStatusBars();
 
+            // Documents, as WaitReadSettings fills them after the settings are read again
+            DocumentList.ItemsSource = Settings.Documents;
+
+            // Till
+            ReadTill();
+
             // Waiting Time
             WMessages.ItemsSource = Settings.MFormats;
             if (Settings.MFormats.Count > 0)

@@ -36,9 +36,9 @@ namespace Dorleno.Designers
         /// </summary>
         private void FontBox_Loaded(object sender, RoutedEventArgs e)
         {
-            FontBox.FontNameBox.SelectedValue = GraphicalField.FontName;
-            // The size is cast to int before matching, so a stored 10.5 selects "10" in the list.
-            FontBox.FontSizeBox.SelectedValue = ((int)GraphicalField.FontSize).ToString();
+            // Set as they are, so a font or size that the lists lack (10.5) is kept on save.
+            FontBox.SelectedFontName = GraphicalField.FontName;
+            FontBox.SelectedFontSize = GraphicalField.FontSize;
             FontBox.BoldBox.IsChecked = GraphicalField.Bold == "Y" ? true : false;
             FontBox.ItalicBox.IsChecked =  GraphicalField.Italic == "Y" ? true : false;
         }

@@ -16,8 +16,25 @@ namespace Dorleno.Designers
             FontSizeBox.ItemsSource = Enumerable.Range(6, 67).Select(s => s.ToString()).ToList();
         }
 
-        public string SelectedFontName => FontNameBox.SelectedValue as string ?? FontNameBox.Text;
+        private string fontName = "";
+        private double fontSize = 10;
 
-        public double SelectedFontSize => double.TryParse(FontSizeBox.SelectedValue as string, out double size) ? size : 10;
+        /// <summary>
+        /// The font shown or typed; an empty box gives back the font that was set.
+        /// </summary>
+        public string SelectedFontName
+        {
+            get => string.IsNullOrWhiteSpace(FontNameBox.Text) ? fontName : FontNameBox.Text.Trim();
+            set { fontName = value; FontNameBox.Text = value; }
+        }
+
+        /// <summary>
+        /// The size shown or typed; a box that holds no number gives back the size that was set.
+        /// </summary>
+        public double SelectedFontSize
+        {
+            get => double.TryParse(FontSizeBox.Text, out double size) && size > 0 ? size : fontSize;
+            set { fontSize = value; FontSizeBox.Text = value.ToString(); }
+        }
     }
 }

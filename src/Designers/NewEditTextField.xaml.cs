@@ -29,6 +29,7 @@ namespace Dorleno.Designers
                 // overrides it further down.
                 n = Settings.Global.Decimals;
                 DocFields.ItemsSource = PrintFields;
+                PrintCodes.ItemsSource = Settings.PrintCodes;
                 DateFormat.ItemsSource = PrintField.DateFormatStrings;
                 Alignments.ItemsSource = PrintField.Alignments;
                 // A null TextField means the dialog is adding a field. Otherwise it edits that

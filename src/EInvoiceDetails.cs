@@ -6,6 +6,8 @@ namespace Dorleno
     /// </summary>
     public class gstTransactionDetails
     {
+        // The tax scheme; the e-invoice schema requires it and knows only "GST".
+        public string TaxSch { get; set; } = "GST";
         public string SupTyp { get; set; } = "B2B";
         public string RegRev { get; set; } = "N";
         public string EcmGstin { get; set; }

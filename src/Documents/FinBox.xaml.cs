@@ -1978,7 +1978,7 @@ namespace Dorleno.Documents
 
         private void Mode_Checked(object sender, RoutedEventArgs e)
         {
-            PushFocus();
+            if (Started) PushFocus();
         }
 
         private void Session_Info(object sender, MouseButtonEventArgs e)

@@ -224,7 +224,7 @@ namespace Dorleno.Tests
             I.ValDtls.TotInvVal = 1298.4m;
             string json = gstInvoice.GetJson(I, Formatting.None);
 
-            Assert.Contains("\"TranDtls\":{\"SupTyp\":\"B2B\",\"RegRev\":\"N\",\"EcmGstin\":null,\"IgstOnIntra\":\"N\"}", json);
+            Assert.Contains("\"TranDtls\":{\"TaxSch\":\"GST\",\"SupTyp\":\"B2B\",\"RegRev\":\"N\",\"EcmGstin\":null,\"IgstOnIntra\":\"N\"}", json);
             Assert.Contains("\"Dt\":\"05/03/2024\"", json);
             Assert.Contains("\"Qty\":3.000", json);
             Assert.Contains("\"UnitPrice\":333.333", json);

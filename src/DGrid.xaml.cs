@@ -68,6 +68,62 @@ namespace Dorleno
         public static Key[] NavigationKeys;
         public static string ColumnIDs;
 
+        /// <summary>
+        /// Registers the grid's properties and sets its key sets; DGridCell's static constructor
+        /// takes ContentMargin over from here. Row and cell brushes start from DGridColors.
+        /// </summary>
+        static DGrid()
+        {
+            RowsProperty = DependencyProperty.Register("Rows", typeof(int), typeof(DGrid), new FrameworkPropertyMetadata(0));
+            FixedColumnsProperty = DependencyProperty.Register("FixedColumns", typeof(int), typeof(DGrid), new FrameworkPropertyMetadata(0));
+            GridLineWidthProperty = DependencyProperty.Register("GridLineWidth", typeof(double), typeof(DGrid), new FrameworkPropertyMetadata(1.0));
+            HighlightCurrentRowProperty = DependencyProperty.Register("HighlightCurrentRow", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            AlternateRowsProperty = DependencyProperty.Register("AlternateRows", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            ShowHeaderProperty = DependencyProperty.Register("ShowHeader", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            ShowFooterProperty = DependencyProperty.Register("ShowFooter", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            ShowToolbarProperty = DependencyProperty.Register("ShowToolbar", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            ContentMarginProperty = DependencyProperty.Register("ContentMargin", typeof(Thickness), typeof(DGrid), new FrameworkPropertyMetadata(new Thickness(2)));
+            AllowSearchProperty = DependencyProperty.Register("AllowSearch", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            AllowDynamicSearchProperty = DependencyProperty.Register("AllowDynamicSearch", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            AllowDynamicSearchContainedProperty = DependencyProperty.Register("AllowDynamicSearchContained", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(false));
+            ShowDynamicSearchBoxProperty = DependencyProperty.Register("ShowDynamicSearchBox", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(false));
+            ParentWindowProperty = DependencyProperty.Register("ParentWindow", typeof(Window), typeof(DGrid), new FrameworkPropertyMetadata(null, OnParentWindowChanged));
+            GridNameProperty = DependencyProperty.Register("GridName", typeof(string), typeof(DGrid), new FrameworkPropertyMetadata("NoName", OnGridNameChanged));
+            EnableFindProperty = DependencyProperty.Register("EnableFind", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            FindStringProperty = DependencyProperty.Register("FindString", typeof(string), typeof(DGrid), new FrameworkPropertyMetadata(""));
+            EditableProperty = DependencyProperty.Register("Editable", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            HasFocusProperty = DependencyProperty.Register("HasFocus", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(false));
+            IsInteractiveProperty = DependencyProperty.Register("IsInteractive", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            SoundexProperty = DependencyProperty.Register("Soundex", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(false));
+            ShowVerticalScrollBarProperty = DependencyProperty.Register("ShowVerticalScrollBar", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            ManualSQLConnectionCloseProperty = DependencyProperty.Register("ManualSQLConnectionClose", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(false));
+            EvenRowForegroundProperty = DependencyProperty.Register("EvenRowForeground", typeof(SolidColorBrush), typeof(DGrid), new FrameworkPropertyMetadata(DGridColors.EvenRowForeground));
+            EvenRowBackgroundProperty = DependencyProperty.Register("EvenRowBackground", typeof(SolidColorBrush), typeof(DGrid), new FrameworkPropertyMetadata(DGridColors.EvenRowBackground));
+            OddRowForegroundProperty = DependencyProperty.Register("OddRowForeground", typeof(SolidColorBrush), typeof(DGrid), new FrameworkPropertyMetadata(DGridColors.OddRowForeground));
+            OddRowBackgroundProperty = DependencyProperty.Register("OddRowBackground", typeof(SolidColorBrush), typeof(DGrid), new FrameworkPropertyMetadata(DGridColors.OddRowBackground));
+            RowForegroundProperty = DependencyProperty.Register("RowForeground", typeof(SolidColorBrush), typeof(DGrid), new FrameworkPropertyMetadata(DGridColors.RowForeground));
+            RowBackgroundProperty = DependencyProperty.Register("RowBackground", typeof(SolidColorBrush), typeof(DGrid), new FrameworkPropertyMetadata(DGridColors.RowBackground));
+            CellForegroundProperty = DependencyProperty.Register("CellForeground", typeof(SolidColorBrush), typeof(DGrid), new FrameworkPropertyMetadata(DGridColors.CellForeground));
+            CellBackgroundProperty = DependencyProperty.Register("CellBackground", typeof(SolidColorBrush), typeof(DGrid), new FrameworkPropertyMetadata(DGridColors.CellBackground));
+            AllowShowGraphsProperty = DependencyProperty.Register("AllowShowGraphs", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            AllowColumnSelectionProperty = DependencyProperty.Register("AllowColumnSelection", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            SaltNameProperty = DependencyProperty.Register("SaltName", typeof(string), typeof(DGrid), new FrameworkPropertyMetadata(""));
+            UseWindowNameProperty = DependencyProperty.Register("UseWindowName", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+            GenBoxProperty = DependencyProperty.Register("GenBox", typeof(GenBox), typeof(DGrid), new FrameworkPropertyMetadata(null));
+            UseFixedFontProperty = DependencyProperty.Register("UseFixedFont", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(false));
+            UsePOSProperty = DependencyProperty.Register("UsePOS", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(false));
+            UsePOSRowsProperty = DependencyProperty.Register("UsePOSRows", typeof(bool), typeof(DGrid), new FrameworkPropertyMetadata(true));
+
+            EditKeys = Utility.EditKeys;
+            LockKeys = Utility.LockKeys;
+            EnterEscapeKeys = Utility.EnterEscapeKeys;
+            // The keys HandleKey moves by, besides Utility's arrows and Escape.
+            NavigationKeys = [.. Utility.NavigationKeys, Key.PageUp, Key.PageDown, Key.Home, Key.End, Key.Tab];
+            ShiftCtrlAltKeys = [Key.LeftShift, Key.RightShift, Key.LeftCtrl, Key.RightCtrl, Key.LeftAlt, Key.RightAlt];
+            FunctionKeys = [Key.F1, Key.F2, Key.F3, Key.F4, Key.F5, Key.F6, Key.F7, Key.F8, Key.F9, Key.F10, Key.F11, Key.F12];
+            ColumnIDs = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
+        }
+
 
         public string ColumnOrder
         {

@@ -26,8 +26,7 @@ namespace Dorleno
         {
             TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(DGridCell), new FrameworkPropertyMetadata(""));
             IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool), typeof(DGridCell), new FrameworkPropertyMetadata(false));
-            // DateTime is a value type, so a null default is not valid for this property.
-            DateProperty = DependencyProperty.Register("Date", typeof(DateTime), typeof(DGridCell), new FrameworkPropertyMetadata(null));
+            DateProperty = DependencyProperty.Register("Date", typeof(DateTime), typeof(DGridCell), new FrameworkPropertyMetadata(DateTime.MinValue));
             // Reuses existing properties through AddOwner so styles and templates can share the
             // same property identity.
             TextWrappingProperty = TextBox.TextWrappingProperty.AddOwner(typeof(DGridCell));

@@ -53,9 +53,8 @@ namespace Dorleno
                     DataContext = Settings.Documents[i]
                 };
 
-                // Colors has sixteen entries and is indexed by document position, so a seventeenth
-                // document would throw IndexOutOfRangeException here.
-                D.DocIcon.Stroke = Colors[i];
+                // Colors has sixteen entries; from the seventeenth document on they repeat.
+                D.DocIcon.Stroke = Colors[i % Colors.Length];
                 // Every box binds two-way to the same DocSelBits on Settings.Global, so a change
                 // made in one box reaches all the others.
                 D.SetBinding(DocBox.DocSelBitProperty, new Binding { Source = Settings.Global, Path = new PropertyPath("DocSelBits"), Mode = BindingMode.TwoWay });

@@ -1183,11 +1183,10 @@ namespace Dorleno.OtherReports
 
                 Command.Parameters.Clear();
 
-                // Financial transaction rows go into the work table with F.CREDIT in the DEBIT
-                // column and F.DEBIT in the CREDIT column, so a reader of DEBIT or CREDIT gets the
-                // opposite side of the ledger line. If a specific account is chosen, only that
-                // account is used and the work account list is left empty.
-                Sql = "INSERT INTO ONEX." + TableName + "(TRANS, DOCUMENT, TRANSORT, DATE, NUMBER, ACCOUNT, DEBIT, CREDIT) SELECT " + "T.ID, T.DOCUMENT, T.TRANSORT, T.DATE, T.NUMBER, F.ACCOUNT, F.CREDIT, F.DEBIT FROM " + "ONEX.TRANS AS T INNER JOIN ONEX.FINTRANS AS F ON T.ID = F.TRANS WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + (Account.ID == 0 ? " AND F.ACCOUNT IN (SELECT ACCOUNT FROM ONEX." + AccountTable + ")" : " AND F.ACCOUNT = " + Account.ID.ToString()) + (Location > 0 ? " AND T.LOCATION = " + Location.ToString() : "") + ";";
+                // Financial transaction rows go into the work table with their debit and credit.
+                // If a specific account is chosen, only that account is used and the work account
+                // list is left empty.
+                Sql = "INSERT INTO ONEX." + TableName + "(TRANS, DOCUMENT, TRANSORT, DATE, NUMBER, ACCOUNT, DEBIT, CREDIT) SELECT " + "T.ID, T.DOCUMENT, T.TRANSORT, T.DATE, T.NUMBER, F.ACCOUNT, F.DEBIT, F.CREDIT FROM " + "ONEX.TRANS AS T INNER JOIN ONEX.FINTRANS AS F ON T.ID = F.TRANS WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + (Account.ID == 0 ? " AND F.ACCOUNT IN (SELECT ACCOUNT FROM ONEX." + AccountTable + ")" : " AND F.ACCOUNT = " + Account.ID.ToString()) + (Location > 0 ? " AND T.LOCATION = " + Location.ToString() : "") + ";";
 
                 Command.Parameters.AddWithValue("@FROM", FromDate);
                 Command.Parameters.AddWithValue("@TO", ToDate);

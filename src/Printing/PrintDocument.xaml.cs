@@ -91,10 +91,10 @@ namespace Dorleno.Printing
 
         public void SetDefaults()
         {
-            PrintField.GetPrintFieldObject("GoodsAmount", PrintDataSet.DocumentData.Fields).DecimalValue = default;
-            PrintField.GetPrintFieldObject("GoodsNet", PrintDataSet.DocumentData.Fields).DecimalValue = default;
-            PrintField.GetPrintFieldObject("ServicesAmount", PrintDataSet.DocumentData.Fields).DecimalValue = default;
-            PrintField.GetPrintFieldObject("ServicesNet", PrintDataSet.DocumentData.Fields).DecimalValue = default;
+            PrintField.GetPrintFieldObject("GoodsAmount", PrintDataSet.DocumentData.Fields).DecimalValue = 0;
+            PrintField.GetPrintFieldObject("GoodsNet", PrintDataSet.DocumentData.Fields).DecimalValue = 0;
+            PrintField.GetPrintFieldObject("ServicesAmount", PrintDataSet.DocumentData.Fields).DecimalValue = 0;
+            PrintField.GetPrintFieldObject("ServicesNet", PrintDataSet.DocumentData.Fields).DecimalValue = 0;
         }
 
         /// <summary>
@@ -582,12 +582,12 @@ namespace Dorleno.Printing
                             if (CNT > 0)
                                 Row["INMRP"] = Rounding.GetRounded((decimal)Row["INMRP"] / CNT, Settings.Global.RateRoundOff);
                             if (PrintField.GetPrintFieldObject("MRPTotal", PrintDataSet.DocumentData.Fields).DecimalValue == null)
-                                PrintField.GetPrintFieldObject("MRPTotal", PrintDataSet.DocumentData.Fields).DecimalValue = default;
+                                PrintField.GetPrintFieldObject("MRPTotal", PrintDataSet.DocumentData.Fields).DecimalValue = 0;
                             PrintField.GetPrintFieldObject("MRPTotal", PrintDataSet.DocumentData.Fields).DecimalValue += (decimal)Row["INMRP"];
 
                             Row["MRPNET"] = (decimal)Row["INMRP"] - (decimal)I["NET"];
                             if (PrintField.GetPrintFieldObject("MRPNet", PrintDataSet.DocumentData.Fields).DecimalValue == null)
-                                PrintField.GetPrintFieldObject("MRPNet", PrintDataSet.DocumentData.Fields).DecimalValue = default;
+                                PrintField.GetPrintFieldObject("MRPNet", PrintDataSet.DocumentData.Fields).DecimalValue = 0;
                             PrintField.GetPrintFieldObject("MRPNet", PrintDataSet.DocumentData.Fields).DecimalValue += (decimal)Row["MRPNET"];
                         }
 
@@ -631,7 +631,7 @@ namespace Dorleno.Printing
                     Command.CommandText = Query;
                     T = await AsyncSQL.GetTable(new SqlDataAdapter(Command));
                     // Cess may be null when the tax system has no state cess. In that case
-                    // GSTTOTAL and the GSTTotal field are never accumulated.
+                    // every tax goes into GSTTOTAL and the GSTTotal field.
                     TaxType Cess = TaxType.GetGstTaxType(GstType.StateCess);
                     foreach (DataRow X in T.Rows)
                     {
@@ -655,14 +655,11 @@ namespace Dorleno.Printing
                                 I["GSTTOTAL"] = 0;
                             if (I["TAXTOTAL"] == DBNull.Value)
                                 I["TAXTOTAL"] = 0;
-                            if (Cess != null)
-                            {
-                                // GSTTOTAL leaves out state cess, while TAXTOTAL includes every
-                                // tax. Example: CGST 9 + SGST 9 + cess 1 gives GSTTOTAL 18 and
-                                // TAXTOTAL 19.
-                                if (Tax.ID != Cess.ID)
-                                    I["GSTTOTAL"] = (decimal)I["GSTTOTAL"] + (decimal)X["TAX"];
-                            }
+                            // GSTTOTAL leaves out state cess, while TAXTOTAL includes every
+                            // tax. Example: CGST 9 + SGST 9 + cess 1 gives GSTTOTAL 18 and
+                            // TAXTOTAL 19.
+                            if (Cess == null || Tax.ID != Cess.ID)
+                                I["GSTTOTAL"] = (decimal)I["GSTTOTAL"] + (decimal)X["TAX"];
                             I["TAXTOTAL"] = (decimal)I["TAXTOTAL"] + (decimal)X["TAX"];
 
                             I[Tax.ColumnName + "_P"] = (decimal)X["RATE"];
@@ -678,18 +675,15 @@ namespace Dorleno.Printing
                                     PField.DecimalValue += (decimal)X["TAX"];
                             }
 
-                            if (Cess != null)
+                            if (Cess == null || Tax.ID != Cess.ID)
                             {
-                                if (Tax.ID != Cess.ID)
+                                PField = PrintField.GetPrintFieldObject("GSTTotal", PrintDataSet.DocumentData.Fields);
+                                if (PField != null)
                                 {
-                                    PField = PrintField.GetPrintFieldObject("GSTTotal", PrintDataSet.DocumentData.Fields);
-                                    if (PField != null)
-                                    {
-                                        if (PField.DecimalValue == null)
-                                            PField.DecimalValue = (decimal)X["TAX"];
-                                        else
-                                            PField.DecimalValue += (decimal)X["TAX"];
-                                    }
+                                    if (PField.DecimalValue == null)
+                                        PField.DecimalValue = (decimal)X["TAX"];
+                                    else
+                                        PField.DecimalValue += (decimal)X["TAX"];
                                 }
                             }
 

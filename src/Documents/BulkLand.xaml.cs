@@ -128,12 +128,10 @@ namespace Dorleno.Documents
                     {
                         Selected.Free += I.quantity;
                     }
-                    // Tax is reset and refilled from the valid GST entries of each tax-posted
-                    // line, so for a merged row the last tax-posted line wins and the values are
-                    // not summed.
+                    // Tax adds up the valid GST entries of each tax-posted line, so a merged row
+                    // carries the tax of all its lines.
                     if (I.TaxPosted() == "Y")
                     {
-                        Selected.Tax = 0;
                         foreach (GSTObject G in I.GSTS)
                         {
                             if (G.Valid)

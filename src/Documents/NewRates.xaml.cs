@@ -197,9 +197,9 @@ namespace Dorleno.Documents
         }
 
         /// <summary>
-        /// Writes every row in the list, not only the rows marked "Y", so the selection flags have
-        /// no effect on what gets saved. The first failure stops the loop and reports the whole
-        /// save as failed, but rows written before it stay updated.
+        /// Writes only the rows marked "Y"; unticked rows keep their prices. The first failure
+        /// stops the loop and reports the whole save as failed, but rows written before it stay
+        /// updated.
         /// </summary>
         public async Task<bool> SaveAsync()
         {
@@ -215,6 +215,9 @@ namespace Dorleno.Documents
                 
                 foreach (InvetoryObject I in list)
                 {
+                    if (I.NewPrice != "Y")
+                        continue;
+
                     // The row's applied rate is the value written as the new price. For a row with
                     // rate 12.50 on an outward document, the selling rate becomes 12.50 and the
                     // purchase rate 0.

@@ -39,7 +39,7 @@ namespace Dorleno.Goods
         /// Location ID used as the third argument of every balance function call. Menu_Click sets
         /// it to 0 with the name "All".
         /// </summary>
-        public int Location = 1;
+        public int Location = 0;
 
         public GoodsCBList()
         {

@@ -273,7 +273,7 @@ namespace Dorleno.FinancialReports
                 {
                     // With the box checked, rows marked either negative or zero rate are shown.
                     // The filter is keyed "NEGATIVE" so that RemoveWhere can find it again.
-                    string Condition = "NEGATIVE = 'Y' OR ZERORATE = 'Y'";
+                    string Condition = "(NEGATIVE = 'Y' OR ZERORATE = 'Y')";
                     InventoryValueGrid.AddWhere("NEGATIVE", Condition);
                 }
                 else

@@ -636,11 +636,11 @@ namespace Dorleno.Miscellaneous
                     else
                     {
                         // Restricted to DOCUMENT 10 and above. Each item's amount goes to DEBIT
-                        // when the document is 10, to CREDIT when it is 11, and any other document
-                        // shows 0 in both. For example, an amount of 40 under document 11 gives
+                        // when the document is 11, to CREDIT when it is 10, and any other document
+                        // shows 0 in both. For example, an amount of 40 under document 10 gives
                         // DEBIT 0 and CREDIT 40.
-                        Sql = "SELECT T.ID AS [TRANS], T.DOCUMENT, T.DATE, D.DTYPE, T.NUMBER, IIF(T.DOCUMENT = 10, I.AMOUNT, 0) AS [DEBIT], " +
-                              "IIF(T.DOCUMENT = 11, I.AMOUNT, 0) AS [CREDIT] FROM ONEX.INVTRANS AS I INNER JOIN ONEX." + ProjectTrans +
+                        Sql = "SELECT T.ID AS [TRANS], T.DOCUMENT, T.DATE, D.DTYPE, T.NUMBER, IIF(T.DOCUMENT = 11, I.AMOUNT, 0) AS [DEBIT], " +
+                              "IIF(T.DOCUMENT = 10, I.AMOUNT, 0) AS [CREDIT] FROM ONEX.INVTRANS AS I INNER JOIN ONEX." + ProjectTrans +
                               " AS P ON I.TRANS = P.TRANS INNER JOIN ONEX.TRANS AS T ON I.TRANS = T.ID INNER JOIN ONEX.DOCUMENT AS D ON T.DOCUMENT = D.ID " +
                               "WHERE T.DOCUMENT >= 10 AND I.GOODS = " + Id.ToString() + " ORDER BY T.TRANSORT;";
                     }

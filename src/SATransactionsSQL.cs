@@ -217,7 +217,7 @@ namespace Dorleno
             if (Params.IsSum)
             {
                 // Example: quantity 25 with OFACTOR 12 gives 2 packs and 1 unit.
-                sql += "PACKS = IIF(G.OFACTOR > 0 OR G.OFACTOR != 1, FLOOR(QUANTITY / G.OFACTOR), 0), UNITS = IIF(G.OFACTOR > 0 OR G.OFACTOR != 1, QUANTITY - (FLOOR(QUANTITY / G.OFACTOR) * G.OFACTOR), 0), ";
+                sql += "PACKS = IIF(G.OFACTOR > 0 AND G.OFACTOR != 1, FLOOR(QUANTITY / G.OFACTOR), 0), UNITS = IIF(G.OFACTOR > 0 AND G.OFACTOR != 1, QUANTITY - (FLOOR(QUANTITY / G.OFACTOR) * G.OFACTOR), 0), ";
             }
             sql += "MRP = ONEX.GETANYRATE(G.ID, R.BATCH, 'M') ";
             // The LEFT JOIN keeps rows with batch 0 or an unknown batch; their BNAME becomes ''.

@@ -311,13 +311,12 @@ namespace Dorleno
                                     }
                                     break;
                                 case "DISCOUNT":
-                                    // A blank DISCOUNT leaves the default 0, but an explicit 0 or
-                                    // a negative value is rejected.
+                                    // A blank DISCOUNT leaves the default 0; a negative value is rejected.
                                     if (V.Length > 0)
                                     {
                                         if (decimal.TryParse(V, out D))
                                         {
-                                            if (D > 0)
+                                            if (D >= 0)
                                             {
                                                 NewRow["DISCOUNT"] = D;
                                             }
@@ -360,9 +359,8 @@ namespace Dorleno
 
                         if (Conv > 0)
                         {
-                            // The product is truncated to a whole number. For example, 3 × 12
-                            // gives 36, and 2.5 × 0.5 = 1.25 is stored as 1.
-                            Dr["QUANTITY"] = (int)((decimal)Dr["QUANTITY"] * Conv);
+                            // For example, 3 × 12 gives 36, and 2.5 × 0.5 gives 1.25.
+                            Dr["QUANTITY"] = (decimal)Dr["QUANTITY"] * Conv;
                         }
                     }
                 }

@@ -535,7 +535,7 @@ namespace Dorleno
             foreach (string item in InvalidStrings)
                 Clean = Clean.Replace(item, " ");
             Clean = Clean.Trim();
-            return SqlString;
+            return Clean;
         }
 
         public static int GetIdFromCode(string Table, string Code)

@@ -119,7 +119,7 @@ namespace Dorleno
             EnterEscapeKeys = Utility.EnterEscapeKeys;
             // The keys HandleKey moves by, besides Utility's arrows and Escape.
             NavigationKeys = [.. Utility.NavigationKeys, Key.PageUp, Key.PageDown, Key.Home, Key.End, Key.Tab];
-            ShiftCtrlAltKeys = [Key.LeftShift, Key.RightShift, Key.LeftCtrl, Key.RightCtrl, Key.LeftAlt, Key.RightAlt];
+            ShiftCtrlAltKeys = [.. Utility.ShiftKeys, Key.LeftCtrl, Key.RightCtrl, .. Utility.AltKeys];
             FunctionKeys = [Key.F1, Key.F2, Key.F3, Key.F4, Key.F5, Key.F6, Key.F7, Key.F8, Key.F9, Key.F10, Key.F11, Key.F12];
             ColumnIDs = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
         }

@@ -86,12 +86,12 @@ namespace Dorleno
 
         public static string StringToBase64String(string Data)
         {
-            return Convert.ToBase64String(Encoding.ASCII.GetBytes(Data));
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(Data));
         }
 
         public static string Base64StringToString(string Data)
         {
-            return Encoding.ASCII.GetString(Convert.FromBase64String(Data));
+            return Encoding.UTF8.GetString(Convert.FromBase64String(Data));
         }
     }
 }

@@ -127,7 +127,7 @@ namespace Dorleno.Accounts
             Col.Width = 96;
             Col.FormatString = Settings.Global.NumberFormat;
             Col.HorizontalContentAlignment = HorizontalAlignment.Right;
-            Col.Function = "CASE WHEN SIDE = 'C' THEN AMOUNT ELSE NULL END AS DEBIT";
+            Col.Function = "CASE WHEN SIDE = 'C' THEN AMOUNT ELSE NULL END AS CREDIT";
             this.AccountOBGrid.Columns.Add(Col);
 
             Col = new DGridColumn(DGridColumnType.CheckBox, AccountOBGrid);

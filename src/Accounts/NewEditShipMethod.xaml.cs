@@ -16,6 +16,8 @@ namespace Dorleno.Accounts
         /// </summary>
         public IOParams Params { get; set; }
 
+        private string countryTinName = Settings.Global.CountryTINName;
+
         public NewEditShipMethod()
         {
             InitializeComponent();
@@ -69,7 +71,8 @@ namespace Dorleno.Accounts
                 StateCaption.Text = country.StateType;
                 Country.Text = country.Name;
                 // Falls back to "TIN" when the country has no tax number caption.
-                TinName.Text = !string.IsNullOrEmpty(country.TINName) ? country.TINName : "TIN";
+                countryTinName = !string.IsNullOrEmpty(country.TINName) ? country.TINName : "TIN";
+                TinName.Text = countryTinName;
                 // Home country defaults to the configured state; an edited address overwrites this
                 // below with its stored state.
                 if (country.ID == Settings.Global.CountryId)
@@ -150,9 +153,9 @@ namespace Dorleno.Accounts
         private void TIN_LostFocus(object sender, RoutedEventArgs e)
         {
             TinName.IsReadOnly = true;
-            // Leaving the caption empty restores the configured country's caption, so the later
-            // empty-caption check only fails if that setting is empty too.
-            if (string.IsNullOrEmpty(TinName.Text)) TinName.Text = Settings.Global.CountryTINName;
+            // Leaving the caption empty restores the address country's caption, so the later
+            // empty-caption check only fails if no caption could be loaded.
+            if (string.IsNullOrEmpty(TinName.Text)) TinName.Text = countryTinName;
         }
 
         private void Save_Click(object sender, RoutedEventArgs e)

@@ -326,7 +326,6 @@ namespace Dorleno.Accounts
             }
             catch (Exception ex)
             {
-                this.Invalidate();
                 ExceptionMessage.ShowError(ex, Title);
             }
             finally

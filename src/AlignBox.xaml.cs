@@ -83,18 +83,24 @@ namespace Dorleno
         }
 
         /// <summary>
-        /// Items are added on every Loaded, and Loaded can fire again if the control is
-        /// re-parented, which would append the options a second time.
+        /// Items are added only on the first Loaded, since Loaded can fire again if the control is
+        /// re-parented, which would otherwise append the options a second time.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            HBox.Items.Add("Left");
-            HBox.Items.Add("Centre");
-            HBox.Items.Add("Right");
+            if (HBox.Items.Count == 0)
+            {
+                HBox.Items.Add("Left");
+                HBox.Items.Add("Centre");
+                HBox.Items.Add("Right");
+            }
 
-            VBox.Items.Add("Top");
-            VBox.Items.Add("Centre");
-            VBox.Items.Add("Bottom");
+            if (VBox.Items.Count == 0)
+            {
+                VBox.Items.Add("Top");
+                VBox.Items.Add("Centre");
+                VBox.Items.Add("Bottom");
+            }
 
             var newEventArgs = new RoutedEventArgs(AlignBoxLoadedEvent, this);
             RaiseEvent(newEventArgs);

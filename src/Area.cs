@@ -36,9 +36,8 @@ namespace Dorleno
             A.ID = (int)R["ID"];
             A.Name = (string)R["NAME"];
             A.Distance = (decimal)R["DISTANCE"];
-            // DESCRIPTION is cast to string, so a NULL description stops the whole load with an
-            // exception.
-            A.Description = (string)R["DESCRIPTION"];
+            // DESCRIPTION may be NULL in the database; it is then read as a null string.
+            A.Description = R["DESCRIPTION"] as string;
         }
         /// <summary>
         /// The cache hit sets EntityName and Entity; a miss goes to GetOne, which throws rather

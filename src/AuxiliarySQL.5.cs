@@ -108,7 +108,7 @@ later than the Completed Date exists
 for the selected Production Order !', 51;
                   END;
                 END;
-                UPDATE ONEX.PRODUCTION SET NAME = @NAME, SHORTNAME = @SHORTNAME, STARTED = @STARTED, PROJECTED = @PROJECTED,
+                UPDATE ONEX.PRODUCTION SET NAME = @NAME, SHORTNAME = @SHORTNAME, LOCATION = @LOCATION, STARTED = @STARTED, PROJECTED = @PROJECTED,
                 ENDED = @ENDED, PRODBOM = @PRODBOM, GOODS = @GOODS, BATCH = @BATCH, QUANTITY = @QUANTITY,
                 PQUANTITY = @PRODUCTION WHERE ID = @ID;
                 IF @@ROWCOUNT = 0

@@ -185,7 +185,7 @@ namespace Dorleno {
                 "      SET @ERROR = 'Name' + CHAR(13) + CHAR(10) + @NAME + CHAR(13) + CHAR(10) + 'already exists !'; " +
                 "      THROW @ENO, @ERROR, 51; " +
                 "    END; " +
-                "    UPDATE ONEX.PROJECT SET NAME = @NAME, STARTED = @STARTED, PROJECTED = @PROJECTED, ENDED = @ENDED, DESCRIPTION = @DESCRIPTION, " +
+                "    UPDATE ONEX.PROJECT SET NAME = @NAME, LOCATION = @LOCATION, STARTED = @STARTED, PROJECTED = @PROJECTED, ENDED = @ENDED, DESCRIPTION = @DESCRIPTION, " +
                 "   PEOPLE = @PEOPLE  WHERE ID = @ID; " +
                 "    IF @@ROWCOUNT = 0 " +
                 "    BEGIN " +

@@ -138,17 +138,17 @@ namespace Dorleno
             // Rounds Total up to the next 1/40 step of the power of ten just above its
             // whole-number digit count, so the four axis labels come out as round figures.
             // Example: Total 730 gives "730".Length 3, i = 1000, steps of 25, and Total becomes
-            // 750. The division i / 40 is integer division, so when i is below 40 (Total under 10)
-            // every step is 0 and Total is left unchanged. A Total that prints with nine or more
+            // 750. The division i / 40 is decimal division, so when i is below 40 (Total under 10)
+            // the steps are fractions of a unit and Total is rounded up to them. A Total that prints with nine or more
             // digits makes i too large for int.Parse to accept.
             int i = int.Parse("1" + new string('0', (Total.ToString("F0").Length)));
             for (int j = 1; j <= 40; j++)
             {
                 // The first step at or above Total wins; since i is always greater than Total,
                 // step 40 (i itself) is reached at the latest.
-                if (Total <= i / 40 * j)
+                if (Total <= i / 40m * j)
                 {
-                    Total = i / 40 * j;
+                    Total = i / 40m * j;
                     break;
                 }
             }

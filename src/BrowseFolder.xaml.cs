@@ -229,9 +229,8 @@ public partial class BrowseFolder : Window
                         {
                             foreach (string ext in ImageExtensions)
                             {
-                                // Names shorter than an extension would make Substring throw; the
-                                // surrounding catch then ends the listing for that folder.
-                                if (file.Name.Substring(file.Name.Length - ext.Length).ToUpper() == ext)
+                                // Names shorter than an extension simply do not match.
+                                if (file.Name.ToUpper().EndsWith(ext, StringComparison.Ordinal))
                                 {
                                     IsImage = true;
                                     break;
@@ -303,12 +302,12 @@ public partial class BrowseFolder : Window
                     path = names[i];
                     if (path.Tag is DriveInfo)
                     {
-                        FullPath = path.Header.ToString();
+                        FullPath = path.Header.ToString() + "\\";
                         DirPath = FullPath;
                     }
                     else
                     {
-                        FullPath = FullPath + "\\" + path.Header.ToString();
+                        FullPath = Path.Combine(FullPath, path.Header.ToString());
                         if (path.Tag != null)
                             DirPath = FullPath;
                     }

@@ -150,7 +150,9 @@ public class InlineCalculator
         int pos = -1;
         for (int i = 0; i < Operators.Length; i++)
         {
-            pos = Term.IndexOf(Operators[i]);
+            pos = Term.IndexOf(Operators[i], Math.Min(1, Term.Length));
+            while ((pos > 0) && Operators.Contains(Term.Substring(pos - 1, 1)))
+                pos = Term.IndexOf(Operators[i], pos + 1);
             if (pos > -1)
                 break;
         }

@@ -392,10 +392,10 @@ namespace Dorleno
                    "SET @NUMBER = REPLICATE('0', @WIDTH - LEN(@NUMBER)) + @NUMBER; IF CHARINDEX('[SEQ]', @FORMAT) > 0 BEGIN " +
                    "  SET @FORMAT = REPLACE(@FORMAT, '[SEQ]', @NUMBER); END; ELSE BEGIN " +
                    "  SET @FORMAT = @PREFIX + @NUMBER; END; " +
-                   "SET @SNO = @FORMAT; SET @SNO = LTRIM(RTRIM(@SNO)); " +
-                   "IF LEN(@SNO) > 50 BEGIN " +
+                   "SET @FORMAT = LTRIM(RTRIM(@FORMAT)); " +
+                   "IF LEN(@FORMAT) > 50 BEGIN " +
                    "  SET @ERROR = 'Generated number width is too large !'; " +
-                   "  THROW @ENO, @ERROR, 51; END; RETURN;";
+                   "  THROW @ENO, @ERROR, 51; END; SET @SNO = @FORMAT; RETURN;";
         }
 
         public static string NSequence()
@@ -425,9 +425,9 @@ namespace Dorleno
                    "IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Generate Number data is not available !'; THROW @ENO, @ERROR, 51; END; " +
                    "SET @SUFFIX = @SUFFIX + 1; UPDATE ONEX.AUTONUMBER SET SUFFIX = @SUFFIX WHERE TYPE = @TYPE; " +
                    "SET @NUMBER = LTRIM(RTRIM(STR(@SUFFIX))); " +
-                   "SET @NUMBER = @PREFIX + REPLICATE('0', @WIDTH - LEN(@NUMBER)) + @NUMBER; " +
-                   "SET @NUMBER = LTRIM(RTRIM(@NUMBER)); IF LEN(@NUMBER) > 30 " +
-                   "BEGIN SET 	@ERROR = 'Generated Number width is too large !'; THROW @ENO, @ERROR, 51; END; RETURN;";
+                   "DECLARE @FULL VARCHAR(MAX) = @PREFIX + REPLICATE('0', @WIDTH - LEN(@NUMBER)) + @NUMBER; " +
+                   "SET @FULL = LTRIM(RTRIM(@FULL)); IF LEN(@FULL) > 30 " +
+                   "BEGIN SET 	@ERROR = 'Generated Number width is too large !'; THROW @ENO, @ERROR, 51; END; SET @NUMBER = @FULL; RETURN;";
         }
 
         public static string ProductionUsed()

@@ -76,9 +76,9 @@ namespace Dorleno
                     D.Visibility = Visibility.Collapsed;
                 }
 
-                // Full-mode windows keep their style; bordered windows without a NoBorder element
-                // become fixed-size.
-                if (FullBorder == null)
+                // Full-mode and 3D-frame windows keep their style; other bordered windows without a
+                // NoBorder element become fixed-size.
+                if (FullBorder == null && win.FindName("Container_Grid") != null)
                 {
                     if (NoBorder != null)
                     {

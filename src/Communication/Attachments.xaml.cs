@@ -339,7 +339,7 @@ namespace Dorleno.Communication
                 FileInfo FI = new(FileName);
                 string Extension = FI.Extension;
 
-                F = File.Open(FileName, FileMode.Open);
+                F = File.Open(FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 int FileSize = (int)F.Length;
                 B = new BinaryReader(F);
                 byte[] Contents = B.ReadBytes(FileSize);

@@ -139,13 +139,13 @@ namespace Dorleno.Communication
             Message.Text = "Saving data. Please wait . . .";
             Wait.IconType = IconType.Wait;
             Wait.StartWait();
+            string PreviousDOCCon = Settings.DOCCon;
             Microsoft.Data.SqlClient.SqlConnection Connection = null;
             try
             {
                 string ConnectString = ConString.Text.Trim();
                 // DOCCon is set before the connection is opened, so GetDocConnectionAsync uses the
-                // new value. If a later step fails, the setting has already changed even though
-                // the shared record has not.
+                // new value. If a later step fails, the previous value is put back.
                 Settings.DOCCon = string.IsNullOrEmpty(ConnectString) ? "" : Utility.StringToBase64String(ConnectString);
                 Connection = await ConnectionString.GetDocConnectionAsync(false);
                 Microsoft.Data.SqlClient.SqlCommand Command = new Microsoft.Data.SqlClient.SqlCommand("SELECT NAME FROM SYS.DATABASES;", Connection);
@@ -266,6 +266,7 @@ namespace Dorleno.Communication
                 }
                 else
                 {
+                    Settings.DOCCon = PreviousDOCCon;
                     Message.Text = "Could not save !";
                     Wait.IconType = IconType.Fail;
                 }

@@ -275,7 +275,7 @@ namespace Dorleno.Communication
             c.Header = "Particulars";
             c.Footer = "";
             c.FieldName = "PART";
-            c.Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED)";
+            c.Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED) AS PART";
             TransCommGrid.Columns.Add(c);
 
             c = new DGridColumn(DGridColumnType.TextBox, TransCommGrid);

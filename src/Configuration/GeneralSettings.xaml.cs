@@ -491,7 +491,7 @@ namespace Dorleno.Configuration
                 cmd.Parameters.AddWithValue("@SESSION", Settings.Session);
                 cmd.Parameters.AddWithValue("@GENERATE", AutoCode.IsChecked == true ? "Y" : "N");
                 cmd.Parameters.AddWithValue("@START", Start);
-                cmd.ExecuteNonQuery();
+                await cmd.ExecuteNonQueryAsync();
                 Done = true;
             }
             catch (Exception exception)

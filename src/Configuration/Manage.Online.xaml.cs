@@ -115,7 +115,7 @@ namespace Dorleno.Configuration
                         UPass.IsReadOnly = false;
                         USave.IsEnabled = true;
                         Table = "OPERATOR"; Id = User.ID;
-                        UPass.Text = GetPassword();
+                        UPass.Text = "";
                         return;
                     }
                     UID.Text = "";
@@ -130,7 +130,7 @@ namespace Dorleno.Configuration
                         APass.IsReadOnly = false;
                         ASave.IsEnabled = true;
                         Table = "ACCOUNT"; Id = Account.ID;
-                        APass.Text = GetPassword();
+                        APass.Text = "";
                         return;
                     }
                     AID.Text = "";
@@ -145,7 +145,7 @@ namespace Dorleno.Configuration
                         CPass.IsReadOnly = false;
                         CSave.IsEnabled = true;
                         Table = "CARDHOLDER"; Id = Card.ID;
-                        CPass.Text = GetPassword();
+                        CPass.Text = "";
                         return;
                     }
                     CID.Text = "";
@@ -160,7 +160,7 @@ namespace Dorleno.Configuration
                         PPass.IsReadOnly = false;
                         PSave.IsEnabled = true;
                         Table = "PEOPLE"; Id = People.ID;
-                        PPass.Text = GetPassword();
+                        PPass.Text = "";
                         return;
                     }
                     PID.Text = "";
@@ -175,7 +175,7 @@ namespace Dorleno.Configuration
                         SPass.IsReadOnly = false;
                         SSave.IsEnabled = true;
                         Table = "SALESMAN"; Id = Salesman.ID;
-                        SPass.Text = GetPassword();
+                        SPass.Text = "";
                         return;
                     }
                     SID.Text = "";
@@ -278,7 +278,7 @@ namespace Dorleno.Configuration
             }
 
             if (isValid)
-                Status.Text = "Saved Password [" + Password + "]. " + Utility.GetUpdatedTime();
+                Status.Text = "Saved Password. " + Utility.GetUpdatedTime();
         }
         #endregion Password
 

@@ -74,7 +74,7 @@ namespace Dorleno.Configuration
             // Runs after the finally block, so the connection is closed and the result is on
             // screen before the modal settings dialog opens.
             if (Done) { ReadSettings(); }
-            return true;
+            return Done;
         }
         private void Exit_Click(object sender, RoutedEventArgs e) { Close(); }
         /// <summary>

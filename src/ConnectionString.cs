@@ -46,7 +46,15 @@ namespace Dorleno
             if (!string.IsNullOrEmpty(Database))
             {
                 SqlCommand Command = new SqlCommand("USE " + QuoteName(Database), Connection);
-                Command.ExecuteNonQuery();
+                try
+                {
+                    Command.ExecuteNonQuery();
+                }
+                catch
+                {
+                    Connection.Dispose();
+                    throw;
+                }
             }
 
             return Connection;
@@ -60,7 +68,15 @@ namespace Dorleno
             if (!string.IsNullOrEmpty(Database))
             {
                 SqlCommand Command = new SqlCommand("USE " + QuoteName(Database), Connection);
-                await Command.ExecuteNonQueryAsync();
+                try
+                {
+                    await Command.ExecuteNonQueryAsync();
+                }
+                catch
+                {
+                    Connection.Dispose();
+                    throw;
+                }
             }
 
             return Connection;
@@ -102,7 +118,15 @@ namespace Dorleno
                 if (WithCatalog)
                 {
                     SqlCommand Command = new SqlCommand("USE " + QuoteName(GetDocDatabase()), Connection);
-                    Command.ExecuteNonQuery();                    
+                    try
+                    {
+                        Command.ExecuteNonQuery();
+                    }
+                    catch
+                    {
+                        Connection.Dispose();
+                        throw;
+                    }
                 }
             }
 
@@ -121,7 +145,15 @@ namespace Dorleno
                     SqlCommand Command = new SqlCommand("USE " + QuoteName(GetDocDatabase()), Connection);
                     // Runs synchronously, so this part blocks the calling thread despite the async
                     // method.
-                    Command.ExecuteNonQuery();
+                    try
+                    {
+                        Command.ExecuteNonQuery();
+                    }
+                    catch
+                    {
+                        Connection.Dispose();
+                        throw;
+                    }
                 }
             }
 

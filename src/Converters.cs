@@ -195,7 +195,7 @@ namespace Dorleno
 
     /// <summary>
     /// Inverted: a positive int collapses the element and zero or a negative shows it. A non-int
-    /// value returns a bool, not a Visibility.
+    /// value is treated like zero and shows it.
     /// </summary>
     public class IntToVisibilityConverter : IValueConverter
     {
@@ -205,7 +205,7 @@ namespace Dorleno
             {
                 if ((int)value > 0) { return Visibility.Collapsed; } else { return Visibility.Visible; }
             }
-            return false;
+            return Visibility.Visible;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

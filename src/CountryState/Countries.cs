@@ -352,10 +352,15 @@ namespace Dorleno.CountryState
                 // Validated stays false, and the method returns false without a message.
                 if (RatesIn.Rows.Count > 0)
                 {
-                    // When the local currency is the euro, the feed values pass through unchanged
-                    // and the euro itself is added at 1.
+                    // When the local currency is the euro, each feed value is inverted into euros
+                    // per one foreign unit and the euro itself is added at 1.
                     if (IsEur)
                     {
+                        foreach (DataRow RateRow in RatesIn.Rows)
+                        {
+                            RateRow["RATE"] = 1m / (decimal)RateRow["RATE"];
+                        }
+
                         DataRow Row = RatesIn.NewRow();
                         Row["CODE"] = eur;
                         Row["RATE"] = 1m;

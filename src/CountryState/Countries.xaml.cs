@@ -255,8 +255,11 @@ namespace Dorleno.CountryState
             SqlConnection con = null;
             try
             {
-                var client = new WebClient();
-                var xmlBytes = client.DownloadData(eurl);
+                byte[] xmlBytes;
+                using (var client = new WebClient())
+                {
+                    xmlBytes = client.DownloadData(eurl);
+                }
                 // The feed is decoded as ASCII. Currency codes and numbers in it are plain ASCII.
                 var xml = XElement.Parse(System.Text.Encoding.ASCII.GetString(xmlBytes));
 
@@ -309,10 +312,14 @@ namespace Dorleno.CountryState
                 // An empty table means nothing usable was downloaded, so no update is sent.
                 if (rth.Rows.Count > 0)
                 {
-                    // For a euro home currency the feed values are already foreign units per home
-                    // unit. Only EUR itself needs adding, at 1.
+                    // For a euro home currency the feed values are foreign units per home unit, so
+                    // each is inverted to home units per foreign unit. EUR itself is added at 1.
                     if (Euro)
                     {
+                        foreach (DataRow dra in rth.Rows)
+                        {
+                            dra["RATE"] = decimal.One / (decimal)dra["RATE"];
+                        }
                         DataRow dr = rth.NewRow();
                         dr["CODE"] = EURCode;
                         dr["RATE"] = decimal.One;

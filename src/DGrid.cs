@@ -102,7 +102,7 @@ namespace Dorleno
         /// </summary>
         public static string[] SpecialKeyChars = new String[] {
             " ",
-            Environment.NewLine + (char)2,Environment.NewLine + (char)2,Environment.NewLine + (char)3,Environment.NewLine + (char)3,Environment.NewLine + (char)5,Environment.NewLine,Environment.NewLine + (char)4,Environment.NewLine + (char)1,Environment.NewLine + (char)6,Environment.NewLine + (char)7,Environment.NewLine + (char)27,Environment.NewLine + (char)29,Environment.NewLine + (char)8,
+            Environment.NewLine + (char)2,Environment.NewLine + (char)2,Environment.NewLine + (char)3,Environment.NewLine + (char)3,Environment.NewLine + (char)5,Environment.NewLine,Environment.NewLine + (char)4,Environment.NewLine + (char)1,Environment.NewLine + (char)6,Environment.NewLine + (char)7,Environment.NewLine + (char)27,Environment.NewLine + (char)29,
             "*","+","-","/","."};
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace Dorleno
         public static string[] SpecialShiftKeyChars = new String[] {
             "=",
             ")","!","@","#","$","%","^","&","*","(",
-            "~","_","+","{","}","|","(","'","<",">","?" };
+            "~","_","+","{","}","|",":","\"","<",">","?" };
 
         /// <summary>
         /// Convert the Special Key

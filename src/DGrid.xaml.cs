@@ -2571,6 +2571,10 @@ namespace Dorleno
                 this.NumberBox.Amount = np.Amount;
                 this.NumberBox.LastKey = Key.Enter;
             }
+            else
+            {
+                this.NumberBox.LastKey = Key.Escape;
+            }
 
             RemoveEditMode();
         }

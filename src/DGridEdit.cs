@@ -101,6 +101,11 @@ namespace Dorleno
                 }
                 if (!Utility.IsValidSQLText(StringBox.Text)) return;
             }
+            if (Column.DataType == DGridDataType.DateTime && DateBox.SelectedDate == null)
+            {
+                MessageBox.Show("No value to find !", Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             if (Column.Grid.FindParam == null)
                 Column.Grid.FindParam = new DGridFind(Column);
             else

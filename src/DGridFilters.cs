@@ -91,7 +91,7 @@ namespace Dorleno
                 }
                 case DGridDataType.Decimal :
                 {
-                    Result += " = " + GetFindString();
+                    Result += " = " + DecimalValue.ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 }
                 case DGridDataType.DateTime :

@@ -289,6 +289,8 @@ namespace Dorleno
                 }
                 catch (Exception ex)
                 {
+                    if (TransBox != null && !MainPane.Items.Contains(TransBox.ParentTab))
+                        TransBox = null;
                     ExceptionMessage.ShowError(ex, "Transactions");
                 }
             }
@@ -387,7 +389,14 @@ namespace Dorleno
             {                
                 Settings.Till = R;
                 // The value is persisted so that ReadTill can restore it.
-                File.WriteAllText(TillFile, Settings.Till.ToString());
+                try
+                {
+                    File.WriteAllText(TillFile, Settings.Till.ToString());
+                }
+                catch (Exception ex)
+                {
+                    ExceptionMessage.ShowError(ex, "Till Number");
+                }
             }
             else
             {

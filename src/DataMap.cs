@@ -718,8 +718,7 @@ public class ForeignCurrencyObject
             I = new ForeignCurrencyObject();
             I.Name = F.Name;
             // Debit + Credit is null if either side is null, because lifted decimal addition gives
-            // null. Amount is never divided by the exchange rate below, so it stays in local
-            // currency.
+            // null. Amount is divided by the exchange rate below, like the other money fields.
             I.Amount = F.Debit + F.Credit;
             I.Debit = F.Debit;
             I.Credit = F.Credit;
@@ -799,6 +798,7 @@ public class ForeignCurrencyObject
                 // every field holds a number. With Exchange 80, a local debit of 4000 becomes 50.
                 // When Exchange is zero or negative, all amounts stay in local currency.
                 R.Rate = GenBoxSupport.GetValue(R.Rate) / Exchange;                
+                R.Amount = GenBoxSupport.GetValue(R.Amount) / Exchange;
                 R.Debit = GenBoxSupport.GetValue(R.Debit) / Exchange;
                 R.Credit = GenBoxSupport.GetValue(R.Credit) / Exchange;
                 R.Discount = GenBoxSupport.GetValue(R.Discount) / Exchange;

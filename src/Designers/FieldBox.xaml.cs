@@ -115,7 +115,7 @@ namespace Dorleno.Designers
             }
 
             // This runs even after a load error, so the grids still match the field type; with no
-            // field selected it would throw outside the try.
+            // field selected every grid stays collapsed.
             ShowHideControls();
             Started = true;
         }
@@ -131,8 +131,11 @@ namespace Dorleno.Designers
                 DateFormatGrid.Visibility = Visibility.Collapsed;
                 PropertyGrid.Visibility = Visibility.Collapsed;
                 AccountGrid.Visibility = Visibility.Collapsed;
-                // Runs only for Field controls; it assumes FieldField has a selection, since a
-                // null SelectedItem would throw here.
+                // Runs only for Field controls; with no selection every grid stays collapsed.
+                if (FieldField.SelectedItem == null)
+                {
+                    return;
+                }
                 switch (((PrintField)FieldField.SelectedItem).FieldType)
                 {
                     case PrintFieldType.String:
@@ -180,6 +183,10 @@ namespace Dorleno.Designers
                     break;
 
                 case PrintControlType.Field:
+                    if (FieldField.SelectedItem == null)
+                    {
+                        return;
+                    }
                     GraphicalField.Name = ((PrintField)FieldField.SelectedItem).Name;
                     // Non-decimal fields always save Decimals as 0, whatever radio button was left
                     // checked.
@@ -260,11 +267,16 @@ namespace Dorleno.Designers
             if (PictureField.SelectedIndex >= 0)
             {
                 // Only the QR code and barcode entries show the property box, filled from the
-                // stored PropertyName; other entries keep whatever visibility they had.
+                // stored PropertyName; other entries hide it and clear its text.
                 if ((string)PictureField.SelectedItem == PrintHelper.QRCode || (string)PictureField.SelectedItem == PrintHelper.Barcode)
                 {
                     PropertyGrid.Visibility = Visibility.Visible;
                     Property.Text = GraphicalField.PropertyName;
+                }
+                else
+                {
+                    PropertyGrid.Visibility = Visibility.Collapsed;
+                    Property.Text = "";
                 }
             }
             else

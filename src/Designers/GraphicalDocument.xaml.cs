@@ -126,7 +126,7 @@ namespace Dorleno.Designers
                 Cmd.Parameters.AddWithValue("@ID",Params.ID);
                 // A missing or empty FORMTEXT leaves the designer with no controls. A string that
                 // StringToTables rejects (Item1 false) is ignored without a message.
-                string S = (string)Cmd.ExecuteScalar();
+                string S = Cmd.ExecuteScalar() as string;
                 if(!string.IsNullOrEmpty(S))
                 {
                     var R = GraphicalField.StringToTables(S);
@@ -270,8 +270,6 @@ namespace Dorleno.Designers
             PrintDialog PD = new();
             if (PD.ShowDialog() == true)
             {
-                PageSize.Width = PD.PrintableAreaWidth;
-                PageSize.Height = PD.PrintableAreaHeight;
                 SetPageSize(PD);
             }
             PushFocus();
@@ -793,11 +791,11 @@ namespace Dorleno.Designers
                     if (!x.IsCancelled)
                     {
                         FileName = x.FolderName + "\\" + x.FileName + ".GPF";
-                        // The file is replaced, not appended to. BuildFields may still throw after
-                        // the delete, and in that case B stays false and no success message
-                        // appears.
-                        if (File.Exists(FileName)) File.Delete(FileName);
+                        // The file is replaced, not appended to. BuildFields runs before the
+                        // delete, so if it throws the existing file is kept, B stays false and no
+                        // success message appears.
                         BuildFields();
+                        if (File.Exists(FileName)) File.Delete(FileName);
                         File.WriteAllText(FileName,GraphicalField.TablesToString(T));
                         B = true;
                     }
@@ -842,6 +840,7 @@ namespace Dorleno.Designers
             // ReadData is expected to add each new field back to both.
             Board.Children.Clear();
             GraphicalFields.Clear();
+            Watermark.SelectedIndex = 0;
             if (T.Rows.Count > 0)
             {
                 foreach (DataRow R in T.Rows)

@@ -119,8 +119,8 @@ namespace Dorleno.Designers
                 this.Invalidate();
                 ExceptionMessage.ShowError(ex, Title);
             }
-            // This runs even after a load failure. It casts DocFields.SelectedItem, so a document
-            // field must already be selected, or it throws.
+            // This runs even after a load failure. It reads DocFields.SelectedItem, and with no
+            // document field selected only the common text rows are shown.
             ShowHideControls();
             // Started stays false until the controls are set up, so that selection and radio
             // events raised during loading are ignored.
@@ -152,7 +152,7 @@ namespace Dorleno.Designers
                 TextGrid.Visibility = Visibility.Visible;
                 WidthGrid.Visibility = Visibility.Visible;
                 AlignmentGrid.Visibility = Visibility.Visible;
-                switch (((PrintField)DocFields.SelectedItem).FieldType)
+                switch (((PrintField)DocFields.SelectedItem)?.FieldType)
                 {
                     case PrintFieldType.String:
                         PropertyGrid.Visibility = ((PrintField)(DocFields.SelectedItem)).Name == "Property" ? Visibility.Visible : Visibility.Collapsed;
@@ -220,8 +220,8 @@ namespace Dorleno.Designers
                     p = new TextField();
                 else
                     p = TextField;
-                p.Number = (int)this.Number.Amount;
                 p.Name = (bool)RadioText.IsChecked ? ((PrintField)DocFields.SelectedItem).Name : ((PrintCode)PrintCodes.SelectedItem).Name;
+                p.Number = (int)this.Number.Amount;
                 // Width, start and decimals are reset first, so that a print code, or a
                 // non-decimal field, never keeps stale values.
                 p.FieldWidth = 0;

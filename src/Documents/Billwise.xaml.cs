@@ -227,7 +227,7 @@ namespace Dorleno.Documents
 
             bool Continue = true;
 
-            Params.Bills.Clear();
+            List<object> Selected = new List<object>();
 
             UpdateDisplay();
 
@@ -248,7 +248,7 @@ namespace Dorleno.Documents
                         else
                         {
                             if (Continue)
-                                Params.Bills.Add(o);
+                                Selected.Add(o);
                         }
                     }
 
@@ -277,7 +277,12 @@ namespace Dorleno.Documents
             }
 
             if (Continue)
+            {
+                Params.Bills.Clear();
+                foreach (object s in Selected)
+                    Params.Bills.Add(s);
                 Close();
+            }
             else
                 PushFocus();
 
@@ -599,6 +604,19 @@ namespace Dorleno.Documents
 
 #if Full || Lite
 
+            List<object> Saved = new List<object>();
+            if (Bills.Count == 0)
+            {
+                foreach (object o in Params.Bills)
+                    Saved.Add(o);
+            }
+            else
+            {
+                foreach (object o in Bills)
+                    if (((BillObject)o).Allocation > 0 || ((BillObject)o).Discount > 0)
+                        Saved.Add(o);
+            }
+
             Bills.Clear();
 
             SqlConnection? Connection = null;
@@ -612,7 +630,7 @@ namespace Dorleno.Documents
                     "ONEX.GETPEOPLE(PEOPLE) AS CUSTOMER FROM ONEX.TRANS WHERE ", Params.ParentId.ToString());
 
                 string IDs = "";
-                foreach (object o in Params.Bills)
+                foreach (object o in Saved)
                 {
                     IDs += string.IsNullOrEmpty(IDs) ? "" : ", ";
                     BillObject BO = (BillObject)o;
@@ -678,7 +696,7 @@ namespace Dorleno.Documents
                         BO.Balance = (decimal)DR["BPBALANCE"];
                         BO.Customer = (string)DR["CUSTOMER"];
 
-                        foreach (object o in Params.Bills)
+                        foreach (object o in Saved)
                         {
                             bool Equal = false;
                             BillObject BO2 = (BillObject)o;
@@ -700,6 +718,8 @@ namespace Dorleno.Documents
                             if (Equal)
                             {
                                 BO.Allocation = BO2.Allocation;
+                                BO.Discount = BO2.Discount;
+                                BO.Percent = BO2.Percent;
                                 break;
                             }
 

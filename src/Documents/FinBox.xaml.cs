@@ -129,6 +129,10 @@ namespace Dorleno.Documents
             catch (Exception ee)
             {
                 ExceptionMessage.ShowError(ee, "Transaction");
+                ConnectionString.CloseConnection(Connection);
+                StopWait();
+                DashBoard.RemoveDocument(DocumentObject);
+                return;
             }
             finally
             {

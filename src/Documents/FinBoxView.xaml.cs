@@ -43,7 +43,7 @@ namespace Dorleno.Documents
                 this.Invalidate();
                 // In edit mode, a failed start leaves Save disabled so a half-loaded document
                 // cannot be saved.
-                if (!Params.IsViewMode) FinBox.SaveButton.IsEnabled = false;
+                if (!Params.IsViewMode && FinBox != null) FinBox.SaveButton.IsEnabled = false;
 
                 ExceptionMessage.ShowError(ex, "Error");
             }

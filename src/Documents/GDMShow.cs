@@ -110,10 +110,10 @@ namespace Dorleno.Documents
                 {
                     var Img = new GeneralClass();
 
-                    // These casts throw if a column is DBNull. The catch then reports it, and the
-                    // rows added so far stay in the list.
+                    // The HEADER cast throws if the column is DBNull. The catch then reports it, and the
+                    // rows added so far stay in the list. A DBNull DECIMG becomes an empty string.
                     Img.Name = (String)Row["HEADER"];
-                    Img.Description = (String)Row["DECIMG"];
+                    Img.Description = Convert.ToString(Row["DECIMG"]);
 
                     this.Descriptions.Add(Img);
                 }
@@ -136,7 +136,7 @@ namespace Dorleno.Documents
                     var Img = new GeneralClass();
 
                     Img.Name = (String)Row["HEADER"];
-                    Img.Description = (String)Row["DECIMG"];
+                    Img.Description = Convert.ToString(Row["DECIMG"]);
 
                     this.Images.Add(Img);
                 }

@@ -261,9 +261,11 @@ namespace Dorleno.Documents
             }
             catch (Exception Ex)
             {
-                // Any failure while starting is shown to the user and then swallowed; the rest of
-                // StartDocument still runs with whatever state was set before the error.
+                // Any failure while starting is shown to the user and the document is closed;
+                // finally still closes the connection and ends the wait.
                 ExceptionMessage.ShowError(Ex, "Transaction");
+                DashBoard.RemoveDocument(DocumentObject);
+                return;
             }
             finally
             {
@@ -1637,7 +1639,7 @@ namespace Dorleno.Documents
         private void GenBox_KeyDown(object sender, KeyEventArgs e)
         {
             // Close Side Panels
-            if ((Keyboard.GetKeyStates(Key.H) & KeyStates.Down) > 0)
+            if ((Keyboard.GetKeyStates(Key.X) & KeyStates.Down) > 0)
             {
                 if ((Keyboard.GetKeyStates(Key.LeftAlt) & KeyStates.Down) > 0 || (Keyboard.GetKeyStates(Key.RightAlt) & KeyStates.Down) > 0)
                 {

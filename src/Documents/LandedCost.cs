@@ -236,7 +236,8 @@ namespace Dorleno.Documents
                         && x.Goods.IsLandExpense == false && x.Goods.Type == "G")
                         TotalNet += ((GSTCheck.IsChecked ?? false) ? x.Net : x.Taxable);
 
-                if (TotalNet > 0)
+                if (TotalNet > 0 && this.I.Goods.IsLandExcluded == false
+                    && this.I.Goods.IsLandExpense == false && this.I.Goods.Type == "G")
                 {
                     // The sign is held apart so rounding works on the magnitude, and a net credit
                     // of expenses lowers cost by the same rounded share it would add as a debit.

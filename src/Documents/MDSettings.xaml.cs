@@ -87,9 +87,9 @@ namespace Dorleno.Documents
                 SqlCommand Command = new SqlCommand(CmdText, Connection);
                 Command.Parameters.AddWithValue("@OPERATOR", Settings.Operator);
                 Command.Parameters.AddWithValue("@SESSION", Settings.Session);
-                // SelectedItem is null when no font is chosen, and that null goes to the procedure
-                // as is.
-                Command.Parameters.AddWithValue("@FONT", (string)MDFont.SelectedItem);
+                // SelectedItem is null when no font is chosen; the stored font is then sent
+                // unchanged.
+                Command.Parameters.AddWithValue("@FONT", (string)MDFont.SelectedItem ?? Settings.MDFont);
                 Command.Parameters.AddWithValue("@SIZE", decimal.Parse((string)MDSize.SelectedItem));
                 Command.Parameters.AddWithValue("@WIDTH", MDWidth.Amount);
                 // Flags go to the procedure as "Y" or "N" strings, not as bits.
@@ -117,7 +117,7 @@ namespace Dorleno.Documents
             // leaves both sides on the old values.
             if (Done)
             {
-                Settings.MDFont = (string)MDFont.SelectedItem;
+                Settings.MDFont = (string)MDFont.SelectedItem ?? Settings.MDFont;
                 Settings.MDSize = decimal.Parse((string)MDSize.SelectedItem);
                 Settings.MDWidth = MDWidth.Amount;
                 Settings.MDItalic = (bool)MDItalic.IsChecked;

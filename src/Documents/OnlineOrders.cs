@@ -1,7 +1,7 @@
 /*
  * Lists online order headers from OHEAD, filtered by a WHERE fragment built from the date range,
  * the ticked user-type radio button with its entity, and the Processed box. Window_Loaded opens
- * Connection, which the grid and GetDateSort share until CloseWindow closes it. GetFilter builds
+ * Connection, which the grid and GetDateSort share until the window closes. GetFilter builds
  * the fragment, SetFilters hands it to the grid, and RefreshGrid reloads. Process, View, Delete
  * and Revert act on the current row's hidden ID. GetOrder loads that order into Order on its own
  * connection. The caller sets IsExport before showing and reads IsExported and Order after close.
@@ -29,8 +29,8 @@ namespace Dorleno.Documents
         /// </summary>
         private string FilterName = "OLF";
         /// <summary>
-        /// Opened in Window_Loaded and used by the grid's SQLBrowse and by GetDateSort; only
-        /// CloseWindow closes it. GetOrder and Revert_Click declare their own local connections,
+        /// Opened in Window_Loaded and used by the grid's SQLBrowse and by GetDateSort; it is
+        /// closed when the window closes. GetOrder and Revert_Click declare their own local connections,
         /// which hide this field.
         /// </summary>
         private SqlConnection Connection;
@@ -53,6 +53,7 @@ namespace Dorleno.Documents
         {
             InitializeComponent();
             CommonProperties.SetWindowProperties(this);
+            Closed += (s, e) => ConnectionString.CloseConnection(Connection);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -426,7 +427,7 @@ namespace Dorleno.Documents
                                 Order.Account = (int)dr["ACCOUNT"];
                                 Order.Status = (string)dr["STATUS"];
                                 Order.Name = (string)dr["NAME"];
-                                Order.Urgent = (string)dr["URGENT"] == "Y" ? true : false;
+                                Order.Urgent = (dr["URGENT"] as string) == "Y" ? true : false;
                                 Order.Date = (DateTime)dr["DATE"];
                                 Order.Number = (string)dr["NUMBER"];
                                 Order.Message = (string)dr["MESSAGE"];

@@ -19,7 +19,7 @@ namespace Dorleno.Documents
         private string ToDate;
         /// <summary>
         /// Shared by the grid's browse for the window's lifetime. It is opened on load and closed
-        /// only in CloseWindow. GetOrder and Revert_Click open their own local connection instead.
+        /// when the window closes. GetOrder and Revert_Click open their own local connection instead.
         /// </summary>
         private SqlConnection Connection;
         /// <summary>
@@ -72,6 +72,12 @@ namespace Dorleno.Documents
         {
             ConnectionString.CloseConnection(Connection);
             this.Close();
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            ConnectionString.CloseConnection(Connection);
+            base.OnClosed(e);
         }
 
         public void PushFocus()

@@ -121,14 +121,15 @@ namespace Dorleno.Documents
 
         #region Set Filter
         /// <summary>
-        /// Always returns true; an empty filter from a failed date lookup still replaces the
-        /// previous one before the grid is reset.
+        /// Always returns true; when the date lookup fails, a filter that matches no rows replaces
+        /// the previous one before the grid is reset.
         /// </summary>
         public async Task<bool> SetFilterAsync()
         {
             // A new Filter is created on every SetFilter, and Grid is reset
 
             string Filter = await GetFilterAsync();
+            if (String.IsNullOrEmpty(Filter)) Filter = "1 = 0";
 
             TranSelGrid.AddWhere("FILTER", Filter);
             // Reset runs after the new condition is stored, so the grid that is reset uses it.

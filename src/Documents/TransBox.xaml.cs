@@ -373,7 +373,7 @@ namespace Dorleno.Documents
             Column.Header = "Particulars";
             Column.Footer = "";
             Column.FieldName = "PART";
-            Column.Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED)";
+            Column.Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED) AS PART";
             TransGrid.Columns.Add(Column);
             Column = new DGridColumn(DGridColumnType.TextBox, TransGrid);
             Column.DataType = DGridDataType.Decimal;

@@ -386,9 +386,11 @@ namespace Dorleno.Documents
                 StopWait();
             }
 
-            // Shown even on failure; after a rollback Counter still holds the statements issued
-            // before the error, though none of them were kept.
-            AlertBox.MessageBoxEx("Saved " + Counter + " row(s).", Title, MessageBoxButton.OK, MessageBoxImage.Information);
+            // Shown only after a commit; after a rollback none of the issued statements were kept.
+            if (Done)
+            {
+                AlertBox.MessageBoxEx("Saved " + Counter + " row(s).", Title, MessageBoxButton.OK, MessageBoxImage.Information);
+            }
             PushFocus();
 
             return Done;

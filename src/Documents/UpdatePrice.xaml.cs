@@ -412,7 +412,8 @@ namespace Dorleno.Documents
          }
 
          // Shown after the wait ends, with the count of updates run in the loop.
-         AlertBox.MessageBoxEx("Saved " + Counter + " row(s).", Title, MessageBoxButton.OK, MessageBoxImage.Information, false);
+         if (Done)
+            AlertBox.MessageBoxEx("Saved " + Counter + " row(s).", Title, MessageBoxButton.OK, MessageBoxImage.Information, false);
 
          PushFocus();
          return Done;

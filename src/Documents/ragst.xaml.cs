@@ -29,8 +29,7 @@ namespace Dorleno.Documents
                     Refund.IsChecked = true;
 
                 // Selects the supply type by matching ID rather than by position. If no ID
-                // matches, SelectedIndex stays unset and ARInOut will fail when it casts a null
-                // SelectedValue.
+                // matches, SelectedIndex stays unset and ARInOut keeps the stored supply type.
                 for (int i = 0; i < Settings.TaxSystem.SupplyTypes.Count; i++)
                 {
                     if (Settings.TaxSystem.SupplyTypes[i].ID == (int)AdvanceGST.SupplyTypeID)
@@ -157,7 +156,7 @@ namespace Dorleno.Documents
         private void Close_Click(object sender, RoutedEventArgs args)
         {
             // Writes the supply type and direction back to AdvanceGST before closing. It runs even
-            // in view mode, and it throws if no supply type is selected.
+            // in view mode, and keeps the stored supply type if none is selected.
             ARInOut();
             this.Close();
         }
@@ -169,7 +168,8 @@ namespace Dorleno.Documents
         /// </summary>
         private void ARInOut()
         {
-            AdvanceGST.SupplyTypeID = (SupplyTypeID)((SupplyType)SupplyTypes.SelectedValue).ID;
+            if (SupplyTypes.SelectedValue != null)
+                AdvanceGST.SupplyTypeID = (SupplyTypeID)((SupplyType)SupplyTypes.SelectedValue).ID;
 
             if (Advance.IsChecked == true)  AdvanceGST.AdvanceType = "A";
             else                            AdvanceGST.AdvanceType = "R";

@@ -100,12 +100,19 @@ namespace Dorleno.Documents
 
         private void Document_Changed(object sender, SelectionChangedEventArgs e)
         {
-            if (Started)
+            if (Started && this.IsValid())
             {
-                // The old DC condition is removed first, so only the newly selected document
-                // filters the grid.
-                SubDocumentGrid.RemoveWhere("DC", true);
-                SetFilter();
+                try
+                {
+                    // The old DC condition is removed first, so only the newly selected document
+                    // filters the grid.
+                    SubDocumentGrid.RemoveWhere("DC", true);
+                    SetFilter();
+                }
+                catch (Exception Ex)
+                {
+                    ExceptionMessage.ShowError(Ex, Title);
+                }
                 PushFocus();
             }
         }

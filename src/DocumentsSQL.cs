@@ -719,12 +719,15 @@ namespace Dorleno
             "    SET @DELETEROWS = 'N'; " +
             "    UPDATE ONEX.TRANS SET NEXTTRANS = @NID WHERE ID = @PARENT; " +
             "    UPDATE ONEX.TRANS SET PREVTRANS = @PARENT WHERE ID = @NID; " +
-            "    UPDATE ONEX.TRANS SET TYPE = 'D' WHERE ID = @PARENT; " +
             "    UPDATE ONEX.TRANSINFO SET DSESSION = @SESSION WHERE TRANS = @PARENT; " +
             "    UPDATE ONEX.TRANSINFO SET DELDATE = ONEX.TOLOCALDATETIME(GETDATE()) WHERE TRANS = @PARENT; " +
             "    UPDATE ONEX.FINTRANS SET TRANSTYPE = 'D' WHERE TRANS = @PARENT; " +
             "  END; " +
             "  EXEC ONEX.DELETEGENBOXCORE @PARENT, @DELETEROWS, 'N', @SERIALSTAMP; " +
+            "  IF @DELETEROWS = 'N' " +
+            "  BEGIN " +
+            "    UPDATE ONEX.TRANS SET TYPE = 'D' WHERE ID = @PARENT; " +
+            "  END; " +
             "END; " +
             "RETURN;";
         }
@@ -1451,7 +1454,7 @@ namespace Dorleno
             "  WHILE @COUNTER < @COUNT " +
             "  BEGIN " +
             "    SET @COUNTER = @COUNTER + 1; " +
-            "    SELECT @INVENTORY = INVENTORY, @QUANTITY = QUANTITY, @AMOUNT = AMOUNT + DELTAVALUE, @NOSTOCK = NOSTOCK FROM #INVDELETE WHERE SNO = @COUNTER; " +
+            "    SELECT @INVENTORY = INVENTORY, @QUANTITY = QUANTITY, @AMOUNT = AMOUNT, @NOSTOCK = NOSTOCK FROM #INVDELETE WHERE SNO = @COUNTER; " +
             "    IF @NOSTOCK = 'N' " +
             "    BEGIN " +
             "      IF @INOUT = 'I' " +

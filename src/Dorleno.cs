@@ -16,6 +16,7 @@ namespace Dorleno
         public static string Title = "e-Invoice";
         public static string Token = "";
         public static int Expires = 0;
+        private static System.DateTime TokenExpiry = System.DateTime.MinValue;
         /// <summary>
         /// Request and Response keep the raw text of the last exchange, and GetInvoiceAsync stores
         /// its full query URL here.
@@ -24,9 +25,9 @@ namespace Dorleno
 
         public async Task<bool> GetTokenAsync()
         {
-            // Once a token is cached this skips the request and reports success without checking
-            // whether the token has expired.
-            if (string.IsNullOrEmpty(Token))
+            // Once a token is cached and has not yet expired this skips the request and reports
+            // success.
+            if (string.IsNullOrEmpty(Token) || System.DateTime.UtcNow >= TokenExpiry)
             {
                 try
                 {
@@ -37,9 +38,9 @@ namespace Dorleno
 
                     string sUri = "https://pro.mastersindia.co/oauth/access_token";
 
-                    HttpClient httpClient = new HttpClient();
-                    HttpResponseMessage result = await httpClient.PostAsync(sUri, content);
-                    Response = await result.Content.ReadAsStringAsync();
+                    using (HttpClient httpClient = new HttpClient())
+                    using (HttpResponseMessage result = await httpClient.PostAsync(sUri, content))
+                        Response = await result.Content.ReadAsStringAsync();
                     Done = true;
                 }
                 catch (System.Exception e)
@@ -70,9 +71,9 @@ namespace Dorleno
 
                 string sUri = "https://pro.mastersindia.co/generateEinvoice";
 
-                HttpClient httpClient = new HttpClient();
-                HttpResponseMessage result = await httpClient.PostAsync(sUri, content);
-                Response = await result.Content.ReadAsStringAsync();
+                using (HttpClient httpClient = new HttpClient())
+                using (HttpResponseMessage result = await httpClient.PostAsync(sUri, content))
+                    Response = await result.Content.ReadAsStringAsync();
                 Done = true;
             }
             catch (System.Exception e)
@@ -94,9 +95,9 @@ namespace Dorleno
 
                 string sUri = "https://pro.mastersindia.co/cancelEinvoice";
 
-                HttpClient httpClient = new HttpClient();
-                HttpResponseMessage result = await httpClient.PostAsync(sUri, content);
-                Response = await result.Content.ReadAsStringAsync();
+                using (HttpClient httpClient = new HttpClient())
+                using (HttpResponseMessage result = await httpClient.PostAsync(sUri, content))
+                    Response = await result.Content.ReadAsStringAsync();
                 Done = true;
             }
             catch (System.Exception e)
@@ -116,9 +117,9 @@ namespace Dorleno
 
                 string sUri = "https://pro.mastersindia.co/generateEwaybillByIrn";
 
-                HttpClient httpClient = new HttpClient();
-                HttpResponseMessage result = await httpClient.PostAsync(sUri, content);
-                Response = await result.Content.ReadAsStringAsync();
+                using (HttpClient httpClient = new HttpClient())
+                using (HttpResponseMessage result = await httpClient.PostAsync(sUri, content))
+                    Response = await result.Content.ReadAsStringAsync();
                 Done = true;
             }
             catch (System.Exception e)
@@ -138,9 +139,9 @@ namespace Dorleno
                 string sUri = $"https://pro.mastersindia.co/getEinvoiceData?access_token={Token}&gstin={Settings.TIN}&irn={IRN}";
                 Request = sUri;
 
-                HttpClient httpClient = new HttpClient();
-                HttpResponseMessage result = await httpClient.GetAsync(sUri);
-                Response = await result.Content.ReadAsStringAsync();
+                using (HttpClient httpClient = new HttpClient())
+                using (HttpResponseMessage result = await httpClient.GetAsync(sUri))
+                    Response = await result.Content.ReadAsStringAsync();
                 Done = true;
             }
             catch (System.Exception e)
@@ -170,10 +171,11 @@ namespace Dorleno
                 error_description = rspns.error_description;
 
                 // The token and its lifetime are kept in static fields shared by every instance.
-                // Expires is stored but never compared here, and GetTokenAsync only asks for a new
-                // token while Token is empty.
+                // TokenExpiry is worked out from the lifetime, and GetTokenAsync asks for a new
+                // token once Token is empty or that time has passed.
                 Token = access_token;
                 Expires = expires_in;
+                TokenExpiry = System.DateTime.UtcNow.AddSeconds(expires_in);
 
                 IsValid = true;
             }
@@ -203,10 +205,9 @@ namespace Dorleno
             }
             catch (System.Exception)
             {
+                IsValid = false;
             }
-            // IsValid is only set inside the first try, so when the status block fails to parse it
-            // keeps whatever an earlier call on this instance left in it, and the result can come
-            // from a previous request.
+            // IsValid is false when the status block fails to parse.
             if (IsValid && status == "Success")
             {
                 // From here IsValid is reset so that it only becomes true again once the detailed
@@ -271,6 +272,7 @@ namespace Dorleno
             }
             catch (System.Exception)
             {
+                IsValid = false;
             }
             // Cancel details are read only when status is exactly "Success", and the comparison is
             // case-sensitive.
@@ -310,6 +312,7 @@ namespace Dorleno
             }
             catch (System.Exception)
             {
+                IsValid = false;
             }
 
             // For the by-IRN waybill response, EwbNo is read directly as a number. When the field
@@ -351,6 +354,7 @@ namespace Dorleno
             }
             catch (System.Exception)
             {
+                IsValid = false;
             }
 
             if (IsValid && status == "Success")
@@ -432,8 +436,8 @@ namespace Dorleno
         public string transporter_name { get; set; }
 
         /// <summary>
-        /// This needs D.TransInfoRow to hold SHIPMETHOD, DISTANCE, TRANSDOC and VEHICLE. The direct
-        /// casts throw on DBNull, and only TRANSDATE is checked for it.
+        /// This needs D.TransInfoRow to hold SHIPMETHOD, DISTANCE, TRANSDOC and VEHICLE. A DBNull
+        /// value leaves the matching field null.
         /// </summary>
         public void FillData(DocumentData D)
         {
@@ -451,12 +455,12 @@ namespace Dorleno
             }
 
             transportation_mode = D.TransInfoRow["SHIPMETHOD"].ToString();
-            distance = (int)D.TransInfoRow["DISTANCE"];
-            transporter_document_number = (string)D.TransInfoRow["TRANSDOC"];
+            if (D.TransInfoRow["DISTANCE"] != System.DBNull.Value) distance = (int)D.TransInfoRow["DISTANCE"];
+            transporter_document_number = D.TransInfoRow["TRANSDOC"] as string;
 
             if (D.TransInfoRow["TRANSDATE"] != System.DBNull.Value) transporter_document_date = milInvoice.GetDate((System.DateTime)D.TransInfoRow["TRANSDATE"]);
 
-            vehicle_number = (string)D.TransInfoRow["VEHICLE"];
+            vehicle_number = D.TransInfoRow["VEHICLE"] as string;
             // "R" is the vehicle type used when D.VehicleType is null. Otherwise the trimmed
             // ShortName replaces it.
             vehicle_type = "R";

@@ -37,7 +37,7 @@ namespace Dorleno
 
                 var fromAddress = new MailAddress(Settings.FromAddress, Settings.DisplayName);
                 var toAddress = new MailAddress(ToAddress, ToName);
-                var smtpClient = new SmtpClient
+                using (var smtpClient = new SmtpClient
                 {
                     Host = Settings.SMTPHost,
                     Port = Settings.SMTPPort,
@@ -45,7 +45,7 @@ namespace Dorleno
                     DeliveryMethod = SmtpDeliveryMethod.Network,
                     UseDefaultCredentials = false,
                     Credentials = new NetworkCredential(fromAddress.Address, Utility.Base64StringToString(Settings.FromPassword))
-                };
+                })
 
                 // Disposing the message also disposes an attached Attachment, so the caller cannot
                 // reuse it after this call.

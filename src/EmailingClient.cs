@@ -106,9 +106,9 @@ namespace Dorleno
                 }
                 HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
                 string url = MessagingClient.MessageUrl + "email";
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
-                var response = await client.PostAsync(url, content);
+                using var response = await client.PostAsync(url, content);
                 responsejson = await response.Content.ReadAsStringAsync();
                 Cont = true;
             }

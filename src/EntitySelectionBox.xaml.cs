@@ -271,6 +271,11 @@ namespace Dorleno {
          AltDate = null;
          AltName = "";
          Unit = 0;
+         Points = 0.0M;
+         ShortAddress = 0;
+         Distance = 0.0M;
+         Location = 0;
+         IsApproved = false;
       } // ResetData
 
       #endregion ResetData

@@ -176,7 +176,7 @@ namespace Dorleno
                 if (Done)
                     Initialize();
             }
-            return true;
+            return Done;
         }
 
         private void MoveRightClick(object sender, RoutedEventArgs e)
@@ -401,6 +401,8 @@ namespace Dorleno
                             {
                                 case DGridDataType.String:
                                     S = (string)R[V.FieldName];
+                                    if (S.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+                                        S = "\"" + S.Replace("\"", "\"\"") + "\"";
                                     break;
                                 case DGridDataType.Integer:
                                     S = R[V.FieldName].ToString();
@@ -692,13 +694,13 @@ namespace Dorleno
                 {
                     // xlExcel8 writes the older binary workbook format, which matches the .XLS
                     // extension chosen in Export_Click.
-                    Book.SaveAs(FileName, XlFileFormat.xlExcel8, Missing, Missing, Missing, Missing, XlSaveAsAccessMode.xlShared,
+                    Book.SaveAs(FileName, XlFileFormat.xlExcel8, Missing, Missing, Missing, Missing, XlSaveAsAccessMode.xlNoChange,
                         System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
                     Book.Close(true, Missing, Missing);
                     App.Quit();
-                    ReleaseCOMObject(Sheet);
-                    ReleaseCOMObject(Book);
-                    ReleaseCOMObject(App);
+                    ReleaseCOMObject(Sheet); Sheet = null;
+                    ReleaseCOMObject(Book); Book = null;
+                    ReleaseCOMObject(App); App = null;
                     MessageBox.Show("Table is exported to file\n" + FileName, this.Title, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 Done = true;
@@ -706,13 +708,22 @@ namespace Dorleno
             catch (Exception E)
             {
                 Done = false;
+                if (App != null)
+                {
+                    try
+                    {
+                        App.DisplayAlerts = false;
+                        App.Quit();
+                    }
+                    catch (Exception) { }
+                }
                 ExceptionMessage.ShowError(E, this.Title);
             }
             finally
             {
-                // Release only applies when a file was written. An open Excel window must keep its
-                // references.
-                if(!string.IsNullOrEmpty(FileName))
+                // Release applies when a file was written or the export failed. An open Excel
+                // window must keep its references.
+                if(!string.IsNullOrEmpty(FileName) || !Done)
                 {
                     if (Sheet != null)
                         ReleaseCOMObject(Sheet);

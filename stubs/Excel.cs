@@ -19,6 +19,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         Workbooks Workbooks { get; }
         bool Visible { get; set; }
+        bool DisplayAlerts { get; set; }
         void Quit();
     }
 
@@ -41,6 +42,7 @@ namespace Microsoft.Office.Interop.Excel
                     }
             }
         }
+        public bool DisplayAlerts { get; set; } = true;
         public void Quit() { }
     }
 
@@ -317,5 +319,5 @@ namespace Microsoft.Office.Interop.Excel
     public enum XlLineStyle { xlContinuous = 1 }
     public enum XlBorderWeight { xlThin = 2, xlMedium = -4138 }
     public enum XlFileFormat { xlExcel8 = 56 }
-    public enum XlSaveAsAccessMode { xlShared = 2 }
+    public enum XlSaveAsAccessMode { xlNoChange = 1, xlShared = 2 }
 }

@@ -597,8 +597,16 @@ namespace Dorleno.FinancialReports
             {
                 // Rebuilding reads the Show Accounts box again but keeps the original date,
                 // because Params.Date is not changed here.
-                BuildBalanceSheet();
-                BalanceSheetGrid.ResetGrid();
+                try
+                {
+                    BuildBalanceSheet();
+                    BalanceSheetGrid.ResetGrid();
+                }
+                catch (Exception Ex)
+                {
+                    ExceptionMessage.ShowError(Ex, Title);
+                }
+
                 PushFocus();
             }
         }

@@ -318,6 +318,8 @@ namespace Dorleno.FinancialReports
                 // option.
                 if (!Initialised)
                 {
+                    if (Connection != null)
+                        ConnectionString.CloseConnection(Connection);
                     Connection = await ConnectionString.GetConnectionAsync();
                     FromDate = From.Date!.Value.GetJustDate();
                     ToDate = To.Date!.Value.GetJustDate();
@@ -359,7 +361,17 @@ namespace Dorleno.FinancialReports
                     Command.Parameters.AddWithValue("@TO", ToDate);
                     Command.Parameters.AddWithValue("@GROUP", Settings.AccountGrouping);
                     Command.CommandTimeout = 0;
-                    await Command.ExecuteNonQueryAsync();
+                    try
+                    {
+                        await Command.ExecuteNonQueryAsync();
+                    }
+                    catch
+                    {
+                        // A failed build leaves no valid stored period, so the next refresh
+                        // rebuilds the balances.
+                        FromDate = DateTime.MinValue;
+                        throw;
+                    }
                 }
                 Command.CommandText = "SELECT * FROM #ACCOUNTS ORDER BY NAME;";
                 Accounts = await AsyncSQL.GetTable(new SqlDataAdapter(Command));
@@ -429,10 +441,10 @@ namespace Dorleno.FinancialReports
 
             int Count = 0;
             decimal OpeningSum = 0, DebitSum = 0, CreditSum = 0, ClosingSum = 0;
-            // For any option other than Groups, the tree is built. Top-level groups (PARENT 0) are
+            // For any option other than Accounts, the tree is built. Top-level groups (PARENT 0) are
             // expanded recursively, and IsAccounts controls whether account rows appear under
-            // them. With Groups, the else branch lists the included accounts flat, in NAME order.
-            if (AccountListOptions != AccountListOptions.Groups)
+            // them. With Accounts, the else branch lists the included accounts flat, in NAME order.
+            if (AccountListOptions != AccountListOptions.Accounts)
             {
                 bool IsAccounts = AccountListOptions != AccountListOptions.Groups;
                 foreach (DataRow Row in Groups.Rows)

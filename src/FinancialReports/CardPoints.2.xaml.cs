@@ -542,7 +542,7 @@ namespace Dorleno.FinancialReports
                 // or location limit. Documents 7 and 8 add their unredeemed points (POINTS -
                 // REDEEMED) and document 9 subtracts them. For example, a sale with 50 earned and
                 // 10 redeemed, plus a return with 5 earned and 0 redeemed, gives 40 - 5 = 35.
-                string Sql = @"UPDATE ONEX.CARDHOLDER SET POINTS = (SELECT SUM(IIF(T.DOCUMENT <= 8, (I.POINTS - I.REDEEMED), -1 * (I.POINTS - I.REDEEMED))) FROM ONEX.TRANS AS T INNER JOIN ONEX.TRANSINFO AS I ON T.ID = I.TRANS WHERE T.CARDHOLDER = CARDHOLDER.ID AND T.TYPE = 'R' AND T.BALANCE = 'Y' AND T.DOCUMENT >= 7 AND T.DOCUMENT <= 9);";
+                string Sql = @"UPDATE ONEX.CARDHOLDER SET POINTS = ISNULL((SELECT SUM(IIF(T.DOCUMENT <= 8, (I.POINTS - I.REDEEMED), -1 * (I.POINTS - I.REDEEMED))) FROM ONEX.TRANS AS T INNER JOIN ONEX.TRANSINFO AS I ON T.ID = I.TRANS WHERE T.CARDHOLDER = CARDHOLDER.ID AND T.TYPE = 'R' AND T.BALANCE = 'Y' AND T.DOCUMENT >= 7 AND T.DOCUMENT <= 9), 0);";
                 Connection = await ConnectionString.GetConnectionAsync();
 
                 SqlCommand Command = new(Sql, Connection)

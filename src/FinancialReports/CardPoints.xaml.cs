@@ -491,7 +491,7 @@ namespace Dorleno.FinancialReports
                 // For each card, codes 7 and 8 add unredeemed points and code 9 subtracts them.
                 // For example, an invoice worth 50 points with 10 redeemed gives +40, and a return
                 // worth 15 with none redeemed gives -15, so the card ends with 25.
-                string Sql = "UPDATE ONEX.CARDHOLDER SET POINTS = (SELECT SUM(IIF(T.DOCUMENT <= 8, (I.POINTS - I.REDEEMED), -1 * (I.POINTS - I.REDEEMED))) FROM ONEX.TRANS AS T INNER JOIN ONEX.TRANSINFO AS I ON T.ID = I.TRANS WHERE T.CARDHOLDER = CARDHOLDER.ID AND T.TYPE = 'R' AND T.BALANCE = 'Y' AND T.DOCUMENT >= 7 AND T.DOCUMENT <= 9);";
+                string Sql = "UPDATE ONEX.CARDHOLDER SET POINTS = (SELECT ISNULL(SUM(IIF(T.DOCUMENT <= 8, (I.POINTS - I.REDEEMED), -1 * (I.POINTS - I.REDEEMED))), 0) FROM ONEX.TRANS AS T INNER JOIN ONEX.TRANSINFO AS I ON T.ID = I.TRANS WHERE T.CARDHOLDER = CARDHOLDER.ID AND T.TYPE = 'R' AND T.BALANCE = 'Y' AND T.DOCUMENT >= 7 AND T.DOCUMENT <= 9);";
                 Connection = await ConnectionString.GetConnectionAsync();
                 SqlCommand Command = new SqlCommand(Sql, Connection);
                 Command.CommandTimeout = 0;

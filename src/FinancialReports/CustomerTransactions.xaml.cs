@@ -222,7 +222,7 @@ namespace Dorleno.FinancialReports
             ColumnData.Header = "Particulars";
             ColumnData.Footer = "";
             ColumnData.FieldName = "PART";
-            ColumnData.Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED)";
+            ColumnData.Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED) AS PART";
             CustomerTransGrid.Columns.Add(ColumnData);
 
             ColumnData = new DGridColumn(DGridColumnType.TextBox, CustomerTransGrid);

@@ -62,7 +62,7 @@ namespace Dorleno.FinancialReports
                 DocClass.Items.Add(Document.GetDocumentClass(S).ToString() + " (" + S + ")");
             }
             DocClass.Items.Add("(All Types)");
-            DocClass.SelectedIndex = 0;
+            DocClass.SelectedIndex = DocClasses.Length;
             SupplyTypes = [];
             foreach (SupplyType T in Settings.TaxSystem.SupplyTypes)
             {
@@ -222,7 +222,7 @@ namespace Dorleno.FinancialReports
 				Header = "Particulars",
 				Footer = "",
 				FieldName = "PART",
-				Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED)"
+				Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED) AS PART"
 			};
 			AllTransGrid.Columns.Add(DCol);
 			DCol = new(DGridColumnType.TextBox, AllTransGrid)

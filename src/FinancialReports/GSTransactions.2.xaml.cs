@@ -574,9 +574,9 @@ namespace Dorleno.FinancialReports
                 // are blanked, since different document types would be summed together.
                 if (((Document)TTypes.SelectedValue).ID > 0)
                 {
-                    // This footer quantity divides every row by CONVERSION, whatever its DIVISION,
-                    // so it can differ from the sum of the QTY column.
-                    Sql = "SELECT SUM(QUANTITY / IIF(CONVERSION > 0, CONVERSION, 1)) AS QUANTITY, SUM(AMOUNT) AS AMOUNT, SUM(DPOSTED) AS DPOSTED, SUM(TAXABLE) AS TAXABLE";
+                    // This footer quantity uses the same expression as the QTY column, so it
+                    // matches the sum of the QTY column.
+                    Sql = "SELECT SUM(CASE WHEN DIVISION = 'N' THEN QUANTITY / IIF(CONVERSION > 0, CONVERSION, 1) ELSE QUANTITY END) AS QUANTITY, SUM(AMOUNT) AS AMOUNT, SUM(DPOSTED) AS DPOSTED, SUM(TAXABLE) AS TAXABLE";
 
                     foreach (TaxType Type in Settings.TaxSystem.TaxTypes)
                     {

@@ -612,7 +612,7 @@ public partial class GSTransactions : Window
 			// blanked instead.
 			if (((Document)TTypes.SelectedValue).ID > 0)
 			{
-				Sql = "SELECT " + "SUM(QUANTITY / IIF(CONVERSION > 0, CONVERSION, 1)) AS QUANTITY, " + "SUM(AMOUNT) AS AMOUNT, " + "SUM(DPOSTED) AS DPOSTED, " + "SUM(TAXABLE) AS TAXABLE";
+				Sql = "SELECT " + "SUM(CASE WHEN DIVISION = 'N' THEN QUANTITY / IIF(CONVERSION > 0, CONVERSION, 1) ELSE QUANTITY END) AS QUANTITY, " + "SUM(AMOUNT) AS AMOUNT, " + "SUM(DPOSTED) AS DPOSTED, " + "SUM(TAXABLE) AS TAXABLE";
 				foreach (var T in Settings.TaxSystem.TaxTypes)
 				{
 					string ColName = "T" + T.ID.ToString();

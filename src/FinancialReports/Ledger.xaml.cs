@@ -26,6 +26,7 @@ namespace Dorleno.FinancialReports
         public DateTime LastUpdate = DateTime.Now;
         public DateTime CurrentUpdate = DateTime.Now;
         private string ErrorMsg = "Could not read data !";
+        private bool WindowClosed = false;
 
         public Ledger()
         {
@@ -57,8 +58,9 @@ namespace Dorleno.FinancialReports
                 AddContextMenu();
 
                 // SetDisplayMode may close the window for a top account of type A or I. The rest
-                // of this handler still runs after that close.
+                // of this handler is skipped after that close.
                 SetDisplayMode();
+                if (WindowClosed) return;
 
 
                 Account.ID = Params.Account;
@@ -307,6 +309,13 @@ namespace Dorleno.FinancialReports
             ConnectionString.CloseConnection(this.Connection);
 
             this.Close();
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            WindowClosed = true;
+            ConnectionString.CloseConnection(this.Connection);
+            base.OnClosed(e);
         }
         //  ################################################ GRID EVENTS #################################################
 
@@ -1314,7 +1323,7 @@ namespace Dorleno.FinancialReports
                             TransV = LedgerGrid.GetCurrentFieldValue("RECONCILED");
                             if (TransV.Present)
                             {
-                                Temp.Reconciled.IsChecked = ((string)TransV.Value == "Y" ? true : false);
+                                Temp.Reconciled.IsChecked = ((TransV.Value as string) == "Y" ? true : false);
                             }
                             else
                             {

@@ -470,7 +470,7 @@ namespace Dorleno.FinancialReports
 						decimal Total = 0;
 						// The summed balance is handed to the bills window as Total.
 						var Value = Command.ExecuteScalar();
-						if (Value != null) Total = (decimal)Value;
+						if (Value != null && Value != DBNull.Value) Total = (decimal)Value;
 
 						// Closed before the modal dialog opens, so the connection is not held
 						// while the bills are shown; finally closes it again.

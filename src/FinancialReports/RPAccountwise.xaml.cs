@@ -436,10 +436,10 @@ namespace Dorleno.FinancialReports
                         Q = "SELECT SUM(BALANCE) FROM ONEX." + DetailTableName;
                         Command.CommandText = Q;
                         decimal T = 0;
-                        // SUM over no rows returns DBNull, not null. That case would fail the
-                        // decimal cast and be reported by the catch block.
+                        // SUM over no rows returns DBNull, not null. That case leaves the total
+                        // at zero.
                         object O = Command.ExecuteScalar();
-                        if (O != null) T = (decimal)O;
+                        if (O != null && O != DBNull.Value) T = (decimal)O;
 
                         // The connection is closed before the modal window opens, so it is not
                         // held for as long as the dialog stays up. Closing it again in finally is

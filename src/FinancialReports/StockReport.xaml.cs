@@ -1,7 +1,7 @@
 /*
  * Acts as the hub that values stock at a date and opens the detail stock reports. On load it sets
- * the StockValuation control's date and hands it one connection, which stays open until Exit or a
- * cancelled valuation. When Settings.ClosingStock is "A", it asks the control to compute values
+ * the StockValuation control's date and hands it one connection, which stays open until Exit, a
+ * cancelled valuation or the window closing. When Settings.ClosingStock is "A", it asks the control to compute values
  * and then stock. When the control reports it is done (Inventory_Exit), IVListAsync creates the
  * goods-list tables once per window, refills them, and then enables the report buttons. Each
  * button opens a modal report window, passing the control's date, its stock-list table name and,
@@ -34,7 +34,7 @@ namespace Dorleno.FinancialReports
         public DataTable GoodsList;
         /// <summary>
         /// Opened in Window_Loaded and shared with the Stock control and some child windows. Only
-        /// CloseConnection closes it, on Exit or on a cancelled valuation.
+        /// CloseConnection closes it, on Exit, on a cancelled valuation or when the window closes.
         /// </summary>
         public SqlConnection Connection;
 
@@ -103,6 +103,15 @@ namespace Dorleno.FinancialReports
         public void CloseConnection()
         {
             ConnectionString.CloseConnection(Connection);
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            if (Connection != null && Connection.State != ConnectionState.Closed)
+            {
+                CloseConnection();
+            }
+            base.OnClosed(e);
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)

@@ -261,6 +261,7 @@ namespace Dorleno.FinancialReports
         {
             bool Done = false;
             decimal Opening = 0, Closing = 0;
+            Starting = Starting || !Started;
 
             ButtonsPanel.IsEnabled = false;
             ExitPanel.IsEnabled = false;
@@ -465,7 +466,7 @@ namespace Dorleno.FinancialReports
 
                     // A linear scan that stops at the first row containing the text, ignoring
                     // case. No match gives a beep.
-                    for (int Row = 0; Row < T.Rows.Count; Row++)
+                    for (int Row = 0; T != null && Row < T.Rows.Count; Row++)
                     {
                         if (Settings.GoodsSort == "N")
                         {

@@ -392,7 +392,7 @@ namespace Dorleno.FinancialReports
             DGC.Header = "Particulars";
             DGC.Footer = "";
             DGC.FieldName = "PART";
-            DGC.Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED)";
+            DGC.Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED) AS PART";
             TodayTransGrid.Columns.Add(DGC);
 
             DGC = new DGridColumn(DGridColumnType.TextBox, TodayTransGrid);

@@ -444,6 +444,8 @@ public partial class VolumeSummary : Window
             // rows already built.
             if (!Initialised)
             {
+                if (Connection != null)
+                    ConnectionString.CloseConnection(Connection);
                 Connection      = await ConnectionString.GetConnectionAsync();
                 FromDate        = From.Date.Value.GetJustDate();
                 ToDate          = To.Date.Value.GetJustDate();
@@ -495,6 +497,7 @@ public partial class VolumeSummary : Window
         catch (Exception ex)
         {
             Result               = false;
+            FromDate             = System.DateTime.MinValue;
             ExceptionMessage.ShowError(ex, Title);
         }
         finally

@@ -259,7 +259,7 @@ namespace Dorleno.FinancialReports
                 Header = "Particulars",
                 Footer = "",
                 FieldName = "PART",
-                Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED)",
+                Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED) AS PART",
             };
             CustomerTransGrid.Columns.Add(Column);
 

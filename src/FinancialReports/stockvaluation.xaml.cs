@@ -198,6 +198,7 @@ namespace Dorleno.FinancialReports
             {
                 SaveValue.IsEnabled = false;
                 OK.IsEnabled = false;
+                IsReady = false;
                 return;
             }
 
@@ -338,7 +339,7 @@ namespace Dorleno.FinancialReports
                 Date.IsEnabled = true;
                 ChangeLocation.IsEnabled = true;
                 GetValue.IsEnabled = true;
-                SaveValue.IsEnabled = true;
+                SaveValue.IsEnabled = Done;
                 CancelButton.IsEnabled = true;
 
                 if (Done)

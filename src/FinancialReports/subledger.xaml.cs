@@ -25,6 +25,8 @@ namespace Dorleno.FinancialReports
         /// </summary>
         private string FromSQL = "";
         private string ToSQL = "";
+        private DateTime FromDate;
+        private DateTime ToDate;
         /// <summary>
         /// Every SQL statement here and the grid's browse source use this name, so they all address
         /// the same table.
@@ -209,6 +211,8 @@ namespace Dorleno.FinancialReports
                 Command.Parameters[0].Value = To.Date.Value.Date.GetJustDate();
                 result = await Command.ExecuteScalarAsync();
                 ToSQL = (string)result;
+                FromDate = From.Date.Value.Date.GetJustDate();
+                ToDate = To.Date.Value.Date.GetJustDate();
 
                 Status = true;
             }
@@ -357,12 +361,11 @@ namespace Dorleno.FinancialReports
                 ReportParams Params = new ReportParams();
                 try
                 {
-                    // From and To are read from the date boxes now, but FromSQL and ToSQL are the
-                    // values stored at the last successful refresh; they are not worked out again
-                    // here.
-                    Params.From = From.Date.Value.Date.GetJustDate();
+                    // From, To, FromSQL and ToSQL are all the values stored at the last successful
+                    // refresh; they are not worked out again here.
+                    Params.From = FromDate;
                     Params.FromSQL = FromSQL;
-                    Params.To = To.Date.Value.Date.GetJustDate();
+                    Params.To = ToDate;
                     Params.ToSQL = ToSQL;
 
                     // Each of the six fields must be present in the current row, or DataReadError

@@ -55,7 +55,7 @@ namespace Dorleno
 
                         if (!string.IsNullOrEmpty(access_token))
                         {
-                            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, string.Format(addressurl, gstin));
+                            using HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, string.Format(addressurl, gstin));
 
                             // Add the access token as a header for authentication
                             request.Headers.Add("Authorization", "Bearer " + access_token);
@@ -63,7 +63,7 @@ namespace Dorleno
                             request.Headers.Add("client_id", authClass.client_id);
 
                             // STEP 4: Send the request to retrieve address data
-                            HttpResponseMessage responseDetails = await httpClient.SendAsync(request);
+                            using HttpResponseMessage responseDetails = await httpClient.SendAsync(request);
 
                             // Ensure the response is successful
                             responseDetails.EnsureSuccessStatusCode();

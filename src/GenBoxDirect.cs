@@ -5,6 +5,7 @@ using System.Windows.Markup;
 using System.Windows;
 using System.Windows.Controls;
 using System.Threading.Tasks;
+using System.Globalization;
 
 namespace Dorleno
 {
@@ -291,8 +292,8 @@ namespace Dorleno
         /// </summary>
         public static decimal GetQuantity(decimal Quantity, decimal Conversion)
         {
-            string S = (Quantity * (Conversion > 0 ? Conversion : 1)).ToString("F6").Trim();
-            return decimal.Parse(S[..S.IndexOf(".")]);
+            string S = (Quantity * (Conversion > 0 ? Conversion : 1)).ToString("F6", CultureInfo.InvariantCulture).Trim();
+            return decimal.Parse(S[..S.IndexOf(".")], CultureInfo.InvariantCulture);
         }
     }
 }

@@ -363,7 +363,7 @@ namespace Dorleno
                 {
                     OG.AppliedRate = AppliedRate;
                 }
-                else
+                else if (GenBoxSupport.GetValue(OG.Quantity) != 0M)
                 {
                     // The rate comes from amount divided by quantity, rounded by RateRoundOff: 100
                     // for 8 units gives 12.5 before rounding.

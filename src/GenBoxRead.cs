@@ -1192,21 +1192,21 @@ namespace Dorleno
                     {
                         if (G.Registered.IsChecked == false)
                         {
-                            ErrorText = "\nSelected Party is not Registered !";
+                            ErrorText += "\nSelected Party is not Registered !";
                         }
                     }
                     if (G.SubDocument.Registered == "U")
                     {
                         if (G.Registered.IsChecked == true)
                         {
-                            ErrorText = "\nSelected Party is Registered !";
+                            ErrorText += "\nSelected Party is Registered !";
                         }
                     }
                     if (G.SubDocument.Registered == "C")
                     {
                         if (G.Composition.IsChecked == false)
                         {
-                            ErrorText = "\nSelected Party has not opted Composition Scheme !";
+                            ErrorText += "\nSelected Party has not opted Composition Scheme !";
                         }
                     }
                     //

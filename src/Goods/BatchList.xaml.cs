@@ -67,7 +67,7 @@ namespace Dorleno.Goods
                 this.Invalidate();
                 ExceptionMessage.ShowError(E, Title);
             }
-            // Set even when loading fails, so sort changes are still handled afterwards.
+            // Set even when loading fails; SortChanged then skips the invalidated window.
             Started = true;
             PushFocus();
         }
@@ -205,13 +205,13 @@ namespace Dorleno.Goods
                 BatchGrid.Columns.Add(Col);
             }
             // A hidden DATESORT column gives the grid a key to sort by expiry, chosen here when
-            // BatchSort is "E" and later by SortChanged.
+            // BatchSort is not "N" and later by SortChanged.
             Col = new DGridColumn(DGridColumnType.TextBox, BatchGrid);
             Col.DataType = DGridDataType.String;
             Col.Header = "ED";
             Col.Footer = "";
             Col.FieldName = "DATESORT";
-            if (Settings.BatchSort == "E")
+            if (Settings.BatchSort != "N")
             {
                 Col.IsSortColumn = true;
             }
@@ -253,7 +253,7 @@ namespace Dorleno.Goods
 
         private void SortChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (Started)
+            if (Started && this.IsValid())
             {
                 if(SortOrder.SelectedIndex == 0)
                 {

@@ -152,7 +152,7 @@ namespace Dorleno.Goods {
 				Footer = "",
 				FieldName = "DATESORT"
 			};
-			if (Settings.BatchSort == "E") {
+			if (Settings.BatchSort != "N") {
 				Col.IsSortColumn = true;
 			}
 			Col.Hidden = true;
@@ -260,13 +260,18 @@ namespace Dorleno.Goods {
 
 		private void SortChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
 			if (Started) {
-				if (SortOrder.SelectedIndex == 0) {
-					BatchGrid.SetSortColumn("NAME");
+				try {
+					if (SortOrder.SelectedIndex == 0) {
+						BatchGrid.SetSortColumn("NAME");
+					}
+					else {
+						BatchGrid.SetSortColumn("DATESORT");
+					}
+					BatchGrid.Reset();
 				}
-				else {
-					BatchGrid.SetSortColumn("DATESORT");
+				catch (Exception Err) {
+					ExceptionMessage.ShowError(Err, this.Title);
 				}
-				BatchGrid.Reset();
 				this.PushFocus();
 			}
 		}

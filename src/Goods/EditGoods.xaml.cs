@@ -67,7 +67,7 @@ namespace Dorleno.Goods
       Groups.IsEnabled = Settings.Global.IsAdministrator | (!Settings.LockGroup);
       Manufacturer.IsEnabled = Settings.Global.IsAdministrator | (!Settings.LockGroup);
       MainTax.IsEnabled = Settings.Global.IsAdministrator | (!Settings.LockTax);
-      Rates.IsEnabled = Settings.Global.IsAdministrator | (!Settings.LockRate);
+      Rates.IsEnabled = (Settings.Global.IsAdministrator | (!Settings.LockRate)) && Batch.IsChecked != true;
 
       PRate.Visibility = (AccessControl.HasPermission(AccessEntity.General, AccessToken.ViewRates) ? Visibility.Visible : Visibility.Hidden);
       Cost.Visibility = (AccessControl.HasPermission(AccessEntity.General, AccessToken.ViewRates) ? Visibility.Visible : Visibility.Hidden);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -102,19 +103,19 @@ namespace Dorleno.Goods
                     UpdateCaption = (string)CessCaption.Content;
                     // Rates are written with three decimals and the discount with two. For
                     // example, 1.5 becomes "1.500" for cess and "1.50" for discount.
-                    Sql = Sql + "CESS = " + CessRate.Amount.ToString("F3");
+                    Sql = Sql + "CESS = " + CessRate.Amount.ToString("F3", CultureInfo.InvariantCulture);
                 }
 
                 if (SpecialCessCaption.IsChecked == true)
                 {
                     UpdateCaption = (string)SpecialCessCaption.Content;
-                    Sql = Sql + "SPLCESS = " + SpecialCessRate.Amount.ToString("F3");
+                    Sql = Sql + "SPLCESS = " + SpecialCessRate.Amount.ToString("F3", CultureInfo.InvariantCulture);
                 }
 
                 if (DiscountCaption.IsChecked == true)
                 {
                     UpdateCaption = (string)DiscountCaption.Content;
-                    Sql = Sql + "DISCOUNT = " + Discount.Amount.ToString("F2");
+                    Sql = Sql + "DISCOUNT = " + Discount.Amount.ToString("F2", CultureInfo.InvariantCulture);
                 }
 
                 if (TaxInclusiveCaption.IsChecked == true)
@@ -171,7 +172,7 @@ namespace Dorleno.Goods
                 // charge from every selected product.
                 if(Charge.Amount > 0)
                 {
-                    Sql = Sql + "INSERT INTO ONEX.GOODSTAX (GOODS, ACCOUNT, RATE) SELECT GOODS, " + Params.Account.ToString() + ", " + Charge.Amount.ToString("F3") + " FROM #GOODSID; ";
+                    Sql = Sql + "INSERT INTO ONEX.GOODSTAX (GOODS, ACCOUNT, RATE) SELECT GOODS, " + Params.Account.ToString() + ", " + Charge.Amount.ToString("F3", CultureInfo.InvariantCulture) + " FROM #GOODSID; ";
                 }
 
                 // This runs after the delete and insert, within the same batch.

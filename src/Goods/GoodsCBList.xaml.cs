@@ -669,7 +669,7 @@ namespace Dorleno.Goods
 
         public async Task<bool> Get_TotalsAsync(SqlConnection Connection)
         {
-            SqlCommand Command = new SqlCommand(GetCommandText(), Connection);
+            using SqlCommand Command = new SqlCommand(GetCommandText(), Connection);
 
             object Result = await Command.ExecuteScalarAsync();
 

@@ -175,7 +175,7 @@ namespace Dorleno.Goods
             Column.Footer = "";
             Column.FieldName = "TNAME";
             Column.HorizontalContentAlignment= HorizontalAlignment.Right;
-            Column.Function = "ONEX.GETGOODSMAINTAX (MAINTAX)";
+            Column.Function = "ONEX.GETGOODSMAINTAX (MAINTAX) AS TNAME";
             DMGrid.Columns.Add(Column);
 
             Column = new DGridColumn(DGridColumnType.CheckBox, DMGrid);
@@ -195,7 +195,7 @@ namespace Dorleno.Goods
             Column.Header = "Category";
             Column.Footer = "";
             Column.FieldName = "GNAME";
-            Column.Function = "ONEX.GETGOODSGROUP (GOODSGROUP)";
+            Column.Function = "ONEX.GETGOODSGROUP (GOODSGROUP) AS GNAME";
             DMGrid.Columns.Add(Column);
 
             Column = new DGridColumn(DGridColumnType.TextBox, DMGrid);

@@ -143,12 +143,12 @@ namespace Dorleno.Goods
                 // radios gives 'G'.
                 SB.Append("TYPE = '" + (Goods.IsChecked == true ? "G" : "S") + "'");
             }
-            if (TypeGoodsCheck.IsChecked == true)
+            if (TypeGoodsCheck.IsChecked == true && TypeGoods.SelectedIndex >= 0)
             {
                 AddSuffix(SB);
                 // SelectedIndex is -1 when nothing is picked, and ItemsSource is null until
-                // Filter_Loaded has run, so this line assumes the combo has been filled and has a
-                // selection.
+                // Filter_Loaded has run, so this clause is added only when the combo has been
+                // filled and has a selection.
                 SB.Append("GOODSTYPE = '" + ((ObservableCollection<ListType>)TypeGoods.ItemsSource)[TypeGoods.SelectedIndex].Type + "'");
             }
             if (HSNCheck.IsChecked == true)

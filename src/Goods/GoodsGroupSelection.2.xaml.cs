@@ -405,10 +405,22 @@ namespace Dorleno.Goods
                 {
                     // Column 0 is ID because BuildTable adds ID first. The main grid is moved to
                     // that group so that Select reads it as the current row.
-                    GoodsGroupGrid.RepositionNew(((int)R[0]).ToString());
-                    Select();
+                    int ID = (int)R[0];
 
-                    B = true;
+                    GoodsGroupGrid.RepositionNew(ID.ToString());
+
+                    if (GoodsGroupGrid.HasRows())
+                    {
+                        FieldValue FV = GoodsGroupGrid.GetCurrentFieldValue("ID");
+
+                        // Only pick when repositioning landed on the chosen group.
+                        if (FV.Present && (int)FV.Value == ID)
+                        {
+                            Select();
+
+                            B = true;
+                        }
+                    }
                 }
             }
 

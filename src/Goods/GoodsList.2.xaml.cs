@@ -139,7 +139,7 @@ namespace Dorleno.Goods
             Col.Footer = "";
             Col.FieldName = "TNAME";
             Col.HorizontalContentAlignment = HorizontalAlignment.Right;
-            Col.Function = "ONEX.GETGOODSMAINTAX (MAINTAX)";
+            Col.Function = "ONEX.GETGOODSMAINTAX (MAINTAX) AS TNAME";
             GoodsGrid.Columns.Add(Col);
 
             Col = new DGridColumn(DGridColumnType.TextBox, GoodsGrid);
@@ -147,7 +147,7 @@ namespace Dorleno.Goods
             Col.Header = "Category";
             Col.Footer = "";
             Col.FieldName = "GNAME";
-            Col.Function = "ONEX.GETGOODSGROUP (GOODSGROUP)";
+            Col.Function = "ONEX.GETGOODSGROUP (GOODSGROUP) AS GNAME";
             GoodsGrid.Columns.Add(Col);
 
             Col = new DGridColumn(DGridColumnType.TextBox, GoodsGrid);

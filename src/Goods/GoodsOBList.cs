@@ -125,7 +125,7 @@ namespace Dorleno.Goods
             column.Header = "Code";
             column.Footer = "";
             column.FieldName = "CODE";
-            if (Settings.GoodsSort == "C")
+            if (Settings.GoodsSort != "N")
             {
                 column.IsSortColumn = true;
             }

@@ -73,15 +73,15 @@ namespace Dorleno.Goods
                     GoodsGrid.RepositionKey(RetParams.Key);
                 else if (RetParams.ID > 0)
                     GoodsGrid.RepositionNew(RetParams.ID.ToString());
+
+                // Set only once the grid is built, so later filter, sort and balance calls run.
+                Started = true;
             }
             catch (Exception Ex)
             {
                 this.Invalidate();
                 ExceptionMessage.ShowError(Ex, this.Title);
             }
-
-            // Set even after a failure, so later filter, sort and balance calls still run.
-            Started = true;
 
             // The filter panel is wired only when the caller supplies a sub document, and its
             // filter is applied once the panel raises Loaded.
@@ -197,6 +197,9 @@ namespace Dorleno.Goods
         /// </summary>
         private void Set_Filter()
         {
+            if (!Started)
+                return;
+
             string Filter = this.Filter.GetFilter();
 
             if (string.IsNullOrEmpty(Filter))

@@ -83,7 +83,7 @@ namespace Dorleno.Goods
                         // means no comma, so both are skipped.
                         if(nPos > 0)
                         {
-                            String Code = Line.Substring(0, nPos).Trim();
+                            String Code = Line.Substring(0, nPos).Replace('"', ' ').Trim();
                             // Quotes, semicolons and apostrophes become spaces, so commas inside
                             // the description are kept; "x","a;b" gives "x  a b" after trimming.
                             String Text = Line.Substring(nPos + 1).Replace('"', ' ').Replace(';', ' ').Replace(@"'", " ").Trim();

@@ -52,7 +52,7 @@ namespace Dorleno.Goods
             CommonProperties.SetWindowProperties(this);
         }
 
-        private void Window_Loaded(object sender, RoutedEventArgs e)
+        private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -188,10 +188,9 @@ namespace Dorleno.Goods
 
             if (Params.OldID > 0)
             {
-                // This loads asynchronously and is not awaited. ViewMode and Started = true
-                // therefore run before the rows arrive, and GetRowsAsync sets Started again when
-                // it finishes.
-                GetRowsAsync(Params.OldID, "W", true);
+                // The load is awaited, so ViewMode and Started = true run only after the rows
+                // and reference fields have arrived.
+                await GetRowsAsync(Params.OldID, "W", true);
             }
 
             ViewMode();

@@ -966,18 +966,18 @@ namespace Dorleno.Goods
                 {
                     // Splits the stored quantity, which is held in divisions, into whole units and
                     // a remainder of divisions. For example, with conversion 12 and reorder 30,
-                    // Floor(30/12) = 2 units and 30 % 12 = 6 divisions. The integer casts drop any
-                    // fraction of a division.
+                    // Floor(30/12) = 2 units and 30 % 12 = 6 divisions. The decimal remainder
+                    // keeps any fraction of a division.
                     UReorder.OriginalAmount = Math.Floor(reorder / Conversion);
-                    DReorder.OriginalAmount = (int)reorder % (int)Conversion;
+                    DReorder.OriginalAmount = reorder % Conversion;
                     USafety.OriginalAmount = Math.Floor(safety / Conversion);
-                    DSafety.OriginalAmount = (int)safety % (int)Conversion;
+                    DSafety.OriginalAmount = safety % Conversion;
                     UMinimum.OriginalAmount = Math.Floor(minimum / Conversion);
-                    DMinimum.OriginalAmount = (int)minimum % (int)Conversion;
+                    DMinimum.OriginalAmount = minimum % Conversion;
                     UMaximum.OriginalAmount = Math.Floor(maximum / Conversion);
-                    DMaximum.OriginalAmount = (int)maximum % (int)Conversion;
+                    DMaximum.OriginalAmount = maximum % Conversion;
                     ULotSize.OriginalAmount = Math.Floor(lotsize / Conversion);
-                    DLotsize.OriginalAmount = (int)lotsize % (int)Conversion;
+                    DLotsize.OriginalAmount = lotsize % Conversion;
                 }
                 LeadTime.OriginalAmount = leadtime;
                 GridPanel.IsEnabled = false;

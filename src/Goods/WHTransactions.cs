@@ -238,6 +238,10 @@ namespace Dorleno.Goods
 
         public async System.Threading.Tasks.Task<bool> SetFilterAsync()
         {
+            if (WCombo.SelectedIndex < 0)
+            {
+                return false;
+            }
             string Filter = await GetFilterAsync();
             WHTransGrid.AddWhere("FILTER", Filter);
             WHTransGrid.Reset();

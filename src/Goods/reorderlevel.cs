@@ -1065,15 +1065,15 @@ namespace Dorleno.Goods
                     // For example, Reorder 25 with Conversion 12 gives 2 in UReorder and 1 in
                     // DReorder.
                     UReorder.OriginalAmount = (decimal)Math.Floor(Reorder / this.Conversion);
-                    DReorder.OriginalAmount = (int)Reorder % (int)this.Conversion;
+                    DReorder.OriginalAmount = Reorder % this.Conversion;
                     USafety.OriginalAmount = (decimal)Math.Floor(Safety / this.Conversion);
-                    DSafety.OriginalAmount = (int)Safety % (int)this.Conversion;
+                    DSafety.OriginalAmount = Safety % this.Conversion;
                     UMinimum.OriginalAmount = (decimal)Math.Floor(Minimum / this.Conversion);
-                    DMinimum.OriginalAmount = (int)Minimum % (int)this.Conversion;
+                    DMinimum.OriginalAmount = Minimum % this.Conversion;
                     UMaximum.OriginalAmount = (decimal)Math.Floor(Maximum / this.Conversion);
-                    DMaximum.OriginalAmount = (int)Maximum % (int)this.Conversion;
+                    DMaximum.OriginalAmount = Maximum % this.Conversion;
                     ULotSize.OriginalAmount = (decimal)Math.Floor(LotSize / this.Conversion);
-                    DLotsize.OriginalAmount = (int)LotSize % (int)this.Conversion;
+                    DLotsize.OriginalAmount = LotSize % this.Conversion;
                 }
 
                 // The lead time is either the stored one or the default set at the top of the

@@ -614,7 +614,7 @@ namespace Dorleno
                 ConnectionString.CloseConnection(Connection);
                 // This adjustment runs in finally, after the connection is closed, so it uses only
                 // the scheme and batch already loaded in memory.
-                if (TempGoods.HasScheme)
+                if (TempGoods.HasScheme && TempGoods.CurrentScheme != null)
                 {
                     if (TempGoods.CurrentScheme.Used > decimal.Zero)
                     {
@@ -622,7 +622,7 @@ namespace Dorleno
                         // zero or less, before it is taken off MaxQuantity. For example, Used 24
                         // with Conversion 12 gives 2, so MaxQuantity 10 becomes 8; with Conversion
                         // 0, Used 24 stays 24.
-                        TempGoods.CurrentScheme.Used = TempGoods.CurrentScheme.Used / (TempGoods.Batch.Conversion > decimal.Zero ? TempGoods.Batch.Conversion : decimal.One);
+                        TempGoods.CurrentScheme.Used = TempGoods.CurrentScheme.Used / (TempGoods.Batch != null && TempGoods.Batch.Conversion > decimal.Zero ? TempGoods.Batch.Conversion : decimal.One);
                         TempGoods.CurrentScheme.MaxQuantity -= TempGoods.CurrentScheme.Used;
                         // When the scheme has no quantity left after earlier use, it is dropped
                         // from this goods entirely, so the line is priced without it.
@@ -802,8 +802,9 @@ namespace Dorleno
 						}
                     }
 				}
-				catch (Exception)
+				catch (Exception Ex)
 				{
+                    ExceptionMessage.ShowError(Ex, "Location Price");
                     done = false;
 				}
 			}
@@ -836,8 +837,9 @@ namespace Dorleno
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception Ex)
                 {
+                    ExceptionMessage.ShowError(Ex, "Location Price");
                     done = false;
                 }
             }

@@ -267,6 +267,10 @@ namespace Dorleno
 
             // Start printing from the given page.
             CurrentPage = StartPage;
+            if (StartPage != 1)
+            {
+                PrintHelper.GetDocumentFieldValues(PrintData, StartPage, RowsPerPage);
+            }
 
             // This rewrites TOP in the shared Controls table, so it must run only once per set of
             // data. Running it again would add Header and BodyHeight a second time. Body tops gain
@@ -404,18 +408,18 @@ namespace Dorleno
 
                         if (HasDescription || HasSerial)
                         {
-                            if (HasDescription && (string)C["NAME"] == PrintHelper.LineDescription && !string.IsNullOrEmpty((string)lineRow[PrintHelper.LineDescription]))
+                            if (HasDescription && (C["NAME"] as string) == PrintHelper.LineDescription && !string.IsNullOrEmpty((string)lineRow[PrintHelper.LineDescription]))
                             {
                                 PrintControl(C, lineRow, Delta);
                             }
 
                             if (HasSerial)
                             {
-                                if (PrintHelper.SerialList.Contains((string)C["NAME"]) && !string.IsNullOrEmpty((string)lineRow[(string)C["NAME"]]))
+                                if (C["NAME"] != DBNull.Value && PrintHelper.SerialList.Contains((string)C["NAME"]) && !string.IsNullOrEmpty(lineRow[(string)C["NAME"]] as string))
                                 {
                                     PrintControl(C, lineRow, Delta);
                                 }
-                                if (PrintHelper.SerialList.Contains((string)C["PROPERTYNAME"]) && !string.IsNullOrEmpty((string)lineRow[(string)C["PROPERTYNAME"]]))
+                                if (C["PROPERTYNAME"] != DBNull.Value && PrintHelper.SerialList.Contains((string)C["PROPERTYNAME"]) && !string.IsNullOrEmpty(lineRow[(string)C["PROPERTYNAME"]] as string))
                                 {
                                     PrintControl(C, lineRow, Delta);
                                 }
@@ -993,11 +997,9 @@ namespace Dorleno
                 if (Preview)
                 {
                     doc = new XpsDocument(File, FileAccess.Read);
-                    // The document sequence is read before the package is closed, and the preview
-                    // then shows that sequence.
+                    // The package stays open while the preview shows the sequence, because its
+                    // pages are loaded on demand.
                     FixedDocumentSequence DocSeq = doc.GetFixedDocumentSequence();
-                    doc.Close();
-                    doc = null;
                     PrintPreview PrintPreview = new PrintPreview();
                     PrintPreview.Document = DocSeq;
                     if (window != null)
@@ -1005,6 +1007,8 @@ namespace Dorleno
                         PrintPreview.Owner = window;
                     }
                     PrintPreview.ShowDialog();
+                    doc.Close();
+                    doc = null;
                 }
 
             }

@@ -363,15 +363,15 @@ namespace Dorleno
                         }
                         if(LD || SL)
                         {
-                            if (LD && (string)C["NAME"] == PrintHelper.LineDescription && !string.IsNullOrEmpty((string)L[PrintHelper.LineDescription]))
+                            if (LD && (C["NAME"] as string) == PrintHelper.LineDescription && !string.IsNullOrEmpty((string)L[PrintHelper.LineDescription]))
                             {
                                 PrintControl(C, L);
                             }
-                            if (SL && PrintHelper.SerialList.Contains((string)C["NAME"]) && !string.IsNullOrEmpty((string)L[(string)C["NAME"]]))
+                            if (SL && PrintHelper.SerialList.Contains(C["NAME"] as string) && !string.IsNullOrEmpty(L[(string)C["NAME"]] as string))
                             {
                                 PrintControl(C, L);
                             }
-                            if (SL && PrintHelper.SerialList.Contains((string)C["PROPERTYNAME"]) && !string.IsNullOrEmpty((string)L[(string)C["PROPERTYNAME"]]))
+                            if (SL && PrintHelper.SerialList.Contains(C["PROPERTYNAME"] as string) && !string.IsNullOrEmpty(L[(string)C["PROPERTYNAME"]] as string))
                             {
                                 PrintControl(C, L);
                             }
@@ -750,7 +750,7 @@ namespace Dorleno
                     I.Width = PrintData.ControlData.Width;
                     I.Height = PrintData.ControlData.Height;
                     Canvas.SetLeft(I, MarginX + PrintData.ControlData.Left);
-                    Canvas.SetTop(I, MarginY + PrintData.ControlData.Top + Delta);
+                    Canvas.SetTop(I, MarginY + PrintData.ControlData.Top + Delta - (PrintData.ControlData.Part == PrintPagePart.Footer ? BodyHeight + PageOffset : 0.0));
                     Flag = true;
                 }
                 else
@@ -954,8 +954,6 @@ namespace Dorleno
                 {
                     XD = new XpsDocument(file, FileAccess.Read);
                     FixedDocumentSequence FDS = XD.GetFixedDocumentSequence();
-                    XD.Close();
-                    XD = null;
                     PrintPreview PrintPreviewForm = new PrintPreview();
                     PrintPreviewForm.Document = FDS;
                     if (window != null)
@@ -963,6 +961,8 @@ namespace Dorleno
                         PrintPreviewForm.Owner = window;
                     }
                     PrintPreviewForm.ShowDialog();
+                    XD.Close();
+                    XD = null;
                 }
                 return;
             }

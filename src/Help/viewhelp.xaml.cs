@@ -80,7 +80,7 @@ namespace Dorleno.Help
                 // the selection change shows that topic.
                 if (Params.Type != HelpTopicType.None)
                 {
-                    for (int i = 0; i < Topics.Count - 1; i++)
+                    for (int i = 0; i < Topics.Count; i++)
                     {
                         if (Topics[i].Type == Params.Type)
                         {

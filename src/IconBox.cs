@@ -1987,7 +1987,7 @@ namespace Dorleno
                     {
                         // The arrowhead sits at the top for Upload and at the bottom for Download.
                         // The shaft is the same for both.
-                        pg1.Figures = (PathFigureCollection)pfcc.ConvertFromString("M 7.5,4.5 L 10,4 12.5,4.5");
+                        pg1.Figures = (PathFigureCollection)pfcc.ConvertFromString("M 7.5,4.5 L 10,2 12.5,4.5");
                     }
                     else
                     {

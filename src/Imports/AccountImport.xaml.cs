@@ -618,8 +618,8 @@ namespace Dorleno.Imports
                     DataRow R = AccountsImport.T.Rows[i];
 
                     // A result of 0 means the account was not created, because any failure inside
-                    // is swallowed. The balance, address and terms steps are then skipped for that
-                    // row.
+                    // is caught and its message put on the row. The balance, address and terms
+                    // steps are then skipped for that row.
                     int Account = await SaveAccountsAsync(R, Connection);
 
                     if (Account > 0)
@@ -630,11 +630,8 @@ namespace Dorleno.Imports
 
                         if ((decimal)R["DEBIT"] > 0 || (decimal)R["CREDIT"] > 0)
                         {
-                            // Done ends up holding only the result of the last opening-balance
-                            // save. It stays false when no row had a balance.
-                            Done = await SaveOpenAsync(Account, R, Connection);
-
-                            if (Done)
+                            // A failed opening-balance save leaves OPEN = "N" for that row only.
+                            if (await SaveOpenAsync(Account, R, Connection))
                             {
                                 R["OPEN"] = "Y";
                             }
@@ -661,6 +658,8 @@ namespace Dorleno.Imports
 
                     Status.Text = "Imported " + Counter.ToString() + " of " + Count.ToString() + " Account(s)";
                 }
+
+                Done = true;
             }
             catch (Exception Ex)
             {
@@ -750,8 +749,10 @@ namespace Dorleno.Imports
                 // after the command has run.
                 Id = (int)Command.Parameters["@ID"].Value;
             }
-            catch (Exception)
+            catch (Exception Ex)
             {
+                R["ERROR"] = "Y";
+                R["MESSAGE"] = Ex.Message;
             }
 
             return Id;
@@ -927,8 +928,10 @@ namespace Dorleno.Imports
 
                 Id = (int)Command.Parameters["@NID"].Value;
             }
-            catch (Exception)
+            catch (Exception Ex)
             {
+                R["ERROR"] = "Y";
+                R["MESSAGE"] = Ex.Message;
             }
 
             return Id;

@@ -144,6 +144,7 @@ public partial class ImportBatch : Window, IComponentConnector
 	public async Task<bool> ReadDataAsync(SqlConnection Connection, StreamWriter SW)
 	{
 		List<string> Columns = new List<string>();
+		List<int> LineNumbers = new List<int>();
 		try
 		{
 			if (!File.Exists(FileName))
@@ -452,13 +453,14 @@ public partial class ImportBatch : Window, IComponentConnector
 					}
 				}
 				Batches.Add(importBatchItem);
+				LineNumbers.Add(l);
 			}
 			for (int k = 0; k < Batches.Count; k++)
 			{
 				ImportBatchItem S = Batches[k];
 				if (!S.IsError && (S.Quantity != 0m || S.Amount != 0m) && (S.Quantity == 0m || S.Amount == 0m))
 				{
-					WriteError(SW, "Line : " + (k + 1) + " Invalid Quantity or Amount", S);
+					WriteError(SW, "Line : " + LineNumbers[k] + " Invalid Quantity or Amount", S);
 				}
 			}
 			for (int k = 0; k < Batches.Count; k++)
@@ -466,7 +468,7 @@ public partial class ImportBatch : Window, IComponentConnector
 				ImportBatchItem S = Batches[k];
 				if (!S.IsError && string.IsNullOrEmpty(S.Name))
 				{
-					WriteError(SW, "Line : " + (k + 1) + " Batch name is empty", S);
+					WriteError(SW, "Line : " + LineNumbers[k] + " Batch name is empty", S);
 				}
 			}
 			for (int k = 0; k < Batches.Count; k++)
@@ -474,7 +476,7 @@ public partial class ImportBatch : Window, IComponentConnector
 				ImportBatchItem S = Batches[k];
 				if (!S.IsError)
 				{
-					CheckRepetition(S, k, SW);
+					CheckRepetition(S, k, SW, LineNumbers);
 				}
 			}
 			foreach (ImportBatchItem Batch in Batches)
@@ -562,14 +564,14 @@ public partial class ImportBatch : Window, IComponentConnector
 		}
 	}
 
-	private void CheckRepetition(ImportBatchItem D, int Row, StreamWriter SW)
+	private void CheckRepetition(ImportBatchItem D, int Row, StreamWriter SW, List<int> LineNumbers)
 	{
 		for (int i = 0; i < Batches.Count; i++)
 		{
 			ImportBatchItem importBatchItem = Batches[i];
 			if (!importBatchItem.IsError && importBatchItem.Id != D.Id && importBatchItem.Goods == D.Goods && importBatchItem.Name.ToUpper() == D.Name.ToUpper())
 			{
-				WriteError(SW, "Line : " + (Row + 1) + " Batch Repeated at " + (i + 1), importBatchItem);
+				WriteError(SW, "Line : " + LineNumbers[Row] + " Batch Repeated at " + LineNumbers[i], importBatchItem);
 				break;
 			}
 		}
@@ -700,9 +702,10 @@ public partial class ImportBatch : Window, IComponentConnector
 			}
 			Saved = true;
 		}
-		catch (Exception)
+		catch (Exception exception)
 		{
 			Saved = false;
+			ExceptionMessage.ShowError(exception, "Error");
 		}
 		return Saved;
 	}

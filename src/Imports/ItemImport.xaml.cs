@@ -735,7 +735,7 @@ namespace Dorleno.Imports
                 {
                     DataRow R = GoodsImport.T.Rows[i];
                     // SaveGoodsAsync returns 0 when the item could not be created, and the error
-                    // is swallowed. That row simply stays at IMPORT "N" and does not count.
+                    // is written to the row's message. That row stays at IMPORT "N" and does not count.
                     int Goods = await SaveGoodsAsync(R, Connection);
                     if (Goods > 0)
                     {
@@ -875,8 +875,10 @@ namespace Dorleno.Imports
                 // cast throw, and the item reports as not created.
                 Id = (int)Command.Parameters["@ID"].Value;
             }
-            catch (Exception)
+            catch (Exception Ex)
             {
+                R["ERROR"] = "Y";
+                R["MESSAGE"] = Ex.Message;
             }
             return Id;
         }
@@ -1209,8 +1211,9 @@ namespace Dorleno.Imports
                 await Command.ExecuteNonQueryAsync();
                 Id = (int)Command.Parameters["@NID"].Value;
             }
-            catch (Exception)
+            catch (Exception Ex)
             {
+                ExceptionMessage.ShowError(Ex, Title);
             }
             return Id;
         }

@@ -100,16 +100,17 @@ namespace Dorleno.Imports
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception Ex)
             {
                 Done = false;
+                ExceptionMessage.ShowError(Ex, "Error");
             }
             finally
             {
                 StopWait();
-                // After a successful read the Select File button stays disabled; it is enabled
-                // again only when the read failed or threw.
-                SelectFile.IsEnabled = !Done;
+                // The Select File button is enabled again once the read has finished, whatever
+                // its outcome.
+                SelectFile.IsEnabled = true;
             }
             return Done;
         }

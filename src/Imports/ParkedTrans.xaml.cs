@@ -246,6 +246,7 @@ namespace Dorleno.Imports
                         }
                     }
 
+                    ParkedDoc.IsValid = false;
                     ExceptionMessage.ShowError(ex, Title);
                 }
                 finally

@@ -189,6 +189,7 @@ namespace Dorleno.Imports
 
             try
             {
+                FButton.IsEnabled = false;
                 StartWait();
                 Done = await ReadDataAsync();
             }
@@ -201,6 +202,7 @@ namespace Dorleno.Imports
             {
                 StopWait(true);
                 SerialGrid.Reset();
+                FButton.IsEnabled = true;
 
                 if (Done && T.Rows.Count > 0)
                 {

@@ -212,6 +212,7 @@ namespace Dorleno.Imports
             bool Done = false;
             try
             {
+                this.FButton.IsEnabled = false;
                 this.StartWait();
                 Done = await this.ReadDataAsync();
             }
@@ -224,6 +225,7 @@ namespace Dorleno.Imports
             {
                 this.StopWait(true);
                 this.SerialGrid.Reset();
+                this.FButton.IsEnabled = true;
                 if (Done && this.T.Rows.Count > 0)
                 {
                     this.VButton.IsEnabled = true;

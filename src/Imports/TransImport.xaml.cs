@@ -71,7 +71,7 @@ public partial class TransImport : Window
 
     /// <summary>
     /// After a good read, either Import is enabled (nothing missing) or Missing is, but never both.
-    /// Select File stays off after a good read.
+    /// Select File is enabled again once the read has finished.
     /// </summary>
     private async Task<bool> ReadFileAsync()
     {
@@ -96,14 +96,15 @@ public partial class TransImport : Window
                     ImportButton.IsEnabled = true;
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
             Done = false;
+            _ = ExceptionMessage.ShowError(ex, "Error");
         }
         finally
         {
             StopWait();
-            SelectFile.IsEnabled = !Done;
+            SelectFile.IsEnabled = true;
         }
         return Done;
     }

@@ -221,7 +221,7 @@ namespace Dorleno
             // into the SQL text. For example, " 91" becomes "91", while "abc", an empty string or
             // null becomes NULL. No other text can reach the statement through this value.
             CountryId = long.TryParse(CountryId, NumberStyles.Integer, CultureInfo.InvariantCulture, out long Country) ? Country.ToString(CultureInfo.InvariantCulture) : "NULL";
-            // @T keeps every ID output by the inserts in this batch. The value 99999 is a user
+            // @T holds the ID output by the latest insert in this batch. The value 99999 is a user
             // error number above 50000, as THROW requires, and THROW ends the batch before any
             // account is added. SET with a subquery also fails if more than one group has the same
             // name.
@@ -253,7 +253,7 @@ namespace Dorleno
                     "INSERT INTO ONEX.ACCOUNTINFO (ACCOUNT, COUNTRY) VALUES (@AID, " + CountryId + "); " +
                     "UPDATE ONEX.ACCOUNT SET ACCOUNTGROUP = @GID, ACCOUNTSGROUP = @SID, SOUNDEXCODE = SOUNDEX(NAME) WHERE ACCOUNT.ID = @AID; ";
             }
-            return SQL;
+            return SQL.Replace("FROM @T; ", "FROM @T; DELETE FROM @T; ");
         }
 
         /// <summary>
@@ -290,7 +290,7 @@ namespace Dorleno
                     "INSERT INTO ONEX.TAXTYPE (NAME, SHORTNAME, INACCOUNT, OUTACCOUNT) OUTPUT INSERTED.ID INTO @T VALUES ('UTGST', 'UTGST', @UTGST, @UTGST); SELECT @ID = ID FROM @T; " +
                     "INSERT INTO ONEX.TAXBASE (TAXTYPE) VALUES (@ID); ";
             }
-            return SQL;
+            return SQL.Replace("FROM @T; ", "FROM @T; DELETE FROM @T; ");
         }
 
         /// <summary>
@@ -492,7 +492,7 @@ namespace Dorleno
             {
                 SQL.Append("INSERT INTO ONEX.COMPONENTTAX (TAXTYPE, MAINTAX, RATE) VALUES (@UTGST, @TID, 14.0); ");
             }
-            return SQL.ToString();
+            return SQL.Replace("FROM @T; ", "FROM @T; DELETE FROM @T; ").ToString();
         }
     }
 }

@@ -43,6 +43,7 @@ namespace Dorleno {
         }
 
         protected override void OnRender(DrawingContext dc) {
+            dc.DrawRectangle(Background, null, new Rect(RenderSize));
             Graph.Render(dc);
         }
     }

@@ -21,10 +21,11 @@ namespace Dorleno
                 settings.Formatting = Formatting.Indented;
                 string json = JsonConvert.SerializeObject(act, settings);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
-                HttpClient client = new HttpClient();
-                HttpResponseMessage response = await client.PostAsync(url, content);
-                var responseBody = await response.Content.ReadAsStringAsync();
-                actRsp = JsonConvert.DeserializeObject<LocationResponse>(responseBody);
+                using (HttpResponseMessage response = await sharedClient.PostAsync(url, content))
+                {
+                    var responseBody = await response.Content.ReadAsStringAsync();
+                    actRsp = JsonConvert.DeserializeObject<LocationResponse>(responseBody);
+                }
             }
             catch (Exception ex)
             {
@@ -39,5 +40,7 @@ namespace Dorleno
         public string comid { get; set; } = "";
 
         public static string url = "https://subscription-service.example/api/getlocations";
+
+        private static readonly HttpClient sharedClient = new HttpClient();
     }
 }

@@ -10,8 +10,8 @@ namespace Dorleno
     public partial class MW : Window
     {
         /// <summary>
-        /// Opened by MClick and closed only in Window_Unloaded. Each Accounts click opens a new
-        /// connection into this field, so only the last one opened is closed here.
+        /// Opened by MClick and closed in Window_Unloaded. An Accounts click that fails closes
+        /// its own connection and puts the earlier one back into this field.
         /// </summary>
         SqlConnection CN;
 
@@ -31,6 +31,7 @@ namespace Dorleno
 
         private void MClick(object sender, RoutedEventArgs e)
         {
+            SqlConnection Prev = CN;
             try
             {
                 CN = new SqlConnection(ConnectionString.GetConnectionString());
@@ -99,6 +100,11 @@ namespace Dorleno
             }
             catch (Exception S)
             {
+                if (CN != Prev)
+                {
+                    CN.Close();
+                    CN = Prev;
+                }
                 MessageBox.Show(S.Message + "\n" + S.StackTrace);
             }
         }

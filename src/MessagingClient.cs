@@ -173,10 +173,11 @@ namespace Dorleno
                 }
                 HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
                 string url = MessageUrl + "send";
-                HttpClient client = new HttpClient();
-
-                var response = await client.PostAsync(url, content);
-                responsejson = await response.Content.ReadAsStringAsync();
+                using (HttpClient client = new HttpClient())
+                using (var response = await client.PostAsync(url, content))
+                {
+                    responsejson = await response.Content.ReadAsStringAsync();
+                }
                 Cont = true;
             }
             catch (Exception ex)
@@ -230,10 +231,11 @@ namespace Dorleno
                 if (Settings.Global.DetailedError) { Utility.SaveTextFile(json, "TextData"); }
                 HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
                 string url = MessageUrl + "upload";
-                HttpClient client = new HttpClient();
-
-                var response = await client.PostAsync(url, content);
-                responsejson = await response.Content.ReadAsStringAsync();
+                using (HttpClient client = new HttpClient())
+                using (var response = await client.PostAsync(url, content))
+                {
+                    responsejson = await response.Content.ReadAsStringAsync();
+                }
                 Cont = true;
             }
             catch (Exception ex)

@@ -696,11 +696,12 @@ namespace Dorleno.Miscellaneous
                         "IIF(B.COSTRATE IS NOT NULL, B.COSTRATE, 0) AS RATE, P.QUANTITY FROM ONEX.GOODS AS G " +
                         "INNER JOIN ONEX.PRODBOM AS P ON P.GOODS = @GOODS LEFT OUTER JOIN ONEX.BATCH AS B " +
                         "ON IIF(P.BATCH > 0, P.BATCH, IIF(G.BATCH = 'N', G.DEFBATCH, 0)) = B.ID WHERE G.ID = @GOODS" +
-                        " AND P.TYPE = 'P';";
+                        " AND P.TYPE = 'P' AND P.LOCATION = @LOCATION;";
 
                     Connection = await ConnectionString.GetConnectionAsync();
                     SqlCommand Command = new SqlCommand(Sql, Connection);
                     Command.Parameters.AddWithValue("@GOODS", PR.ID);
+                    Command.Parameters.AddWithValue("@LOCATION", Settings.Location);
                     DataSet DS = new DataSet();
                     SqlDataAdapter DA = new SqlDataAdapter(Command);
                     DataTable TS = await AsyncSQL.GetTable(DA);
@@ -880,10 +881,11 @@ namespace Dorleno.Miscellaneous
 
                         if (BT == "P")
                         {
-                            string Sql = "SELECT ID FROM ONEX.PRODBOM WHERE GOODS = @GOODS AND TYPE = 'P';";
+                            string Sql = "SELECT ID FROM ONEX.PRODBOM WHERE GOODS = @GOODS AND TYPE = 'P' AND LOCATION = @LOCATION;";
                             Command.CommandText = Sql;
                             Command.Parameters.Clear();
                             Command.Parameters.AddWithValue("@GOODS", (int)S["GOODS"]);
+                            Command.Parameters.AddWithValue("@LOCATION", Settings.Location);
                             // Each packet item's recipe is read again at posting time, so the
                             // components match the current recipe.
                             object RET = Command.ExecuteScalar();
@@ -1190,7 +1192,7 @@ namespace Dorleno.Miscellaneous
 
         private void PushIssueFocus()
         {
-            IssueGrid.Focus();
+            ProBatchGrid.Focus();
         }
 
         public bool ProcessIssueKey(DGrid grid, Key key)
@@ -1441,6 +1443,8 @@ namespace Dorleno.Miscellaneous
             finally
             {
                 StopWait();
+                // The component panel is still open, so the main grid stays disabled.
+                MainGrid.IsEnabled = false;
             }
 
             if (Done)

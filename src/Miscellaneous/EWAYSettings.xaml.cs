@@ -88,7 +88,7 @@ namespace Dorleno.Miscellaneous
 
             // Must come before the focus call below: focusing the first tab raises OT_GotFocus,
             // which starts the EWAY type grid only once Started is true.
-            Started = true;
+            Started = CommonConnection != null;
             ((TabItem)MainTab.Items[0]).Focus();
         }
 

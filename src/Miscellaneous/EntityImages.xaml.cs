@@ -41,7 +41,7 @@ namespace Dorleno.Miscellaneous
 
         /// <summary>
         /// An empty FullPath skips loading and leaves the path text unchanged. A failed load clears
-        /// FullPath, so the path text and any save that follows both use an empty path.
+        /// FullPath and the path text, and skips the save so the stored path is kept.
         /// </summary>
         private void ShowImage(bool IsSave = false)
         {
@@ -59,6 +59,7 @@ namespace Dorleno.Miscellaneous
                 catch (Exception ex)
                 {
                     FullPath = "";
+                    IsSave = false;
                     ImageBox.Source = null;
                     ExceptionMessage.ShowError(ex, "Error");
                 }

@@ -85,9 +85,10 @@ namespace Dorleno.Miscellaneous
             Column.FillGrid = true;
             this.JWPBGrid.Columns.Add(Column);
 
-            // The address column is added only for BOM. Address_Click reads SHORTADDRESS, so any
-            // type that shows the Address button must also have this column.
-            if (RetParams.JWPBNType == JWPBNTypes.BOM)
+            // The address column is added only for job work, the type whose table carries
+            // SHORTADDRESS. Address_Click reads it, so any type that shows the Address button
+            // must also have this column.
+            if (RetParams.JWPBNType == JWPBNTypes.JobWork)
             {
                 Column = new DGridColumn(DGridColumnType.TextBox, this.JWPBGrid);
                 Column.DataType = DGridDataType.Integer;

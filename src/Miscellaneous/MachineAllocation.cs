@@ -410,6 +410,10 @@ namespace Dorleno.Miscellaneous
                         Command.Parameters.AddWithValue("@PRODUCTION", Production);
                         Command.CommandText = SQLString;
                         Table = await AsyncSQL.GetTable(new SqlDataAdapter(Command));
+                        foreach (Machine Item in Machines)
+                        {
+                            Item.Allocated = 0;
+                        }
                         foreach (DataRow Row in Table.Rows)
                         {
                             foreach (Machine Item in Machines)

@@ -460,6 +460,8 @@ namespace Dorleno.Miscellaneous
 					Command.CommandText = SQLString;
 
 					Table = await AsyncSQL.GetTable(new SqlDataAdapter(Command));
+					foreach (Machine M in Machines)
+						M.Allocated = 0;
 					foreach (DataRow Row in Table.Rows)
 					{
 						foreach (Machine M in Machines)

@@ -280,7 +280,8 @@ namespace Dorleno.Miscellaneous
                     // stale or empty list.
                     ButtonPanel.IsEnabled = Done;
 
-                    this.UseLine.Date = Date.Date!.Value.GetJustDate();
+                    if (Date.Date.HasValue)
+                        this.UseLine.Date = Date.Date.Value.GetJustDate();
 
                     // Bumping the counter tells the day line to redraw. Clearing and refilling
                     // Slots alone is not relied on for that.

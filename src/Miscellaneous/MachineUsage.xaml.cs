@@ -286,7 +286,7 @@ namespace Dorleno.Miscellaneous
                     // The New, Edit and Delete buttons are enabled only after a successful read.
                     ButtonPanel.IsEnabled = Done;
 
-                    UseLine.Date = Date.Date.Value.GetJustDate();
+                    if (Date.Date.HasValue) UseLine.Date = Date.Date.Value.GetJustDate();
                     UseLine.Counter = UseLine.Counter += 1;
                     // After the grid reset, the cursor returns to the row whose Id equals
                     // MUsageId; if no such row came back, for example after a delete or a change

@@ -129,16 +129,21 @@ namespace Dorleno.Miscellaneous
                 Command.Parameters.AddWithValue("@GOODS", this.Goods.ID);
                 Command.Parameters.AddWithValue("@BATCH", this.BatchId);
 
-                // ExecuteScalar returns a boxed value, so a NULL result or a non-decimal type
-                // makes this cast throw, and the empty catch then leaves the previous rate in
-                // place without a message.
-                this.Rate.OriginalAmount = (decimal)Command.ExecuteScalar();
+                // ExecuteScalar returns a boxed value; a NULL result gives a rate of 0, and a
+                // failure clears the rate and shows a message.
+                object Result = Command.ExecuteScalar();
+                this.Rate.OriginalAmount = (Result == null || Result == DBNull.Value) ? 0 : (decimal)Result;
 
                 // The amount is recalculated here because the rate arrived outside the QR_Changed
                 // event.
                 QRChanged();
             }
-            catch (Exception) { }
+            catch (Exception Ex)
+            {
+                this.Rate.OriginalAmount = 0;
+                QRChanged();
+                ExceptionMessage.ShowError(Ex, this.Title);
+            }
             finally { ConnectionString.CloseConnection(Connection); }
         }
 

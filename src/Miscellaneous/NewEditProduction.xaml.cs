@@ -179,7 +179,7 @@ namespace Dorleno.Miscellaneous
                         Cmd.Parameters.Clear();
                         Cmd.Parameters.AddWithValue("@GOODS", Goods.ID);
                         Cmd.Parameters.AddWithValue("@BATCH", BatchId);
-                        Cmd.Parameters.AddWithValue("@LOCATION", Settings.Location);
+                        Cmd.Parameters.AddWithValue("@LOCATION", Location);
                         Object Value = Cmd.ExecuteScalar();
                         
                         if (Value != null && Value != DBNull.Value)
@@ -433,6 +433,7 @@ namespace Dorleno.Miscellaneous
                 }
                 BatchId = BOM.Batch;
                 GetBatches();
+                SetDecimals();
             }
         }
     }

@@ -130,9 +130,8 @@ namespace Dorleno.Miscellaneous
                         throw new DorlenoException(@"Name is empty !");
                     }
                     string description = Utility.GetValidatedSQLText(Description.Text).Trim();
-                    // The order check runs only when Finished is set. It reads Started.Date.Value
-                    // without a null check, so Started must hold a date whenever Finished does.
-                    if (Ended.Date != null)
+                    // The order check runs only when both Started and Finished are set.
+                    if (Ended.Date != null && Started.Date != null)
                     {
                         // Only calendar days are compared: a project that starts and finishes on
                         // the same day passes.

@@ -135,9 +135,9 @@ namespace Dorleno.Miscellaneous
                     String name = Utility.GetValidatedSQLText(ProjectName.Text).Trim();
                     if (string.IsNullOrEmpty(name)) throw new DorlenoException("Name is empty !");
                     String description = Utility.GetValidatedSQLText(Description.Text).Trim();
-                    // Date order is checked only when a finish date is set. The dates are compared
-                    // as whole days, so finishing on the start day passes.
-                    if (Ended.Date.HasValue)
+                    // Date order is checked only when both a start and a finish date are set. The dates
+                    // are compared as whole days, so finishing on the start day passes.
+                    if (Started.Date.HasValue && Ended.Date.HasValue)
                     {
                         if (Started.Date.Value.Date.GetJustDate() > Ended.Date.Value.Date.GetJustDate())
                         {

@@ -149,9 +149,8 @@ namespace Dorleno.Miscellaneous
                         throw new DorlenoException(Settings.ClientID + @" : " + clientId + "\nSpace is not allowed !");
                     }
                     string description = Utility.GetValidatedSQLText(Description.Text).Trim();
-                    // The order check runs only when Finished is set, and it then requires Started
-                    // to hold a date.
-                    if (Ended.Date != null)
+                    // The order check runs only when both Started and Finished are set.
+                    if (Ended.Date != null && Started.Date != null)
                     {
                         // Whole days are compared, so starting and finishing on the same day is
                         // accepted.

@@ -148,9 +148,9 @@ namespace Dorleno.Miscellaneous
                         throw new DorlenoException(Settings.ClientID + " : " + clientId + "\nSpace is not allowed !");
                     }
                     String description = Utility.GetValidatedSQLText(Description.Text).Trim();
-                    // Dates are compared as whole days, and only when a finish date exists;
+                    // Dates are compared as whole days, and only when both dates exist;
                     // finishing on the start day is accepted.
-                    if (Ended.Date.HasValue)
+                    if (Ended.Date.HasValue && Started.Date.HasValue)
                     {
                         if (Started.Date.Value.Date.GetJustDate() > Ended.Date.Value.Date.GetJustDate())
                         {

@@ -181,6 +181,7 @@ namespace Dorleno.Miscellaneous
             catch (Exception Error)
             {
                 Success = false;
+                this.IsEnded = true;
                 this.Invalidate();
                 ExceptionMessage.ShowError(Error, this.Title);
             }

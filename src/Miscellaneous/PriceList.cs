@@ -126,7 +126,7 @@ namespace Dorleno.Miscellaneous
             col.Function = "ONEX.GETGOODSMAINTAX (MAINTAX)";
             PriceListGrid.Columns.Add(col);
 
-            col = new DGridColumn(DGridColumnType.TextBox, PriceListGrid);
+            col = new DGridColumn(DGridColumnType.CheckBox, PriceListGrid);
             col.DataType = DGridDataType.String;
             col.Header = "I";
             col.ToolTip = "Sale Price\nis inclusive of Tax";

@@ -151,7 +151,7 @@ namespace Dorleno.Miscellaneous
             c.Function = "ONEX.GETGOODSMAINTAX (MAINTAX)";
             PriceListGrid.Columns.Add(c);
 
-            c = new DGridColumn(DGridColumnType.TextBox, PriceListGrid);
+            c = new DGridColumn(DGridColumnType.CheckBox, PriceListGrid);
             c.DataType = DGridDataType.String;
             c.Header = "I";
             c.ToolTip = "Sale Price\nis inclusive of Tax";

@@ -152,7 +152,7 @@ namespace Dorleno.Miscellaneous
                 CoerceDecimal = Utility.CoerceDecimal,
                 HorizontalContentAlignment = HorizontalAlignment.Right
             };
-            dgcGen.FieldName = "IIF(QUANTITY > 0, AMOUNT / QUANTITY, 0) AS RATE";
+            dgcGen.Function = "IIF(QUANTITY > 0, AMOUNT / QUANTITY, 0) AS RATE";
             ProdBOMSelGrid.Columns.Add(dgcGen);
 
             dgcGen = new DGridColumn(DGridColumnType.TextBox, ProdBOMSelGrid)

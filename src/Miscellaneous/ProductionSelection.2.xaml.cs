@@ -262,12 +262,8 @@ namespace Dorleno.Miscellaneous
                     Temp = ProdSelGrid.GetCurrentFieldValue("APPROVED");
                     if (Temp.Present)
                     {
-                        // IsApproved is only ever set to true here, so a caller that reuses
-                        // RetParams keeps any earlier true value.
-                        if ((string)Temp.Value == "Y")
-                        {
-                            RetParams.IsApproved = true;
-                        }
+                        // IsApproved is set from the current row on every selection.
+                        RetParams.IsApproved = ((string)Temp.Value == "Y");
                     }
                     else throw new DorlenoException(ErrorStrings.DataReadError);
 

@@ -371,10 +371,14 @@ namespace Dorleno.Miscellaneous
 
                     if (FV.Present)
                     {
-                        // IsApproved is only ever set to true here, never reset to false.
+                        // IsApproved is true only when the row holds "Y", and false otherwise.
                         if ((string)FV.Value == "Y")
                         {
                             this.RetParams.IsApproved = true;
+                        }
+                        else
+                        {
+                            this.RetParams.IsApproved = false;
                         }
                     }
                     else

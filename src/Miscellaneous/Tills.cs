@@ -200,7 +200,7 @@ namespace Dorleno.Miscellaneous
             Col.Header = "Logged In";
             Col.Footer = "";
             Col.FieldName = "TIMESTAMP";
-            Col.FieldName = "ONEX.GETTILLLOGIN(ID) AS TIMESTAMP";
+            Col.Function = "ONEX.GETTILLLOGIN(ID) AS TIMESTAMP";
             Col.FormatString = Settings.Global.DateTimeFormatString;
             TillGrid.Columns.Add(Col);
 
@@ -625,7 +625,7 @@ namespace Dorleno.Miscellaneous
             {
                 StartWait();
 
-                decimal Amt = (int)Amount.Amount;
+                decimal Amt = (decimal)Amount.Amount;
 
                 // A reset may set the balance to zero, so zero is rejected only for deposits and
                 // withdrawals, where a zero delta would change nothing.

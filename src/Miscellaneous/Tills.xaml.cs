@@ -220,7 +220,7 @@ namespace Dorleno.Miscellaneous
             DGC.Footer = "";
             DGC.FieldName = "TIMESTAMP";
             // Column comes from a function
-            DGC.FieldName = "ONEX.GETTILLLOGIN(ID) AS TIMESTAMP";
+            DGC.Function = "ONEX.GETTILLLOGIN(ID) AS TIMESTAMP";
             DGC.FormatString = Settings.Global.DateTimeFormatString;
             TillGrid.Columns.Add(DGC);
 
@@ -629,9 +629,8 @@ namespace Dorleno.Miscellaneous
             {
                 StartWait();
 
-                // The amount goes through an int cast, so only the whole part is sent, e.g. 12.75
-                // becomes 12.
-                decimal amt = (decimal)(int)Amount.Amount;
+                // The amount is sent in full, including cents, e.g. 12.75 stays 12.75.
+                decimal amt = (decimal)Amount.Amount;
                 // A reset may set the balance to 0, but a deposit or withdrawal of 0 is refused.
                 if (Mode != "R" && amt == 0)
                 {

@@ -335,12 +335,12 @@ namespace Dorleno.Miscellaneous
                     Mesg += "[ Net Quantity is Negative ]";
                 }
                 Message.Text = Mesg;
-                // Export needs at least one non-zero row and no negative net. Being unfinished
-                // only adds a warning.
-                if (((T.Rows.Count - Zero)) > 0 && IsNegative == false)
-                {
-                    ExportButton.IsEnabled = true;
-                }
+            }
+            // Export needs at least one non-zero row and no negative net. Being unfinished
+            // only adds a warning.
+            if (((T.Rows.Count - Zero)) > 0 && IsNegative == false)
+            {
+                ExportButton.IsEnabled = true;
             }
         }
         /// <summary>
@@ -407,9 +407,8 @@ namespace Dorleno.Miscellaneous
                     WOName.Text = (string)IR["NAME"];
                     ClientId.Text = (string)IR["CLIENTID"];
                     Mobile.Text = (string)IR["MOBILE"];
-                    // A NULL EMAIL from the LEFT JOIN makes this cast throw, and the whole load
-                    // then fails into the catch.
-                    eMail.Text = (string)IR["EMAIL"];
+                    // A NULL EMAIL from the LEFT JOIN leaves the field empty.
+                    eMail.Text = IR["EMAIL"] as string ?? "";
                     if (IR["STARTED"] != System.DBNull.Value)
                     {
                         Started.OriginalDate = (DateTime)IR["STARTED"];
@@ -541,7 +540,7 @@ namespace Dorleno.Miscellaneous
                 string FilterValue = "";
                 // Any entry other than the last, "(None)", filters by that narration. Selecting
                 // "(None)" or nothing at all (index -1) loads everything.
-                if (FilterBox.SelectedIndex < FilterStrings.Count - 1)
+                if (FilterBox.SelectedIndex >= 0 && FilterBox.SelectedIndex < FilterStrings.Count - 1)
                 {
                     FilterBy = " AND I.NARRATION = @NARRATION";
                     FilterValue = (string)FilterBox.SelectedItem ?? "";

@@ -61,7 +61,7 @@ namespace Dorleno.Miscellaneous
 				oConnection = ConnectionString.GetConnection();
                 using SqlCommand cmdText = new SqlCommand("SELECT LONGTEXT FROM ONEX.GOODSINFO WHERE GOODS = @GOODS;", oConnection);
                 cmdText.Parameters.AddWithValue("@GOODS", Goods);
-                LongBox.Text = (string)cmdText.ExecuteScalar();
+                LongBox.Text = cmdText.ExecuteScalar() as string;
             }
             catch (Exception ex)
             {

@@ -22,6 +22,7 @@ namespace Dorleno.Documents
             InitializeComponent();
 
             CommonProperties.SetWindowProperties(this);
+            Closed += (s, e) => ConnectionString.CloseConnection(Connection);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -31,7 +32,7 @@ namespace Dorleno.Documents
             try
             {
                 // This connection lives as long as the window. The grid browses through it, and
-                // CloseWindow closes it.
+                // it is closed when the window closes.
                 Connection = ConnectionString.GetConnection();
                 StartGrid();
             }
@@ -404,7 +405,7 @@ namespace Dorleno.Documents
                                 Order.Account = (int)r["ACCOUNT"];
                                 Order.Status = (string)r["STATUS"];  
                                 Order.Name = (string)r["NAME"];
-                                Order.Urgent = (string)r["URGENT"] == "Y" ? true : false;
+                                Order.Urgent = (r["URGENT"] as string) == "Y" ? true : false;
                                 Order.Date = (DateTime)r["DATE"];
                                 Order.Number = (string)r["NUMBER"];
                                 Order.Message = (string)r["MESSAGE"];

@@ -90,10 +90,17 @@ namespace Dorleno.Documents
 
         private void Document_Changed(object sender, SelectionChangedEventArgs e)
         {
-            if (Started)
+            if (Started && this.IsValid())
             {
-                SubDocumentGrid.RemoveWhere("DC", true);
-                SetFilter();
+                try
+                {
+                    SubDocumentGrid.RemoveWhere("DC", true);
+                    SetFilter();
+                }
+                catch (Exception ex)
+                {
+                    ExceptionMessage.ShowError(ex, Title);
+                }
 
                 PushFocus();
             }

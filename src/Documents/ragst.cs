@@ -207,9 +207,10 @@ namespace Dorleno.Documents
         /// </summary>
         private void ARInOut()
         {
-            // Expects the combo box's selected value to be a SupplyType, so a supply type must be
-            // selected.
-            AdvanceGST.SupplyTypeID = (SupplyTypeID)((SupplyType)SupplyTypes.SelectedValue).ID;
+            // Expects the combo box's selected value to be a SupplyType; with none selected the
+            // stored supply type is kept.
+            if (SupplyTypes.SelectedValue != null)
+                AdvanceGST.SupplyTypeID = (SupplyTypeID)((SupplyType)SupplyTypes.SelectedValue).ID;
             // IsChecked is nullable, and null counts as unchecked, which gives "R".
             AdvanceGST.AdvanceType = Advance.IsChecked.GetValueOrDefault() ? "A" : "R";
 

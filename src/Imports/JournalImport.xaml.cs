@@ -91,7 +91,7 @@ namespace Dorleno.Imports
 
         /// <summary>
         /// Returns true only when the helper reports a successful read; any exception is treated as
-        /// a failed read and shows no message.
+        /// a failed read and its message is shown.
         /// </summary>
         private async Task<bool> ReadFileAsync()
         {
@@ -119,17 +119,18 @@ namespace Dorleno.Imports
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 Done = false;
+                ExceptionMessage.ShowError(ex, "Error");
             }
             finally
             {
                 StopWait();
 
-                // After a successful read, Select File stays disabled so the helper cannot be
-                // swapped under the enabled action; after a failure it is enabled again.
-                SelectFile.IsEnabled = !Done;
+                // Select File is enabled again once the read has finished, whatever its outcome;
+                // a new pick switches both actions off first.
+                SelectFile.IsEnabled = true;
             }
 
             return Done;

@@ -387,7 +387,7 @@ public partial class StockImport : Window
 
     /// <summary>
     /// Writes one item's opening stock for the current location through the stored procedure. Any
-    /// error gives false and is not shown; the caller only counts it.
+    /// error gives false and is shown; the caller only counts it.
     /// </summary>
     public async Task<bool> SaveOpenAsync(ImportStockItem S, SqlConnection Connection)
     {
@@ -412,9 +412,10 @@ public partial class StockImport : Window
             await Command.ExecuteNonQueryAsync();
             R = true;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
             R = false;
+            _ = ExceptionMessage.ShowError(ex, Title);
         }
         return R;
     }

@@ -130,8 +130,8 @@ namespace Dorleno.Miscellaneous
         }
 
         /// <summary>
-        /// Any failure, including a result that cannot be cast to decimal, is caught without a
-        /// message and leaves Rate and Amount unchanged.
+        /// A NULL result gives a rate of 0; any failure clears Rate and Amount and shows a
+        /// message.
         /// </summary>
         public void GetRate()
         {
@@ -143,12 +143,16 @@ namespace Dorleno.Miscellaneous
 
                 string SQL = "SELECT ONEX.GETANYRATE (" + Goods.ID.ToString() + ", " + BatchId.ToString() + ", 'O');";
                 SqlCommand Cmnd = new SqlCommand(SQL, Conn);
-                Rate.OriginalAmount = (decimal)Cmnd.ExecuteScalar();
+                object Result = Cmnd.ExecuteScalar();
+                Rate.OriginalAmount = (Result == null || Result == DBNull.Value) ? 0 : (decimal)Result;
 
                 QRChanged();
             }
-            catch (Exception)
+            catch (Exception Ex)
             {
+                Rate.OriginalAmount = 0;
+                QRChanged();
+                ExceptionMessage.ShowError(Ex, Title);
             }
             finally
             {

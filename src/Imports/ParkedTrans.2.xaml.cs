@@ -227,6 +227,7 @@ namespace Dorleno.Imports
                             ExceptionMessage.ShowError(Ex2, "Error : Rollback");
                         }
                     }
+                    ParkedDoc.IsValid = false;
                     ExceptionMessage.ShowError(Ex, Title);
                 }
                 finally

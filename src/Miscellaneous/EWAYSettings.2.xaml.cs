@@ -61,9 +61,9 @@ namespace Dorleno.Miscellaneous
     WinExtension.Invalidate((Window) this);
     ExceptionMessage.ShowError(ex, this.Title);
    }
-   // Started is set even when loading fails. Focusing the first tab afterwards is what builds the
-   // E-Way Type grid.
-   this.Started = true;
+   // Started is set only when the shared connection was obtained. Focusing the first tab afterwards
+   // is what builds the E-Way Type grid.
+   this.Started = this.CommonConnection != null;
    (this.MainTab.Items[0] as TabItem).Focus();
   }
 

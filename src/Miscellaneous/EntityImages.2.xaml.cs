@@ -60,17 +60,17 @@ namespace Dorleno.Miscellaneous
                 }
                 catch(Exception ex)
                 {
-                    // A load failure blanks the path, so the text below shows nothing and a save
-                    // that follows stores an empty path.
+                    // A load failure blanks the path, so the text below shows nothing, and skips
+                    // the save so the stored path is kept.
                     FullPath = "";
+                    IsSave = false;
                     ImageBox.Source = null;
                     ExceptionMessage.ShowError(ex,"Error");
                 }
                 GoodsImage.Text = FullPath;
             }
 
-            // Saving runs even when loading failed above, so the stored path is whatever FullPath
-            // holds after the catch.
+            // Saving runs only when loading succeeded above.
             if(IsSave)
                 ImageHelper.SaveImageFile(ImageEntity,ID,FullPath);
 

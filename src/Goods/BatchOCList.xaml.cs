@@ -162,15 +162,15 @@ namespace Dorleno.Goods {
 			};
 			BatchGrid.Columns.Add(Col);
 
-			// Hidden sort key for the "By Expiry" choice; flagged as initial sort only when
-			// BatchSort is "E".
+			// Hidden sort key for the "By Expiry" choice; flagged as initial sort when
+			// BatchSort is not "N".
 			Col = new(DGridColumnType.TextBox, BatchGrid) {
 				DataType = DGridDataType.String,
 				Header = "ED",
 				Footer = "",
 				FieldName = "DATESORT"
 			};
-			if (Settings.BatchSort == "E") {
+			if (Settings.BatchSort != "N") {
 				Col.IsSortColumn = true;
 			}
 			Col.Hidden = true;
@@ -211,13 +211,18 @@ namespace Dorleno.Goods {
 		}
 		private void SortChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
 			if (Started) {
-				if (SortOrder.SelectedIndex == 0) {
-					BatchGrid.SetSortColumn("NAME");
+				try {
+					if (SortOrder.SelectedIndex == 0) {
+						BatchGrid.SetSortColumn("NAME");
+					}
+					else {
+						BatchGrid.SetSortColumn("DATESORT");
+					}
+					BatchGrid.Reset();
 				}
-				else {
-					BatchGrid.SetSortColumn("DATESORT");
+				catch (Exception Err) {
+					ExceptionMessage.ShowError(Err, this.Title);
 				}
-				BatchGrid.Reset();
 				this.PushFocus();
 			}
 		}

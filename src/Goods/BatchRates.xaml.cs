@@ -42,8 +42,8 @@ namespace Dorleno.Goods
                 this.Invalidate();
                 ExceptionMessage.ShowError(Ex, this.Title);
             }
-            // This is set even when loading failed. After that, a sort change still calls Reset.
-            // Edits are blocked by IsValid, because the window was invalidated.
+            // This is set even when loading failed. Sort changes and edits are then blocked by
+            // IsValid, because the window was invalidated.
             Started = true;
             PushFocus();
         }
@@ -230,9 +230,9 @@ namespace Dorleno.Goods
             BColumn.Header = "ED";
             BColumn.Footer = "";
             BColumn.FieldName = "DATESORT";
-            // Any BatchSort value other than "N" selects Expiry in the combo box. Only "E" marks
-            // this column, so for other values no column starts as the sort column.
-            if (Settings.BatchSort == "E")
+            // Any BatchSort value other than "N" selects Expiry in the combo box and marks this
+            // column.
+            if (Settings.BatchSort != "N")
             {
                 BColumn.IsSortColumn = true;
             }
@@ -297,7 +297,7 @@ namespace Dorleno.Goods
 
         private void SortChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (Started == true)
+            if (Started == true && this.IsValid())
             {
                 if (SortOrder.SelectedIndex == 0)
                 {

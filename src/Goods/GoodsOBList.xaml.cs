@@ -68,7 +68,7 @@ namespace Dorleno.Goods
     /// <summary>
     /// Builds the visible columns, then hidden ones that only supply values for the dialogs, then
     /// the browse source, and only then starts the grid. With GoodsSort "N" the Name column is
-    /// marked as the sort column, and with "C" the Code column.
+    /// marked as the sort column, and with any other value the Code column.
     /// </summary>
     public void StartGrid()
     {
@@ -131,7 +131,7 @@ namespace Dorleno.Goods
       col.Footer = "";
       col.FieldName = "CODE";
 
-      if (Settings.GoodsSort == "C")
+      if (Settings.GoodsSort != "N")
         col.IsSortColumn = true;
 
       GoodsGrid.Columns.Add (col);

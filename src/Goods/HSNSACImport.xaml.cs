@@ -83,7 +83,7 @@ namespace Dorleno.Goods
 						int pos = line.IndexOf(',');
 						if (pos > 0)
 						{
-							string code = line.Substring(0, pos).Trim();
+							string code = line.Substring(0, pos).Replace('"', ' ').Trim();
 							// Double quotes, semicolons and single quotes become spaces before
 							// trimming.
 							string desc = line.Substring(pos + 1).Replace('"', ' '). Replace(';', ' ').Replace("'", " ").Trim();

@@ -69,13 +69,6 @@ namespace Dorleno.Goods
                 string V = "ACTIVE = 'Y' AND GOODS  = "+ RetParams.Goods;
                 SNOSGrid.AddWhere("GD", V);
                 SNOSGrid.Reset();
-
-                // A positive ID from the caller moves the grid to that unit, so the previous
-                // choice is shown.
-                if(RetParams.ID > 0)
-                {
-                    SNOSGrid.RepositionNew(RetParams.ID.ToString());
-                }
             }
             catch (Exception T)
             {
@@ -87,6 +80,20 @@ namespace Dorleno.Goods
             BarcodeSetup();
             Started = true;
             IsInStock();
+
+            // A positive ID from the caller moves the grid to that unit, so the previous choice
+            // is shown. This runs after IsInStock, whose Reset would lose the position.
+            if (RetParams.ID > 0)
+            {
+                try
+                {
+                    SNOSGrid.RepositionNew(RetParams.ID.ToString());
+                }
+                catch (Exception T)
+                {
+                    this.Invalidate(); ExceptionMessage.ShowError(T, this.Title);
+                }
+            }
             PushFocus();
         }
 

@@ -321,6 +321,11 @@ namespace Dorleno.Goods
         /// </summary>
         public async Task<bool> SetFilterAsync()
         {
+            if (WCombo.SelectedIndex < 0)
+            {
+                return false;
+            }
+
             string Filter = await GetFilterAsync();
 
             WHTransGrid.AddWhere("FILTER", Filter);

@@ -52,6 +52,10 @@ namespace Dorleno.Goods
                 {
                     GoodsGrid.RepositionNew(RetParams.ID.ToString());
                 }
+
+                // From here on, the filter, sort and paint handlers may reset the grid. Before
+                // this, and after a failed start, they run as no-ops.
+                Started = true;
             }
             catch (Exception ex)
             {
@@ -60,10 +64,6 @@ namespace Dorleno.Goods
                 this.Invalidate();
                 ExceptionMessage.ShowError(ex, this.Title);
             }
-
-            // From here on, the filter, sort and paint handlers may reset the grid. Before this,
-            // they run as no-ops.
-            Started = true;
 
             if (RetParams.SubDocument != null)
             {
@@ -200,6 +200,11 @@ namespace Dorleno.Goods
 
         private void Set_Filter()
         {
+            if (!Started)
+            {
+                return;
+            }
+
             // The user filter is kept under its own key "GF", separate from the base and stock
             // filters, so each can be changed without touching the others.
             string Filter = this.Filter.GetFilter();

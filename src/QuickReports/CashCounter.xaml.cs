@@ -103,7 +103,7 @@ namespace Dorleno.QuickReports
                 Header = "Particulars",
                 Footer = "",
                 FieldName = "PART",
-                Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED)",
+                Function = "ONEX.GETTRANSACCOUNT (ACCOUNT, MIXED) AS PART",
                 FillGrid = true,
             };
             CounterGrid.Columns.Add(Column);

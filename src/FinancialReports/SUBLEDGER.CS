@@ -13,6 +13,8 @@ namespace Dorleno.FinancialReports
     {
         private string FromSQL = "";
         private string ToSQL = "";
+        private DateTime FromDate;
+        private DateTime ToDate;
         private string? TableName = Utility.GetReportTableName("A");
         public DGridRowColor? GridRowColor;
         private bool Started;
@@ -118,6 +120,8 @@ namespace Dorleno.FinancialReports
                 Command.Parameters[0].Value = DateExtension.GetJustDate(To.Date.Value.Date);
                 OReturn = await Command.ExecuteScalarAsync();
                 ToSQL = (string)OReturn;
+                FromDate = DateExtension.GetJustDate(From.Date.Value.Date);
+                ToDate = DateExtension.GetJustDate(To.Date.Value.Date);
                 Result = true;
             }
             catch (Exception Way)
@@ -245,9 +249,9 @@ namespace Dorleno.FinancialReports
                 ReportParams Params = new ReportParams();
                 try
                 {
-                    Params.From = DateExtension.GetJustDate(From.Date.Value.Date);
+                    Params.From = FromDate;
                     Params.FromSQL = FromSQL;
-                    Params.To = DateExtension.GetJustDate(To.Date.Value.Date);
+                    Params.To = ToDate;
                     Params.ToSQL = ToSQL;
                     FieldValue Value = SubLedgerGrid.GetCurrentFieldValue("PEOPLE");
                     if (Value.Present)

@@ -95,6 +95,15 @@ namespace Dorleno.FinancialReports
             ConnectionString.CloseConnection(Connection);
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            if (Connection != null && Connection.State != ConnectionState.Closed)
+            {
+                CloseConnection();
+            }
+            base.OnClosed(e);
+        }
+
         //Function for Close Button's Click Event
         private void Exit_Click(object sender, RoutedEventArgs e)
         {

@@ -242,14 +242,14 @@ namespace Dorleno
                     ewaybill_details.transporter_id = D.Transporter.TransIN;
                     ewaybill_details.transporter_name = D.Transporter.Name;
                 }
-                // ToString turns DBNull into an empty string, but DISTANCE is cast to int and
-                // throws on DBNull or on a non-int column type.
+                // ToString turns DBNull into an empty string, and a DBNull DISTANCE, TRANSDOC or
+                // VEHICLE leaves the matching field null.
                 ewaybill_details.transportation_mode = D.TransInfoRow["SHIPMETHOD"].ToString();
-                ewaybill_details.transportation_distance = (int)D.TransInfoRow["DISTANCE"];
-                ewaybill_details.transporter_document_number = (String)D.TransInfoRow["TRANSDOC"];
+                if (D.TransInfoRow["DISTANCE"] != DBNull.Value) ewaybill_details.transportation_distance = (int)D.TransInfoRow["DISTANCE"];
+                ewaybill_details.transporter_document_number = D.TransInfoRow["TRANSDOC"] as String;
                 if (D.TransInfoRow["TRANSDATE"] != DBNull.Value)
                     ewaybill_details.transporter_document_date = GetDate((DateTime)D.TransInfoRow["TRANSDATE"]);
-                ewaybill_details.vehicle_number = (String)D.TransInfoRow["VEHICLE"];
+                ewaybill_details.vehicle_number = D.TransInfoRow["VEHICLE"] as String;
                 // "R" is the default and is replaced only when a vehicle type is set.
                 ewaybill_details.vehicle_type = "R";
                 if (D.VehicleType != null)

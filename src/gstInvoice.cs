@@ -230,13 +230,13 @@ namespace Dorleno
                     this.EwbDtls.TransId = D.Transporter.TransIN;
                     this.EwbDtls.TransName = D.Transporter.Name;
                 }
-                this.EwbDtls.Distance = (int)D.TransInfoRow[@"DISTANCE"];
-                this.EwbDtls.TransDocNo = (string)D.TransInfoRow[@"TRANSDOC"];
+                if (D.TransInfoRow[@"DISTANCE"] != DBNull.Value) this.EwbDtls.Distance = (int)D.TransInfoRow[@"DISTANCE"];
+                this.EwbDtls.TransDocNo = D.TransInfoRow[@"TRANSDOC"] as string;
                 if (D.TransInfoRow["TRANSDATE"] != DBNull.Value)
                 {
                     this.EwbDtls.TransDocDt = GetDate((DateTime)D.TransInfoRow[@"TRANSDATE"]);
                 }
-                this.EwbDtls.VehNo = (string)D.TransInfoRow[@"VEHICLE"];
+                this.EwbDtls.VehNo = D.TransInfoRow[@"VEHICLE"] as string;
                 // The vehicle type defaults to "R" when D has no vehicle type.
                 this.EwbDtls.VehType = @"R";
                 if (D.VehicleType != null)

@@ -14,11 +14,12 @@ public class mileWayBill
 {
 	public static string Title = "e-Way Bill";
 	/// <summary>
-	/// Shared by all instances, so one successful token request serves every later call. Only an
-	/// empty Token leads to a new token request; Expires is stored but never compared here.
+	/// Shared by all instances, so one successful token request serves every later call. An
+	/// empty Token, or one whose lifetime has passed, leads to a new token request.
 	/// </summary>
 	public static string Token = "";
 	public static int Expires = 0;
+	private static System.DateTime TokenExpiry = System.DateTime.MinValue;
 
 	public string Request = "";
 	public string Response = "";
@@ -49,12 +50,12 @@ public class mileWayBill
 	public bool IsValid;
 
 	/// <summary>
-	/// With a Token already held, this returns true without any network call. Otherwise it posts
-	/// the credentials and lets AccessToken set IsValid.
+	/// With an unexpired Token already held, this returns true without any network call.
+	/// Otherwise it posts the credentials and lets AccessToken set IsValid.
 	/// </summary>
 	public async Task<bool> GetTokenAsync()
 	{
-		if (string.IsNullOrEmpty(Token))
+		if (string.IsNullOrEmpty(Token) || System.DateTime.UtcNow >= TokenExpiry)
 		{
 			try
 			{
@@ -276,6 +277,7 @@ public class mileWayBill
 
 			Token = access_token;
 			Expires = expires_in;
+			TokenExpiry = System.DateTime.UtcNow.AddSeconds(expires_in);
 
 			IsValid = true;
 		}

@@ -200,6 +200,8 @@ namespace Dorleno
             // Calc PageNumber & NextPageNumber
 
             CurrentPage = StartPage;   // Current page 
+            if (StartPage != 1)
+                PrintHelper.GetDocumentFieldValues(PrintData, StartPage, RowsPerPage);
 
             // Shift Y position of each Control with PART = "B"  
 

@@ -390,6 +390,26 @@ namespace Dorleno.Tests
             Assert.Equal("8473 1.000 0.00 18.000 1.000", Values(json, "billLists[0].itemList[1].hsnCode", "billLists[0].itemList[1].quantity", "billLists[0].itemList[1].taxableAmount", "billLists[0].itemList[0].igstRate", "billLists[0].itemList[0].cessRate"));
         }
 
+        [Fact]
+        public void WaybillByIrnLeavesEmptyTransportCellsNull()
+        {
+            var D = Invoice();
+            D.TRANSINFO = OneRow(("SHIPMETHOD", 1), ("DISTANCE", typeof(int)), ("TRANSDOC", typeof(string)), ("TRANSDATE", typeof(DateTime)), ("VEHICLE", typeof(string)));
+            var W = new milIrnEWay();
+            W.FillData(D);
+            Assert.Equal(("1", (int?)null, (string)null, (string)null), (W.transportation_mode, W.distance, W.transporter_document_number, W.vehicle_number));
+        }
+
+        // GST seeding: every ID read back from @T belongs to the insert just before it.
+        [Fact]
+        public void GstSeedingClearsTheIdTableAfterEachRead()
+        {
+            string sql = India.AccountRows(false, "91") + India.TaxTypeRows(false) + India.MainTaxRows(false);
+            int reads = sql.Split("= ID FROM @T; ").Length - 1;
+            Assert.True(reads > 3);
+            Assert.Equal(reads, sql.Split("= ID FROM @T; DELETE FROM @T; ").Length - 1);
+        }
+
         // GST slabs: the bands are read in order and a zero rate ends the chain; in the slab list
         // "(None)" follows the slabs and maps to slab 0 both ways.
         [Theory]

@@ -148,6 +148,19 @@ namespace Dorleno.Tests
             Assert.Equal(index, PartyType.GetIndex(code));
         }
 
+        // Whole units after conversion do not depend on the machine's decimal separator.
+        [Fact]
+        public void DirectQuantityInCommaDecimalCulture()
+        {
+            var saved = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Assert.Equal(30M, GenBoxDirect.GetQuantity(2.5M, 12M));
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = saved; }
+        }
+
         // ---- countries ----
 
         [Theory]

@@ -163,7 +163,8 @@ namespace Dorleno.Miscellaneous
                 DataType = DGridDataType.Decimal,
                 Header = "Rate",
                 Footer = "",
-                FieldName = "IIF(QUANTITY > 0, AMOUNT / QUANTITY, 0) AS RATE",
+                FieldName = "RATE",
+                Function = "IIF(QUANTITY > 0, AMOUNT / QUANTITY, 0) AS RATE",
                 FormatString = Settings.Global.NumberFormat,
                 CoerceDecimal = Utility.CoerceDecimal,
                 HorizontalContentAlignment = HorizontalAlignment.Right

@@ -164,10 +164,10 @@ namespace Dorleno.Miscellaneous
                 CoerceDecimal = Utility.CoerceDecimal,
                 HorizontalContentAlignment = HorizontalAlignment.Right
             };
-            // The rate is not stored: the FieldName from the initializer is replaced by an SQL
-            // expression dividing AMOUNT by QUANTITY, so amount 100 and quantity 4 give 25, and
-            // any quantity of 0 or below gives 0 instead of a division.
-            dgcGen.FieldName = "IIF(QUANTITY > 0, AMOUNT / QUANTITY, 0) AS RATE";
+            // The rate is not stored: its Function is an SQL expression dividing AMOUNT by
+            // QUANTITY, so amount 100 and quantity 4 give 25, and any quantity of 0 or below
+            // gives 0 instead of a division.
+            dgcGen.Function = "IIF(QUANTITY > 0, AMOUNT / QUANTITY, 0) AS RATE";
             BOMGrid.Columns.Add(dgcGen);
 
             dgcGen = new DGridColumn(DGridColumnType.TextBox, BOMGrid)

@@ -222,9 +222,9 @@ namespace Dorleno.Miscellaneous
 			aColumn.Footer = "";
 			aColumn.ToolTip = "Source : Production Planning";
 			aColumn.FieldName = "RATE";
-			// FieldName is overwritten with an SQL expression, which also guards against dividing
+			// The Function is an SQL expression, which also guards against dividing
 			// by a zero QUANTITY.
-			aColumn.FieldName = "IIF(QUANTITY > 0, AMOUNT / QUANTITY, 0) AS RATE";
+			aColumn.Function = "IIF(QUANTITY > 0, AMOUNT / QUANTITY, 0) AS RATE";
 			aColumn.FormatString = Settings.Global.NumberFormat;
 			aColumn.CoerceDecimal = Utility.CoerceDecimal;
 			aColumn.HorizontalContentAlignment = HorizontalAlignment.Right;
@@ -262,7 +262,7 @@ namespace Dorleno.Miscellaneous
 			aColumn.FieldName = "PRATE";
 			// Likewise, the production rate is computed in SQL and is 0 when PQUANTITY is not
 			// positive.
-			aColumn.FieldName = "IIF(PQUANTITY > 0, PAMOUNT / PQUANTITY, 0) AS PRATE";
+			aColumn.Function = "IIF(PQUANTITY > 0, PAMOUNT / PQUANTITY, 0) AS PRATE";
 			aColumn.FormatString = Settings.Global.NumberFormat;
 			aColumn.CoerceDecimal = Utility.CoerceDecimal;
 			aColumn.HorizontalContentAlignment = HorizontalAlignment.Right;

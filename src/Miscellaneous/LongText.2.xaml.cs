@@ -63,9 +63,8 @@ namespace Dorleno.Miscellaneous
 
                 SqlCommand Command = new SqlCommand("SELECT LONGTEXT FROM ONEX.GOODSINFO WHERE GOODS = @GOODS;", Connection);
                 Command.Parameters.AddWithValue("@GOODS", Goods);
-                // If there is no GOODSINFO row, ExecuteScalar returns null and the box is left
-                // empty. A DBNull value fails the cast and is reported as an error.
-                LongBox.Text = (string)Command.ExecuteScalar();
+                // If there is no GOODSINFO row, or LONGTEXT is NULL, the box is left empty.
+                LongBox.Text = Command.ExecuteScalar() as string;
             }
             catch (Exception ex)
             {

@@ -39,7 +39,7 @@ namespace Dorleno
 
         public int GetPassword(string P)
         {
-            return Utility.GetPasswordHash(P) + ID * ID * ID + Date.Day + Date.Month + Date.Year + (ID * 3687);
+            return (int)(((long)Utility.GetPasswordHash(P) + (long)ID * ID * ID + Date.Day + Date.Month + Date.Year + ((long)ID * 3687)) % 2147483648);
         }
 
         public static async Task<bool> GetCompanyData(SqlConnection Connection, System.Collections.ObjectModel.ObservableCollection<CompanyData> Companies)

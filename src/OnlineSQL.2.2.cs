@@ -595,7 +595,6 @@ namespace Dorleno
                   SET @DELETEROWS = 'N';
                   UPDATE ONEX.TRANS SET NEXTTRANS = @NID WHERE ID = @PARENT;
                   UPDATE ONEX.TRANS SET PREVTRANS = @PARENT WHERE ID = @NID;
-                  UPDATE ONEX.TRANS SET TYPE = 'D' WHERE ID = @PARENT;
                   UPDATE ONEX.TRANSINFO SET DSESSION = @SESSION WHERE TRANS = @PARENT;
                   UPDATE ONEX.TRANSINFO SET DELDATE = ONEX.TOLOCALDATETIME(GETDATE()) WHERE TRANS = @PARENT;
                   UPDATE ONEX.FINTRANS SET TRANSTYPE = 'D' WHERE TRANS = @PARENT;
@@ -603,6 +602,10 @@ namespace Dorleno
                 /*</Audit Trail>*/
                 
                 EXEC ONEX.DELETEGENBOXCORE @PARENT, @DELETEROWS, 'N', 'X';
+                IF @DELETEROWS = 'N'
+                BEGIN
+                  UPDATE ONEX.TRANS SET TYPE = 'D' WHERE ID = @PARENT;
+                END;
               END;
               /*</Add TRANS>*/
               

@@ -110,5 +110,12 @@ namespace Dorleno.Tests
             // A cipher text that is not a whole block fails without throwing.
             Assert.False(AESEncryptor.Decrypt(new byte[] { 1, 2, 3 }).Item1);
         }
+
+        // Base64 round trip keeps accented characters.
+        [Fact]
+        public void AesBase64KeepsNonAsciiText()
+        {
+            Assert.Equal("Caf\u00e9", AESEncryptor.Base64StringToString(AESEncryptor.StringToBase64String("Caf\u00e9")));
+        }
     }
 }

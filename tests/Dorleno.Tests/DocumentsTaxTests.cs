@@ -435,5 +435,21 @@ namespace Dorleno.Tests
             }
             finally { Settings.TaxSlabs = saved; }
         }
+
+        // Editing a document: the parent is marked deleted only after the core reversal, which
+        // reverses card points and damaged stock of regular ('R') documents only.
+        [Fact]
+        public void EditedParentIsMarkedDeletedAfterTheReversal()
+        {
+            string q = DocumentsSQL.AddTrans();
+            Assert.True(q.IndexOf("EXEC ONEX.DELETEGENBOXCORE @PARENT") < q.IndexOf("UPDATE ONEX.TRANS SET TYPE = 'D' WHERE ID = @PARENT"));
+        }
+
+        // Reversing an outward line takes back the AMOUNT that ADDINVTRANS added, without DELTAVALUE.
+        [Fact]
+        public void OutwardReversalSubtractsTheSavedAmount()
+        {
+            Assert.Contains("@QUANTITY = QUANTITY, @AMOUNT = AMOUNT, @NOSTOCK = NOSTOCK FROM #INVDELETE", DocumentsSQL.DeleteGenBoxCore());
+        }
     }
 }

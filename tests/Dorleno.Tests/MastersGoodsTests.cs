@@ -172,5 +172,14 @@ namespace Dorleno.Tests
             var r = new RegionData { DateFormat = stored };
             Assert.Equal(used, r.DateFormat);
         }
+
+        // ---- re-order formula ----
+
+        // A bracket that comes out negative is written back with a leading minus and still computes.
+        [Fact]
+        public void ReorderFormulaTakesANegativeBracket()
+        {
+            Assert.Equal(-9m, new InlineCalculator("(2-5)*3", 0).Compute());
+        }
     }
 }

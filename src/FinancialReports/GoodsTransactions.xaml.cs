@@ -641,9 +641,9 @@ public partial class GoodsTransactions : Window
         if (WentWell)
         {
             IVTransGrid.Reset();
-            // The goods name, code and category columns get a width only when no single item is
-            // chosen. With a single item they are collapsed to zero, because every row would
-            // repeat that item.
+            // With a single item chosen, the goods name, code and category columns get a narrow
+            // width, because every row would repeat that item; otherwise width 0 sizes them to
+            // their content.
             if (Goods.ID > 0)
             {
                 IVTransGrid.GetColumn("GS").Width = 3;

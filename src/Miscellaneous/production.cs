@@ -1270,8 +1270,8 @@ namespace Dorleno.Miscellaneous
 
 						// Adds each usage row's minutes to the BoM machine row with the same ID,
 						// stopping at the first match. Usage on a machine that is not in the BoM
-						// is dropped, and ActTimes is not cleared first, so a second run adds onto
-						// the totals already there.
+						// is dropped. CopyTable clears ActTimes first, so a second run starts from
+						// fresh totals.
 						foreach (DataRow aRow in Activities.Rows)
 						{
 							foreach (DataRow xRow in ActTimes.Rows)

@@ -378,18 +378,18 @@ namespace Dorleno {
             }
 
             b.transMode = (int)D.TransInfoRow["SHIPMETHOD"];
-            b.transDistance = (int)D.TransInfoRow["DISTANCE"];
+            b.transDistance = D.TransInfoRow["DISTANCE"] as int? ?? 0;
             if (D.Transporter != null) {
                 b.transporterName = D.Transporter.Name.Trim();
                 b.transporterId = D.Transporter.TransIN.Trim();
             }
-            b.transDocNo = (string)D.TransInfoRow["TRANSDOC"];
+            b.transDocNo = D.TransInfoRow["TRANSDOC"] as string;
             // The transport document date is optional. When it is DB null, the Bill keeps an empty
             // date string.
             if (D.TransInfoRow["TRANSDATE"] != DBNull.Value) {
                 b.transDocDate = GetDate((DateTime)D.TransInfoRow["TRANSDATE"]);
             }
-            b.vehicleNo = (string)D.TransInfoRow["VEHICLE"];
+            b.vehicleNo = D.TransInfoRow["VEHICLE"] as string;
             b.vehicleType = ((string)D.TransInfoRow["VEHTYPE"]).Trim();
 
             decimal TotalValue = 0;

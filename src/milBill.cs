@@ -282,7 +282,7 @@ public class milBill
 		}
 
 		transportation_mode = ShipMethod.GetShipMethod((int)D.TransInfoRow["SHIPMETHOD"]);
-		int Distance = (int)D.TransInfoRow["DISTANCE"];
+		int? Distance = D.TransInfoRow["DISTANCE"] as int?;
 		transportation_distance = Distance.ToString();
 
 		if (D.Transporter != null)
@@ -290,13 +290,13 @@ public class milBill
 			transporter_name = D.Transporter.Name.Trim();
 			transporter_id = D.Transporter.TransIN.Trim();
 		}
-		transporter_document_number = (string)D.TransInfoRow["TRANSDOC"];
+		transporter_document_number = D.TransInfoRow["TRANSDOC"] as string;
 		if (D.TransInfoRow["TRANSDATE"] != DBNull.Value)
 		{
 			transporter_document_date = GetDate((DateTime)D.TransInfoRow["TRANSDATE"]);
 		}
 
-		vehicle_number = (string)D.TransInfoRow["VEHICLE"];
+		vehicle_number = D.TransInfoRow["VEHICLE"] as string;
 		int VehType = (int)D.TransInfoRow["VEHICLETYPE"];
 		if (VehType > 0)
 		{

@@ -37,7 +37,7 @@ public class mileWayVehicle
 		// long.Parse throws when EwbNo is empty or non-numeric, so a bill must already exist.
 		eway_bill_number = long.Parse(D.EwbNo);
 
-		vehicle_number = (string)D.TransInfoRow["VEHICLE"];
+		vehicle_number = D.TransInfoRow["VEHICLE"] as string;
 		int VehType = (int)D.TransInfoRow["VEHICLETYPE"];
 		// A type of zero or less leaves vehicle_type empty.
 		if (VehType > 0)
@@ -59,7 +59,7 @@ public class mileWayVehicle
 			state_of_consignor = D.State.Name.ToUpper();
 		}
 
-		transporter_document_number = (string)D.TransInfoRow["TRANSDOC"];
+		transporter_document_number = D.TransInfoRow["TRANSDOC"] as string;
 		// A null transport date leaves the field empty instead of failing the cast.
 		if (D.TransInfoRow["TRANSDATE"] != DBNull.Value)
 		{

@@ -738,10 +738,10 @@ namespace Dorleno.OtherReports
                 System.Windows.Xps.XpsDocumentWriter XPW = XpsDocument.CreateXpsDocumentWriter(XD);
                 XPW.Write(RPP);
                 XD.Close(); XD = null;
-                // The document is reopened read-only to load the page sequence for the viewer.
+                // The document is reopened read-only to load the page sequence for the viewer; it
+                // stays open while the viewer loads its pages, and finally closes it.
                 XD = new XpsDocument(FilePath, FileAccess.Read);
                 var fds = XD.GetFixedDocumentSequence();
-                XD.Close(); XD = null;
                 var viewer = new Printing.PrintPreview();
                 viewer.Document = fds;
                 viewer.Owner = this;

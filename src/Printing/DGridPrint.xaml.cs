@@ -410,14 +410,13 @@ namespace Dorleno.Printing
                 XpsDocumentWriter Writer = XpsDocument.CreateXpsDocumentWriter(Document);
                 Writer.Write(printer);
                 // The package is closed after writing and reopened read-only to get the document
-                // sequence that the preview displays.
+                // sequence that the preview displays; it stays open while the preview loads its
+                // pages, and finally closes it.
                 Document.Close();
                 Document = null;
 
                 Document = new XpsDocument(FileName, FileAccess.Read);
                 var FDS = Document.GetFixedDocumentSequence();
-                Document.Close();
-                Document = null;
 
                 PrintPreview Preview = new PrintPreview();
                 Preview.Document = FDS;

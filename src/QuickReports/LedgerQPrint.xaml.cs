@@ -885,10 +885,8 @@ namespace Dorleno.QuickReports
                 Doc.Close();
                 Doc = null;
                 Doc = new XpsDocument(filename, FileAccess.Read);
+                // The package stays open while the viewer loads its pages; finally closes it.
                 FixedDocumentSequence Seq = Doc.GetFixedDocumentSequence();
-
-                Doc.Close();
-                Doc = null;
 
                 PrintPreview viewer = new PrintPreview();
                 viewer.Document = Seq;

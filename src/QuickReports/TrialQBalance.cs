@@ -847,11 +847,9 @@ namespace Dorleno.QuickReports
                 XPSD = null;
 
                 // The file is opened again read-only to load the document sequence for the preview
-                // window.
+                // window; it stays open while the preview loads its pages, and finally closes it.
                 XPSD = new System.Windows.Xps.Packaging.XpsDocument(FileName, FileAccess.Read);
                 var Doc = XPSD.GetFixedDocumentSequence();
-                XPSD.Close();
-                XPSD = null;
 
                 PrintPreview Preview = new PrintPreview()
                 {
@@ -866,8 +864,7 @@ namespace Dorleno.QuickReports
             }
             finally 
             {
-                // Closes the package if an exception happened between opening it and the explicit
-                // Close.
+                // Closes the package once the preview is done, or after an exception.
                 if (XPSD != null)
                 {
                     XPSD.Close();

@@ -166,7 +166,7 @@ namespace Dorleno
                  "       SET @ERROR = 'Document Number width is not sufficient !';" +
                  "       THROW @ENO, @ERROR, 51;" +
                  "     END;" +
-                 "     SELECT @SUFFIX = SUFFIX FROM ONEX.YEARSERIES WHERE SERIES = @SERIES AND FINYEAR = @FINYEAR;" +
+                 "     SELECT @SUFFIX = SUFFIX FROM ONEX.YEARSERIES WITH (UPDLOCK, HOLDLOCK) WHERE SERIES = @SERIES AND FINYEAR = @FINYEAR;" +
                  "     IF @@ROWCOUNT = 0" +
                  "     BEGIN" +
                  "       INSERT INTO ONEX.YEARSERIES (SERIES, FINYEAR) VALUES (@SERIES, @FINYEAR);" +

@@ -46,7 +46,7 @@ namespace Dorleno {
                         + "SELECT @PREFIX = PREFIX, @ZERO = ZERO, @WIDTH = WIDTH FROM ONEX.SERIES WHERE ID = @SERIES; "
                         + "IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Document Number Series is not available now !'; THROW @ENO, @ERROR, 51; END; "
                         + "SET @WIDTH = @WIDTH - LEN(@PREFIX); IF @WIDTH <= 0 BEGIN SET @ERROR = 'Document Number width is not sufficient !'; THROW @ENO, @ERROR, 51; END; "
-                        + "SELECT @SUFFIX = SUFFIX FROM ONEX.YEARSERIES WHERE SERIES = @SERIES AND FINYEAR = @FINYEAR; "
+                        + "SELECT @SUFFIX = SUFFIX FROM ONEX.YEARSERIES WITH (UPDLOCK, HOLDLOCK) WHERE SERIES = @SERIES AND FINYEAR = @FINYEAR; "
                         + "IF @@ROWCOUNT = 0 BEGIN INSERT INTO ONEX.YEARSERIES (SERIES, FINYEAR) VALUES (@SERIES, @FINYEAR); SET @SUFFIX = 0; END; SET @SUFFIX = @SUFFIX + 1; "
                         + "UPDATE ONEX.YEARSERIES SET SUFFIX = @SUFFIX WHERE SERIES = @SERIES AND FINYEAR = @FINYEAR; SET @NUMBER = LTRIM(RTRIM(STR(@SUFFIX))); "
                         + "IF LEN(@NUMBER) > @WIDTH BEGIN SET @ERROR = 'Document Number width is not sufficient !'; THROW @ENO, @ERROR, 51; END; "

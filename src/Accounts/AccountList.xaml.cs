@@ -94,8 +94,8 @@ namespace Dorleno.Accounts
         /// <summary>
         /// Defines the visible Name, Code and group columns, plus hidden columns for the key, both
         /// group IDs, the type and the country. It then binds the grid to ONEX.ACCOUNT through
-        /// SQLBrowse and starts it. The first sort column follows AccountSort: "N" marks NAME, "C"
-        /// marks CODE, and any other value marks neither.
+        /// SQLBrowse and starts it. The first sort column follows AccountSort: "N" marks NAME, and
+        /// any other value marks CODE.
         /// </summary>
         public void StartGrid()
         {
@@ -116,7 +116,7 @@ namespace Dorleno.Accounts
             CL.Header = "Code";
             CL.Footer = "";
             CL.FieldName = "CODE";
-            if (Settings.AccountSort == "C")
+            if (Settings.AccountSort != "N")
                 CL.IsSortColumn = true;
             this.AccountGrid.Columns.Add(CL);
 

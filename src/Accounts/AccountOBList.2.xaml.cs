@@ -158,7 +158,7 @@ namespace Dorleno.Accounts
             C.Header = "Code";
             C.Footer = "";
             C.FieldName = "CODE";
-            if (Settings.AccountSort == "C")
+            if (Settings.AccountSort != "N")
             {
                 C.IsSortColumn = true;
             }

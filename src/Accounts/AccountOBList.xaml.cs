@@ -90,7 +90,7 @@ namespace Dorleno.Accounts
             Col.Footer = "";
             Col.FieldName = "NAME";
             // The initial sort column comes from Settings.AccountSort. Only "N" marks Name and
-            // only "C" marks Code.
+            // any other value marks Code.
             if (Settings.AccountSort == "N")
             {
                 Col.IsSortColumn = true;
@@ -142,7 +142,7 @@ namespace Dorleno.Accounts
             Col.Header = "Code";
             Col.Footer = "";
             Col.FieldName = "CODE";
-            if (Settings.AccountSort == "C")
+            if (Settings.AccountSort != "N")
             {
                 Col.IsSortColumn = true;
             }

@@ -168,7 +168,7 @@ namespace Dorleno.Accounts
             Column.Header = "Code";
             Column.Footer = "";
             Column.FieldName = "CODE";
-            if (Settings.AccountSort == "C")
+            if (Settings.AccountSort != "N")
                 Column.IsSortColumn = true;
             AccountGrid.Columns.Add(Column);
 

@@ -92,7 +92,7 @@ namespace Dorleno.Accounts
 
         public void StartGrid()
         {
-            // Name is the sort column when AccountSort is "N", and Code when it is "C". It takes
+            // Name is the sort column when AccountSort is "N", and Code otherwise. It takes
             // the remaining width through FillGrid.
             DGridColumn _Name = new(DGridColumnType.TextBox, AccountGrid)
             {
@@ -112,7 +112,7 @@ namespace Dorleno.Accounts
                 Header = "Code",
                 Footer = "",
                 FieldName = "CODE",
-                IsSortColumn = (Settings.AccountSort == "C" ? true : false)
+                IsSortColumn = (Settings.AccountSort != "N" ? true : false)
             };
             AccountGrid.Columns.Add(_Code);
 

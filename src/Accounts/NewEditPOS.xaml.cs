@@ -11,6 +11,8 @@ namespace Dorleno.Accounts
     {
         public IOParams Params { get; set; }
 
+        private string CountryTinName = Settings.Global.CountryTINName;
+
         public NewEditPOS()
         {
             InitializeComponent();
@@ -84,7 +86,8 @@ namespace Dorleno.Accounts
                 this.Country.Text = Country.Name;
 
                 // An empty country TIN name falls back to the generic label "TIN".
-                TinName.Text = (!string.IsNullOrEmpty(Country.TINName) ? Country.TINName : "TIN");
+                CountryTinName = (!string.IsNullOrEmpty(Country.TINName) ? Country.TINName : "TIN");
+                TinName.Text = CountryTinName;
 
                 // Defaults the selector to the home state. For an existing record this is
                 // overwritten further down by the stored state.
@@ -279,11 +282,11 @@ namespace Dorleno.Accounts
         {
             TinName.IsReadOnly = true;
 
-            // A label left blank falls back to the global TIN name, so Save_Click's empty-name
-            // check rarely trips for this field.
+            // A label left blank falls back to the address country's TIN name, so Save_Click's
+            // empty-name check rarely trips for this field.
             if (string.IsNullOrEmpty(TinName.Text))
             {
-                TinName.Text = Settings.Global.CountryTINName;
+                TinName.Text = CountryTinName;
             }
         }
 

@@ -23,6 +23,8 @@ namespace Dorleno.Accounts
         /// the country, and Name seeds a new record. Done reports success back to the caller.
         /// </summary>
         public IOParams Params { get; set; }
+
+        private string CountryTinName = Settings.Global.CountryTINName;
         public NewEditShipMethod()
         {
             this.InitializeComponent();
@@ -82,7 +84,8 @@ namespace Dorleno.Accounts
                 Country Ctry = Dorleno.Country.GetCountry(this.Params.Country, Cnn);
                 this.StateCaption.Text = Ctry.StateType;
                 this.Country.Text = Ctry.Name;
-                this.TinName.Text = !string.IsNullOrEmpty(Ctry.TINName) ? Ctry.TINName : "TIN";
+                this.CountryTinName = !string.IsNullOrEmpty(Ctry.TINName) ? Ctry.TINName : "TIN";
+                this.TinName.Text = this.CountryTinName;
                 if (Ctry.ID == Settings.Global.CountryId)
                 {
                     this.State.ID = Settings.Global.StateId;
@@ -161,15 +164,15 @@ namespace Dorleno.Accounts
             this.TinName.Focus();
         }
         /// <summary>
-        /// Locks the label again. An empty label is replaced by Settings.Global.CountryTINName, so
-        /// Save_Click's check on the TIN name can only fail if that setting is empty too.
+        /// Locks the label again. An empty label is replaced by the address country's TIN name, so
+        /// Save_Click's check on the TIN name can only fail if no name could be loaded.
         /// </summary>
         private void TIN_LostFocus(object sender, RoutedEventArgs e)
         {
             this.TinName.IsReadOnly = true;
             if (string.IsNullOrEmpty(this.TinName.Text))
             {
-                this.TinName.Text = Settings.Global.CountryTINName;
+                this.TinName.Text = this.CountryTinName;
             }
         }
         /// <summary>

@@ -28,8 +28,7 @@ namespace Dorleno.Configuration
         /// <summary>
         /// Runs in order: data upgrades, stored code rebuild, identity cache change, index
         /// creation, then a settings reload. Any exception from the upgrade scripts lands in the
-        /// catch and the run counts as failed. The return value is true whatever the outcome, so
-        /// read the result from Done and the UI, not from the return.
+        /// catch and the run counts as failed. The return value is the outcome, as shown in the UI.
         /// </summary>
         public async Task<bool> ReIndex()
         {
@@ -93,7 +92,7 @@ namespace Dorleno.Configuration
             // owned by this window.
             if (Done)
                 ReadSettings();
-            return true;
+            return Done;
         }
         private void Exit_Click(object sender, RoutedEventArgs e)
         {

@@ -352,7 +352,7 @@ namespace Dorleno.Designers
                 Command.Parameters.AddWithValue("@ID", Params.ID);
                 // A null or empty FORMTEXT leaves the designer empty, as it does for a new form.
                 // If parsing fails (Item1 false), nothing is loaded either.
-                string Text = (string)Command.ExecuteScalar();
+                string Text = Command.ExecuteScalar() as string;
                 if (string.IsNullOrEmpty(Text) == false)
                 {
                     Tuple<bool, DataTable, DataTable> Tuple = TextField.StringToTables(Text);

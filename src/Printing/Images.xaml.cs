@@ -122,7 +122,7 @@ namespace Dorleno.Printing
 			try
 			{
 				FileInfo File = new FileInfo(FileName);
-				FileStream fs = System.IO.File.Open(FileName, FileMode.Open);
+				FileStream fs = System.IO.File.Open(FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
 				// The length is cast to int, so the whole file is read into memory at once.
 				int Length = (int)fs.Length; 

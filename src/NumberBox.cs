@@ -310,7 +310,7 @@ namespace Dorleno
             if (LastKey == Key.Escape)
             {
                 Amount = OriginalAmount;
-                IsNull = false;
+                IsNull = IsNull && OriginalAmount == 0.0m;
             }
             else if (!Nullable || !string.IsNullOrEmpty(Text))
             {

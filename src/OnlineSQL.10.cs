@@ -11,6 +11,7 @@ namespace Dorleno {
 			DataTable t = new() { Columns = {
 				new DataColumn("SNO", typeof(int)),
 				new DataColumn("GOODS", typeof(int)),
+				new DataColumn("BATCH", typeof(int)),
 				new DataColumn("FREE", typeof(string)),
 				new DataColumn("QUANTITY", typeof(decimal)),
 				new DataColumn("RATE", typeof(decimal)),
@@ -21,7 +22,7 @@ namespace Dorleno {
 
 		public static DataRow GetOlBillLine(DataTable T) {
 			DataRow r = T.NewRow();
-			r["SNO"] = 0; r["GOODS"] = 0; r["FREE"] = "N"; r["QUANTITY"] = 0; r["RATE"] = 0; r["DISCOUNT"] = 0;
+			r["SNO"] = 0; r["GOODS"] = 0; r["BATCH"] = 0; r["FREE"] = "N"; r["QUANTITY"] = 0; r["RATE"] = 0; r["DISCOUNT"] = 0;
 			T.Rows.Add(r);
 			return r;
 		}
@@ -547,7 +548,7 @@ namespace Dorleno {
 				"BEGIN TRY " +
 				"  BEGIN TRANSACTION; " +
 				"  EXEC ONEX.VALIDATEOLSESSION @USERTYPE, @USERID, @SESSION; " +
-				"  SELECT ID FROM ONEX.OHEAD WHERE ID = @OHEAD AND USERTYPE = @USERTYPE AND USERID = @USERID; " +
+				"  SELECT ID FROM ONEX.OHEAD WHERE ID = @OHEAD AND TYPE = 'O' AND STATUS = 'O' AND USERTYPE = @USERTYPE AND USERID = @USERID; " +
 				"  IF @@ROWCOUNT = 0 " +
 				"  BEGIN " +
 				"    SET @ERROR = 'There is no such Purchase Order !'; " +

@@ -705,6 +705,7 @@ namespace Dorleno
                 /*</Quantity in Primary Unit>*/
                 
                 /*<Linked Account>*/
+                SELECT @LACCOUNT = LINKACCOUNT FROM ONEX.SUBDOCUMENT WHERE ID = @SUBDOCUMENT;
                 IF @LACCOUNT = 0 AND @GACCOUNT > 0
                 BEGIN
                   SET @LACCOUNT = @GACCOUNT;

@@ -320,7 +320,7 @@ public static partial class OnlineSQL
             "    BEGIN " +
             "      UPDATE ONEX.AYBAL SET CREDIT = CREDIT + @DISCOUNT WHERE ACCOUNT = @DISACCOUNT AND FINYEAR = @FINYEAR; " +
             "    END; " +
-            "    UPDATE ONEX.ACCOUNT SET UPDATED = ONEX.TOLOCALDATETIME(GETDATE()) WHERE ID = @DACCOUNT; " +
+            "    UPDATE ONEX.ACCOUNT SET UPDATED = ONEX.TOLOCALDATETIME(GETDATE()) WHERE ID = @DISACCOUNT; " +
             "    SET @OACCOUNT = IIF(@DOCUMENT = 1, @CACCOUNT, @DACCOUNT); " +
             "    SET @SUBACCOUNT = 0; " +
             "    IF @DOCUMENT = 1 " +

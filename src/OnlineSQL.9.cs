@@ -31,7 +31,7 @@ namespace Dorleno
             DECLARE @ISITEM CHAR(1) = 'N'; DECLARE @TAXIN CHAR(1) = 'N';
             DECLARE @MAINTAX INT = 0; DECLARE @CESS DECIMAL(18,4) = 0;
             DECLARE @LACCOUNT INT = 0; DECLARE @GACCOUNT INT = 0; DECLARE @DACCOUNT INT = 4; DECLARE @RACCOUNT INT = 6;
-            DECLARE @TACCOUNT INT = 6;
+            DECLARE @TACCOUNT INT = 6; DECLARE @SLACCOUNT INT = 0;
             DECLARE @ACCOUNTSET INT = 0; DECLARE @CONVERSION DECIMAL(18,4) = 0;
             DECLARE @INVENTORY INT = 0;
             DECLARE @AMOUNT DECIMAL(18,4) = 0; DECLARE @TAXABLE DECIMAL(18,4) = 0; DECLARE @DELTA DECIMAL(18,4) = 0;
@@ -131,6 +131,7 @@ namespace Dorleno
                 SET @ERROR = 'Subdocument is missing !'; THROW @ENO, @ERROR, 51;
               END;
               SET @SERIES = COALESCE(@SERIES, 0);
+              SET @SLACCOUNT = @LACCOUNT;
 
               /* Get Tax Types */
               INSERT INTO @PRETAXTRANS SELECT T.ID AS TAXTYPE, T.SHORTNAME AS NAME, T.CESS, T.CESSTYPE, T.OUTACCOUNT, 0 AS TAX
@@ -226,6 +227,7 @@ namespace Dorleno
                 END;
                 
                 /* Linked Account */
+                SET @LACCOUNT = @SLACCOUNT;
                 IF @LACCOUNT = 0 AND @GACCOUNT > 0
                 BEGIN
                   SET @LACCOUNT = @GACCOUNT; 

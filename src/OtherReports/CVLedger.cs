@@ -153,7 +153,7 @@ namespace Dorleno.OtherReports
                 Header = "Particulars",
                 Footer = "",
                 FieldName = "PART",
-                Function = "ONEX.GETPARTICULARSEX (TRANS, ACCOUNT, OACCOUNT, DOCUMENT)" //For Backward Support of Transactions
+                Function = "ONEX.GETPARTICULARSEX (TRANS, ACCOUNT, OACCOUNT, DOCUMENT) AS PART" //For Backward Support of Transactions
             };
             CVGrid.Columns.Add(C);
 

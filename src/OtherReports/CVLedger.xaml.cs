@@ -106,7 +106,7 @@ namespace Dorleno.OtherReports
             Column.Header = "Particulars";
             Column.Footer = "";
             Column.FieldName = "PART";
-            Column.Function = "ONEX.GETPARTICULARSEX (TRANS, ACCOUNT, OACCOUNT, DOCUMENT)";
+            Column.Function = "ONEX.GETPARTICULARSEX (TRANS, ACCOUNT, OACCOUNT, DOCUMENT) AS PART";
             CVGrid.Columns.Add(Column);
             Column = new DGridColumn(DGridColumnType.TextBox, CVGrid);
             Column.DataType = DGridDataType.Decimal;

@@ -197,8 +197,7 @@ namespace Dorleno.OtherReports
         public async Task<bool> GetTransAsync()
         {
             bool Success = false;
-            DateTime StartDate = From.Date!.Value.GetJustDate();
-            DateTime EndDate = To.Date!.Value.GetJustDate();
+            DateTime StartDate, EndDate;
             StartWait();
             // The table is cleared before the query, so a failed refresh leaves the grid empty
             // instead of showing the previous result.
@@ -207,6 +206,8 @@ namespace Dorleno.OtherReports
             SqlConnection Connection = null;
             try
             {
+                StartDate = From.Date!.Value.GetJustDate();
+                EndDate = To.Date!.Value.GetJustDate();
                 // The period must run forwards and lie within the StartAllDate to EndAllDate
                 // range. For example, a From date after the To date throws here, and the error is
                 // shown before any connection is opened.
@@ -275,6 +276,7 @@ namespace Dorleno.OtherReports
             }
             // The grid is reset even after a failure, so it shows the now empty table.
             if (Success) BuildReport(TEMP);
+            else CollectGrid.SetFooter("AMOUNT", "");
             CollectGrid.Reset();
             PushFocus();
             return Success;

@@ -686,7 +686,7 @@ namespace Dorleno.OtherReports
                 // For an online order, the customer is the user when the user type is 'A',
                 // otherwise the order's account. The salesman is named only when the user type is
                 // 'S'.
-                Sql += " UNION " +
+                Sql += " UNION ALL " +
                        "SELECT 'O' AS TYPE, 0 AS ID, 0 AS DOCUMENT, H.DATE, '' AS NUMBER, ONEX.GETACCOUNT(IIF(H.USERTYPE = 'A', H.USERID, H.ACCOUNT)) AS CUSTOMER, IIF(H.USERTYPE = 'S', ONEX.GETENTITY('S', H.USERID), '') AS SALESMAN, D.QUANTITY, ONEX.GETDATESORT(H.DATE) AS SORTCOL " +
                        "FROM ONEX.OHEAD AS H INNER JOIN ONEX.ODETAIL AS D ON D.OHEAD = H.ID WHERE H.DATE <= @DATE AND D.GOODS = @GOODS AND H.STATUS = 'C'; ";
 

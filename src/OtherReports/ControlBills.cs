@@ -448,9 +448,9 @@ namespace Dorleno.OtherReports
                         Command.CommandText = CommandText;
                         Command.ExecuteNonQuery();
 
-                        CommandText = "INSERT INTO ONEX." + DetailTableName + " (TRANS, DOCUMENT, DATE, DTYPE, NUMBER, PEOPLE, SALESMAN, " +
+                        CommandText = "INSERT INTO ONEX." + DetailTableName + " (TRANS, DOCUMENT, DATE, DTYPE, NUMBER, PEOPLE, SALESMAN, CONSULTANT, " +
                             "AMOUNT, CREDITPERIOD, BALANCE, DUEDATE, DAYS, TODAY, SORTCOL) SELECT TRANS, DOCUMENT, DATE, DTYPE, NUMBER, " +
-                            "PEOPLE, SALESMAN, AMOUNT, CREDITPERIOD, BALANCE, DUEDATE, DAYS, TODAY, SORTCOL FROM ONEX." + TableName +
+                            "PEOPLE, SALESMAN, CONSULTANT, AMOUNT, CREDITPERIOD, BALANCE, DUEDATE, DAYS, TODAY, SORTCOL FROM ONEX." + TableName +
                             " WHERE PEOPLE = " + People.ToString();
 
                         String Filter = GetFilter();

@@ -459,9 +459,9 @@ namespace Dorleno.OtherReports
                         // Rows are limited to the selected party. The summary filter is then
                         // appended with AND because a WHERE is already present, and the rows are
                         // inserted in SORTCOL order.
-                        Query = "INSERT INTO ONEX." + DetailTableName + " (TRANS, DOCUMENT, DATE, DTYPE, NUMBER, PEOPLE, SALESMAN, " +
+                        Query = "INSERT INTO ONEX." + DetailTableName + " (TRANS, DOCUMENT, DATE, DTYPE, NUMBER, PEOPLE, SALESMAN, CONSULTANT, " +
                             "AMOUNT, CREDITPERIOD, BALANCE, DUEDATE, DAYS, TODAY, SORTCOL) " +
-                            "SELECT TRANS, DOCUMENT, DATE, DTYPE, NUMBER, PEOPLE, SALESMAN, AMOUNT, CREDITPERIOD, BALANCE, DUEDATE, DAYS, TODAY, SORTCOL " +
+                            "SELECT TRANS, DOCUMENT, DATE, DTYPE, NUMBER, PEOPLE, SALESMAN, CONSULTANT, AMOUNT, CREDITPERIOD, BALANCE, DUEDATE, DAYS, TODAY, SORTCOL " +
                             "FROM ONEX." + TableName + " WHERE PEOPLE = " + People.ToString();
 
                         string F = GetFilter();
@@ -481,7 +481,7 @@ namespace Dorleno.OtherReports
                         // returns one; it is handed to the report.
                         decimal Total = 0;
                         var RetVal = Command.ExecuteScalar();
-                        if (RetVal != null) 
+                        if (RetVal != null && RetVal != DBNull.Value) 
                             Total = (decimal) RetVal;
 
                         // Closed before the modal report opens, so the connection is not held

@@ -414,8 +414,8 @@ namespace Dorleno.OtherReports
                     CSGrid.DeleteColumn(P.QuantityField);
                     CSGrid.DeleteColumn(P.AmountField);
 
-                    T.Columns.Remove(T.Columns[P.QuantityField]);
-                    T.Columns.Remove(T.Columns[P.AmountField]);
+                    if (T.Columns.Contains(P.QuantityField)) { T.Columns.Remove(P.QuantityField); }
+                    if (T.Columns.Contains(P.AmountField)) { T.Columns.Remove(P.AmountField); }
                 }
 
                 // The new period is added only after the old columns are removed, because it has
@@ -547,15 +547,18 @@ namespace Dorleno.OtherReports
                     StatusBox.Text = Utility.GetUpdatedTime();
                 }
 
-                // Footers are set after Reset for all periods, including after a failure;
+                // Footers are set after Reset for every period whose columns are in the grid,
+                // including after a failure;
                 // GetTotals is expected to cope with a period whose table was never filled.
                 CSGrid.Reset();
 
                 foreach (ReportPeriod P in Periods)
                 {
                     P.GetTotals();
-                    CSGrid.GetColumn(P.QuantityField).Footer = P.QuantityTotal.ToString(Settings.Global.QuantityFormat);
-                    CSGrid.GetColumn(P.AmountField).Footer = P.AmountTotal.ToString(Settings.Global.NumberFormat);
+                    DGridColumn QCol = CSGrid.GetColumn(P.QuantityField);
+                    if (QCol != null) { QCol.Footer = P.QuantityTotal.ToString(Settings.Global.QuantityFormat); }
+                    DGridColumn ACol = CSGrid.GetColumn(P.AmountField);
+                    if (ACol != null) { ACol.Footer = P.AmountTotal.ToString(Settings.Global.NumberFormat); }
                 }
 
                 CSGrid.RefreshGrid();

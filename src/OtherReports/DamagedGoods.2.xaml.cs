@@ -192,7 +192,7 @@ namespace Dorleno.OtherReports
             DAMGrid.Columns.Add(DGC);
 
             // An empty filter means GetFilter failed, for example on an invalid period, and the
-            // grid then opens unfiltered.
+            // grid then opens with only the location condition.
             string LocFilter = GetFilter();
             if (!string.IsNullOrEmpty(LocFilter))
             {
@@ -204,7 +204,11 @@ namespace Dorleno.OtherReports
             }
             else
             {
-                DAMGrid.BrowseData = new SQLBrowse(DAMGrid, ConnectionString.Database, "ONEX.DAMHEAD", null, null);
+                Dictionary<string, string> Filters = new Dictionary<string, string>
+                {
+                    { FilterName, "LOCATION = " + Settings.Location.ToString() }
+                };
+                DAMGrid.BrowseData = new SQLBrowse(DAMGrid, ConnectionString.Database, "ONEX.DAMHEAD", null, Filters);
             }
 
             DAMGrid.Start();
@@ -226,9 +230,9 @@ namespace Dorleno.OtherReports
             }
             else
             {
-                // When the filter cannot be built, the old filter is dropped, so the grid shows
-                // every record instead of the previous selection.
-                DAMGrid.RemoveWhere(FilterName, true);
+                // When the filter cannot be built, only the location condition is kept, so the
+                // grid never shows other locations.
+                DAMGrid.AddWhere(FilterName, "LOCATION = " + Settings.Location.ToString());
             }
 
             // Reset reloads the rows so the changed where clause takes effect.
@@ -358,9 +362,10 @@ namespace Dorleno.OtherReports
             if (this.IsValid() && DAMGrid.HasRows())
             {
                 SqlConnection Connection = null;
-                // The grid drops the current row only when the delete raised no error. If the
-                // operator answers No, DeleteError stays NoError and RepostionDelete still runs.
+                // The grid drops the current row only when the delete ran and raised no error. If
+                // the operator answers No, Deleted stays false and the row is kept.
                 ErrorReturnResult DeleteError = ErrorReturnResult.NoError;
+                bool Deleted = false;
 
                 try
                 {
@@ -418,6 +423,7 @@ namespace Dorleno.OtherReports
                         Command.Parameters.AddWithValue("@SESSION", Settings.Session);
                         Command.Parameters.AddWithValue("@ID", AutoInc);
                         Command.ExecuteNonQuery();
+                        Deleted = true;
                     }
                 }
                 catch (Exception ex)
@@ -429,7 +435,7 @@ namespace Dorleno.OtherReports
                     ConnectionString.CloseConnection(Connection);
                 }
 
-                if (DeleteError == ErrorReturnResult.NoError)
+                if (Deleted && DeleteError == ErrorReturnResult.NoError)
                 {
                     DAMGrid.RepostionDelete();
                 }

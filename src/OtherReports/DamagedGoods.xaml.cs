@@ -176,8 +176,7 @@ namespace Dorleno.OtherReports
             column.HorizontalContentAlignment = HorizontalAlignment.Right;
             DAMGrid.Columns.Add(column);
             // GetFilter returns an empty string when the period is invalid or the sort-key lookup
-            // fails. In that case the grid starts with no where clause at all, not even the
-            // location condition.
+            // fails. In that case the grid starts with only the location condition.
             string Filter = GetFilter();
             if (!string.IsNullOrEmpty(Filter))
             {
@@ -187,7 +186,9 @@ namespace Dorleno.OtherReports
             }
             else
             {
-                DAMGrid.BrowseData = new SQLBrowse(DAMGrid, ConnectionString.Database, "ONEX.DAMHEAD", null, null);
+                Dictionary<string, string> wheres = new Dictionary<string, string>();
+                wheres.Add(FilterName, "LOCATION = " + Settings.Location.ToString());
+                DAMGrid.BrowseData = new SQLBrowse(DAMGrid, ConnectionString.Database, "ONEX.DAMHEAD", null, wheres);
             }
             DAMGrid.Start();
         }
@@ -198,8 +199,8 @@ namespace Dorleno.OtherReports
         }
 
         /// <summary>
-        /// Replaces the FilterName clause with the current selector values, or removes it when
-        /// GetFilter returned empty, then reloads through Reset.
+        /// Replaces the FilterName clause with the current selector values, or with the location
+        /// condition alone when GetFilter returned empty, then reloads through Reset.
         /// </summary>
         public void RefreshGrid()
         {
@@ -210,7 +211,7 @@ namespace Dorleno.OtherReports
             }
             else
             {
-                DAMGrid.RemoveWhere(FilterName, true);
+                DAMGrid.AddWhere(FilterName, "LOCATION = " + Settings.Location.ToString());
             }
             DAMGrid.Reset();
             PushFocus();
@@ -327,6 +328,7 @@ namespace Dorleno.OtherReports
             {
                 SqlConnection Connection = null;
                 ErrorReturnResult result = ErrorReturnResult.NoError;
+                bool Deleted = false;
                 try
                 {
                     int ID = 0;
@@ -369,6 +371,7 @@ namespace Dorleno.OtherReports
                         cmd.Parameters.AddWithValue("@SESSION", Settings.Session);
                         cmd.Parameters.AddWithValue("@ID", ID);
                         cmd.ExecuteNonQuery();
+                        Deleted = true;
                     }
                 }
                 catch (Exception ex)
@@ -379,9 +382,9 @@ namespace Dorleno.OtherReports
                 {
                     ConnectionString.CloseConnection(Connection);
                 }
-                // result holds what ShowError returned, so the grid is repositioned only when no
-                // exception reached the catch.
-                if (result == ErrorReturnResult.NoError)
+                // result holds what ShowError returned, so the grid is repositioned only when the
+                // delete ran and no exception reached the catch.
+                if (Deleted && result == ErrorReturnResult.NoError)
                 {
                     DAMGrid.RepostionDelete();
                 }

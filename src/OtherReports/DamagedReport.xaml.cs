@@ -206,7 +206,7 @@ namespace Dorleno.OtherReports
         /// replaced on balanced transactions with document ids 4 to 9. Their quantity is divided by
         /// IV.CONVERSION when positive and placed by the document's MOVEMENT: quantity 24,
         /// conversion 12 and movement 'O' give OUTWARDS 2 and INWARDS 0. Ordering by DATESORT then
-        /// TYPE puts 'D' rows before 'T' rows on the same date, and UNION drops duplicate rows.
+        /// TYPE puts 'D' rows before 'T' rows on the same date, and UNION ALL keeps every row.
         /// </summary>
         public async Task<bool> GetTransactionsAsync(int Account, int Goods)
         {
@@ -220,7 +220,7 @@ namespace Dorleno.OtherReports
 D.QUANTITY AS INWARDS, (D.QUANTITY - D.QUANTITY) AS OUTWARDS,
 ONEX.GETDATESORT(H.DATE) AS DATESORT FROM ONEX.DAMDETAIL AS D INNER JOIN 
 ONEX.DAMHEAD AS H ON D.DAMHEAD = H.ID
-WHERE H.ACCOUNT = @ACCOUNT AND H.LOCATION = @LOCATION AND D.GOODS = @GOODS UNION
+WHERE H.ACCOUNT = @ACCOUNT AND H.LOCATION = @LOCATION AND D.GOODS = @GOODS UNION ALL
 SELECT T.ID, T.DOCUMENT, T.DATE, T.NUMBER, 'T' AS TYPE, ONEX.GETPARTICULARS (T.ID, 0, T.DOCUMENT) AS PART,
 IIF(M.MOVEMENT = 'I', IIF(IV.CONVERSION > 0, I.QUANTITY / IV.CONVERSION, I.QUANTITY), 0) AS INWARDS,
 IIF(M.MOVEMENT = 'O', IIF(IV.CONVERSION > 0, I.QUANTITY / IV.CONVERSION, I.QUANTITY), 0) AS OUTWARDS,

@@ -332,10 +332,10 @@ namespace Dorleno.OtherReports
 
 			// #GTA holds one row per inventory line of balanced documents of type 'R' and document
 			// 4, on non-cash accounts, dated on or before @DATE. DAYS is how many days that
-			// document lies before @DATE. #GTB keeps the greatest DAYS for each goods and batch;
-			// for documents 10 and 3 days before @DATE it keeps 10. #BLS joins back on that DAYS
+			// document lies before @DATE. #GTB keeps the smallest DAYS for each goods and batch;
+			// for documents 10 and 3 days before @DATE it keeps 3. #BLS joins back on that DAYS
 			// value to recover date, number and account. DISTINCT merges several lines of one
-			// document, but two documents with the same DAYS still give two rows.
+			// document, and of two documents with the same DAYS only the higher ID is kept.
 			S = "SELECT " +
 				"	T.ID AS TRANS, " +
 				"	T.DATE AS DATE, " +
@@ -350,7 +350,7 @@ namespace Dorleno.OtherReports
 				"	T.TYPE = 'R' AND T.DOCUMENT = 4 AND T.BALANCE = 'Y' AND T.DATE <= @DATE AND A.CASH = 'N' " + (Location > 0 ? "AND IV.LOCATION = @LOCATION" : "") + "; " +
 				
 				"SELECT " +
-				"	GOODS, BATCH, MAX(DAYS) AS DAYS INTO #GTB " +
+				"	GOODS, BATCH, MIN(DAYS) AS DAYS INTO #GTB " +
 				"FROM " +
 				"	#GTA " +
 				"GROUP BY " +
@@ -364,7 +364,9 @@ namespace Dorleno.OtherReports
 				"	GA.NUMBER, " +
 				"	GA.ACCOUNT INTO #BLS " +
 				"FROM " +
-				"	#GTA AS GA INNER JOIN #GTB AS GB ON GA.GOODS = GB.GOODS AND GA.BATCH = GB.BATCH AND GA.DAYS = GB.DAYS; "; 
+				"	#GTA AS GA INNER JOIN #GTB AS GB ON GA.GOODS = GB.GOODS AND GA.BATCH = GB.BATCH AND GA.DAYS = GB.DAYS " +
+				"WHERE " +
+				"	GA.TRANS = (SELECT MAX(X.TRANS) FROM #GTA AS X WHERE X.GOODS = GA.GOODS AND X.BATCH = GA.BATCH AND X.DAYS = GA.DAYS); "; 
 
 			// Get Balance.
 
@@ -412,8 +414,8 @@ namespace Dorleno.OtherReports
 			S += "SELECT BH.GOODS, BH.BATCH, BH.NAME AS NAME, BH.EXPDATE, BH.RATE, BH.STOCK, BH.RATE * BH.STOCK AS AMOUNT, SUP.ACCOUNT, SUP.DATE, SUP.NUMBER INTO #REPORT FROM #BATCHES AS BH LEFT OUTER JOIN #BLS AS SUP ON BH.BATCH = SUP.BATCH";
 
 			// The left join on batch keeps batches without supplier history, with null supplier
-			// columns. When a supplier is chosen, this WHERE drops those batches. A batch with two
-			// rows in #BLS appears twice.
+			// columns. When a supplier is chosen, this WHERE drops those batches. Each batch has at
+			// most one row in #BLS.
 			if (Account.ID > 0) S += " WHERE SUP.ACCOUNT = @ACCOUNT";
 			S += "; ";
 			

@@ -763,7 +763,7 @@ namespace Dorleno.OtherReports
                     {
                         // Items with group 0 (or manufacturer 0 in "C" mode) are added after all
                         // trees, at level 0.
-                        if ((drawMode == "G") ? (int)R["GOODSGROUP"] == 0 : (int)R["GOODSCOMPANY"] == 0)
+                        if ((drawMode == "G") ? (R["GOODSGROUP"] == DBNull.Value || (int)R["GOODSGROUP"] == 0) : (R["GOODSCOMPANY"] == DBNull.Value || (int)R["GOODSCOMPANY"] == 0))
                         {
                             DataRow Res = GetResultRow(R);
                             if (Res != null)
@@ -838,9 +838,8 @@ namespace Dorleno.OtherReports
                 {
                     foreach (DataRow R in items.Rows)
                     {
-                        // Relies on the GOODSGROUP and GOODSCOMPANY columns already holding 0
-                        // instead of DBNull, which PrepareTables ensures.
-                        if ((int)((drawMode == "G") ? R["GOODSGROUP"] : R["GOODSCOMPANY"]) == Id)
+                        // A GOODSGROUP or GOODSCOMPANY still holding DBNull matches no Id.
+                        if (((drawMode == "G") ? R["GOODSGROUP"] : R["GOODSCOMPANY"]) is int gid && gid == Id)
                         {
                             DataRow Res = GetResultRow(R);
                             if (Res != null)
@@ -1010,6 +1009,7 @@ namespace Dorleno.OtherReports
         {
             DataRow currentRow = (DataRow)o;
             GridRowColor.IsItalic = false;
+            GridRowColor.BackColor = false;
             GridRowColor.Foreground = AllColors.InnerBrush;
             if (column.Grid.Name == "MarginsGrid")
             {

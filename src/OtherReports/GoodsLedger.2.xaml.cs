@@ -769,12 +769,14 @@ namespace Dorleno.OtherReports
             decimal Margin = decimal.Zero;
             StartWait();
             SqlConnection Connection = null;
-            // These dates are read before the try block, so a date box with no value throws here
-            // instead of reaching the error message and StopWait.
-            DateTime FromDate = From.Date.Value.Date.GetJustDate();
-            DateTime ToDate = To.Date.Value.Date.GetJustDate();
+            // These dates are declared before the try block, because the dialog below uses them,
+            // and read inside it, so a date box with no value reaches the error message and StopWait.
+            DateTime FromDate = DateTime.MinValue;
+            DateTime ToDate = DateTime.MinValue;
             try
             {
+                FromDate = From.Date.Value.Date.GetJustDate();
+                ToDate = To.Date.Value.Date.GetJustDate();
                 if (FromDate > ToDate)
                 {
                     throw (new DorlenoException("Invalid Period !"));

@@ -1018,11 +1018,14 @@ namespace Dorleno.OtherReports
             decimal Margin = 0;
             StartWait();
             SqlConnection Connection = null;
-            DateTime FromDate = From.Date.Value.Date.GetJustDate();
-            DateTime ToDate = To.Date.Value.Date.GetJustDate();
+            DateTime FromDate = default;
+            DateTime ToDate = default;
 
             try
             {
+                FromDate = From.Date.Value.Date.GetJustDate();
+                ToDate = To.Date.Value.Date.GetJustDate();
+
                 if (FromDate > ToDate)
                 {
                     throw new DorlenoException("Invalid Period !");

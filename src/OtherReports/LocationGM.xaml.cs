@@ -552,7 +552,7 @@ namespace Dorleno.OtherReports
                 {
                     foreach (DataRow I in Items.Rows)
                     {
-                        if (((DrawMode == "G") ? (int)I["GOODSGROUP"] : (int)I["GOODSCOMPANY"]) == 0)
+                        if (((DrawMode == "G") ? (I["GOODSGROUP"] as int? ?? 0) : (I["GOODSCOMPANY"] as int? ?? 0)) == 0)
                         {
                             AddItemRow(I, 0);
                         }
@@ -606,7 +606,7 @@ namespace Dorleno.OtherReports
                 {
                     foreach (DataRow I in Items.Rows)
                     {
-                        if (((DrawMode == "G") ? (int)I["GOODSGROUP"] : (int)I["GOODSCOMPANY"]) == Index)
+                        if (((DrawMode == "G") ? (I["GOODSGROUP"] as int? ?? 0) : (I["GOODSCOMPANY"] as int? ?? 0)) == Index)
                         {
                             AddItemRow(I, Level);
                         }

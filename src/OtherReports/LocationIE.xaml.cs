@@ -309,7 +309,7 @@ namespace Dorleno.OtherReports
         }
         public Task<bool> DrawReportAsync()
         {
-            return Task.Run(() => DrawReport());
+            return Task.FromResult(DrawReport());
         }
         public bool DrawReport()
         {

@@ -29,6 +29,8 @@ namespace Dorleno.OtherReports
     {
       InitializeComponent();
 
+      Vendor.Unchecked += Mode_Checked;
+
       CommonProperties.SetWindowProperties( this );
     }
 
@@ -210,8 +212,8 @@ namespace Dorleno.OtherReports
         CurrentStock = QA.IsChecked.GetValueOrDefault() ? "A" : ( QP.IsChecked.GetValueOrDefault() ? "P" : "N" );
         Variance = RA.IsChecked.GetValueOrDefault() ? "A" : ( RP.IsChecked.GetValueOrDefault() ? "P" : "N" );
 
-        // Vendor raises only Checked, not Unchecked, so clearing the box does not reset AutoVendor
-        // through this handler.
+        // Vendor's Unchecked is also routed to this handler in the constructor, so clearing the box
+        // resets AutoVendor.
         AutoVendor = Vendor.IsChecked.Value;
       }
     }

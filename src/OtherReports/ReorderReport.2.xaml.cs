@@ -193,10 +193,8 @@ namespace Dorleno.OtherReports
 			RORGrid.Columns.Add(new DGridColumn(DGridColumnType.TextBox, RORGrid) { DataType = DGridDataType.String, Header = "Unit", Footer = "", FieldName = "UNITNAME", Function = GetUnit(), FunctionDelegate = GetUnit });
 			RORGrid.Columns.Add(new DGridColumn(DGridColumnType.CheckBox, RORGrid) { Header = "R", ToolTip = "Reorder Level\nfor " + Settings.BatchesCaption + " only", Footer = "", FieldName = "BREORDER",
 				GetBool = b => b == "Y", HorizontalContentAlignment = HorizontalAlignment.Center });
-			// Location is placed into the SQL text when the column is created. Later location
-			// changes go only to the columns that have a FunctionDelegate.
 			RORGrid.Columns.Add(new DGridColumn(DGridColumnType.CheckBox, RORGrid) { Header = "M", ToolTip = "Reorder Level\nSaved Manually", Footer = "", FieldName = "REOM",
-				Function = "ONEX.GETREOMANUAL(" + Location + ", ID, 0) AS REOM", GetBool = b => b == "Y", HorizontalContentAlignment = HorizontalAlignment.Center });
+				Function = GetReoManual(), FunctionDelegate = GetReoManual, GetBool = b => b == "Y", HorizontalContentAlignment = HorizontalAlignment.Center });
 			RORGrid.Columns.Add(new DGridColumn(DGridColumnType.TextBox, RORGrid) { DataType = DGridDataType.Decimal, Header = "Reorder", Footer = "", ToolTip = "Reorder Level", FieldName = "ROL",
 				FormatString = Settings.Global.QuantityFormat, Function = GetReo(), FunctionDelegate = GetReo, CoerceDecimal = Utility.CoerceDecimal, HorizontalContentAlignment = HorizontalAlignment.Right });
 			RORGrid.Columns.Add(new DGridColumn(DGridColumnType.TextBox, RORGrid) { DataType = DGridDataType.Decimal, Header = "Stock", Footer = "", ToolTip = "Stock\nas on Report Date", FieldName = "STOCK",
@@ -283,7 +281,7 @@ namespace Dorleno.OtherReports
 		/// </summary>
 		public DGridRowColor RowColor(object o, DGridColumn column)
 		{
-			if (column.FieldName == "VARIANCE" && (decimal?)((DataRow)o)["VARIANCE"] < 0M)
+			if (column.FieldName == "VARIANCE" && (((DataRow)o)["VARIANCE"] as decimal?) < 0M)
 			{
 				return GridRowColor;
 			}
@@ -442,7 +440,7 @@ namespace Dorleno.OtherReports
 		/// </summary>
 		public DGridRowColor BRowColor(object o, DGridColumn column)
 		{
-			if (column.FieldName == "VARIANCE" && (decimal?)((DataRow)o)["VARIANCE"] < 0M)
+			if (column.FieldName == "VARIANCE" && (((DataRow)o)["VARIANCE"] as decimal?) < 0M)
 			{
 				return BGridRowColor;
 			}
@@ -466,6 +464,10 @@ namespace Dorleno.OtherReports
 		public string GetReo()
 		{
 			return "ONEX.GETREO('R', '" + (Unit.IsChecked == true ? "U" : "D") + "', " + Location + ", " + (Goods == 0 ? "ID" : Goods.ToString()) + ", " + (Goods == 0 ? "0" : "ID") + ")";
+		}
+		private string GetReoManual()
+		{
+			return "ONEX.GETREOMANUAL(" + Location + ", ID, 0) AS REOM";
 		}
 		public string GetLead()
 		{

@@ -378,7 +378,8 @@ namespace Dorleno.OtherReports
             C.ToolTip = "Reorder Level\nSaved Manually";
             C.Footer = "";
             C.FieldName = "REOM";
-            C.Function = "ONEX.GETREOMANUAL(" + Location.ToString() + ", ID, 0) AS REOM";
+            C.Function = GetReoManual();
+            C.FunctionDelegate = GetReoManual;
             C.GetBool = delegate (string b) { return b == "Y" ? true : false; };
             C.HorizontalContentAlignment = HorizontalAlignment.Center;
             RORGrid.Columns.Add(C);
@@ -594,7 +595,7 @@ namespace Dorleno.OtherReports
             DataRow R = (DataRow)o;
             if (column.FieldName == "VARIANCE")
             {
-                decimal D = (decimal)R["VARIANCE"];
+                decimal D = R["VARIANCE"] != DBNull.Value ? (decimal)R["VARIANCE"] : 0;
                 if (D < 0.0m)
                 {
                     return GridRowColor;
@@ -928,7 +929,7 @@ namespace Dorleno.OtherReports
             DataRow R = (DataRow)o;
             if (column.FieldName == "VARIANCE")
             {
-                decimal D = (decimal)R["VARIANCE"];
+                decimal D = R["VARIANCE"] != DBNull.Value ? (decimal)R["VARIANCE"] : 0;
                 if (D < 0.0m)
                 {
                     return BGridRowColor;
@@ -944,6 +945,11 @@ namespace Dorleno.OtherReports
         public string GetUnit()
         {
             return "ONEX.GETMUNIT(UNIT, '"+(Unit.IsChecked.Value ? "U" : "D")+"')";
+        }
+
+        private string GetReoManual()
+        {
+            return "ONEX.GETREOMANUAL(" + Location.ToString() + ", ID, 0) AS REOM";
         }
 
         /// <summary>

@@ -19,6 +19,7 @@ namespace Dorleno.OtherReports
   public partial class StockAge : Window
   {
     private DGridRowColor GridRowColor;
+    private DateTime ReportDate;
 
     public int Location = Settings.Location;
     public string MainTable = "";
@@ -311,11 +312,11 @@ namespace Dorleno.OtherReports
     public async Task<bool> ReportAsync()
     {
       bool Done = false;
-      StartWait();
-      DateTime RDate = Date.Date.Value.Date.GetJustDate();
       SqlConnection Connection = null;
       try
       {
+        StartWait();
+        DateTime RDate = Date.Date.Value.Date.GetJustDate();
         // #RESULT is a session temp table, so it lives only as long as this connection. The same
         // Command and Connection must run STOCKAGE and then copy from #RESULT before the
         // connection is closed in finally.
@@ -408,6 +409,7 @@ namespace Dorleno.OtherReports
         Command.CommandText = Sql;
         await Command.ExecuteNonQueryAsync();
 
+        ReportDate = RDate;
         Done = true;
       }
       catch (Exception E)
@@ -439,7 +441,7 @@ namespace Dorleno.OtherReports
       bool Done = false;
       string subcapion = "";
 
-      DateTime RDate = Date.Date.Value.Date.GetJustDate();
+      DateTime RDate = ReportDate;
       StringBuilder SB = new StringBuilder();
 
       SqlConnection Connection = null;
@@ -491,7 +493,7 @@ namespace Dorleno.OtherReports
             throw new DorlenoException(ErrorStrings.DataReadError);
           }
 
-          subcapion = subcapion + "\nPeriod : " + Settings.StartAllDate.Value.GetJustDate().ToString(Settings.Global.DateFormatString) + " To " + Date.Date.Value.Date.GetJustDate().ToString(Settings.Global.DateFormatString);
+          subcapion = subcapion + "\nPeriod : " + Settings.StartAllDate.Value.GetJustDate().ToString(Settings.Global.DateFormatString) + " To " + RDate.ToString(Settings.Global.DateFormatString);
           subcapion = subcapion + "\nLocation : " + LocationName.Text;
 
           Connection = await ConnectionString.GetConnectionAsync();

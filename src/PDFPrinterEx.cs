@@ -416,14 +416,14 @@ namespace Dorleno
                         // except description and serial controls.
                         if (HasDescription || HasSerial)
                         {
-                            if (HasDescription && (string)r["NAME"] == PrintHelper.LineDescription &&
-                                    !string.IsNullOrEmpty((string)row[PrintHelper.LineDescription]))
+                            if (HasDescription && (r["NAME"] as string) == PrintHelper.LineDescription &&
+                                    !string.IsNullOrEmpty(row[PrintHelper.LineDescription] as string))
                                 PrintControl(r, row);
-                            if (HasSerial && PrintHelper.SerialList.Contains((string)r["NAME"])
-                                && !string.IsNullOrEmpty((string)row[(string)r["NAME"]]))
+                            if (HasSerial && PrintHelper.SerialList.Contains(r["NAME"] as string)
+                                && !string.IsNullOrEmpty(row[(string)r["NAME"]] as string))
                                 PrintControl(r, row);
-                            if (HasSerial && PrintHelper.SerialList.Contains((string)r["PROPERTYNAME"])
-                                && !string.IsNullOrEmpty((string)row[(string)r["PROPERTYNAME"]]))
+                            if (HasSerial && PrintHelper.SerialList.Contains(r["PROPERTYNAME"] as string)
+                                && !string.IsNullOrEmpty(row[(string)r["PROPERTYNAME"]] as string))
                                 PrintControl(r, row);
                         }
                         else
@@ -448,7 +448,7 @@ namespace Dorleno
             // The band where footer items may appear on non-last pages. It runs from the end of
             // the rows down by FooterEnd, or by the full footer when there is no cut.
             FooterSegmentStart = MarginY + (Header - HeaderStart) + Delta;
-            FooterSegmentEnd = FooterSegmentStart + (PrintFormFooterEnd > 0 ? PrintFormFooterEnd : Footer);
+            FooterSegmentEnd = FooterSegmentStart + FooterEnd;
 
             foreach (DataRow r in PrintData.Controls.Rows)
             {
@@ -917,6 +917,9 @@ namespace Dorleno
                             xGraphics.TranslateTransform(-1 * (Xr), -1 * (Yr));
                         }
                     }
+                    image.Dispose();
+                    if (PrintData.ControlData.Picture == PrintHelper.QRCode || PrintData.ControlData.Picture == PrintHelper.Barcode)
+                    { File.Delete(filename); }
                 }
             }
         }
@@ -1007,6 +1010,8 @@ namespace Dorleno
                             xGraphics.TranslateTransform(-1 * (Xr), -1 * (Yr));
                         }
                     }
+                    image.Dispose();
+                    File.Delete(filename);
                 }
             }
         }

@@ -240,13 +240,16 @@ namespace Dorleno
             bool virtualKeyboardDone = false;
             try
             {
-                HttpClient httpClient = new HttpClient();
-                // The body is written whatever the HTTP status, so an error page can end up in the
-                // file and the method still returns true.
-                HttpResponseMessage response = await httpClient.GetAsync(url);
-                var fileStream = await response.Content.ReadAsByteArrayAsync();
-                System.IO.File.WriteAllBytes(FileName, fileStream);
-                virtualKeyboardDone = true;
+                // A non-success HTTP status throws before the body is written, so the method
+                // returns false instead of saving an error page.
+                using (HttpClient httpClient = new HttpClient())
+                using (HttpResponseMessage response = await httpClient.GetAsync(url))
+                {
+                    response.EnsureSuccessStatusCode();
+                    var fileStream = await response.Content.ReadAsByteArrayAsync();
+                    System.IO.File.WriteAllBytes(FileName, fileStream);
+                    virtualKeyboardDone = true;
+                }
             }
             catch (System.Exception ex)
             {

@@ -265,7 +265,6 @@ namespace Dorleno.People
 				}
 				catch (Exception e)
 				{
-					this.Invalidate();
 					ExceptionMessage.ShowError (e, Title);
 				}
 			}

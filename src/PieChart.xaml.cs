@@ -262,6 +262,7 @@ namespace Dorleno
         {
             // The visual board takes the place of Board in row 1, column 0 with the same 12
             // margin, and Board is collapsed so that the two do not overlap.
+            if (ChartBoard != null) { GraphHolder.Children.Remove(ChartBoard); }
             ChartBoard = new PieChartBoard(this);
             Grid.SetRow(ChartBoard, 1);
             Grid.SetColumn(ChartBoard, 0);
@@ -396,7 +397,7 @@ namespace Dorleno
                 {
                     DrawPieChart();
                 }
-                else
+                else if (ChartBoard != null)
                 {
                     ChartBoard.Render += 1;
                 }

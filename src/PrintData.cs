@@ -636,6 +636,7 @@ namespace Dorleno
         public double Footer;
         public double LeftMargin;
         public double TopMargin;
+        public double RightMargin;
         public double BottomMargin;
         public double DeltaX;
         public double DeltaY;
@@ -767,6 +768,7 @@ namespace Dorleno
             Footer = (double)R["FOOTER"];
             LeftMargin = (double)R["LEFTMARGIN"];
             TopMargin = (double)R["TOPMARGIN"];
+            RightMargin = (double)R["RIGHTMARGIN"];
             BottomMargin = (double)R["BOTTOMMARGIN"];
             // HEADERSTART, FOOTEREND and FULLFIRSTPAGE are read only when the table has them.
             // Otherwise the previous values are kept.

@@ -83,7 +83,7 @@ public static class PrintDataSet
 		printData.Fields.Add(new PrintField(PrintPagePart.Header, PrintFieldType.String, "CompanyEmail", "Company : e-Mail Address", false));
 		printData.Fields.Add(new PrintField(PrintPagePart.Header, PrintFieldType.String, "CompanyWebsite", "Company : Website Address", false));
 		// The label takes the configured state wording at build time.
-		printData.Fields.Add(new PrintField(PrintPagePart.Header, PrintFieldType.String, "CompanyState", "Company : " + Settings.Global.StateName + " Name", false));
+		printData.Fields.Add(new PrintField(PrintPagePart.Header, PrintFieldType.String, "CompanyState", "Company : " + Settings.Global.StateType + " Name", false));
 		printData.Fields.Add(new PrintField(PrintPagePart.Header, PrintFieldType.String, "CompanyCountry", "Company : Country Name", false));
 		printData.Fields.Add(new PrintField(PrintPagePart.Header, PrintFieldType.String, "CompanyCurrency", "Company : Currency Name", false));
 		// The label uses the country's own name for the tax identification number, read once at

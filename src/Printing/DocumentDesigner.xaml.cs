@@ -129,7 +129,7 @@ namespace Dorleno.Printing
 		/// </summary>
 		private void Document_Changed(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
 		{
-			if(Started)
+			if(Started && GetCurrentDocument() != null)
 			{
 				SetFilter();
 			}
@@ -137,7 +137,7 @@ namespace Dorleno.Printing
 
 		private void Type_Checked(object sender, System.Windows.RoutedEventArgs e)
 		{
-			if(Started)
+			if(Started && GetCurrentDocument() != null)
 			{
 				SetFilter();
 			}

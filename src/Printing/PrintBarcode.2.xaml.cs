@@ -990,6 +990,7 @@ namespace Dorleno.Printing
         {
             IsEPC = true;
             await PrintAsync();
+            IsEPC = false;
         }
 
 

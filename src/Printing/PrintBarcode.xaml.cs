@@ -1010,6 +1010,7 @@ namespace Dorleno.Printing
       IsEPC = true;
 
       await PrintAsync();
+      IsEPC = false;
     }
 
     private async Task<bool> PrintAsync()
@@ -1234,7 +1235,7 @@ namespace Dorleno.Printing
 
     private void Remove_Click(object sender, RoutedEventArgs e)
     {
-      if (I.Rows.Count > 0)
+      if (I.Rows.Count > 0 && SList.SelectedIndex >= 0)
       {
         I.Rows.Remove(I.Rows[SList.SelectedIndex]);
         RedrawList();

@@ -474,8 +474,8 @@ namespace Dorleno.Printing
                                 MRP = Rounding.GetRounded(MRP / CNT, Settings.Global.RateRoundOff);
                             Row["MRP"] = MRP;
                             // The margin percentages divide by COSTRATE, so they are computed only
-                            // when it is positive. OLDCOSTRATE is used as a divisor here too but
-                            // is not checked.
+                            // when it is positive. The OLDCOSTRATE percentage is likewise computed
+                            // only when OLDCOSTRATE is positive.
                             if ((decimal)I["COSTRATE"] > 0)
                             {
                                 Row["SALECOST"] = (decimal)I["SRATE"] - (decimal)I["COSTRATE"];
@@ -483,7 +483,8 @@ namespace Dorleno.Printing
                                 Row["MRPCOST"] = (decimal)I["MRP"] - (decimal)I["COSTRATE"];
                                 Row["MRPCOSTP"] = (decimal)Row["MRPCOST"] * 100 / (decimal)I["COSTRATE"];
                                 Row["MRPPCOST"] = (decimal)I["MRP"] - (decimal)I["OLDCOSTRATE"];
-                                Row["MRPPCOSTP"] = (decimal)Row["MRPPCOST"] * 100 / (decimal)I["OLDCOSTRATE"];
+                                if ((decimal)I["OLDCOSTRATE"] > 0)
+                                    Row["MRPPCOSTP"] = (decimal)Row["MRPPCOST"] * 100 / (decimal)I["OLDCOSTRATE"];
                             }
                             Row["P_COST"] = (decimal)I["AMOUNT"] - (decimal)I["DPOSTED"];
                             // P_SALES converts the stored quantity back to main units before
@@ -733,11 +734,9 @@ namespace Dorleno.Printing
                     }
 
                     PrintDataSet.DocumentData.Lines = Data;
-                    // Grouping and numbering act on Data. GroupRows copies rows, so the numbering
-                    // done in NumberRows is not part of the grouped table.
-                    if (Settings.GroupRows)
-                        PrintDataSet.DocumentData.Lines = GroupRows();
-                    else
+                    // Numbering acts on Data. GroupRows copies rows, so grouped lines are built
+                    // only after the merges below.
+                    if (!Settings.GroupRows)
                         NumberRows();
                 }
 
@@ -798,10 +797,12 @@ namespace Dorleno.Printing
                         }
                     }
 
-                    // Merge runs last. It drops every helper row with INVTRANS 0 and renumbers, so
-                    // description and serial rows do not survive batch merging.
+                    // Merge runs after the other merges. It drops every helper row with INVTRANS 0
+                    // and renumbers, so description and serial rows do not survive batch merging.
                     if (Settings.MergeBatch)
                         Merge();
+                    if (Settings.GroupRows)
+                        PrintDataSet.DocumentData.Lines = GroupRows();
                 }
 
                 #endregion

@@ -283,9 +283,11 @@ namespace Dorleno.Printing
             FormText = FormText.Replace("<NAME>", goods);
             FormText = FormText.Replace("<CODE>", Code.Text.Trim());
             FormText = FormText.Replace("<HSN>", HSN.Text.Trim());
+            BatchItem batch = Batches.SelectedIndex >= 0 && Batches.SelectedIndex < BatchList.Count ? BatchList[Batches.SelectedIndex] : null;
+            string batchName = batch == null ? "" : batch.Name.Trim();
             // The default batch name is left off the label, so items without real batches print an
             // empty batch field.
-            FormText = FormText.Replace("<BATCH>", BatchList[Batches.SelectedIndex].Name.Trim() == GlobalStrings.DefaultBatch ? "" : BatchList[Batches.SelectedIndex].Name.Trim());
+            FormText = FormText.Replace("<BATCH>", batchName == GlobalStrings.DefaultBatch ? "" : batchName);
             FormText = FormText.Replace("<MANUFACTURER>", Man.Text.Trim());
             FormText = FormText.Replace("<PACKING>", Packing.Text.Trim());
             FormText = FormText.Replace("<PACKINGDATE>", PackDate.Date.HasValue ? PackDate.Date.Value.ToString(format) : "");
@@ -298,7 +300,7 @@ namespace Dorleno.Printing
             FormText = FormText.Replace("<COPIES>", ((int)Copies.Amount).ToString());
             // The full code is the item code followed by the batch code, for example "A100" and
             // "B7" give "A100B7"; for the default batch it is the item code alone.
-            FormText = FormText.Replace("<FULLCODE>", Code.Text.Trim() + (BatchList[Batches.SelectedIndex].Name.Trim() == GlobalStrings.DefaultBatch ? "" : BatchList[Batches.SelectedIndex].Code.Trim()));
+            FormText = FormText.Replace("<FULLCODE>", Code.Text.Trim() + (batch == null || batchName == GlobalStrings.DefaultBatch ? "" : batch.Code.Trim()));
 
             List<string> lines = Utility.GetLines(Description.Text.Trim());
             // The list is padded to six entries so the six LINE tags below can always be indexed,

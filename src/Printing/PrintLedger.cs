@@ -246,10 +246,10 @@ namespace Dorleno.Printing
                         if (Subgroup.IsChecked == false)
                             SQL = "SELECT ID FROM ONEX.ACCOUNT WHERE " + (Settings.AccountGrouping == "B" ? "ACCOUNTGROUP" : "ACCOUNTSGROUP") + " = " + Groups.ID.ToString();
                         else
-                            SQL = "SELECT ID FROM ONEX.ACCOUNT WHERE " + (Settings.AccountGrouping == "B" ? "ACCOUNTGROUP" : "ACCOUNTSGROUP") + " = " + Groups.ID.ToString() + " UNION SELECT ID FROM ONEX.ACCOUNT WHERE " + (Settings.AccountGrouping == "B" ? "ACCOUNTGROUP" : "ACCOUNTSGROUP") + " IN (SELECT ID FROM ONEX." + (Settings.AccountGrouping == "B" ? "ACCOUNTGROUPCHILDREN(" : "ACCOUNTSGROUPCHILDREN(") + Groups.ID.ToString() + "))";
+                            SQL = "SELECT ID FROM ONEX.ACCOUNT WHERE " + (Settings.AccountGrouping == "B" ? "ACCOUNTGROUP" : "ACCOUNTSGROUP") + " = " + Groups.ID.ToString() + " AND TYPE NOT IN ('I', 'A') UNION SELECT ID FROM ONEX.ACCOUNT WHERE " + (Settings.AccountGrouping == "B" ? "ACCOUNTGROUP" : "ACCOUNTSGROUP") + " IN (SELECT ID FROM ONEX." + (Settings.AccountGrouping == "B" ? "ACCOUNTGROUPCHILDREN(" : "ACCOUNTSGROUPCHILDREN(") + Groups.ID.ToString() + "))";
 
                         // The TYPE filter is appended after the group query. With subgroups, it
-                        // lands after the UNION and so applies only to the second SELECT.
+                        // lands after the UNION, so the first SELECT carries the same filter itself.
                         SQL += " AND " + W;
                     }
                     else

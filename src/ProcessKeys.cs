@@ -872,9 +872,12 @@ namespace Dorleno
                             case "Name":
                                 // Any edit key or Enter on Name opens the account selection. The
                                 // key is passed on so the list can start with it.
-                                GetAccount(I, key);
-                                UpdateDisplay = true;
-                                FullHandled = true;
+                                if (I.Automatic != "Y")
+                                {
+                                    GetAccount(I, key);
+                                    UpdateDisplay = true;
+                                    FullHandled = true;
+                                }
                                 break;
 
                             case "Expense":

@@ -242,9 +242,9 @@ namespace Dorleno
                     propertiesXML.Append(Properties[i].ID.ToString());
                     propertiesXML.Append("</I>");
                     propertiesXML.Append("<V>");
-                    // The value is appended without XML escaping, so text with < or & produces XML
-                    // that SetPropertiesFromXML cannot parse.
-                    propertiesXML.Append(Properties[i].Value);
+                    // The value is XML-escaped so text with < or & can be read back by
+                    // SetPropertiesFromXML.
+                    propertiesXML.Append(new XText(Properties[i].Value).ToString());
                     propertiesXML.Append("</V>");
                     propertiesXML.Append("</P>");
                 }

@@ -47,9 +47,12 @@ namespace Dorleno
                         }
                     };
 
-                    var img = new Bitmap(QRCodeWriter.Write(text));
-                    ms = new MemoryStream();
-                    img.Save(ms, ImageFormat.Png);
+                    using (var written = QRCodeWriter.Write(text))
+                    using (var img = new Bitmap(written))
+                    {
+                        ms = new MemoryStream();
+                        img.Save(ms, ImageFormat.Png);
+                    }
                 }
             }
             catch (Exception ex)
@@ -96,9 +99,12 @@ namespace Dorleno
                         }
                     };
 
-                    var img = new Bitmap(QRCodeWriter.Write(text));
-                    ms = new MemoryStream();
-                    img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    using (var written = QRCodeWriter.Write(text))
+                    using (var img = new Bitmap(written))
+                    {
+                        ms = new MemoryStream();
+                        img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    }
                 }
             }
             catch (Exception ex)

@@ -296,7 +296,7 @@ namespace Dorleno
 
             if (datatype.Contains("byte") && dr[column] != DBNull.Value)
             {
-                r = ((byte)dr[column]).ToString();
+                r = (dr[column]).ToString();
             }
 
             if (datatype.Contains("int") && dr[column] != DBNull.Value)
@@ -554,7 +554,7 @@ namespace Dorleno
                 bool first = true;
                 for (int j = 0; j < T.Columns.Count; j++)
                 {
-                    sb.Append(((first) ? "" : ",") + T.Columns[j].ColumnName);
+                    sb.Append(((first) ? "" : ",") + CsvField(T.Columns[j].ColumnName));
                     first = false;
                 }
 
@@ -593,7 +593,7 @@ namespace Dorleno
                             }
                         }
 
-                        sb.Append(((first) ? "" : ",") + data);
+                        sb.Append(((first) ? "" : ",") + CsvField(data));
                         first = false;
 
                     }
@@ -625,6 +625,18 @@ namespace Dorleno
             }
 
             return done;
+        }
+
+        /// <summary>
+        /// Quotes a CSV field when it contains a comma, quote or line break, doubling inner quotes.
+        /// </summary>
+        private static string CsvField(string s)
+        {
+            if (s.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+            {
+                return "\"" + s.Replace("\"", "\"\"") + "\"";
+            }
+            return s;
         }
 
     }

@@ -52,20 +52,19 @@ namespace Dorleno
                         if (T.Rows.Count == 1)
                         {
                             DataRow D = T.Rows[0];
-                            // The direct string casts throw on a NULL column, and the whole dialog
-                            // is then abandoned.
-                            DS.Add("Name", (string)D["NAME"]);
-                            DS.Add("Address", (string)D["ADDRESSA"]);
+                            // A NULL column is shown as an empty string.
+                            DS.Add("Name", Convert.ToString(D["NAME"]));
+                            DS.Add("Address", Convert.ToString(D["ADDRESSA"]));
                             // The key is a single space so the second address line appears without
                             // a label. The keys must stay unique, or Add throws.
-                            DS.Add(" ", (string)D["ADDRESSB"]);
-                            DS.Add("City", (string)D["CITY"]);
-                            DS.Add(Settings.Global.StateType, (string)D["PROVINCE"]);
-                            DS.Add("PIN", (string)D["PIN"]);
-                            DS.Add("Phone", (string)D["PHONE"]);
-                            DS.Add("Mobile", (string)D["MOBILE"]);
-                            DS.Add("eMail", (string)D["EMAIL"]);
-                            DS.Add(Settings.Global.TINName, (string)D["TIN"]);
+                            DS.Add(" ", Convert.ToString(D["ADDRESSB"]));
+                            DS.Add("City", Convert.ToString(D["CITY"]));
+                            DS.Add(Settings.Global.StateType, Convert.ToString(D["PROVINCE"]));
+                            DS.Add("PIN", Convert.ToString(D["PIN"]));
+                            DS.Add("Phone", Convert.ToString(D["PHONE"]));
+                            DS.Add("Mobile", Convert.ToString(D["MOBILE"]));
+                            DS.Add("eMail", Convert.ToString(D["EMAIL"]));
+                            DS.Add(Settings.Global.TINName, Convert.ToString(D["TIN"]));
                             Cont = true;
                         }
                         else

@@ -166,15 +166,15 @@ namespace Dorleno.QuickReports
 										precision = (int)R["NPRECISION"];
 									}
 								}
-								dtype += "(" + precision.ToString() + ", 4)";
+								dtype += "(" + precision.ToString() + ", " + (R["NSCALE"] != DBNull.Value ? Convert.ToInt32(R["NSCALE"]) : 4).ToString() + ")";
 							}
 							else
 							{
 								if (R["MAXLENGTH"] != DBNull.Value)
 								{
 									maxlength = (int)R["MAXLENGTH"];
+									dtype += "(" + maxlength.ToString() + ")";
 								}
-								dtype += "(" + maxlength.ToString() + ")";
 							}
 						}
 						else if (dtype == "INT" || dtype.Contains("BIGINT"))
@@ -221,7 +221,7 @@ namespace Dorleno.QuickReports
 					T = await AsyncSQL.GetTable(A);
 					for (int i = 0; i < T.Rows.Count; i++)
 					{
-						if (String.IsNullOrEmpty((string)T.Rows[i]["NAME"]) == false)
+						if (String.IsNullOrEmpty(T.Rows[i]["NAME"] as string) == false)
 						{
 							htext += "\n" + ((string)T.Rows[i]["NAME"]);
 						}
@@ -344,14 +344,14 @@ namespace Dorleno.QuickReports
 					temperature = 0.5,
 				});
 
-				HttpClient httpClient = new HttpClient();
+				using HttpClient httpClient = new HttpClient();
 				var requestMessage = new HttpRequestMessage(HttpMethod.Post, apiUrl)
 				{
 					Content = new StringContent(requestBody, Encoding.UTF8, "application/json")
 				};
 				requestMessage.Headers.Add("Authorization", $"Bearer {Settings.AIKey}");
 
-				var response = await httpClient.SendAsync(requestMessage);
+				using var response = await httpClient.SendAsync(requestMessage);
 				response.EnsureSuccessStatusCode();
 				string jsonResponse = await response.Content.ReadAsStringAsync();
 				Prompt.Text = GetPrompt();
@@ -410,13 +410,13 @@ namespace Dorleno.QuickReports
 					}
 				});
 
-				HttpClient httpClient = new HttpClient();
+				using HttpClient httpClient = new HttpClient();
 				var requestMessage = new HttpRequestMessage(HttpMethod.Post, apiUrl + "?key=" + Settings.AIKey)
 				{
 					Content = new StringContent(requestBody, Encoding.UTF8, "application/json")
 				};
 
-				var response = await httpClient.SendAsync(requestMessage);
+				using var response = await httpClient.SendAsync(requestMessage);
 				response.EnsureSuccessStatusCode();
 				string jsonResponse = await response.Content.ReadAsStringAsync();
 				Prompt.Text = GetPrompt();

@@ -495,13 +495,21 @@ namespace Dorleno.QuickReports
             // read.
             if (TransId > 0 && GetPermission(AccessToken.Edit))
             {
-                int ReturnID = DocumentView.ViewDocument(this.Document, this.DocumentClass,
-                    TransId, this);
+                try
+                {
+                    int ReturnID = DocumentView.ViewDocument(this.Document, this.DocumentClass,
+                        TransId, this);
 
-                // A positive ReturnID identifies the saved transaction; zero or less leaves the
-                // grid as it is.
-                if (ReturnID > 0)
-                    RepositionGrid(ReturnID);
+                    // A positive ReturnID identifies the saved transaction; zero or less leaves the
+                    // grid as it is.
+                    if (ReturnID > 0)
+                        RepositionGrid(ReturnID);
+                }
+
+                catch (Exception Error)
+                {
+                    ExceptionMessage.ShowError(Error, Title);
+                }
             }
 
             PushFocus();

@@ -310,6 +310,10 @@ namespace Dorleno.QuickReports
                 // T is emptied before the period check, so an invalid period leaves an empty grid
                 // along with the error message.
                 T.Rows.Clear();
+                PSGrid.GetColumn("AMOUNT").Footer = "";
+                PSGrid.GetColumn("RETURNS").Footer = "";
+                PSGrid.GetColumn("NOTES").Footer = "";
+                PSGrid.GetColumn("TOTAL").Footer = "";
                 // This rejects a reversed range and anything outside Settings.StartAllDate to
                 // Settings.EndAllDate. The throw lands in the catch below.
                 if (FromDate > ToDate || FromDate < Settings.StartAllDate || ToDate > Settings.EndAllDate)

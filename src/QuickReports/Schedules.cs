@@ -41,9 +41,9 @@ namespace Dorleno.QuickReports
                 if (!IsBegin)
                 {
                     DataRow Row = FS.GetGroupRow(GID);
-                    if(Row != null && (string)Row["REPORTSIDE"] == "I" && (string)Row["REPORTSIDE"] == "E") // Income / Expense
+                    if(Row != null && (string)Row["REPORTSIDE"] != "I" && (string)Row["REPORTSIDE"] != "E") // Not Income / Expense
                     {
-                        IsBegin = false;
+                        IsBegin = true;
                     }
                 }
 

@@ -22,14 +22,14 @@ namespace Dorleno.QuickReports
         {
             try
             {
-                // When FS.IsBeginAll is set, the closing balance is used; otherwise the period's
-                // debit minus credit is used.
+                // When FS.IsBeginAll is set, or the group is a balance-sheet group, the closing
+                // balance is used; otherwise the period's debit minus credit is used.
                 bool BS = FS.IsBeginAll;
                 if (!BS)
                 {
                     DataRow R = FS.GetGroupRow(GID);
-                    if (R != null && (string)R["REPORTSIDE"] == "I" && (string)R["REPORTSIDE"] == "E")
-                        BS = false; 
+                    if (R != null && (string)R["REPORTSIDE"] != "I" && (string)R["REPORTSIDE"] != "E")
+                        BS = true; 
                 }
                 T = new DataTable();
                 DataColumn C = new DataColumn("ID", typeof(int));

@@ -296,7 +296,7 @@ namespace Dorleno.QuickReports
                 // Options, Ledger and Print stay disabled until a load succeeds; Option_Selected
                 // checks this to avoid drawing before Years holds data.
                 Options.IsEnabled = Done;
-                LedgerButton.IsEnabled = Done;
+                LedgerButton.IsEnabled = Done && LG.IsChecked != true;
                 PrintButton.IsEnabled = Done;
             }
 
@@ -624,7 +624,7 @@ namespace Dorleno.QuickReports
 
                     QP = new LedgerParams();
                     QP.Account = (int)R["ID"];
-                    QP.AccountName = (string)R["NAME"];
+                    QP.AccountName = R["NAME"] != DBNull.Value ? (string)R["NAME"] : "";
                     QP.Ledger = true;
                     QP.DrawReport = true;
 

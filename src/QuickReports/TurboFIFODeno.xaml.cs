@@ -1442,8 +1442,7 @@ namespace Dorleno.QuickReports
                 Command.Parameters.Clear();
 
                 // Net quantity is total inwards minus total outwards: inwards of 100 and issues of
-                // 30 give 70. An empty ledger yields NULL, and then Stock keeps whatever amount it
-                // showed before.
+                // 30 give 70. An empty ledger yields NULL, and then Stock shows zero.
                 Sql = "SELECT SUM(QUANTITY) - SUM(ISSUE) FROM ONEX." + SLTable;
 
                 Command.CommandText = Sql;
@@ -1454,10 +1453,13 @@ namespace Dorleno.QuickReports
                 {
                     Stock.OriginalAmount = (decimal)TotalStock;
                 }
+                else
+                {
+                    Stock.OriginalAmount = 0m;
+                }
 
                 // Net value is the inward AMOUNT minus the issued VALUE; for example, 1000
-                // received and 300 issued give 700. A NULL result again leaves the previous amount
-                // in place.
+                // received and 300 issued give 700. A NULL result again shows zero.
                 Sql = "SELECT SUM(AMOUNT) - SUM(VALUE) FROM ONEX." + SLTable;
 
                 Command.CommandText = Sql;
@@ -1468,6 +1470,10 @@ namespace Dorleno.QuickReports
                 {
                     Value.OriginalAmount = (decimal)TotalStock;
 
+                }
+                else
+                {
+                    Value.OriginalAmount = 0m;
                 }
 
 

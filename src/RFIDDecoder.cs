@@ -188,7 +188,7 @@ namespace Dorleno
                 {
                     throw new Exception("Could not read SGTIN !"); 
                 }
-                r.GTIN12 = BuildGTIN12(int.Parse(r.ItemReference));
+                r.GTIN12 = r.OwnProduct == "Y" ? BuildGTIN12(int.Parse(r.ItemReference)) : "";
                 // Example with BatchBits 12 and a 38-bit serial: the high 26 bits become BSNO and
                 // the low 12 bits become Batch.
                 if (BatchBits > 0 && r.SerialNumberBits.Length > BatchBits)

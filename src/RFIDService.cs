@@ -14,6 +14,8 @@ namespace Dorleno
         public event TagScannedHandler TagScanned;
 
         private bool isScanning;
+        private int scanGeneration;
+        private Task scanTask;
 
         public bool ConnectUSB()
         {
@@ -31,13 +33,17 @@ namespace Dorleno
             if (isScanning) return;
 
             isScanning = true;
+            int generation = ++scanGeneration;
+            Task previous = scanTask;
 
             // The loop polls the reader every 10 ms until StopInventory clears isScanning.
-            Task.Run(async () =>
+            scanTask = Task.Run(async () =>
             {
+                if (previous != null) await previous;
+
                 UHFNative.UHFInventory();   
 
-                while (isScanning)
+                while (isScanning && generation == scanGeneration)
                 {
                     try
                     {

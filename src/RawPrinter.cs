@@ -53,7 +53,7 @@ namespace Dorleno
             int dwError = 0, dwWritten = 0;
             IntPtr hPrinter = new IntPtr(0);
             RawPrinter.DOCINFOA di = new RawPrinter.DOCINFOA();
-            FileStream? fs = new FileStream(szFileName, System.IO.FileMode.Open);
+            FileStream? fs = new FileStream(szFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             BinaryReader? br = new BinaryReader(fs);
             IntPtr pUnmanagedBytes = new IntPtr(0);
 

@@ -124,6 +124,7 @@ namespace Dorleno
                   "DECLARE @ACCOUNTS TABLE (SNO INT, ID INT); " +
                     "INSERT INTO @ACCOUNTS (SNO, ID) SELECT ROW_NUMBER() OVER(ORDER BY A.NAME), A.ID " +
                     "FROM @ACCOUNTIDS AS I INNER JOIN ONEX.ACCOUNT AS A ON I.ID = A.ID; " +
+                    "SELECT @COUNT = COUNT(*) FROM @ACCOUNTS; " +
                     "SET @COUNTER = 0; " +
                     "WHILE @COUNTER < @COUNT " +
                     "BEGIN " +

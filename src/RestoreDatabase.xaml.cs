@@ -45,12 +45,12 @@ namespace Dorleno
                 {
                     FileName = "";
                     string FName = FullName;
-                    // The marker must appear after the start of the full path, and the match is
+                    // The marker must appear in the file name part of the path, and the match is
                     // case-sensitive. For example, C:\Backup\COREBA01.BAK gives FileName
                     // COREBA01.BAK and database COREBA01.
-                    if (FName.IndexOf("COREBA") > 0)
+                    if (Path.GetFileName(FName).IndexOf("COREBA") >= 0)
                     {
-                        FileName = FName.Substring(FName.IndexOf("COREBA"));
+                        FileName = Path.GetFileName(FName).Substring(Path.GetFileName(FName).IndexOf("COREBA"));
                     }
                     else
                     {

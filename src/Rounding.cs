@@ -57,7 +57,8 @@ namespace Dorleno
 
         /// <summary>
         /// Half-up rounding to 1/Mul. With Mul 1000, 1.2345 becomes 1234.5, then 1235, then 1.235.
-        /// The text cut truncates toward zero, so negatives do not round symmetrically.
+        /// The text cut truncates toward zero; negatives are then stepped down, so they round half
+        /// away from zero.
         /// </summary>
         public static decimal GetNormal(decimal Number, decimal Mul)
         {
@@ -67,6 +68,7 @@ namespace Dorleno
             string S = Num.ToString("F6");
             decimal D = decimal.Parse(S.Substring(0, S.IndexOf('.')));
             if ((Num - D) >= 0.5M) { D++; }
+            else if ((D - Num) >= 0.5M) { D--; }
             return D / Mul;
         }
 

@@ -172,7 +172,7 @@ namespace Dorleno
             SQL = "UPDATE ONEX." + Params.GoodsReport + " SET NAME = G.NAME, BNAME = IIF(B.NAME IS NOT NULL, B.NAME, ''), UNIT = G.UNIT, MAINTAX = G.MAINTAX, ";
             // In sum mode, QUANTITY is split into whole packs of OFACTOR and a remainder of units.
             if (Params.IsSum)
-                SQL += "PACKS = IIF(G.OFACTOR > 0 OR G.OFACTOR != 1, FLOOR(QUANTITY / G.OFACTOR), 0), UNITS = IIF(G.OFACTOR > 0 OR G.OFACTOR != 1, QUANTITY - (FLOOR(QUANTITY / G.OFACTOR) * G.OFACTOR), 0), ";
+                SQL += "PACKS = IIF(G.OFACTOR > 0 AND G.OFACTOR != 1, FLOOR(QUANTITY / G.OFACTOR), 0), UNITS = IIF(G.OFACTOR > 0 AND G.OFACTOR != 1, QUANTITY - (FLOOR(QUANTITY / G.OFACTOR) * G.OFACTOR), 0), ";
             SQL += "MRP = ONEX.GETANYRATE(G.ID, R.BATCH, 'M') ";
             // A LEFT join keeps rows whose batch is 0 or missing, and gives them an empty batch
             // name.

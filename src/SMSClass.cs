@@ -24,9 +24,8 @@ namespace Dorleno
                 // 1 the URL-encoded message.
                 string Url = string.Format(Settings.SMSUrl, Mobile, UrlEncode(Message));
 
-                HttpClient Client = new ();
-                HttpResponseMessage response = null;
-                response = await Client.GetAsync(Url);
+                using HttpClient Client = new ();
+                using HttpResponseMessage response = await Client.GetAsync(Url);
                 if (response.IsSuccessStatusCode)
                 {
                     // Blocks on the read, but the status is already known to be a success here.

@@ -446,14 +446,20 @@ namespace Dorleno
         {
             Command.CommandText = string.Format(SQLDown, AllRows, StringOfColumns, TableName, SortColumn, StringMin, PrimaryKey, PKMin, Where);
             Reader = Command.ExecuteReader();
-            Table.Rows.Clear();
-            CurrentRow = 0;
-            Grid.CurrentRow = 0;
-            while (Reader.Read())
+            try
             {
-                AddRow();
+                Table.Rows.Clear();
+                CurrentRow = 0;
+                Grid.CurrentRow = 0;
+                while (Reader.Read())
+                {
+                    AddRow();
+                }
             }
-            Reader.Close();
+            finally
+            {
+                Reader.Close();
+            }
             return true;
         }
 

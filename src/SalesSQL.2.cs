@@ -83,7 +83,7 @@ namespace Dorleno {
 			byte[] Bytes = System.Text.Encoding.UTF8.GetBytes(Password);
 			int Hash = 0;
 			for (int i = Bytes.Length - 1; i >= 0; i--) {
-				Hash = Hash + (Bytes[i] * Key[i]);
+				Hash = Hash + (Bytes[i] * Key[i % Key.Length]);
 			}
 			return Hash;
 		}
@@ -641,8 +641,8 @@ namespace Dorleno {
 "      SET @ERROR = @NAME + CHAR(13) + CHAR(10) + 'already exists !'; " +
 "      THROW @ENO, @ERROR, 51; " +
 "    END; " +
-"    INSERT INTO ONEX.S_SALESMAN (LSALESMAN, NAME, JOINED, TERMINATED, ACTIVE, DESCRIPTION) OUTPUT INSERTED.ID INTO @T VALUES " +
-"    (@LSALESMAN, @NAME, @JOINED, @TERMINATED, @ACTIVE, @DESCRIPTION); " +
+"    INSERT INTO ONEX.S_SALESMAN (LSALESMAN, NAME, JOINED, TERMINATED, ACTIVE, USERID, DESCRIPTION) OUTPUT INSERTED.ID INTO @T VALUES " +
+"    (@LSALESMAN, @NAME, @JOINED, @TERMINATED, @ACTIVE, @USERID, @DESCRIPTION); " +
 "    SELECT @NID = ID FROM @T; " +
 "    DELETE FROM @T; " +
 "    INSERT INTO ONEX.S_ADDRESS (ADA) OUTPUT INSERTED.ID INTO @T VALUES ('(None)'); " +
@@ -700,8 +700,8 @@ namespace Dorleno {
 "      SET @ERROR = @NAME + CHAR(13) + CHAR(10) + 'already exists !'; " +
 "      THROW @ENO, @ERROR, 51; " +
 "    END; " +
-"    INSERT INTO ONEX.S_PARTNER (NAME, DESCRIPTION) OUTPUT INSERTED.ID INTO @T VALUES " +
-"    (@NAME, @DESCRIPTION); " +
+"    INSERT INTO ONEX.S_PARTNER (NAME, USERID, DESCRIPTION) OUTPUT INSERTED.ID INTO @T VALUES " +
+"    (@NAME, @USERID, @DESCRIPTION); " +
 "    SELECT @NID = ID FROM @T; " +
 "    DELETE FROM @T; " +
 "    INSERT INTO ONEX.S_ADDRESS (ADA) OUTPUT INSERTED.ID INTO @T VALUES ('(None)'); " +

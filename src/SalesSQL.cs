@@ -472,7 +472,7 @@ namespace Dorleno
             int result = 0;
             for (int i = bytes.Length - 1; i >= 0; i--)
             {
-                result += (bytes[i] * factors[i]);
+                result += (bytes[i] * factors[i % factors.Length]);
             }
             return result;
         }
@@ -3172,7 +3172,7 @@ namespace Dorleno
                 "  IF @REGION > 0 " +
                 "  BEGIN " +
                 "    INSERT INTO @R (SNO, ID) " +
-                "    SELECT ROW_NUMBER() OVER(ORDER BY ID), SALESMAN FROM ONEX.S_REGIONSALESMAN WHERE REGION = @REGION; " +
+                "    SELECT ROW_NUMBER() OVER(ORDER BY ID) + IIF(@RECEIPIENT > 0, 1, 0), SALESMAN FROM ONEX.S_REGIONSALESMAN WHERE REGION = @REGION; " +
                 "  END; " +
                 "  SELECT @COUNT = COUNT(*) FROM @R; " +
                 "  SET @COUNTER = 0; " +
@@ -3184,6 +3184,7 @@ namespace Dorleno
                 "    SELECT @ID = ID FROM @R WHERE SNO = @COUNTER; " +
                 "    IF EXISTS (SELECT NAME FROM ONEX.S_SALESMAN WHERE ID = @ID AND ACTIVE = 'Y') " +
                 "    BEGIN " +
+                "      DELETE FROM @T; " +
                 "      INSERT INTO ONEX.S_MAILBOX (DATE, DATESORT, CATEGORY, NUMBER, SENDER, RECEIPIENT, TEXT, AMOUNT) " +
                 "      OUTPUT INSERTED.ID INTO @T VALUES " +
                 "      (@DATE, @DATESORT, @CATEGORY, @NUMBER, @SENDER, @ID, @TEXT, @AMOUNT); " +

@@ -27,81 +27,87 @@ namespace Dorleno
                 Sales = (string)Value;
             }
 
-            // Each statement below is a plain CREATE TABLE, so running this block when a table
-            // already exists throws.
+            // Each statement below, except S_SNO, only creates its table when it is absent, so
+            // running this block again after a partial run does not throw.
             if (Sales != "Y")
             {
-                // S_SNO is created first. If a later statement fails, S_SNO already exists, and
-                // the check above skips the whole block on the next call.
-                Command.CommandText = SNO();
+                // S_SNO is created last. If an earlier statement fails, S_SNO is still absent, and
+                // the check above runs the whole block again on the next call.
+                Command.CommandText = Guard(City());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = City();
+                Command.CommandText = Guard(Address());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Address();
+                Command.CommandText = Guard(Target());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Target();
-                await Command.ExecuteNonQueryAsync();
-
-                Command.CommandText = GLocation();
+                Command.CommandText = Guard(GLocation());
                 await Command.ExecuteNonQueryAsync();
 
                 // The tables declare no foreign keys, so the order of creation does not matter to
                 // SQL Server. Links between tables are plain INT columns that default to 0.
-                Command.CommandText = GVisit();
+                Command.CommandText = Guard(GVisit());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Region();
+                Command.CommandText = Guard(Region());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Route();
+                Command.CommandText = Guard(Route());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Salesman();
+                Command.CommandText = Guard(Salesman());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = RegionSalesman();
+                Command.CommandText = Guard(RegionSalesman());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Leave();
+                Command.CommandText = Guard(Leave());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Session();
+                Command.CommandText = Guard(Session());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Partner();
+                Command.CommandText = Guard(Partner());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Customer();
+                Command.CommandText = Guard(Customer());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = VRoute();
+                Command.CommandText = Guard(VRoute());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Visit();
+                Command.CommandText = Guard(Visit());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Header();
+                Command.CommandText = Guard(Header());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Detail();
+                Command.CommandText = Guard(Detail());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Stock();
+                Command.CommandText = Guard(Stock());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = MailCategory();
+                Command.CommandText = Guard(MailCategory());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = MailBox();
+                Command.CommandText = Guard(MailBox());
+                await Command.ExecuteNonQueryAsync();
+
+                Command.CommandText = SNO();
                 await Command.ExecuteNonQueryAsync();
             }
 
             // This is true whether or not tables were created; failures come out as exceptions
             // instead.
             return true;
+        }
+
+        private static string Guard(string Sql)
+        {
+            string Name = Sql.Substring(13, Sql.IndexOf(" (", System.StringComparison.Ordinal) - 13);
+            return "IF OBJECT_ID('" + Name + "', 'U') IS NULL " + Sql;
         }
 
         public static string SNO()

@@ -191,12 +191,13 @@ namespace Dorleno.SalesTeam
                 }
                 catch (Exception Ex)
                 {
+                    WString = "ROUTE = 0";
                     ExceptionMessage.ShowError(Ex, this.Title);
                 }
             }
 
-            // The filter is applied even after an error, using whatever WString held at that
-            // point.
+            // The filter is applied even after an error, falling back to route 0 with no date
+            // clause.
             RSVGrid.AddWhere("RT", WString);
             RSVGrid.Reset();
         }

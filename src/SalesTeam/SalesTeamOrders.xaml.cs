@@ -421,6 +421,7 @@ namespace Dorleno.SalesTeam
                     }
                     catch (Exception ex)
                     {
+                        Id = 0;
                         ExceptionMessage.ShowError(ex, Title);
                     }
                 }

@@ -931,7 +931,7 @@ namespace Dorleno
                     // Export puts the arrowhead at the top of the shaft. Every import type puts it
                     // at the bottom, pointing into the tray.
                     if (SettingsIconType == SettingsIconType.Export)
-                        Path.Figures = (PathFigureCollection)CC.ConvertFromString("M 7.5,4.5 L 10,4 12.5,4.5");
+                        Path.Figures = (PathFigureCollection)CC.ConvertFromString("M 7.5,4.5 L 10,2 12.5,4.5");
                     else
                         Path.Figures = (PathFigureCollection)CC.ConvertFromString("M 7.5,10.5 L 10,13 12.5,10.5");
 

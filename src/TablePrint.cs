@@ -84,7 +84,7 @@ namespace Dorleno
                     if (Column.Column.DataType == DGridDataType.Integer || Column.Column.DataType == DGridDataType.Decimal)
                     {
                         // A numeric header that is too long keeps its rightmost characters,
-                        // matching how numeric values are cut, so the visible ends stay aligned.
+                        // so the visible ends stay right-aligned.
                         tmpStr = tmpStr.Substring(tmpStr.Length - Column.Width, Column.Width);
                     }
                     else
@@ -155,10 +155,9 @@ namespace Dorleno
                     // trauncate
                     if (Column.Column.DataType == DGridDataType.Integer || Column.Column.DataType == DGridDataType.Decimal)
                     {
-                        // Numeric values that are too long lose their leading characters. With
-                        // width 4, "12345" prints as "2345", so high-order digits disappear
-                        // without warning.
-                        tmpStr = tmpStr.Substring(tmpStr.Length - Column.Width, Column.Width);
+                        // Numeric values that are too long print as a run of '#' filling the
+                        // column, so no digits are shown that would misstate the value.
+                        tmpStr = tmpStr.Length > Column.Width ? new string('#', Column.Width) : tmpStr.Substring(tmpStr.Length - Column.Width, Column.Width);
                     }
                     else
                     {

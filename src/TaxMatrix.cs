@@ -33,7 +33,7 @@ namespace Dorleno
                 string sql = $"IF OBJECT_ID('{TableName}','U') IS NOT NULL DROP TABLE {TableName}; ";
                 // One command object is reused for every step, so parameters added for the SELECT
                 // INTO are cleared before the later steps.
-                SqlCommand Command = new SqlCommand(sql, Connection);
+                using SqlCommand Command = new SqlCommand(sql, Connection);
                 // A timeout of zero lets the long SELECT INTO and UPDATE steps run without a
                 // limit.
                 Command.CommandTimeout = 0;
@@ -588,9 +588,9 @@ namespace Dorleno
         public static bool IsECom(DataRow R)
         {
 
-            // A NULL ECOM value becomes a null string after the cast, so it counts as no
+            // A NULL ECOM value reads as a null string, so it counts as no
             // e-commerce operator, the same as an empty value.
-            return string.IsNullOrEmpty((string)R["ECOM"]) ? false : true;
+            return string.IsNullOrEmpty(R["ECOM"] as string) ? false : true;
         }
 
         /// <summary>

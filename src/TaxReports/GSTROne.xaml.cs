@@ -1242,7 +1242,7 @@ namespace Dorleno.TaxReports
                                                     TaxReturnsRow Item = null;
                                                     // A row joins an existing line when its HSN code and
                                                     // rate both match, or failing that when its goods
-                                                    // name matches. A new line is keyed by HSN code and
+                                                    // name and rate match. A new line is keyed by HSN code and
                                                     // rate when a code exists, and by goods name and
                                                     // rate otherwise.
                                                     foreach (TaxReturnsRow T in Lines)
@@ -1252,7 +1252,7 @@ namespace Dorleno.TaxReports
                                                             Item = T;
                                                             break;
                                                         }
-                                                        else if (!string.IsNullOrEmpty(GoodsName) && !string.IsNullOrEmpty(T.GoodsName) && T.GoodsName == GoodsName)
+                                                        else if (!string.IsNullOrEmpty(GoodsName) && !string.IsNullOrEmpty(T.GoodsName) && T.GoodsName == GoodsName && T.GSTName == GSTName)
                                                         {
                                                             Item = T;
                                                             break;
@@ -1363,7 +1363,7 @@ namespace Dorleno.TaxReports
                                                     Item = T;
                                                     break;
                                                 }
-                                                else if (!string.IsNullOrEmpty(GoodsName) && !string.IsNullOrEmpty(T.GoodsName) && T.GoodsName == GoodsName)
+                                                else if (!string.IsNullOrEmpty(GoodsName) && !string.IsNullOrEmpty(T.GoodsName) && T.GoodsName == GoodsName && T.GSTName == GSTName)
                                                 {
                                                     Item = T;
                                                     break;

@@ -263,7 +263,7 @@ public static class TaxSystemSQL
         "    END; " +
         "    IF @CESS = 'Y' " +
         "    BEGIN " +
-        "      SELECT ID FROM ONEX.TAXTYPE WHERE CESSTYPE = @CESSTYPE; " +
+        "      SELECT ID FROM ONEX.TAXTYPE WHERE CESSTYPE = @CESSTYPE AND CESS = 'Y'; " +
         "      IF @@ROWCOUNT > 0 " +
         "      BEGIN " +
         "        SET @ERROR = 'This type of Cess already exists !'; " +
@@ -290,7 +290,7 @@ public static class TaxSystemSQL
         "    END; " +
         "    IF @CESS = 'Y' " +
         "    BEGIN " +
-        "      SELECT ID FROM ONEX.TAXTYPE WHERE CESSTYPE = @CESSTYPE AND ID != @ID; " +
+        "      SELECT ID FROM ONEX.TAXTYPE WHERE CESSTYPE = @CESSTYPE AND CESS = 'Y' AND ID != @ID; " +
         "      IF @@ROWCOUNT > 0 " +
         "      BEGIN " +
         "        SET @ERROR = 'This type of Cess already exists !'; " +

@@ -141,6 +141,7 @@ namespace Dorleno.TaxationClasses
                     // one-letter code sent to the procedure.
                     Settings.Country.TaxSystem = GST.IsChecked == true ? (string)GST.Content : (string)VAT.Content;
                     Settings.TIN = Tin.Text;
+                    Settings.Country.TINName = TinName.Text.Trim();
                     Settings.TaxExpense = Expense.ID;
                     Settings.TaxExpenseName = Expense.EntityName;
                     // NotifyChange runs after every field is assigned, so listeners see the

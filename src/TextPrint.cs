@@ -177,6 +177,9 @@ namespace Dorleno
 
                 Writer = new BinaryWriter(File.Open(FileName, FileMode.Create), Utility.GetEncoding(Settings.DEncoding));
 
+                CurrentPage = StartPage;
+                PrintHelper.GetDocumentFieldValues(PrintData, CurrentPage, RowsPerPage);
+
                 while (CurrentPage <= EndPage)
                 {
                     int body_startrow = 0;

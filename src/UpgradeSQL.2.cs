@@ -1548,10 +1548,13 @@ namespace Dorleno
                    // Add New Tables
                    "       END; " +
                    // Save Version and Log
+                   "      IF @OLDMINOR < @NEWMINOR " +
+                   "      BEGIN " +
                    "      UPDATE ONEX.SETTING SET INTEGERVALUE = @NEWMAJOR WHERE PROPERTY = 'Major'; " +
                    "      UPDATE ONEX.SETTING SET INTEGERVALUE = @NEWMINOR WHERE PROPERTY = 'Minor'; " +
                    "      SET @MESSAGE = 'Data Upgrade : Version ' + LTRIM(RTRIM(STR(@NEWMAJOR))) + '.' + LTRIM(RTRIM(STR(@NEWMINOR))) + '.1'; " +
                    "      EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; " +
+                   "      END; " +
                    "    END; " +
                    "    COMMIT TRANSACTION; " +
                    "END TRY " +

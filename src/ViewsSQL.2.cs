@@ -89,7 +89,7 @@ public static partial class ViewsSQL
 			   "  IIF(TYPE != '-', AMOUNT, 0), " +
 			   "  IIF(TYPE = '-', QUANTITY, 0) FROM @ROWS; " +
 			   " /* Net */" +
-			   " SELECT @NET = (SUM(QUANTITY) - SUM(ISSUE)) FROM @VALUE; " +
+			   " SELECT @NET = COALESCE((SUM(QUANTITY) - SUM(ISSUE)), 0) FROM @VALUE; " +
 			   "  /* Run */ " +
 			   "  IF @NET >= 0 " +
 			   "  BEGIN " +
@@ -614,7 +614,7 @@ public static partial class ViewsSQL
 			   "  IIF(TYPE != '-', AMOUNT, 0), " +
 			   "  IIF(TYPE = '-', QUANTITY, 0) FROM @ROWS; " +
 			   " /* Net */" +
-			   " SELECT @NET = (SUM(QUANTITY) - SUM(ISSUE)) FROM @VALUE; " +
+			   " SELECT @NET = COALESCE((SUM(QUANTITY) - SUM(ISSUE)), 0) FROM @VALUE; " +
 			   "  /* Run */ " +
 			   "  IF @NET >= 0 " +
 			   "  BEGIN " +

@@ -60,14 +60,14 @@ public static partial class ViewsSQL
 	/// <summary>
 	/// Merges financial lines and inventory lines for documents up to 9. Inventory amounts go to
 	/// debit for types 4, 6 and 9 and to credit for 5, 7 and 8. QUANTITY stays in divisions when
-	/// the line is in divisions; QINUNIT is always in units. UNION without ALL drops identical
+	/// the line is in divisions; QINUNIT is always in units. UNION ALL keeps identical
 	/// lines.
 	/// </summary>
 	public static string DetailsView()
 	{
 		return "CREATE VIEW ONEX.DETAILV AS " +
 			   "SELECT F.TRANS AS HEADER, 'F' AS TYPE, F.ACCOUNT, F.DEBIT, F.CREDIT, 0 AS MATERIAL, 0 AS BATCH, '' AS UOM, 0 AS QUANTITY, 0 AS QINUNIT, 0 AS GST, 0 AS AMOUNT, 0 AS DISCOUNT " +
-			   "FROM ONEX.FINTRANS AS F WHERE F.TYPE != 'I' AND F.TRANSTYPE = 'R' AND F.DOCUMENT <= 9 UNION " +
+			   "FROM ONEX.FINTRANS AS F WHERE F.TYPE != 'I' AND F.TRANSTYPE = 'R' AND F.DOCUMENT <= 9 UNION ALL " +
 			   "SELECT I.TRANS AS HEADER, 'I' AS TYPE, I.ACCOUNT, IIF(T.DOCUMENT = 4 OR T.DOCUMENT = 6 OR T.DOCUMENT = 9, IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0), 0) AS DEBIT, IIF(T.DOCUMENT = 5 OR T.DOCUMENT = 7 OR T.DOCUMENT = 8, IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0), 0) AS CREDIT, " +
 			   "I.GOODS AS MATERIAL, I.BATCH, IIF(I.DIVISION = 'N', U.UNIT, U.DIVISION) AS UOM, IIF(I.DIVISION = 'Y', I.QUANTITY, I.QUANTITY / IIF(IV.CONVERSION > 0, IV.CONVERSION, 1)) AS QUANTITY, I.QUANTITY / IIF(IV.CONVERSION > 0, IV.CONVERSION, 1) AS QINUNIT, COALESCE(M.RATE, 0) AS GST, IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0) AS AMOUNT, IIF(I.AMDPOSTED = 'Y', I.DPOSTED, 0) AS DISCOUNT " +
 			   "FROM ONEX.INVTRANS AS I INNER JOIN ONEX.TRANS AS T ON I.TRANS = T.ID " +

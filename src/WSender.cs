@@ -22,6 +22,8 @@ namespace Dorleno
 
         public List<string> variables = new List<string>();
 
+        private bool lastSent = false;
+
         public async Task<bool> SendMessage()
         {
             bool done = false;
@@ -33,7 +35,7 @@ namespace Dorleno
                 if (mediaId != null)
                 {
                     await SendTemplateMessageAsync(mediaId);
-                    done = true;
+                    done = lastSent;
                 }
             }
             catch (Exception ex)
@@ -53,7 +55,8 @@ namespace Dorleno
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", MessageFormat.AccessToken);
 
-                var formData = new MultipartFormDataContent();
+                using (var formData = new MultipartFormDataContent())
+                {
                 var fileContent = new StreamContent(new FileStream(filePath, FileMode.Open, FileAccess.Read));
                 fileContent.Headers.ContentType = new MediaTypeHeaderValue(mimeType); // Dynamically set MIME type                
                 
@@ -76,6 +79,7 @@ namespace Dorleno
                     if (Settings.IsDebug)
                         MessageBox.Show(responseContent);
                     return null;
+                }
                 }
             }
         }
@@ -174,6 +178,11 @@ namespace Dorleno
                                         }
                                     }
                                 }
+                            },
+                            new
+                            {
+                                type = "body",
+                                parameters = variable
                             }
                         }
                     }
@@ -185,6 +194,7 @@ namespace Dorleno
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 var response = await client.PostAsync(url, content);
                 var responseContent = await response.Content.ReadAsStringAsync();
+                lastSent = response.IsSuccessStatusCode;
 
                 if (response.IsSuccessStatusCode)
                 {

@@ -712,7 +712,7 @@ namespace Dorleno
                     "UPDATE ONEX.TRANS SET RDOCUMENT = @DOCUMENT, RID = @NID WHERE ID = @RID; " +
                     "END; " +
 
-                    "IF @DOCUMENT = 104 " +
+                    "IF @RDOCUMENT >= 100 AND @DOCUMENT = 104 " +
                     "BEGIN " +
                     "IF EXISTS (SELECT DATE FROM ONEX.WHTRANS WHERE ID = @RID AND DOCUMENT = @RDOCUMENT AND RID > 0) " +
                     "BEGIN " +

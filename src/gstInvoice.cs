@@ -406,7 +406,7 @@ namespace Dorleno
             this.ValDtls.CgstVal = CGST;
             this.ValDtls.SgstVal = SGST;
             this.ValDtls.IgstVal = IGST;
-            this.ValDtls.CesVal = CESS;
+            this.ValDtls.CesVal = CESS + NADCS;
             this.ValDtls.StCesVal = STCS;
             this.ValDtls.Discount = DSCT;
             this.ValDtls.OthChrg = ROFF;

@@ -409,7 +409,7 @@ namespace Dorleno
             value_details.total_cgst_value = _CGST;//Required  (Blank if Rated/Exempt/NA Ticked as “BLANK” )   Exempted from Summation Validation, Summarizes the Amount in Each Items with [Amount In INR in Upto 12 Integer Digits and 2 Decimal]
             value_details.total_sgst_value = _SGST;//Required  (Blank if Rated/Exempt/NA Ticked as “BLANK” )   Exempted from Summation Validation, Summarizes the Amount in Each Items with [Amount In INR in Upto 12 Integer Digits and 2 Decimal]
             value_details.total_igst_value = _IGST;//Required  (Blank if Rated/Exempt/NA Ticked as “BLANK” )   Exempted from Summation Validation, Summarizes the Amount in Each Items with [Amount In INR in Upto 12 Integer Digits and 2 Decimal]
-            value_details.total_cess_value = _CESS;//Required  (Blank if Rated/Exempt/NA Ticked as “BLANK” )   Exempted from Summation Validation, Summarizes the Amount in Each Items with [Amount In INR in Upto 12 Integer Digits and 2 Decimal]
+            value_details.total_cess_value = _CESS + _CSNADVOL;//Required  (Blank if Rated/Exempt/NA Ticked as “BLANK” )   Exempted from Summation Validation, Summarizes the Amount in Each Items with [Amount In INR in Upto 12 Integer Digits and 2 Decimal]
             value_details.total_cess_value_of_state = _STATECESS;//Required  (Blank if NA)   Exempted from Summation Validation, Summarizes the Amount in Each Items with [Amount In INR in Upto 12 Integer Digits and 2 Decimal]
             // Sent as 0 even though line discounts are summed into _DISCOUNT. Neither _DISCOUNT
             // nor _CHARGE is sent in the request.

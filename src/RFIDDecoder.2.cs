@@ -159,7 +159,7 @@ namespace Dorleno
                 // This catches a prefix or reference value that overflows its padded width.
                 if (result.GTIN14.Length != 14) // not GTIN-14...
                     throw new Exception("Could not read SGTIN !");
-                result.GTIN12 = BuildGTIN12(int.Parse(result.ItemReference));
+                result.GTIN12 = result.OwnProduct == "Y" ? BuildGTIN12(int.Parse(result.ItemReference)) : "";
                 // The split is made whenever BatchBits is set, even for tags encoded with Batch 0.
                 // In that case the low bits of the plain serial are read as a batch.
                 if (BatchBits > 0 && result.SerialNumberBits.Length > BatchBits)

@@ -30,12 +30,12 @@ namespace Dorleno
     {
      FileName = "";
      string BakFile = Result;
-     // The backup file path must contain "COREBA" after its first character. The part from there
-     // on becomes FileName.
-     int BakPos = BakFile.IndexOf("COREBA");
-     if (BakPos > 0)
+     // The backup file name must contain "COREBA". The part of the name from there on becomes
+     // FileName.
+     int BakPos = System.IO.Path.GetFileName(BakFile).IndexOf("COREBA");
+     if (BakPos >= 0)
      {
-      FileName = BakFile.Substring(BakPos);
+      FileName = System.IO.Path.GetFileName(BakFile).Substring(BakPos);
      }
      else throw new DorlenoException("File name is invalid !");
      BackupFile.Text = BakFile;

@@ -73,8 +73,8 @@ public class mileWayBill
 					Utility.SaveTextFile("URL\n" + URL, "TextData");
 				}
 
-				var httpClient = new HttpClient();
-				var response = await httpClient.PostAsync(URL, Request_);
+				using var httpClient = new HttpClient();
+				using var response = await httpClient.PostAsync(URL, Request_);
 				Response = await response.Content.ReadAsStringAsync();
 
 				Done = true;
@@ -120,8 +120,8 @@ public class mileWayBill
 					+ Request, "TextData");
 			}
 
-			var httpClient = new HttpClient();
-			var response = await httpClient.PostAsync(URL, Request_);
+			using var httpClient = new HttpClient();
+			using var response = await httpClient.PostAsync(URL, Request_);
 			Response = await response.Content.ReadAsStringAsync();
 
 			Done = true;
@@ -157,8 +157,8 @@ public class mileWayBill
 					+ Request, "TextData");
 			}
 
-			var httpClient = new HttpClient();
-			var response = await httpClient.PostAsync(URL, Request_);
+			using var httpClient = new HttpClient();
+			using var response = await httpClient.PostAsync(URL, Request_);
 			Response = await response.Content.ReadAsStringAsync();
 
 			Done = true;
@@ -183,7 +183,7 @@ public class mileWayBill
 		try
 		{
 			Request = JsonConvert.SerializeObject(B, Formatting.Indented);
-			System.IO.File.WriteAllText("J.TXT", Request);
+			if (Settings.Global.DetailedError) System.IO.File.WriteAllText("J.TXT", Request);
 
 			var Request_ = new StringContent(Request, Encoding.UTF8, "application/json");
 
@@ -195,8 +195,8 @@ public class mileWayBill
 					+ Request, "TextData");
 			}
 
-			var httpClient = new HttpClient();
-			var response = await httpClient.PostAsync(URL, Request_);
+			using var httpClient = new HttpClient();
+			using var response = await httpClient.PostAsync(URL, Request_);
 			Response = await response.Content.ReadAsStringAsync();
 
 			Done = true;
@@ -233,8 +233,8 @@ public class mileWayBill
 				Utility.SaveTextFile("URL\n" + URL, "TextData");
 			}
 
-			var httpClient = new HttpClient();
-			var response = await httpClient.GetAsync(URL);
+			using var httpClient = new HttpClient();
+			using var response = await httpClient.GetAsync(URL);
 			Response = await response.Content.ReadAsStringAsync();
 
 			Done = true;

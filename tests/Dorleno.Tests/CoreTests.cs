@@ -66,6 +66,15 @@ namespace Dorleno.Tests
             Assert.Equal(RoundedFormats.Normal, Rounding.GetRoundedFormat("X"));
         }
 
+        // Negatives are rounded by the same half rule as positives, not cut toward zero.
+        [Fact]
+        public void NormalRoundingRoundsNegativesLikePositives()
+        {
+            Settings.GoodsSetting ??= new GoodsSetting { Decimals = 3 };
+            Assert.Equal(D("-1.235"), Rounding.GetNormal(D("-1.2346"), 1000));
+            Assert.Equal(D("-1.234"), Rounding.GetNormal(D("-1.2344"), 1000));
+        }
+
         [Fact]
         public void DateNumbersAndPeriods()
         {

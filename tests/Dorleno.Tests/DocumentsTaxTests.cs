@@ -371,6 +371,20 @@ namespace Dorleno.Tests
                     "value_details.total_other_charge", "value_details.round_off_amount", "value_details.total_invoice_value"));
         }
 
+        // The non-advol cess of the lines counts in the invoice cess total of both e-invoice forms.
+        [Fact]
+        public void InvoiceCessTotalIncludesNonAdvolCess()
+        {
+            var D = Invoice();
+            D.INVTRANS.Rows[0]["NACESS"] = 5m;
+            var E = new gstInvoice();
+            E.FillData(D);
+            var M = new milInvoice();
+            M.FillData(D);
+            Assert.Equal("14.90", Values(gstInvoice.GetJson(E, Formatting.None), "ValDtls.CesVal"));
+            Assert.Equal("14.90", Values(JsonConvert.SerializeObject(M, Formatting.None), "value_details.total_cess_value"));
+        }
+
         [Fact]
         public void EWayBillFromADocumentListsGoodsOnly()
         {

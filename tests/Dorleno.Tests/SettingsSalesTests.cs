@@ -39,6 +39,16 @@ namespace Dorleno.Tests
             Assert.Equal(1, r.BSNO);
         }
 
+        // A tag of another company gets no GTIN-12 built from our own prefix.
+        [Fact]
+        public void GetGTIN_LeavesGTIN12EmptyForAnotherCompany()
+        {
+            RFIDDecoder.CompanyPrefix = "036000";
+            RFIDResult r = RFIDDecoder.GetGTIN(SampleEPC);
+            Assert.True(r.IsValid);
+            Assert.Equal("", r.GTIN12);
+        }
+
         // Wrong header (0x31), too short, a non-hex digit.
         [Theory]
         [InlineData("3174257BF7194E4000001A85")]

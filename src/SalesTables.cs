@@ -18,10 +18,9 @@ namespace Dorleno
             // creation.
             string Sales = "Y";
 
-            // Only ONEX.S_SNO is checked. Its presence alone means the whole set exists, so if it
-            // is there, none of the other tables are created. OBJECT_ID with 'U' matches user
-            // tables only. If S_SNO is missing but another table such as S_SETTING exists, the
-            // first CREATE TABLE throws and nothing after it runs.
+            // Only ONEX.S_SNO is checked. It is created last, so its presence means the whole set
+            // exists. OBJECT_ID with 'U' matches user tables only. If S_SNO is missing, tables that
+            // already exist are skipped and the rest are created.
             Command.CommandText = "SELECT IIF(OBJECT_ID('ONEX.S_SNO', 'U') IS NULL, 'N', 'Y') AS SALES;";
 
             object Record = await Command.ExecuteScalarAsync();
@@ -34,87 +33,94 @@ namespace Dorleno
             // Any result other than "Y" leads to creating every table.
             if (Sales != "Y")
             {
-                Command.CommandText = Setting();
+                Command.CommandText = Guard(Setting());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Slabs();
+                Command.CommandText = Guard(Slabs());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = SNO();
+                Command.CommandText = Guard(City());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = City();
+                Command.CommandText = Guard(Address());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Address();
+                Command.CommandText = Guard(Target());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Target();
+                Command.CommandText = Guard(GLocation());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = GLocation();
+                Command.CommandText = Guard(GVisit());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = GVisit();
+                Command.CommandText = Guard(Region());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Region();
+                Command.CommandText = Guard(Route());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Route();
+                Command.CommandText = Guard(Track());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Track();
+                Command.CommandText = Guard(Salesman());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Salesman();
+                Command.CommandText = Guard(RegionSalesman());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = RegionSalesman();
+                Command.CommandText = Guard(Leave());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Leave();
+                Command.CommandText = Guard(Session());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Session();
+                Command.CommandText = Guard(Partner());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Partner();
+                Command.CommandText = Guard(Customer());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Customer();
+                Command.CommandText = Guard(RouteVisit());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = RouteVisit();
+                Command.CommandText = Guard(Header());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Header();
+                Command.CommandText = Guard(Detail());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Detail();
+                Command.CommandText = Guard(Stock());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = Stock();
+                Command.CommandText = Guard(MailCategory());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = MailCategory();
+                Command.CommandText = Guard(MailBox());
                 await Command.ExecuteNonQueryAsync();
 
-                Command.CommandText = MailBox();
-                await Command.ExecuteNonQueryAsync();
-
-                Command.CommandText = ExUser();
+                Command.CommandText = Guard(ExUser());
                 await Command.ExecuteNonQueryAsync();
 
                 // This inserts the single settings row, so it must follow the S_SETTING creation.
                 // Columns not listed take their defaults, for example GEOFENCE 50 and COMMISSION
-                // 0. It runs only in the creation branch, so one row is added.
-                Command.CommandText = "INSERT INTO ONEX.S_SETTING (CBASE) VALUES ('P'); ";
+                // 0. It is added only when the table has no row yet.
+                Command.CommandText = "IF NOT EXISTS (SELECT ID FROM ONEX.S_SETTING) INSERT INTO ONEX.S_SETTING (CBASE) VALUES ('P'); ";
+                await Command.ExecuteNonQueryAsync();
+
+                // S_SNO is created last, so a run that fails earlier is run again on the next call.
+                Command.CommandText = SNO();
                 await Command.ExecuteNonQueryAsync();
             }
 
             // Returns true whenever no statement throws, whether or not anything was created.
             return true;
+        }
+
+        private static string Guard(string Sql)
+        {
+            string Name = Sql.Substring(13, Sql.IndexOf(" (", StringComparison.Ordinal) - 13);
+            return "IF OBJECT_ID('" + Name + "', 'U') IS NULL " + Sql;
         }
 
         /// <summary>

@@ -156,5 +156,25 @@ namespace Dorleno.Tests
             Assert.EndsWith("@LOCATION INT, @EPCLOCATION CHAR(1)", head);
             Assert.Contains("UPDATE ONEX.LOCATION SET LOCTYPE = @EPCLOCATION WHERE ID = @LOCATION;", sql);
         }
+
+        // The bill-line DataTable is sent positionally into ONEX.OLBILLTYPE, so its columns must
+        // match the type's columns in order (BATCH after GOODS).
+        [Fact]
+        public void OlBillTypeTable_MatchesTableType()
+        {
+            string sql = OnlineSQL.OLBillType();
+            string[] cols = sql.Substring(sql.IndexOf('(') + 1).Split(", ");
+            System.Data.DataTable t = OnlineSQL.GetOlBillTypeTable();
+            Assert.Equal(cols.Length, t.Columns.Count);
+            for (int i = 0; i < cols.Length; i++)
+                Assert.Equal(cols[i].Trim().Split(' ')[0], t.Columns[i].ColumnName);
+        }
+
+        // A password longer than 20 bytes used to run past the 20 factors and throw.
+        [Fact]
+        public void SalesGetPassword_AcceptsLongPassword()
+        {
+            Assert.True(SalesSQL.GetPassword(new string('p', 25)) > 0);
+        }
     }
 }

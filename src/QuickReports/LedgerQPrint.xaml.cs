@@ -797,23 +797,22 @@ namespace Dorleno.QuickReports
             }
             finally
             {
+                // The transaction is still set only if something failed before commit. It is
+                // rolled back while the connection is still open, and a failing rollback is
+                // reported separately.
+                if (ReadTransaction != null)
+                {
+                    try
+                    {
+                        ReadTransaction.Rollback();
+                    }
+                    catch (Exception ex)
+                    {
+                        ExceptionMessage.ShowError(ex, "Reading Data");
+                    }
+                }
                 ConnectionString.CloseConnection(Connection);
                 StopWait();
-            }
-
-            // The transaction is still set only if something failed before commit. The connection
-            // is already closed at this point, so the rollback may itself fail and is reported
-            // separately.
-            if (ReadTransaction != null)
-            {
-                try
-                {
-                    ReadTransaction.Rollback();
-                }
-                catch (Exception ex)
-                {
-                    ExceptionMessage.ShowError(ex, "Reading Data");
-                }
             }
             PushFocus();
             return Result;
@@ -1107,7 +1106,7 @@ namespace Dorleno.QuickReports
 
                         // Once a row does not fit, nothing after it is tried on this page. A later
                         // short row is never pulled ahead of a longer one.
-                        if (CurrentY + ExtraHeight > BodyEnd)
+                        if (CurrentY + ExtraHeight > BodyEnd && i > Index)
                             break;
 
                         CurrentY = PrintMainRow(R, CurrentY);
@@ -1119,8 +1118,8 @@ namespace Dorleno.QuickReports
                         R["PRINTED"] = "Y";
                         // Finished is set only when the last row of the whole table is printed. If
                         // a page breaks before that, the loop in PrintAsync and the paginator call
-                        // again. If a single row plus its narration is taller than the body, that
-                        // row can never fit, so no page would ever finish.
+                        // again. A row taller than the body is still printed when it is first on
+                        // its page, so every page makes progress.
                         Token.Finished = IsLastRow(i);
                     }
                     else
@@ -1128,7 +1127,7 @@ namespace Dorleno.QuickReports
                         ExtraHeight = PrintHelper.RowSpace + SundryRowHeight;
                         ExtraHeight += (PrintHelper.RowSpace + MainRowHeight);
 
-                        if (CurrentY + ExtraHeight > BodyEnd)
+                        if (CurrentY + ExtraHeight > BodyEnd && i > Index)
                             break;
 
                         CurrentY = PrintSundryRow(R, CurrentY);

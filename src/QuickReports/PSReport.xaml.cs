@@ -246,6 +246,10 @@ namespace Dorleno.QuickReports
             try
             {
                 T.Rows.Clear();
+                PSGrid.GetColumn("AMOUNT").Footer = "";
+                PSGrid.GetColumn("RETURNS").Footer = "";
+                PSGrid.GetColumn("NOTES").Footer = "";
+                PSGrid.GetColumn("TOTAL").Footer = "";
                 // The table is cleared before this check, so an invalid period leaves the grid
                 // empty rather than showing the previous result.
                 if (FromDate > ToDate || FromDate < Settings.StartAllDate || ToDate > Settings.EndAllDate)

@@ -889,15 +889,18 @@ namespace Dorleno.QuickReports
                 Sql = "SELECT SUM(QUANTITY) - SUM(ISSUE) FROM ONEX." + SLTable;
                 Command.CommandText = Sql;
                 object? Scalar = await Command.ExecuteScalarAsync();
-                // On an empty ledger the sums are NULL, and the boxes keep whatever they showed
-                // before.
+                // On an empty ledger the sums are NULL, and the boxes show zero.
                 if (Scalar != null && Scalar != DBNull.Value)
                     Stock.OriginalAmount = (decimal)Scalar;
+                else
+                    Stock.OriginalAmount = 0m;
                 Sql = "SELECT SUM(AMOUNT) - SUM(VALUE) FROM ONEX." + SLTable;
                 Command.CommandText = Sql;
                 Scalar = await Command.ExecuteScalarAsync();
                 if (Scalar != null && Scalar != DBNull.Value)
                     Value.OriginalAmount = (decimal)Scalar;
+                else
+                    Value.OriginalAmount = 0m;
                 Result = true;
             }
             catch (Exception Ex)

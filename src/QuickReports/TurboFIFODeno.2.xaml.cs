@@ -1019,10 +1019,14 @@ namespace Dorleno.QuickReports
                 Sql = "SELECT SUM(QUANTITY) - SUM(ISSUE) FROM ONEX." + SLTable;
                 Command.CommandText = Sql;
                 object Obj = await Command.ExecuteScalarAsync();
-                // When the ledger is empty the boxes keep their previous figures.
+                // When the ledger is empty the boxes show zero.
                 if (Obj != null && Obj != DBNull.Value)
                 {
                     Stock.OriginalAmount = (decimal)Obj;
+                }
+                else
+                {
+                    Stock.OriginalAmount = 0m;
                 }
 
                 // Closing value is the inward amount minus the value of issues.
@@ -1032,6 +1036,10 @@ namespace Dorleno.QuickReports
                 if (Obj != null && Obj != DBNull.Value)
                 {
                     Value.OriginalAmount = (decimal)Obj;
+                }
+                else
+                {
+                    Value.OriginalAmount = 0m;
                 }
 
                 Result = true;

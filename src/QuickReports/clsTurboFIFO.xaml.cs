@@ -1000,13 +1000,17 @@ namespace Dorleno.QuickReports
                 Command.Parameters.Clear();
                 // Closing stock is total inwards minus total outwards over the ledger rows:
                 // inwards summing to 10 and outwards to 4 give 6. When the ledger has no rows both
-                // SUMs return NULL, which arrives as DBNull, and the assignment is skipped.
+                // SUMs return NULL, which arrives as DBNull, and the box shows zero.
                 Sql = "SELECT SUM(QUANTITY) - SUM(ISSUE) FROM ONEX." + SLTable;
                 Command.CommandText = Sql;
                 object OValue = await Command.ExecuteScalarAsync();
                 if (OValue != null && OValue != DBNull.Value)
                 {
                     Stock.OriginalAmount = (decimal)OValue;
+                }
+                else
+                {
+                    Stock.OriginalAmount = 0m;
                 }
                 // Closing value is the sum of receipt amounts minus the sum of issue values, and
                 // empty results are handled the same way.
@@ -1016,6 +1020,10 @@ namespace Dorleno.QuickReports
                 if (OValue != null && OValue != DBNull.Value)
                 {
                     Value.OriginalAmount = (decimal)OValue;
+                }
+                else
+                {
+                    Value.OriginalAmount = 0m;
                 }
                 OK = true;
             }

@@ -256,7 +256,6 @@ namespace Dorleno.People
                 }
                 catch (Exception Ex)
                 {
-                    this.Invalidate();
                     ExceptionMessage.ShowError(Ex, this.Title);
                 }
             }

@@ -383,6 +383,7 @@ namespace Dorleno.Printing
                 {
                     Preview(Printer);
                 }
+                Done = true;
             }
             catch (Exception Ex)
             {

@@ -397,7 +397,7 @@ namespace Dorleno
             // Footer controls on pages other than the last are drawn only if they fall between
             // FooterSegmentStart and FooterSegmentEnd. See Printable.
             FooterSegmentStart = MarginY + (Header - HeaderStart)  + Delta;  
-            FooterSegmentEnd = FooterSegmentStart +  (PrintFormFooterEnd > 0 ?  PrintFormFooterEnd : Footer);              
+            FooterSegmentEnd = FooterSegmentStart + FooterEnd;              
             foreach (DataRow C in PrintData.Controls.Rows)//all those in footer part      
             {
                 if ((string)C["PART"] == "F" || (string)C["TYPE"] == "L" || (string)C["TYPE"] == "R")

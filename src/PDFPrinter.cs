@@ -349,13 +349,13 @@ namespace Dorleno
 
                         if (hasLineDescription | hasSerialNumber)
                         {
-                            if (hasLineDescription && (string)C["NAME"] == PrintHelper.LineDescription && !string.IsNullOrEmpty((string)lineRow[PrintHelper.LineDescription]))
+                            if (hasLineDescription && (C["NAME"] as string) == PrintHelper.LineDescription && !string.IsNullOrEmpty((string)lineRow[PrintHelper.LineDescription]))
                                 PrintControl(C, lineRow, YPosition);
 
-                            if (hasSerialNumber && PrintHelper.SerialList.Contains((string)C["NAME"]) && !string.IsNullOrEmpty((string)lineRow[(string)C["NAME"]]))
+                            if (hasSerialNumber && PrintHelper.SerialList.Contains(C["NAME"] as string) && !string.IsNullOrEmpty(lineRow[(string)C["NAME"]] as string))
                                 PrintControl(C, lineRow, YPosition);
 
-                            if (hasSerialNumber && PrintHelper.SerialList.Contains((string)C["PROPERTYNAME"]) && !string.IsNullOrEmpty((string)lineRow[(string)C["PROPERTYNAME"]]))
+                            if (hasSerialNumber && PrintHelper.SerialList.Contains(C["PROPERTYNAME"] as string) && !string.IsNullOrEmpty(lineRow[(string)C["PROPERTYNAME"]] as string))
                                 PrintControl(C, lineRow, YPosition);
                         }
                         else if (printable)
@@ -716,6 +716,9 @@ namespace Dorleno
                         xGraphics.RotateTransform(-1 * PrintData.ControlData.Angle);
                         xGraphics.TranslateTransform(-1 * Xvs, -1 * Yvs);
                     }
+                    bmiMessage.Dispose();
+                    if (PrintData.ControlData.Picture == PrintHelper.QRCode || PrintData.ControlData.Picture == PrintHelper.Barcode)
+                        File.Delete(filename);
                 } // if (!String.IsNullOrEmpty(filename))
             } // if (!String.IsNullOrEmpty(ControlData.Picture) || !String.IsNullOrEmpty(GoodsFile))
         }
@@ -777,6 +780,8 @@ namespace Dorleno
                         xGraphics.RotateTransform(-1 * PrintData.ControlData.Angle);
                         xGraphics.TranslateTransform(-1 * Xvs, -1 * Yvs); // shift image to origin
                     }
+                    bmiMessage.Dispose();
+                    File.Delete(filename);
                 } // if (!String.IsNullOrEmpty(filename))
             }
         }

@@ -181,7 +181,7 @@ namespace Dorleno.FinancialReports
             C.FieldName = "PART";
             // Particulars are computed per row from TRANS, ACCOUNT, OACCOUNT and DOCUMENT, so
             // those fields must stay available to the query.
-            C.Function = "ONEX.GETPARTICULARSEX (TRANS, ACCOUNT, OACCOUNT, DOCUMENT)";
+            C.Function = "ONEX.GETPARTICULARSEX (TRANS, ACCOUNT, OACCOUNT, DOCUMENT) AS PART";
             SATGrid.Columns.Add(C);
 
             C = new DGridColumn(DGridColumnType.TextBox, SATGrid);

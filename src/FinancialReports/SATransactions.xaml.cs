@@ -127,9 +127,9 @@
                     C.Header = "Particulars";
                     C.Footer = "";
                     C.FieldName = "PART";
-                    // Particulars is computed from four fields of the transaction row. Unlike
-                    // DTYPE, this expression carries no alias.
-                    C.Function = "ONEX.GETPARTICULARSEX (TRANS, ACCOUNT, OACCOUNT, DOCUMENT)";
+                    // Particulars is computed from four fields of the transaction row. Like
+                    // DTYPE, this expression carries its alias.
+                    C.Function = "ONEX.GETPARTICULARSEX (TRANS, ACCOUNT, OACCOUNT, DOCUMENT) AS PART";
                     SATGrid.Columns.Add ( C );
 
                     C = new DGridColumn ( DGridColumnType.TextBox, SATGrid );

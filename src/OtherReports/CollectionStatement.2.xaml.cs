@@ -183,14 +183,15 @@ namespace Dorleno.OtherReports
             bool Success = false;
             // Dates are cut to the day before comparing, so the period check and the FROM/TO
             // parameters ignore time of day.
-            DateTime StartDate = From.Date.Value.GetJustDate();
-            DateTime EndDate = To.Date.Value.GetJustDate();
+            DateTime StartDate, EndDate;
             StartWait();
             T.Rows.Clear();
             DataTable TEMP = null;
             SqlConnection Connection = null;
             try
             {
+                StartDate = From.Date.Value.GetJustDate();
+                EndDate = To.Date.Value.GetJustDate();
                 // The period must lie inside the global date range and run forward; StartDate
                 // equal to EndDate is a single-day report.
                 if (StartDate > EndDate || StartDate < Settings.StartAllDate || EndDate > Settings.EndAllDate)
@@ -278,6 +279,7 @@ namespace Dorleno.OtherReports
             {
                 BuildReport(TEMP);
             }
+            else CollectGrid.SetFooter("AMOUNT", "");
             // Reset runs after a failure too, so the grid shows the cleared table instead of stale
             // rows.
             CollectGrid.Reset();

@@ -751,7 +751,7 @@ namespace Dorleno.OtherReports
                 "IV.GOODS = @GOODS AND IIF(@BATCH > 0, IIF(IV.BATCH = @BATCH, 'Y', 'N'), 'Y') = 'Y' AND IIF(@LOCATION > 0, IIF(IV.LOCATION = @LOCATION, 'Y', 'N'), 'Y') = 'Y' ";
             if (!IsBatch && Location == 0)
             {
-                SQL += " UNION SELECT 'O' AS TYPE, 0 AS ID, 0 AS DOCUMENT, H.DATE, '' AS NUMBER, " +
+                SQL += " UNION ALL SELECT 'O' AS TYPE, 0 AS ID, 0 AS DOCUMENT, H.DATE, '' AS NUMBER, " +
                 "ONEX.GETACCOUNT(IIF(H.USERTYPE = 'A', H.USERID, H.ACCOUNT)) AS CUSTOMER, " +
                 "IIF(H.USERTYPE = 'S', ONEX.GETENTITY('S', H.USERID), '') AS SALESMAN, " +
                 "D.QUANTITY, ONEX.GETDATESORT(H.DATE) AS SORTCOL FROM " +

@@ -286,14 +286,13 @@ namespace Dorleno.OtherReports
             // days before that date it was posted. Location is filtered here only when a single
             // location is chosen; 0 means all locations and adds no condition.
             SQL = "SELECT T.ID AS TRANS, T.DATE AS DATE, T.NUMBER AS NUMBER, IV.GOODS AS GOODS, IV.BATCH AS BATCH, T.ACCOUNT AS ACCOUNT, DATEDIFF(DAY, T.DATE, @DATE) AS DAYS INTO #GTA FROM ONEX.INVTRANS AS I INNER JOIN ONEX.TRANS AS T ON I.TRANS = T.ID INNER JOIN ONEX.INVENTORY AS IV ON I.INVENTORY = IV.ID INNER JOIN ONEX.ACCOUNT AS A ON T.ACCOUNT = A.ID WHERE T.TYPE = 'R' AND T.DOCUMENT = 4 AND T.BALANCE = 'Y' AND T.DATE <= @DATE AND A.CASH = 'N' " + (Location > 0 ? "AND IV.LOCATION = " + Location.ToString() : "") + "; ";
-            // For each goods and batch pair, keeps the largest day gap. With lines posted 10 and
-            // 40 days before the report date, DAYS is 40, so the earliest qualifying purchase is
+            // For each goods and batch pair, keeps the smallest day gap. With lines posted 10 and
+            // 40 days before the report date, DAYS is 10, so the latest qualifying purchase is
             // the one selected.
-            SQL += "SELECT GOODS, BATCH, MAX(DAYS) AS DAYS INTO #GTB FROM #GTA GROUP BY GOODS, BATCH; ";
-            // Joins back on the day gap to recover that purchase's date, number and account. Two
-            // documents on the same day for one batch both survive, since DISTINCT only removes
-            // rows that match in every column.
-            SQL += "SELECT DISTINCT GA.GOODS, GA.BATCH, GA.DATE, GA.NUMBER, GA.ACCOUNT INTO #BLS FROM #GTA AS GA INNER JOIN #GTB AS GB ON GA.GOODS = GB.GOODS AND GA.BATCH = GB.BATCH AND GA.DAYS = GB.DAYS; ";
+            SQL += "SELECT GOODS, BATCH, MIN(DAYS) AS DAYS INTO #GTB FROM #GTA GROUP BY GOODS, BATCH; ";
+            // Joins back on the day gap to recover that purchase's date, number and account. Of two
+            // documents on the same day for one batch only the higher ID is kept.
+            SQL += "SELECT DISTINCT GA.GOODS, GA.BATCH, GA.DATE, GA.NUMBER, GA.ACCOUNT INTO #BLS FROM #GTA AS GA INNER JOIN #GTB AS GB ON GA.GOODS = GB.GOODS AND GA.BATCH = GB.BATCH AND GA.DAYS = GB.DAYS WHERE GA.TRANS = (SELECT MAX(X.TRANS) FROM #GTA AS X WHERE X.GOODS = GA.GOODS AND X.BATCH = GA.BATCH AND X.DAYS = GA.DAYS); ";
 
             // The rate column depends on the Rate combo order: 0 purchase rate, 1 sales rate, 2
             // MRP. Reordering the combo items changes which price values the stock.

@@ -28,6 +28,7 @@ namespace Dorleno.OtherReports
         /// Window_Loaded before the grid starts, so RowColor relies on that order.
         /// </summary>
         private DGridRowColor GridRowColor;
+        private DateTime ReportDate;
         /// <summary>
         /// Location ID passed to the report. A value of 0 means all locations, which drops the
         /// LOCATION filter on ONEX.INVENTORY, and it is what the All menu option sets.
@@ -412,13 +413,13 @@ namespace Dorleno.OtherReports
         public async Task<bool> ReportAsync()
         {
             bool Done = false;
-            StartWait();
-            // RDate is the chosen report date, used as @DATE for the procedure and for every date
-            // comparison below.
-            DateTime RDate = Date.Date.Value.Date.GetJustDate();
             SqlConnection Connection = null;
             try
             {
+                StartWait();
+                // RDate is the chosen report date, used as @DATE for the procedure and for every date
+                // comparison below.
+                DateTime RDate = Date.Date.Value.Date.GetJustDate();
                 // Created before the EXEC so the procedure can see it. The code reads #RESULT
                 // straight after the call, relying on the procedure to have filled it.
                 string Sql = "CREATE TABLE #RESULT (GOODS INT, INVENTORY INT, TRANS INT, DATE DATETIME, QUANTITY DECIMAL(18, 4), AMOUNT DECIMAL(18, 4), LQUANTITY DECIMAL(18, 4), " +
@@ -519,6 +520,7 @@ namespace Dorleno.OtherReports
                     "INNER JOIN ONEX.GOODS AS G ON R.GOODS = G.ID INNER JOIN ONEX.UNIT AS U ON G.UNIT = U.ID;";
                 Command.CommandText = Sql;
                 await Command.ExecuteNonQueryAsync();
+                ReportDate = RDate;
                 Done = true;
             }
             catch (Exception E1)
@@ -556,7 +558,7 @@ namespace Dorleno.OtherReports
             decimal Quantity = 0, Amount = 0;
             bool Done = false;
             string subcapion = "";
-            DateTime RDate = Date.Date.Value.Date.GetJustDate();
+            DateTime RDate = ReportDate;
             StringBuilder Text = new();
             SqlConnection Connection = null;
             if (AgeGrid.HasRows())
@@ -605,7 +607,7 @@ namespace Dorleno.OtherReports
                     {
                         throw new DorlenoException(ErrorStrings.DataReadError);
                     }
-                    subcapion += "\nPeriod : " + Settings.StartAllDate.Value.GetJustDate().ToString(Settings.Global.DateFormatString) + " To " + Date.Date.Value.Date.GetJustDate().ToString(Settings.Global.DateFormatString);
+                    subcapion += "\nPeriod : " + Settings.StartAllDate.Value.GetJustDate().ToString(Settings.Global.DateFormatString) + " To " + RDate.ToString(Settings.Global.DateFormatString);
                     subcapion += "\nLocation : " + LocationName.Text;
                     Connection = await ConnectionString.GetConnectionAsync();
                     // All of the item's rows are loaded, including any dated after the report

@@ -1225,7 +1225,7 @@ namespace Dorleno
             sql += "    SET @OLDMINOR = 0; ";
             sql += "  END; ";
 
-            // On 6.74 no block runs, but the version is written again and logged again.
+            // On 6.74 no block runs, and the version is neither written nor logged again.
             sql += "  IF @OLDMAJOR <= @NEWMAJOR ";
             sql += "  BEGIN ";
 
@@ -1982,12 +1982,15 @@ namespace Dorleno
             sql += "    END; ";
 
             sql += "    /* Save Version and Log */ ";
-            // This runs only after every block has succeeded. The log reads 'Data Upgrade :
-            // Version 6.74.1'.
+            // This runs only after every block has succeeded, and only when the minor moved. The
+            // log reads 'Data Upgrade : Version 6.74.1'.
+            sql += "    IF @OLDMINOR < @NEWMINOR ";
+            sql += "    BEGIN ";
             sql += "    UPDATE ONEX.SETTING SET INTEGERVALUE = @NEWMAJOR WHERE PROPERTY = 'Major'; ";
             sql += "    UPDATE ONEX.SETTING SET INTEGERVALUE = @NEWMINOR WHERE PROPERTY = 'Minor'; ";
             sql += "    SET @MESSAGE = 'Data Upgrade : Version ' + LTRIM(RTRIM(STR(@NEWMAJOR))) + '.' + LTRIM(RTRIM(STR(@NEWMINOR))) + '.1'; ";
             sql += "    EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; ";
+            sql += "    END; ";
 
             sql += "  END; ";
 

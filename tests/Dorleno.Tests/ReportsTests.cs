@@ -210,6 +210,16 @@ namespace Dorleno.Tests
         }
 
         [Fact]
+        public void IsECom_NullEcomCountsAsNoOperator()
+        {
+            var t = new DataTable();
+            t.Columns.Add("ECOM", typeof(string));
+
+            Assert.False(TaxMatrix.IsECom(t.Rows.Add(DBNull.Value)));
+            Assert.True(TaxMatrix.IsECom(t.Rows.Add("29ABCDE1234F1Z5")));
+        }
+
+        [Fact]
         public void ReturnFileDate_IsDayMonthYear()
         {
             Assert.Equal("05Mar2024", TaxReturns.GetDateString(new DateTime(2024, 3, 5)));

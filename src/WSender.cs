@@ -55,8 +55,7 @@ namespace Dorleno
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", MessageFormat.AccessToken);
 
-                using (var formData = new MultipartFormDataContent())
-                {
+                using var formData = new MultipartFormDataContent();
                 var fileContent = new StreamContent(new FileStream(filePath, FileMode.Open, FileAccess.Read));
                 fileContent.Headers.ContentType = new MediaTypeHeaderValue(mimeType); // Dynamically set MIME type                
                 
@@ -79,7 +78,6 @@ namespace Dorleno
                     if (Settings.IsDebug)
                         MessageBox.Show(responseContent);
                     return null;
-                }
                 }
             }
         }

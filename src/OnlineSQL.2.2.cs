@@ -81,6 +81,7 @@ namespace Dorleno
             DECLARE @DEFBATCH INT = 0; 
             DECLARE @CESS DECIMAL(18,4) = 0; 
             DECLARE @LACCOUNT INT = 0; 
+            DECLARE @SLACCOUNT INT = 0; 
             DECLARE @GACCOUNT INT = 0; 
             DECLARE @DACCOUNT INT = 4; 
             DECLARE @RACCOUNT INT = 6; 
@@ -498,7 +499,7 @@ namespace Dorleno
               /*</Other Validation>*/
               
               /*<Read Subdocument>*/
-              SELECT @SERIES = SERIES, @SPLCESS = SPLCESS, @LACCOUNT = LINKACCOUNT, @ROFF = ROUNDOFF, @GSTED = TAXABLE
+              SELECT @SERIES = SERIES, @SPLCESS = SPLCESS, @SLACCOUNT = LINKACCOUNT, @ROFF = ROUNDOFF, @GSTED = TAXABLE
               FROM ONEX.SUBDOCUMENT WHERE ID = @SUBDOCUMENT;
               IF @@ROWCOUNT = 0
               BEGIN
@@ -705,7 +706,7 @@ namespace Dorleno
                 /*</Quantity in Primary Unit>*/
                 
                 /*<Linked Account>*/
-                SELECT @LACCOUNT = LINKACCOUNT FROM ONEX.SUBDOCUMENT WHERE ID = @SUBDOCUMENT;
+                SET @LACCOUNT = @SLACCOUNT;
                 IF @LACCOUNT = 0 AND @GACCOUNT > 0
                 BEGIN
                   SET @LACCOUNT = @GACCOUNT;

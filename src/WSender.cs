@@ -22,8 +22,6 @@ namespace Dorleno
 
         public List<string> variables = new List<string>();
 
-        private bool lastSent = false;
-
         public async Task<bool> SendMessage()
         {
             bool done = false;
@@ -34,8 +32,7 @@ namespace Dorleno
                     mediaId = await UploadFileAsync();
                 if (mediaId != null)
                 {
-                    await SendTemplateMessageAsync(mediaId);
-                    done = lastSent;
+                    done = await SendTemplateMessageAsync(mediaId);
                 }
             }
             catch (Exception ex)
@@ -82,7 +79,7 @@ namespace Dorleno
             }
         }
 
-        private async Task SendTemplateMessageAsync(string mediaId)
+        private async Task<bool> SendTemplateMessageAsync(string mediaId)
         {
             using (var client = new HttpClient())
             {
@@ -192,7 +189,6 @@ namespace Dorleno
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 var response = await client.PostAsync(url, content);
                 var responseContent = await response.Content.ReadAsStringAsync();
-                lastSent = response.IsSuccessStatusCode;
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -205,6 +201,7 @@ namespace Dorleno
                     if (Settings.IsDebug)
                         MessageBox.Show(responseContent);
                 }
+                return response.IsSuccessStatusCode;
             }
         }
         public static string GetContentType(string extension)

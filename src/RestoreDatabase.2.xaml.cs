@@ -32,10 +32,11 @@ namespace Dorleno
      string BakFile = Result;
      // The backup file name must contain "COREBA". The part of the name from there on becomes
      // FileName.
-     int BakPos = System.IO.Path.GetFileName(BakFile).IndexOf("COREBA");
+     string BakName = System.IO.Path.GetFileName(BakFile);
+     int BakPos = BakName.IndexOf("COREBA");
      if (BakPos >= 0)
      {
-      FileName = System.IO.Path.GetFileName(BakFile).Substring(BakPos);
+      FileName = BakName.Substring(BakPos);
      }
      else throw new DorlenoException("File name is invalid !");
      BackupFile.Text = BakFile;

@@ -48,9 +48,10 @@ namespace Dorleno
                     // The marker must appear in the file name part of the path, and the match is
                     // case-sensitive. For example, C:\Backup\COREBA01.BAK gives FileName
                     // COREBA01.BAK and database COREBA01.
-                    if (Path.GetFileName(FName).IndexOf("COREBA") >= 0)
+                    string BakName = Path.GetFileName(FName);
+                    if (BakName.IndexOf("COREBA") >= 0)
                     {
-                        FileName = Path.GetFileName(FName).Substring(Path.GetFileName(FName).IndexOf("COREBA"));
+                        FileName = BakName.Substring(BakName.IndexOf("COREBA"));
                     }
                     else
                     {

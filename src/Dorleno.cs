@@ -162,13 +162,13 @@ namespace Dorleno
         {
             try
             {
-                var dfd = new { access_token = "", expires_in = 0, error = "", error_description = "" };
-                var rspns = JsonConvert.DeserializeAnonymousType(json, dfd);
+                var template = new { access_token = "", expires_in = 0, error = "", error_description = "" };
+                var tokenResponse = JsonConvert.DeserializeAnonymousType(json, template);
 
-                access_token = rspns.access_token;
-                expires_in = rspns.expires_in;
-                error = rspns.error;
-                error_description = rspns.error_description;
+                access_token = tokenResponse.access_token;
+                expires_in = tokenResponse.expires_in;
+                error = tokenResponse.error;
+                error_description = tokenResponse.error_description;
 
                 // The token and its lifetime are kept in static fields shared by every instance.
                 // TokenExpiry is worked out from the lifetime, and GetTokenAsync asks for a new
@@ -192,8 +192,8 @@ namespace Dorleno
         {
             try
             {
-                var dfd = new { results = new { errorMessage = "", status = "", code = 0 } };
-                var results = JsonConvert.DeserializeAnonymousType(json, dfd).results;
+                var template = new { results = new { errorMessage = "", status = "", code = 0 } };
+                var results = JsonConvert.DeserializeAnonymousType(json, template).results;
                 errorMessage = results.errorMessage;
                 status = results.status;
 
@@ -221,16 +221,16 @@ namespace Dorleno
 
                     // AckNo defaults to long.MinValue in the template, so a success response with
                     // no AckNo field stores long.MinValue rather than zero.
-                    var dfd = new { results = new { message = new { AckNo = long.MinValue, AckDt = "", Irn = "", SignedQRCode = "", EwbNo = "", EwbDt = "", EwbValidTill = "", EinvoicePdf = "", EwaybillPdf = "", Remarks = "", alert = "", error = "" } } };
-                    var results = JsonConvert.DeserializeAnonymousType(json, dfd).results;
+                    var template = new { results = new { message = new { AckNo = long.MinValue, AckDt = "", Irn = "", SignedQRCode = "", EwbNo = "", EwbDt = "", EwbValidTill = "", EinvoicePdf = "", EwaybillPdf = "", Remarks = "", alert = "", error = "" } } };
+                    var results = JsonConvert.DeserializeAnonymousType(json, template).results;
 
                     if (!string.IsNullOrEmpty(results.message.EwbDt))
                     {
                         // EwbNo is read a second time as a number because the first pass types it
                         // as a string. This pass runs only when EwbDt is present, so a response
                         // without a waybill date leaves num at zero and EwbNo at an empty string.
-                        var dfd2 = new { results = new { message = new { EwbNo = long.MaxValue } } };
-                        num = JsonConvert.DeserializeAnonymousType(json, dfd2).results.message.EwbNo;
+                        var ewbNoTemplate = new { results = new { message = new { EwbNo = long.MaxValue } } };
+                        num = JsonConvert.DeserializeAnonymousType(json, ewbNoTemplate).results.message.EwbNo;
                     }
 
                     AckNo = results.message.AckNo;
@@ -262,8 +262,8 @@ namespace Dorleno
         {
             try
             {
-                var dfd = new { results = new { errorMessage = "", status = "", code = 0 } };
-                var results = JsonConvert.DeserializeAnonymousType(json, dfd).results;
+                var template = new { results = new { errorMessage = "", status = "", code = 0 } };
+                var results = JsonConvert.DeserializeAnonymousType(json, template).results;
                 errorMessage = results.errorMessage;
                 status = results.status;
                 code = results.code;
@@ -282,8 +282,8 @@ namespace Dorleno
 
                 try
                 {
-                    var dfd = new { results = new { message = new { Irn = "", CancelDate = "" } } };
-                    var results = JsonConvert.DeserializeAnonymousType(json, dfd).results;
+                    var template = new { results = new { message = new { Irn = "", CancelDate = "" } } };
+                    var results = JsonConvert.DeserializeAnonymousType(json, template).results;
 
                     Irn = results.message.Irn;
                     CancelDate = results.message.CancelDate;
@@ -301,8 +301,8 @@ namespace Dorleno
         {
             try
             {
-                var dfd = new { results = new { errorMessage = "", status = "", code = 0 } };
-                var results = JsonConvert.DeserializeAnonymousType(json, dfd).results;
+                var template = new { results = new { errorMessage = "", status = "", code = 0 } };
+                var results = JsonConvert.DeserializeAnonymousType(json, template).results;
 
                 errorMessage = results.errorMessage;
                 status = results.status;
@@ -323,8 +323,8 @@ namespace Dorleno
 
                 try
                 {
-                    var dfd = new { results = new { message = new { EwbNo = long.MaxValue, EwbDt = "", EwbValidTill = "", EwaybillPdf = "" } } };
-                    var results = JsonConvert.DeserializeAnonymousType(json, dfd).results.message;
+                    var template = new { results = new { message = new { EwbNo = long.MaxValue, EwbDt = "", EwbValidTill = "", EwaybillPdf = "" } } };
+                    var results = JsonConvert.DeserializeAnonymousType(json, template).results.message;
 
                     EwbNo = results.EwbNo.ToString();
                     EwbDt = results.EwbDt;
@@ -344,8 +344,8 @@ namespace Dorleno
         {
             try
             {
-                var dfd = new { results = new { errorMessage = "", status = "", code = 0 } };
-                var results = JsonConvert.DeserializeAnonymousType(json, dfd).results;
+                var template = new { results = new { errorMessage = "", status = "", code = 0 } };
+                var results = JsonConvert.DeserializeAnonymousType(json, template).results;
                 errorMessage = results.errorMessage;
                 status = results.status;
                 code = results.code;
@@ -367,13 +367,13 @@ namespace Dorleno
 
                     // Unlike GenerateIRN, this template has no PDF, Remarks, alert or error
                     // fields.
-                    var dfd = new { results = new { message = new { AckNo = long.MinValue, AckDt = "", Irn = "", SignedQRCode = "", EwbNo = "", EwbDt = "", EwbValidTill = "" } } };
-                    var results = JsonConvert.DeserializeAnonymousType(json, dfd).results;
+                    var template = new { results = new { message = new { AckNo = long.MinValue, AckDt = "", Irn = "", SignedQRCode = "", EwbNo = "", EwbDt = "", EwbValidTill = "" } } };
+                    var results = JsonConvert.DeserializeAnonymousType(json, template).results;
 
                     if (!string.IsNullOrEmpty(results.message.EwbDt))
                     {
-                        var dfd2 = new { results = new { message = new { EwbNo = long.MaxValue } } };
-                        num = JsonConvert.DeserializeAnonymousType(json, dfd2).results.message.EwbNo;
+                        var ewbNoTemplate = new { results = new { message = new { EwbNo = long.MaxValue } } };
+                        num = JsonConvert.DeserializeAnonymousType(json, ewbNoTemplate).results.message.EwbNo;
                     }
 
                     AckNo = results.message.AckNo;

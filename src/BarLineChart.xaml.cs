@@ -256,15 +256,15 @@ namespace Dorleno
         public void DrawBarGraph(DrawingContext dc)
         {
             double x = 0;
-            bool bw = false;
-            double bwd = 1;
+            bool groupGap = false;
+            double barMargin = 1;
 
             Pen barBorder = new Pen(Brushes.Transparent, 1);
             double YAxisH = GraphHeight - XAxis;
             // A 10-unit gap between category groups is added only when all bars plus gaps still
             // fit the width. Example: 12 items × 3 numbers use 360, plus 11 gaps of 110 gives 470,
             // which is over 400, so the groups sit side by side with no gap.
-            if ((GraphItems.Count * (GraphItems[0].Numbers.Count * 10)) + ((GraphItems.Count - 1) * 10) <= GraphWidth) bw = true;
+            if ((GraphItems.Count * (GraphItems[0].Numbers.Count * 10)) + ((GraphItems.Count - 1) * 10) <= GraphWidth) groupGap = true;
             foreach (BarChartItem d in GraphItems)
             {
                 double xx = x;
@@ -278,13 +278,13 @@ namespace Dorleno
                     Brush xBrush;
                     if (d.Numbers[i] >= 0) xBrush = GetBrush(i); else xBrush = Brushes.Red;
                     dc.PushOpacity(BarChartOpacity);
-                    // bwd leaves a 1-unit margin on each side, so each bar is 8 units wide within
+                    // barMargin leaves a 1-unit margin on each side, so each bar is 8 units wide within
                     // its 10-unit slot.
-                    dc.DrawRectangle(xBrush, barBorder, new Rect(x + bwd, YAxisH - h, 10 - (2 * bwd), h));
+                    dc.DrawRectangle(xBrush, barBorder, new Rect(x + barMargin, YAxisH - h, 10 - (2 * barMargin), h));
                     dc.Pop();
                     x += 10;
                 }
-                if (bw) x += 10;
+                if (groupGap) x += 10;
                 // Moves the label point to about the middle of the group. With 3 numbers, (10 × 4)
                 // / 2 = 20 units from the group start.
                 xx += ((10 * (d.Numbers.Count + 1)) / 2) - 0;
@@ -311,7 +311,7 @@ namespace Dorleno
             double hh = GraphHeight - XAxis;
             for (int c = 0; c < rows; c++)
             {
-                bool xok = false;
+                bool firstPointDrawn = false;
                 Point pa = new Point(0, 0);
                 Point pz = new Point(0, 0);
                 Pen pen = new Pen(GetBrush(c), 1);
@@ -325,7 +325,7 @@ namespace Dorleno
                     // The first segment of each series starts at the first point's own height, so
                     // the line starts from x = 0 at that level instead of from the top-left
                     // corner.
-                    if (!xok) pa.Y = h;
+                    if (!firstPointDrawn) pa.Y = h;
                     pz.X = pz.X + ww;
                     pz.Y = h;
                     dc.PushOpacity(BarChartOpacity);
@@ -345,7 +345,7 @@ namespace Dorleno
                         dc.DrawText(f, new Point(xx, hh + 2));
                         dc.Pop();
                     }
-                    xok = true;
+                    firstPointDrawn = true;
                 }
             }
         }

@@ -192,7 +192,7 @@ namespace Dorleno
             // Splits the minute count into hours and minutes for the TimeSpan; the hours may
             // exceed 24, e.g. 1530 gives 25 h 30 min.
             int n1 = (int)Math.Floor(Minutes / 60.0);
-            int n2 = (int)Minutes % 60;
+            int n2 = Minutes % 60;
             TimeSpan TS = new TimeSpan(n1, n2, 0);
             return DD + TS;
         }

@@ -191,17 +191,17 @@ namespace Dorleno
             var DD = new DateTime(2020, 1, 1);
             // Splits the minute count into hours and minutes for the TimeSpan; the hours may
             // exceed 24, e.g. 1530 gives 25 h 30 min.
-            int n1 = (int)Math.Floor(Minutes / 60.0);
-            int n2 = Minutes % 60;
-            TimeSpan TS = new TimeSpan(n1, n2, 0);
+            int Hours = (int)Math.Floor(Minutes / 60.0);
+            int Mins = Minutes % 60;
+            TimeSpan TS = new TimeSpan(Hours, Mins, 0);
             return DD + TS;
         }
 
         public static string GetTime(this int InMinutes)
         {
             // Hours are not wrapped at 24, so 1530 gives "25:30".
-            var n1 = (int)Math.Floor(InMinutes / 60.0); 
-            return n1.ToString().PadLeft(2, '0') + ":" + (InMinutes%60).ToString().PadLeft(2, '0');
+            var Hours = (int)Math.Floor(InMinutes / 60.0); 
+            return Hours.ToString().PadLeft(2, '0') + ":" + (InMinutes%60).ToString().PadLeft(2, '0');
         }
 
         public static int TimeToMinutes(DateTime Date)

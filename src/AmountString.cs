@@ -264,8 +264,7 @@ namespace Dorleno
             string S = (Amount / Divisor).ToString("F10");
             // "F10" always ends in a point plus 10 digits, so dropping the last 11 characters
             // leaves only the integer part. 1234567 / 100000 = "12.3456700000" gives 12.
-            int D = int.Parse(S.Substring(0, S.Length - 11));
-            return D;
+            return int.Parse(S.Substring(0, S.Length - 11));
         }
 
         /// <summary>
@@ -276,8 +275,7 @@ namespace Dorleno
         public static int GetDecimals(decimal Amount)
         {
             string S = Amount.ToString("F4");
-            int D = int.Parse(S.Substring(S.Length - 4, Settings.Global.Decimals));
-            return D;
+            return int.Parse(S.Substring(S.Length - 4, Settings.Global.Decimals));
         }
     }
 }

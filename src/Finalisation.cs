@@ -82,8 +82,7 @@ namespace Dorleno
 		{
 			// Session temp table filled by ONEX.ACCOUNTSNET. It only lives while the connection
 			// that created it stays open.
-			string Sql = "CREATE TABLE #ACCOUNTS (SNO INT DEFAULT 0, ACCOUNT INT DEFAULT 0, OPENING DECIMAL(18,4) DEFAULT 0, DEBIT DECIMAL(18,4) DEFAULT 0, CREDIT DECIMAL(18,4) DEFAULT 0, CLOSING DECIMAL(18,4) DEFAULT 0)";
-			return Sql;
+			return "CREATE TABLE #ACCOUNTS (SNO INT DEFAULT 0, ACCOUNT INT DEFAULT 0, OPENING DECIMAL(18,4) DEFAULT 0, DEBIT DECIMAL(18,4) DEFAULT 0, CREDIT DECIMAL(18,4) DEFAULT 0, CLOSING DECIMAL(18,4) DEFAULT 0)";
 		}
 		/// <summary>
 		/// Maps the two-letter ROWTYPE codes to the enum. An unknown code becomes Other, never an

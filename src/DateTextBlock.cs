@@ -75,12 +75,12 @@ public class DateTextBlock : TextBlock
 			Source = Settings.Global,
 		};
 		SetBinding(DateFormatProperty, binding);
-		System.Windows.Data.Binding holydaybinding = new ()
+		System.Windows.Data.Binding holidayBinding = new ()
 		{
 			Path = new PropertyPath("Holiday"),
 			Source = Settings.Global,
 		};
-		SetBinding(HolidayProperty, holydaybinding);
+		SetBinding(HolidayProperty, holidayBinding);
 	}
 
 }

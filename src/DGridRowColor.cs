@@ -8,7 +8,6 @@ using System.Windows.Shapes;
 using System;
 using System.Windows.Controls.Primitives;
 using Dorleno;
-using MSDataReader = Microsoft.Data.SqlClient.SqlDataReader;
 using Path = System.IO.Path;
 
 namespace Dorleno

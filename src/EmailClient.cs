@@ -12,7 +12,7 @@ namespace Dorleno
         /// Returns false instead of throwing; the reason has already been shown to the user. Either
         /// a body or an attachment is enough to send.
         /// </summary>
-        public static bool SendEmail(string ToAddress, string ToName, string Subject, string Body, Attachment Attachment = null, bool IsBoyHTML = false)
+        public static bool SendEmail(string ToAddress, string ToName, string Subject, string Body, Attachment Attachment = null, bool IsBodyHtml = false)
         {
 
             bool SendingSuccess = false;
@@ -54,7 +54,7 @@ namespace Dorleno
 
                     Subject = Subject,
                     Body = Body,
-                    IsBodyHtml = IsBoyHTML
+                    IsBodyHtml = IsBodyHtml
 
                 })
                 {

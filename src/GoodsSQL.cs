@@ -380,7 +380,7 @@ namespace Dorleno
             // @TYPE 'B' writes the BRAND table, and any other value writes SALETYPE. In SALETYPE a
             // name only has to be unique within its @DOCUMENT, so the same name may appear under
             // two documents.
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITBRAND (@OPERATOR INT, @SESSION INT, @ID INT, @TYPE CHAR(1), @BRAND VARCHAR(100),
+            return @"CREATE PROCEDURE ONEX.NEWEDITBRAND (@OPERATOR INT, @SESSION INT, @ID INT, @TYPE CHAR(1), @BRAND VARCHAR(100),
                             @SHORTNAME VARCHAR(15), @DOCUMENT INT, @NID INT OUTPUT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @NID = 0; 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
@@ -396,15 +396,13 @@ namespace Dorleno
                             SET @ERROR = @BRAND + CHAR(13) + CHAR(10) + 'already exists !'; THROW @ENO, @ERROR, 51; END; UPDATE ONEX.SALETYPE SET NAME = @BRAND, SHORTNAME = @SHORTNAME, 
                             DOCUMENT = @DOCUMENT WHERE ID = @ID; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Sale Type is not available now !'; THROW @ENO, @ERROR, 51; END; END; END; 
                             COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string GenerateSerialNumbers()
         {
             // @SID is set from @EID only on the first pass, so @EID alone ends up holding the last
             // ID.
-            string Comm = @"CREATE PROCEDURE ONEX.GENERATESERIALNUMBERS (@OPERATOR INT, @SESSION INT, @LOCATION INT, @GOODS INT, @COUNT INT, @SID INT OUTPUT, @EID INT OUTPUT) AS SET NOCOUNT ON; 
+            return @"CREATE PROCEDURE ONEX.GENERATESERIALNUMBERS (@OPERATOR INT, @SESSION INT, @LOCATION INT, @GOODS INT, @COUNT INT, @SID INT OUTPUT, @EID INT OUTPUT) AS SET NOCOUNT ON; 
                             SET XACT_ABORT ON; DECLARE @COUNTER INT = 0; DECLARE @NAME VARCHAR(30);DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @SID = 0; SET @EID = 0; 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SET @COUNTER = 0; WHILE @COUNTER < @COUNT BEGIN SET @COUNTER = @COUNTER + 1; SET @NAME = ''; EXEC ONEX.NEXTAUTONUMBEREX 'S', @LOCATION, @GOODS, NULL, @NAME OUTPUT; 
@@ -414,15 +412,13 @@ namespace Dorleno
                             THROW @ENO, @ERROR, 51; END; DELETE FROM @T; INSERT INTO ONEX.ITEM (GOODS, NAME, CODE) OUTPUT INSERTED.ID INTO @T VALUES 
                             (@GOODS, @NAME, @NAME); SELECT @EID = ID FROM @T; INSERT INTO ONEX.ITEMINFO (ITEM) VALUES (@EID); IF @COUNTER = 1 BEGIN SET @SID = @EID; END; END; 
                             COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string GenerateBatch()
         {
             // NEXTSNO runs after the insert, so it receives the new batch ID. The call is inside
             // the transaction, so a failure there also removes the batch.
-            string Comm = @"CREATE PROCEDURE ONEX.GENERATEBATCH (@OPERATOR INT, @SESSION INT, @LOCATION INT, @GOODS INT, @NID INT OUTPUT,
+            return @"CREATE PROCEDURE ONEX.GENERATEBATCH (@OPERATOR INT, @SESSION INT, @LOCATION INT, @GOODS INT, @NID INT OUTPUT,
                             @NAME VARCHAR(30) OUTPUT) AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @UNIT INT; DECLARE @CONVERSION DECIMAL(18,4);
                             DECLARE @BATCH INT; DECLARE @PRATE DECIMAL (18,4); DECLARE @MRP DECIMAL (18,4) = 0; DECLARE @COSTRATE DECIMAL (18,4) = 0; 
                             DECLARE @SRATEA DECIMAL (18,4) = 0; DECLARE @SRATEB DECIMAL (18,4) = 0; DECLARE @SRATEC DECIMAL (18,4) = 0; DECLARE @SRATED DECIMAL (18,4) = 0;
@@ -444,13 +440,11 @@ namespace Dorleno
                             @PRATE, @MRP, @COSTRATE, @SRATEA, @SRATEB, @SRATEC, @SRATED, ONEX.GETDATESORT(@EXPDATE)); SELECT @NID = ID FROM @T; 
                             EXEC ONEX.NEXTSNO @GOODS, @NID; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; 
                             THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string SerialStock()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.SERIALSTOCK (@OPERATOR INT, @SESSION INT, @ID INT, @LOCATION INT) AS SET NOCOUNT ON; 
+            return @"CREATE PROCEDURE ONEX.SERIALSTOCK (@OPERATOR INT, @SESSION INT, @ID INT, @LOCATION INT) AS SET NOCOUNT ON; 
                             SET XACT_ABORT ON; DECLARE @STOCK INT; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; 
                             BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SELECT @STOCK = STOCK FROM ONEX.ITEM WHERE ID = @ID; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Selected Serial Number does not exist now !';
@@ -458,8 +452,6 @@ namespace Dorleno
                             ELSE BEGIN UPDATE ONEX.ITEM SET STOCK = 1, LOCATION = @LOCATION WHERE ID = @ID;
                             END; UPDATE ONEX.SETTING SET STRINGVALUE = NEWID() WHERE PROPERTY = 'SerialStamp'; COMMIT TRANSACTION; END TRY BEGIN CATCH 
                             IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string NewEditGoodsGroup()
@@ -468,7 +460,7 @@ namespace Dorleno
             // descendants, because that would make a cycle GOODSTREE could never reach from the
             // root. For example, with A(1) → B(2) → C(3), moving A under C is refused because 3 is
             // returned by GOODSGROUPCHILDREN(1).
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITGOODSGROUP
+            return @"CREATE PROCEDURE ONEX.NEWEDITGOODSGROUP
                             (@OPERATOR INT, @SESSION INT, @ID INT, @GROUPNAME VARCHAR(100), @PARENT INT,
                             @DISPLAY CHAR(1), @HSN INT, @PICTURE VARCHAR(200), @NID INT OUTPUT)
                             AS SET NOCOUNT ON; SET XACT_ABORT ON;
@@ -512,23 +504,19 @@ namespace Dorleno
                             END TRY
                             BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION;
                             END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string GoodsGroupChildren()
         {
-            string Comm = @"CREATE FUNCTION ONEX.GOODSGROUPCHILDREN (@ID INT) RETURNS TABLE AS RETURN WITH
+            return @"CREATE FUNCTION ONEX.GOODSGROUPCHILDREN (@ID INT) RETURNS TABLE AS RETURN WITH
                             CTE(ID, NAME, PARENT, LEVEL) AS (SELECT ID, NAME, PARENT, 1 AS LEVEL FROM ONEX.GOODSGROUP WHERE
                             PARENT = @ID UNION ALL SELECT C.ID, C.NAME, C.PARENT, P.LEVEL + 1 FROM ONEX.GOODSGROUP AS C
                             INNER JOIN CTE AS P ON C.PARENT = P.ID) SELECT ID, NAME, PARENT, LEVEL FROM CTE; ";
-
-            return Comm;
         }
 
         public static string DeleteGoodsGroup()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEGOODSGROUP(@OPERATOR INT, @SESSION INT, @ID INT, @FORCED VARCHAR(1))
+            return @"CREATE PROCEDURE ONEX.DELETEGOODSGROUP(@OPERATOR INT, @SESSION INT, @ID INT, @FORCED VARCHAR(1))
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @COUNT INT; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200);
                             DECLARE @NAME VARCHAR(100); DECLARE @MESSAGE VARCHAR(200); SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY
                             BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; SELECT @NAME = NAME FROM ONEX.GOODSGROUP WHERE ID = @ID;
@@ -539,8 +527,6 @@ namespace Dorleno
                             DELETE FROM ONEX.GOODSGROUP WHERE ID = @ID; UPDATE ONEX.GOODS SET GOODSGROUP = 0 WHERE GOODSGROUP = @ID; SET @MESSAGE = 'Deleted Goods and Service Category : ' + @NAME;
                             EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION;
                             END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -554,15 +540,13 @@ namespace Dorleno
         /// </summary>
         public static string GoodsTree()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.GOODSTREE AS SET NOCOUNT ON; WITH
+            return @"CREATE PROCEDURE ONEX.GOODSTREE AS SET NOCOUNT ON; WITH
                             CTEA (ID, NAME, PARENT, ORDINAL) AS (SELECT ID, NAME, PARENT, CAST(ONEX.ALPHADIGIT(ROW_NUMBER() OVER
                             (PARTITION BY PARENT ORDER BY NAME)) AS VARCHAR(200)) FROM ONEX.GOODSGROUP), CTEB (ID, NAME, PARENT, ORDINAL, LEVEL) AS 
                             (SELECT ID, NAME, PARENT, ORDINAL, 1 AS LEVEL FROM CTEA WHERE PARENT = 0 UNION ALL SELECT C.ID, C.NAME, C.PARENT,
                             CAST(P.ORDINAL + C.ORDINAL AS VARCHAR(200)), P.LEVEL + 1 FROM CTEA AS C INNER JOIN CTEB AS P ON C.PARENT = P.ID) SELECT ID, NAME,
                             PARENT, ORDINAL, LEVEL, 'X' AS TYPE FROM CTEB UNION SELECT G.ID, G.NAME, G.GOODSGROUP AS GROUPID,
                             CAST(X.ORDINAL + 'AA' + G.NAME AS VARCHAR(200)) AS ORDINAL, X.LEVEL + 1, G.TYPE FROM CTEB AS X INNER JOIN ONEX.GOODS AS G ON G.GOODSGROUP = X.ID; RETURN; ";
-
-            return Comm;
         }
 
         /// <summary>
@@ -570,7 +554,7 @@ namespace Dorleno
         /// </summary>
         public static string NewEditGoodsCompany()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITGOODSCOMPANY
+            return @"CREATE PROCEDURE ONEX.NEWEDITGOODSCOMPANY
                             (@OPERATOR INT, @SESSION INT, @ID INT, @COMPANYNAME VARCHAR(100), @SHORTNAME VARCHAR(15), @NID INT OUTPUT)
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @NID = 0; 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; IF @ID = 0 BEGIN 
@@ -583,13 +567,11 @@ namespace Dorleno
                             UPDATE ONEX.GOODSCOMPANY SET NAME = @COMPANYNAME, SHORTNAME = @SHORTNAME WHERE ID = @ID; IF @@ROWCOUNT = 0 
                             BEGIN SET @ERROR = 'Manufacturer or Department is not available now !'; THROW @ENO, @ERROR, 51; END; END; COMMIT TRANSACTION; 
                             END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string DeleteGoodsCompany()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEGOODSCOMPANY (@OPERATOR INT, @SESSION INT, @ID INT, @FORCED VARCHAR(1)) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEGOODSCOMPANY (@OPERATOR INT, @SESSION INT, @ID INT, @FORCED VARCHAR(1)) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @COUNT INT; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @MESSAGE VARCHAR(200); DECLARE @NAME VARCHAR(100); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY 
                             BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; SELECT @NAME = NAME FROM ONEX.GOODSCOMPANY WHERE ID = @ID; IF @@ROWCOUNT = 0 
@@ -598,8 +580,6 @@ namespace Dorleno
                             DELETE FROM ONEX.GOODSCOMPANY WHERE ID = @ID; UPDATE ONEX.GOODS SET GOODSCOMPANY = 0 WHERE GOODSCOMPANY = @ID; 
                             SET @MESSAGE = 'Deleted Manufacturer : ' + @NAME; EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 
                             BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -608,7 +588,7 @@ namespace Dorleno
         /// </summary>
         public static string NewEditHSN()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITHSN
+            return @"CREATE PROCEDURE ONEX.NEWEDITHSN
                             (@OPERATOR INT, @SESSION INT, @ID INT, @HSN VARCHAR(20), @HSNNAME VARCHAR(100), @MAINTAX INT, @UQC INT, @NID INT OUTPUT)
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @NID = 0; 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; IF @ID = 0 BEGIN 
@@ -621,13 +601,11 @@ namespace Dorleno
                             END; UPDATE ONEX.HSN SET HSN = @HSN, HSNNAME = @HSNNAME, MAINTAX = @MAINTAX, UQC = @UQC WHERE ID = @ID; IF @@ROWCOUNT = 0 
                             BEGIN SET @ERROR = 'HSN Code is not available now !'; THROW @ENO, @ERROR, 51; END; END; COMMIT TRANSACTION; 
                             END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string DeleteHSN()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEHSN (@OPERATOR INT, @SESSION INT, @ID INT, @FORCED VARCHAR(1)) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEHSN (@OPERATOR INT, @SESSION INT, @ID INT, @FORCED VARCHAR(1)) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @COUNT INT; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @MESSAGE VARCHAR(200); DECLARE @HSN VARCHAR(20); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SELECT @HSN = HSN FROM ONEX.HSN WHERE ID = @ID; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'HSN Code is not available now !'; 
@@ -636,8 +614,6 @@ namespace Dorleno
                             IF @COUNT > 0 BEGIN THROW @ENO, @HSN, 58; END; END; DELETE FROM ONEX.HSN WHERE ID = @ID; UPDATE ONEX.GOODS SET HSN = 0 WHERE HSN = @ID; 
                             UPDATE ONEX.GOODSGROUP SET HSN = 0 WHERE HSN = @ID; SET @MESSAGE = 'Deleted HSN Code : ' + @HSN; EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; 
                             COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -645,7 +621,7 @@ namespace Dorleno
         /// </summary>
         public static string NewEditUQC()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITUQC (@OPERATOR INT, @SESSION INT, @ID INT, @UNIT VARCHAR(10), 
+            return @"CREATE PROCEDURE ONEX.NEWEDITUQC (@OPERATOR INT, @SESSION INT, @ID INT, @UNIT VARCHAR(10), 
                             @NAME VARCHAR(50), @NID INT OUTPUT) AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; 
                             DECLARE @ERROR VARCHAR(200); SET @NID = 0; SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; 
                             EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; IF @ID = 0 BEGIN SELECT ID FROM ONEX.UQC WHERE UNIT = @UNIT; IF @@ROWCOUNT > 0 BEGIN 
@@ -656,13 +632,11 @@ namespace Dorleno
                             UPDATE ONEX.UQC SET UNIT = @UNIT, NAME = @NAME WHERE ID = @ID; IF @@ROWCOUNT = 0 
                             BEGIN SET @ERROR = 'UQC is not available now !'; THROW @ENO, @ERROR, 51; END; END; COMMIT TRANSACTION; 
                             END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string DeleteUQC()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEUQC (@OPERATOR INT, @SESSION INT, @ID INT, @FORCED VARCHAR(1)) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEUQC (@OPERATOR INT, @SESSION INT, @ID INT, @FORCED VARCHAR(1)) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @COUNT INT; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @MESSAGE VARCHAR(200); DECLARE @UNIT VARCHAR(10); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SELECT @UNIT = UNIT FROM ONEX.UQC WHERE ID = @ID; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'UQC is not available now !';
@@ -671,13 +645,11 @@ namespace Dorleno
                             UPDATE ONEX.UNIT SET UQC = 0 WHERE UQC = @ID; SET @MESSAGE = 'Deleted UQC : ' + @UNIT; 
                             EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 
                             BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string NewEditUnit()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITUNIT (@OPERATOR INT, @SESSION INT, @ID INT, 
+            return @"CREATE PROCEDURE ONEX.NEWEDITUNIT (@OPERATOR INT, @SESSION INT, @ID INT, 
                             @UNIT VARCHAR(20), @DIVISION VARCHAR(20), @CONVERSION DECIMAL(18,4), @UQC INT, 
                             @DUAL CHAR(1), @REPUNIT CHAR(1), @NID INT OUTPUT) AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); 
                             DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @NID = 0; SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; 
@@ -692,8 +664,6 @@ namespace Dorleno
                             UPDATE ONEX.UNIT SET UNIT = @UNIT, DIVISION = @DIVISION, CONVERSION = @CONVERSION, UQC = @UQC, DUAL = @DUAL WHERE ID = @ID; 
                             IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Unit is not available now !'; THROW @ENO, @ERROR, 51; END; END; COMMIT TRANSACTION; 
                             END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -702,7 +672,7 @@ namespace Dorleno
         /// </summary>
         public static string DeleteUnit()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEUNIT (@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEUNIT (@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @COUNT INT; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @UNIT VARCHAR(20); DECLARE @MESSAGE VARCHAR(200); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SELECT @UNIT = UNIT FROM ONEX.UNIT WHERE ID = @ID; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Unit is not available now !'; 
@@ -711,13 +681,11 @@ namespace Dorleno
                             THROW @ENO, @ERROR, 51; END; DELETE FROM ONEX.UNIT WHERE ID = @ID; SET @MESSAGE = 'Deleted Unit : ' + @UNIT; 
                             EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; 
                             END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string NewEditPCT()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITPCT
+            return @"CREATE PROCEDURE ONEX.NEWEDITPCT
                             (@OPERATOR INT, @SESSION INT, @ID INT, @NAME VARCHAR(50), @BASE CHAR(1),
                             @PERCENTA DECIMAL(18,4), @PERCENTB DECIMAL(18,4), @PERCENTC DECIMAL(18,4), @PERCENTD DECIMAL(18,4), @NID INT OUTPUT)
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); 
@@ -733,8 +701,6 @@ namespace Dorleno
                             BEGIN SET @ERROR = 'Price Calculation Method' + CHAR(13) + CHAR(10) + 'is not available now !'; THROW @ENO, @ERROR, 51; END; 
                             END; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; 
                             THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -742,7 +708,7 @@ namespace Dorleno
         /// </summary>
         public static string DeletePCT()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEPCT (@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEPCT (@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @COUNT INT; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @NAME VARCHAR(50); DECLARE @MESSAGE VARCHAR(200); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SELECT @NAME = NAME FROM ONEX.PRICETABLE WHERE ID = @ID; IF @@ROWCOUNT = 0 
@@ -752,8 +718,6 @@ namespace Dorleno
                             DELETE FROM ONEX.PRICETABLE WHERE ID = @ID; SET @MESSAGE = 'Deleted Price Calculation Method : ' + @NAME; 
                             EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; 
                             THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -763,7 +727,7 @@ namespace Dorleno
         /// </summary>
         public static string UpdatePriceCategory()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.UPDATEPRICECATEGORY 
+            return @"CREATE PROCEDURE ONEX.UPDATEPRICECATEGORY 
                             (@OPERATOR INT, @SESSION INT, @NAMEA VARCHAR(10), @NAMEB VARCHAR(10), @NAMEC VARCHAR(10), @NAMED VARCHAR(10)) 
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200) = 'Price Category is not available now !'; 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION;
@@ -778,8 +742,6 @@ namespace Dorleno
                             COMMIT TRANSACTION; END TRY BEGIN CATCH 
                             IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; 
                             THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -788,7 +750,7 @@ namespace Dorleno
         /// </summary>
         public static string NewEditAccountSet()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITACCOUNTSET (@OPERATOR INT, @SESSION INT, @ID INT, 
+            return @"CREATE PROCEDURE ONEX.NEWEDITACCOUNTSET (@OPERATOR INT, @SESSION INT, @ID INT, 
                             @NAME VARCHAR(50), @SUI INT, @DNI INT, @CNI INT, @SUO INT, @DNO INT, @CNO INT, @NID INT OUTPUT) 
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); 
                             SET @NID = 0; SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; 
@@ -801,8 +763,6 @@ namespace Dorleno
                             SUO = @SUO, DNO = @DNO, CNO = @CNO WHERE ID = @ID; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Document to Account Links' + 
                             CHAR(13) + CHAR(10) + 'is not available now !'; THROW @ENO, @ERROR, 51; END; END; COMMIT TRANSACTION; END TRY BEGIN CATCH
                             IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN; ";
-
-            return Comm;
         }
 
         /// <summary>
@@ -811,7 +771,7 @@ namespace Dorleno
         /// </summary>
         public static string DeleteAccountSet()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEACCOUNTSET (@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEACCOUNTSET (@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @NAME VARCHAR(50); DECLARE @MESSAGE VARCHAR(200); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SELECT @NAME = NAME FROM ONEX.ACCOUNTSET WHERE ID = @ID; IF @@ROWCOUNT = 0 
@@ -822,13 +782,11 @@ namespace Dorleno
                             WHERE ACCOUNTSET = @ID; SET @MESSAGE = 'Deleted Document to Account Links : ' + @NAME; EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; 
                             COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; 
                             THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string UpdateGoodsSetting()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.UPDATEGOODSSETTING (@OPERATOR INT, @SESSION INT, @TYPE CHAR(1), @GOODSTYPE CHAR(1), @UNIT INT, 
+            return @"CREATE PROCEDURE ONEX.UPDATEGOODSSETTING (@OPERATOR INT, @SESSION INT, @TYPE CHAR(1), @GOODSTYPE CHAR(1), @UNIT INT, 
                             @BATCH CHAR(1), @ITEM CHAR(1), @INVENTORY CHAR(1), @OBBREAKUP CHAR(1), @LOG CHAR(1), @TAXINCLUDED CHAR(1), 
                             @EDITIT CHAR(1), @ALLOWFRACTION CHAR(1), @DECIMALS INT, @HSN INT, @MAINTAX INT, @PRICETABLE INT, @ACCOUNTSET INT, @VALUATION CHAR(1)) 
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; 
@@ -850,8 +808,6 @@ namespace Dorleno
                             IF @LOG = 'Y' BEGIN EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, 'Allowed Break-up of Opening Balances for Goods'; END; 
                             COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; 
                             THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -859,14 +815,12 @@ namespace Dorleno
         /// </summary>
         public static string NewEditAttribute()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITATTRIBUTE (@OPERATOR INT, @SESSION INT, @ID INT, @NAME VARCHAR(50), @NID INT OUTPUT) AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @NID = 0; SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY   BEGIN TRANSACTION;   EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION;   IF @ID = 0   BEGIN     SELECT ID FROM ONEX.ATTRIBUTE WHERE NAME = @NAME;     IF @@ROWCOUNT > 0     BEGIN       SET @ERROR = @NAME + CHAR(13) + CHAR(10) + 'already exists !';       THROW @ENO, @ERROR, 51;     END;     INSERT INTO ONEX.ATTRIBUTE (NAME) OUTPUT INSERTED.ID INTO @T VALUES (@NAME);     SELECT @NID = ID FROM @T;   END;   ELSE   BEGIN     SELECT ID FROM ONEX.ATTRIBUTE WHERE NAME = @NAME AND ID != @ID;     IF @@ROWCOUNT > 0     BEGIN       SET @ERROR = @NAME + CHAR(13) + CHAR(10) + 'already exists !';       THROW @ENO, @ERROR, 51;     END;     UPDATE ONEX.ATTRIBUTE SET NAME = @NAME WHERE ID = @ID;     IF @@ROWCOUNT = 0     BEGIN       SET @ERROR = 'Attribute is not available now !';       THROW @ENO, @ERROR, 51;     END;   END;   COMMIT TRANSACTION; END TRY BEGIN CATCH   IF @@TRANCOUNT > 0   BEGIN     ROLLBACK TRANSACTION;   END;   THROW; END CATCH; RETURN; ";
-
-            return Comm;
+            return @"CREATE PROCEDURE ONEX.NEWEDITATTRIBUTE (@OPERATOR INT, @SESSION INT, @ID INT, @NAME VARCHAR(50), @NID INT OUTPUT) AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @NID = 0; SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY   BEGIN TRANSACTION;   EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION;   IF @ID = 0   BEGIN     SELECT ID FROM ONEX.ATTRIBUTE WHERE NAME = @NAME;     IF @@ROWCOUNT > 0     BEGIN       SET @ERROR = @NAME + CHAR(13) + CHAR(10) + 'already exists !';       THROW @ENO, @ERROR, 51;     END;     INSERT INTO ONEX.ATTRIBUTE (NAME) OUTPUT INSERTED.ID INTO @T VALUES (@NAME);     SELECT @NID = ID FROM @T;   END;   ELSE   BEGIN     SELECT ID FROM ONEX.ATTRIBUTE WHERE NAME = @NAME AND ID != @ID;     IF @@ROWCOUNT > 0     BEGIN       SET @ERROR = @NAME + CHAR(13) + CHAR(10) + 'already exists !';       THROW @ENO, @ERROR, 51;     END;     UPDATE ONEX.ATTRIBUTE SET NAME = @NAME WHERE ID = @ID;     IF @@ROWCOUNT = 0     BEGIN       SET @ERROR = 'Attribute is not available now !';       THROW @ENO, @ERROR, 51;     END;   END;   COMMIT TRANSACTION; END TRY BEGIN CATCH   IF @@TRANCOUNT > 0   BEGIN     ROLLBACK TRANSACTION;   END;   THROW; END CATCH; RETURN; ";
         }
 
         public static string NewEditAttributeDomain()
         {
-            string Comm = @"CREATE PROCEDURE 
+            return @"CREATE PROCEDURE 
                             ONEX.NEWEDITATTRIBUTEDOMAIN (@OPERATOR INT, @SESSION INT, @ID INT, @ATTRIBUTE INT, @NAME VARCHAR(50), @NID INT OUTPUT) AS SET NOCOUNT ON; 
                             SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @NID = 0; 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
@@ -877,8 +831,6 @@ namespace Dorleno
                             THROW @ENO, @ERROR, 51; END; UPDATE ONEX.ATTRIBUTEDOMAIN SET NAME = @NAME WHERE ID = @ID; IF @@ROWCOUNT = 0 
                             BEGIN SET @ERROR = 'Attribute Value is not available now !'; THROW @ENO, @ERROR, 51; END; END; COMMIT TRANSACTION; 
                             END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -886,15 +838,13 @@ namespace Dorleno
         /// </summary>
         public static string DeleteAttribute()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEATTRIBUTE (@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEATTRIBUTE (@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @NAME VARCHAR(50); DECLARE @MESSAGE VARCHAR(200); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SELECT @NAME = NAME FROM ONEX.ATTRIBUTE WHERE ID = @ID; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Attribute is not available now !'; 
                             THROW @ENO, @ERROR, 51; END; DELETE FROM ONEX.ATTRIBUTE WHERE ID = @ID; DELETE FROM ONEX.ATTRIBUTEDOMAIN WHERE ATTRIBUTE = @ID; 
                             SET @MESSAGE = 'Deleted Attribute : ' + @NAME; EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; COMMIT TRANSACTION; 
                             END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -902,15 +852,13 @@ namespace Dorleno
         /// </summary>
         public static string DeleteAttributeDomain()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEATTRIBUTEDOMAIN(@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEATTRIBUTEDOMAIN(@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @NAME VARCHAR(50); DECLARE @MESSAGE VARCHAR(200); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SELECT @NAME = NAME FROM ONEX.ATTRIBUTEDOMAIN WHERE ID = @ID; IF @@ROWCOUNT = 0 BEGIN 
                             SET @ERROR = 'Attribute Value is not available now !'; THROW @ENO, @ERROR, 51; END; DELETE FROM ONEX.ATTRIBUTEDOMAIN WHERE ID = @ID; 
                             SET @MESSAGE = 'Deleted Attribute Value : ' + @NAME; EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; COMMIT TRANSACTION; 
                             END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string NewGoods()
@@ -923,7 +871,7 @@ namespace Dorleno
             // one default batch holding the opening rates, and DEFBATCH points to it. @T is
             // emptied before that batch insert so @DEFBATCH picks up only the new batch ID.
             // GENGOODSCODE runs last, once the goods row exists.
-            string Comm = @"CREATE PROCEDURE ONEX.NEWGOODS (@OPERATOR INT, @SESSION INT, @GOODSNAME VARCHAR(50), @CODE VARCHAR(50), @TYPE CHAR(1), 
+            return @"CREATE PROCEDURE ONEX.NEWGOODS (@OPERATOR INT, @SESSION INT, @GOODSNAME VARCHAR(50), @CODE VARCHAR(50), @TYPE CHAR(1), 
                             @UNIT INT, @HSN INT, @ITEM CHAR(1), @BATCH CHAR(1), @GOODSGROUP INT, @GOODSCOMPANY INT, @MAINTAX INT, @NONGST CHAR(1), @CESS DECIMAL(18,4), 
                             @TAXINCLUDED CHAR(1), @ALLOWFRACTION CHAR(1), @PRATE DECIMAL(18,4), @RATEA DECIMAL (18,4), @RATEB DECIMAL (18,4), @MRP DECIMAL (18,4), @COST DECIMAL (18,4), 
                             @GOODSTYPE CHAR(1), @INVENTORY CHAR(1), @ACCOUNTSET INT, @PRICETABLE INT, @REPNAME CHAR(1), @BRAND INT, @ID INT OUTPUT)
@@ -947,8 +895,6 @@ namespace Dorleno
                             (@ID, @PRATE, @RATEA, @RATEB, @MRP, @COST, @CONVERSION); SELECT @DEFBATCH = ID FROM @T; UPDATE ONEX.GOODS SET DEFBATCH = @DEFBATCH WHERE ID = @ID; END;
                             EXEC ONEX.GENGOODSCODE @ID; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; 
                             END CATCH; RETURN; ";
-
-            return Comm;
         }
 
         /// <summary>
@@ -964,7 +910,7 @@ namespace Dorleno
             // than 0 clears @ACCOUNTSET. An empty @LONGNAME falls back to @NAME. When @BATCH =
             // 'N', every batch row of the goods gets the rates and expiry. When @BATCH is anything
             // else, DEFBATCH is cleared to 0 so later lookups no longer read a default batch.
-            string Comm = @"CREATE PROCEDURE ONEX.GOODSWRITE
+            return @"CREATE PROCEDURE ONEX.GOODSWRITE
                             (@OPERATOR INT, @SESSION INT, @ID INT, @NAME VARCHAR(50), @CODE VARCHAR(50),
                             @TYPE CHAR(1), @GOODSTYPE CHAR(1), @TRADING CHAR(1), @INVENTORY CHAR(1), @CAPITAL CHAR(1),
                             @UNIT INT, @SUOUNIT CHAR(1), @HSN INT, @BATCH CHAR(1), @ACTIVE CHAR(1), @COUNTED CHAR(1),
@@ -1009,13 +955,11 @@ namespace Dorleno
                             SRATED = @SRATED, EXPDATE = @EXPDATE WHERE GOODS = @ID; IF @@ROWCOUNT = 0 BEGIN THROW @ENO, @ERROR, 51; END; END; ELSE 
                             BEGIN UPDATE ONEX.GOODS SET DEFBATCH = 0 WHERE ID = @ID; END; COMMIT TRANSACTION; END TRY BEGIN CATCH 
                             IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string GetRatesFromPCT()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.GETRATESFROMPCT (@ID INT, @COST DECIMAL(18,4), @MRP DECIMAL (18,4), 
+            return @"CREATE PROCEDURE ONEX.GETRATESFROMPCT (@ID INT, @COST DECIMAL(18,4), @MRP DECIMAL (18,4), 
                             @SUCCESS CHAR(1) OUTPUT, @RATEA DECIMAL(20,6) OUTPUT, @RATEB DECIMAL(20,6) OUTPUT, @RATEC DECIMAL(20,6) OUTPUT, 
                             @RATED DECIMAL(20,6) OUTPUT) AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @BASE CHAR(1); DECLARE @PA DECIMAL (18,4); 
                             DECLARE @PB DECIMAL (18,4); DECLARE @PC DECIMAL (18,4); DECLARE @PD DECIMAL (18,4); DECLARE @MARGIN DECIMAL (18,4); 
@@ -1027,13 +971,11 @@ namespace Dorleno
                             IF @MARGIN >= 0 BEGIN SET @RATEA = @COST + ((@MARGIN * @PA) / 100); SET @RATEB = @COST + ((@MARGIN * @PB) / 100); 
                             SET @RATEC = @COST + ((@MARGIN * @PC) / 100); SET @RATED = @COST + ((@MARGIN * @PD) / 100); SET @SUCCESS = 'Y'; END; END; END; END TRY BEGIN CATCH THROW; 
                             END CATCH; RETURN; ";
-
-            return Comm;
         }
 
         public static string NewEditBatch()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITBATCH (@OPERATOR INT, @SESSION INT, @GOODS INT, @ID INT, @NAME VARCHAR(30), @CODE VARCHAR(20), 
+            return @"CREATE PROCEDURE ONEX.NEWEDITBATCH (@OPERATOR INT, @SESSION INT, @GOODS INT, @ID INT, @NAME VARCHAR(30), @CODE VARCHAR(20), 
                             @MANDATE DATETIME, @EXPDATE DATETIME, @CONVERSION DECIMAL(18,4), @PRATE DECIMAL(18,4), @MRP DECIMAL(18,4), @COSTRATE DECIMAL(18,4),
                             @SRATEA DECIMAL(18,4), @SRATEB DECIMAL(18,4), @SRATEC DECIMAL(18,4), @SRATED DECIMAL(18,4), @ACTIVE CHAR(1), @NID INT OUTPUT) 
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @NID = 0; 
@@ -1053,13 +995,11 @@ namespace Dorleno
                             COSTRATE = @COSTRATE, SRATEA = @SRATEA, SRATEB = @SRATEB, SRATEC = @SRATEC, SRATED = @SRATED, ACTIVE = @ACTIVE, DATESORT = ONEX.GETDATESORT(@EXPDATE), 
                             CODE = @CODE WHERE ID = @ID; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Batch is not available now !'; THROW @ENO, @ERROR, 51; END; END; COMMIT TRANSACTION; 
                             END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string NewEditItem()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITITEM
+            return @"CREATE PROCEDURE ONEX.NEWEDITITEM
                             (@OPERATOR INT, @SESSION INT, @GOODS INT, @ID INT, @NAME VARCHAR(50), @CODE VARCHAR(30),
                             @MANDATE DATETIME, @EXPDATE DATETIME, @DOCUMENT VARCHAR(100), @DESCRIPTION VARCHAR(MAX),
                             @UDESCRIPTION NVARCHAR(MAX), @PICTURE VARCHAR(200), @ACTIVE CHAR(1), @NID INT OUTPUT)
@@ -1080,13 +1020,11 @@ namespace Dorleno
                             UPDATE ONEX.ITEMINFO SET DESCRIPTION = @DESCRIPTION, UDESCRIPTION = @UDESCRIPTION WHERE ITEM = @ID;
                             IF @@ROWCOUNT = 0 BEGIN THROW @ENO, @ERROR, 51; END; END; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; 
                             THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string NewEditLocation()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.NEWEDITLOCATION (@OPERATOR INT, @SESSION INT, @ID INT, @STATE INT, @TIN VARCHAR(20), @NAME VARCHAR(100),
+            return @"CREATE PROCEDURE ONEX.NEWEDITLOCATION (@OPERATOR INT, @SESSION INT, @ID INT, @STATE INT, @TIN VARCHAR(20), @NAME VARCHAR(100),
                             @CODE VARCHAR(20), @WORKSERIES INT, @JOBSERIES INT, @PAYMENT INT, @LOCATIONS INT, @NID INT OUTPUT) 
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @NID = 0; 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
@@ -1101,13 +1039,11 @@ namespace Dorleno
                             IF (SELECT COUNT(*) FROM ONEX.LOCATION) > @LOCATIONS BEGIN SET @ERROR = 'Maximum number' + CHAR(13) + CHAR(10) +
                             'of locations allowed is ' + LTRIM(RTRIM(STR(@LOCATIONS))) + ' !'; THROW @ENO, @ERROR, 51; END; END; COMMIT TRANSACTION; 
                             END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string GetGoodsOBal()
         {
-            string Comm = @"CREATE FUNCTION ONEX.GETGOODSOBAL (@GOODS INT, @BATCH INT, @LOCATION INT, @QTYORVAL CHAR(1)) RETURNS DECIMAL(18,4)
+            return @"CREATE FUNCTION ONEX.GETGOODSOBAL (@GOODS INT, @BATCH INT, @LOCATION INT, @QTYORVAL CHAR(1)) RETURNS DECIMAL(18,4)
                             AS BEGIN DECLARE @QUANTITY DECIMAL(18,4); DECLARE @VALUE DECIMAL(18,4); DECLARE @BALANCE DECIMAL(18,4); 
                             IF @BATCH > 0 BEGIN IF @LOCATION > 0 BEGIN SELECT @QUANTITY = SUM(OSTOCK / CASE WHEN CONVERSION > 0 THEN CONVERSION ELSE 1 END), 
                             @VALUE = SUM(OVALUE) FROM ONEX.INVENTORY WHERE GOODS = @GOODS AND BATCH = @BATCH AND LOCATION = @LOCATION; END 
@@ -1118,12 +1054,11 @@ namespace Dorleno
                             WHERE GOODS = @GOODS; END; END; SET @QUANTITY = COALESCE(@QUANTITY, 0); SET @VALUE = COALESCE(@VALUE, 0); IF @QUANTITY > 0 OR @VALUE > 0 
                             BEGIN IF @QTYORVAL = 'Q' BEGIN SET @BALANCE = @QUANTITY; END ELSE BEGIN SET @BALANCE = @VALUE; END; END ELSE BEGIN SET @BALANCE = NULL; END; 
                             RETURN @BALANCE; END;";
-            return Comm;
         }
 
         public static string GetGoodsCBal()
         {
-            string Comm = @"CREATE FUNCTION ONEX.GETGOODSCBAL (@GOODS INT, @BATCH INT, @LOCATION INT) RETURNS DECIMAL(18,4) AS
+            return @"CREATE FUNCTION ONEX.GETGOODSCBAL (@GOODS INT, @BATCH INT, @LOCATION INT) RETURNS DECIMAL(18,4) AS
                             BEGIN DECLARE @QUANTITY DECIMAL(18,4); IF @BATCH > 0 BEGIN IF @LOCATION > 0 BEGIN
                             SELECT @QUANTITY = SUM(STOCK / CASE WHEN CONVERSION > 0 THEN CONVERSION ELSE 1 END) FROM ONEX.INVENTORY
                             WHERE GOODS = @GOODS AND BATCH = @BATCH AND LOCATION = @LOCATION; END ELSE BEGIN 
@@ -1133,39 +1068,33 @@ namespace Dorleno
                             WHERE GOODS = @GOODS AND LOCATION = @LOCATION; END ELSE BEGIN SELECT @QUANTITY = SUM(STOCK / CASE WHEN CONVERSION > 0 THEN CONVERSION ELSE 1 END) 
                             FROM ONEX.INVENTORY WHERE GOODS = @GOODS; END; END; SET @QUANTITY = COALESCE(@QUANTITY, 0); IF @QUANTITY = 0 
                             BEGIN SET @QUANTITY = NULL; END; RETURN @QUANTITY; END;";
-
-            return Comm;
         }
 
         public static string GetCurrentStock()
         {
-            string Comm = @"CREATE FUNCTION ONEX.GETCURRENTSTOCK (@GOODS INT, @BATCH INT, @LOCATION INT) RETURNS DECIMAL(18,4) AS
+            return @"CREATE FUNCTION ONEX.GETCURRENTSTOCK (@GOODS INT, @BATCH INT, @LOCATION INT) RETURNS DECIMAL(18,4) AS
                             BEGIN DECLARE @QUANTITY DECIMAL(18,4); IF @BATCH > 0 BEGIN IF @LOCATION > 0 
                             BEGIN SELECT @QUANTITY = SUM(STOCK) FROM ONEX.INVENTORY WHERE GOODS = @GOODS AND BATCH = @BATCH AND LOCATION = @LOCATION; 
                             END ELSE BEGIN SELECT @QUANTITY = SUM(STOCK) FROM ONEX.INVENTORY WHERE GOODS = @GOODS AND BATCH = @BATCH; END; END 
                             ELSE BEGIN IF @LOCATION > 0 BEGIN SELECT @QUANTITY = SUM(STOCK) FROM ONEX.INVENTORY WHERE GOODS = @GOODS AND LOCATION = @LOCATION; 
                             END ELSE BEGIN SELECT @QUANTITY = SUM(STOCK) FROM ONEX.INVENTORY WHERE GOODS = @GOODS; END; END; 
                             SET @QUANTITY = COALESCE(@QUANTITY, 0); RETURN @QUANTITY; END; ";
-
-            return Comm;
         }
 
         public static string ReadGoodsOS()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.READGOODSOS (@GOODS INT, @BATCH INT, @LOCATION INT, 
+            return @"CREATE PROCEDURE ONEX.READGOODSOS (@GOODS INT, @BATCH INT, @LOCATION INT, 
                             @QUANTITY DECIMAL(18,4) OUTPUT, @AMOUNT DECIMAL(18,4) OUTPUT) AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @ENO INT = 99999; 
                             SET @QUANTITY = 0; SET @AMOUNT = 0; SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; 
                             IF @BATCH = 0 BEGIN SELECT @BATCH = ID FROM ONEX.BATCH WHERE GOODS = @GOODS; IF @@ROWCOUNT != 1 BEGIN
                             THROW @ENO, 'Batches are present or data is missing !', 51; END; END; SELECT @QUANTITY = OSTOCK, @AMOUNT = OVALUE FROM ONEX.INVENTORY 
                             WHERE GOODS = @GOODS AND BATCH = @BATCH AND LOCATION = @LOCATION; SET @QUANTITY = COALESCE(@QUANTITY, 0); SET @AMOUNT = COALESCE(@AMOUNT, 0); 
                             COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string SaveGoodsOS()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.SAVEGOODSOS (@OPERATOR INT, @SESSION INT, @GOODS INT, 
+            return @"CREATE PROCEDURE ONEX.SAVEGOODSOS (@OPERATOR INT, @SESSION INT, @GOODS INT, 
                             @BATCH INT, @LOCATION INT, @CONVERSION DECIMAL(18,4), @QUANTITY DECIMAL(18,4), @AMOUNT DECIMAL(18,4)) 
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @INVENTORY INT; DECLARE @T TABLE (ID INT); DECLARE @OQUANTITY DECIMAL(18,4); DECLARE @ENO INT = 99999; 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
@@ -1176,8 +1105,6 @@ namespace Dorleno
                             SET @OQUANTITY = COALESCE(@OQUANTITY, 0); UPDATE ONEX.INVENTORY SET OSTOCK = @QUANTITY, OVALUE = @AMOUNT, STOCK =
                             STOCK + @QUANTITY - @OQUANTITY WHERE ID = @INVENTORY; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; 
                             END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -1188,7 +1115,7 @@ namespace Dorleno
         /// </summary>
         public static string DeleteGoodsOS()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEGOODSOS (@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEGOODSOS (@OPERATOR INT, @SESSION INT, @ID INT) AS SET NOCOUNT ON; 
                             SET XACT_ABORT ON; DECLARE @INVENTORY INT; DECLARE @OSTOCK DECIMAL(18,4); DECLARE @NSTOCK DECIMAL(18,4); 
                             DECLARE @VALUE DECIMAL(18,4); DECLARE @ENO INT = 99999; SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; 
                             BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; SELECT @INVENTORY = INVENTORY FROM ONEX.GDBAL WHERE ID = @ID; 
@@ -1198,13 +1125,11 @@ namespace Dorleno
                             WHERE TYPE = 'O' AND INVENTORY = @INVENTORY; SET @NSTOCK = COALESCE(@NSTOCK, 0); SET @VALUE = COALESCE(@VALUE, 0); 
                             UPDATE ONEX.INVENTORY SET OSTOCK = @NSTOCK, OVALUE = @VALUE, STOCK = STOCK + @NSTOCK - @OSTOCK WHERE ID = @INVENTORY; 
                             COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN; ";
-
-            return Comm;
         }
 
         public static string SaveItemOS()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.SAVEITEMOS (@OPERATOR INT, @SESSION INT, @ID INT, @GOODS INT, @LOCATION INT) 
+            return @"CREATE PROCEDURE ONEX.SAVEITEMOS (@OPERATOR INT, @SESSION INT, @ID INT, @GOODS INT, @LOCATION INT) 
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @BATCH INT; DECLARE @COUNT INT; DECLARE @INVENTORY INT; DECLARE @OLOCATION INT; DECLARE @STOCK DECIMAL(18,4); 
                             DECLARE @OSTOCK DECIMAL(18,4); DECLARE @NSTOCK DECIMAL(18,4); DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
@@ -1220,13 +1145,11 @@ namespace Dorleno
                             WHERE ID = @ID; SELECT @NSTOCK = COUNT(*) FROM ONEX.ITEM WHERE GOODS = @GOODS AND LOCATION = @LOCATION; SET @NSTOCK = COALESCE(@NSTOCK, 0); 
                             UPDATE ONEX.INVENTORY SET OSTOCK = @NSTOCK, STOCK = STOCK + @NSTOCK - @OSTOCK WHERE ID = @INVENTORY; COMMIT TRANSACTION; END TRY BEGIN CATCH 
                             IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string DeleteItemOS()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEITEMOS (@OPERATOR INT, @SESSION INT, @ID INT, @LOCATION INT) 
+            return @"CREATE PROCEDURE ONEX.DELETEITEMOS (@OPERATOR INT, @SESSION INT, @ID INT, @LOCATION INT) 
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @GOODS INT; DECLARE @BATCH INT; DECLARE @COUNT INT; DECLARE @INVENTORY INT; DECLARE @OLOCATION INT; 
                             DECLARE @STOCK DECIMAL(18,4); DECLARE @OSTOCK DECIMAL(18,4); DECLARE @NSTOCK DECIMAL(18,4); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200);
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
@@ -1241,8 +1164,6 @@ namespace Dorleno
                             UPDATE ONEX.ITEM SET STOCK = 0, LOCATION = 0, INVENTORY = 0 WHERE ID = @ID; SELECT @NSTOCK = COUNT(*) FROM ONEX.ITEM WHERE GOODS = @GOODS AND LOCATION = @LOCATION; 
                             SET @NSTOCK = COALESCE(@NSTOCK, 0); UPDATE ONEX.INVENTORY SET OSTOCK = @NSTOCK, STOCK = STOCK + @NSTOCK - @OSTOCK WHERE ID = @INVENTORY; 
                             COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -1252,12 +1173,10 @@ namespace Dorleno
         /// </summary>
         public static string GetItemValue()
         {
-            string Comm = @"CREATE FUNCTION ONEX.GETITEMVALUE (@GOODS INT, @VALUATION CHAR(1)) RETURNS DECIMAL(18,4) AS BEGIN DECLARE @DEFBATCH INT = 0; DECLARE @RATE DECIMAL(18,4) = 0;
+            return @"CREATE FUNCTION ONEX.GETITEMVALUE (@GOODS INT, @VALUATION CHAR(1)) RETURNS DECIMAL(18,4) AS BEGIN DECLARE @DEFBATCH INT = 0; DECLARE @RATE DECIMAL(18,4) = 0;
                             SELECT @DEFBATCH = DEFBATCH FROM ONEX.GOODS WHERE ID = @GOODS; SET @DEFBATCH = COALESCE(@DEFBATCH, 0); IF @DEFBATCH > 0 BEGIN
                             SELECT @RATE = CASE WHEN @VALUATION = 'P' THEN PRATE WHEN @VALUATION = 'S' THEN SRATEA ELSE COSTRATE END FROM ONEX.BATCH WHERE ID = @DEFBATCH; END;
                             SET @RATE = COALESCE(@RATE, 0); RETURN @RATE; END;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -1265,10 +1184,8 @@ namespace Dorleno
         /// </summary>
         public static string GetGoodsTaxRate()
         {
-            string Comm = @"CREATE FUNCTION ONEX.GETGOODSTAXRATE (@GOODS INT, @ACCOUNT INT) RETURNS DECIMAL(18,4) AS BEGIN DECLARE @RATE DECIMAL(18,4); 
+            return @"CREATE FUNCTION ONEX.GETGOODSTAXRATE (@GOODS INT, @ACCOUNT INT) RETURNS DECIMAL(18,4) AS BEGIN DECLARE @RATE DECIMAL(18,4); 
                             SELECT @RATE = RATE FROM ONEX.GOODSTAX WHERE GOODS = @GOODS AND ACCOUNT = @ACCOUNT; SET @RATE = COALESCE(@RATE, 0); RETURN @RATE; END;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -1277,15 +1194,13 @@ namespace Dorleno
         /// </summary>
         public static string SaveGoodsCharges()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.SAVEGOODSCHARGES AS SET NOCOUNT ON; UPDATE ONEX.GOODS SET CHARGES = 
+            return @"CREATE PROCEDURE ONEX.SAVEGOODSCHARGES AS SET NOCOUNT ON; UPDATE ONEX.GOODS SET CHARGES = 
                             CASE WHEN EXISTS (SELECT GOODS FROM ONEX.GOODSTAX AS T WHERE T.GOODS = GOODS.ID) THEN 'Y' ELSE 'N' END;RETURN;";
-
-            return Comm;
         }
 
         public static string SaveGoodsTax()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.SAVEGOODSTAX (@OPERATOR INT, @SESSION INT, @GOODS INT, 
+            return @"CREATE PROCEDURE ONEX.SAVEGOODSTAX (@OPERATOR INT, @SESSION INT, @GOODS INT, 
                             @MAINTAX INT, @CESS DECIMAL(18,4), @SPLCESS DECIMAL(18,4), @ACCOUNT INT, @RATE DECIMAL(18,4), @TAXSLAB INT) 
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
@@ -1294,21 +1209,17 @@ namespace Dorleno
                             DELETE FROM ONEX.GOODSTAX WHERE GOODS = @GOODS AND ACCOUNT = @ACCOUNT; IF @ACCOUNT > 0 
                             AND @RATE > 0 BEGIN INSERT INTO ONEX.GOODSTAX (GOODS, ACCOUNT, RATE) VALUES (@GOODS, @ACCOUNT, @RATE); END; EXEC ONEX.SAVEGOODSCHARGES; COMMIT TRANSACTION; 
                             END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string GetBatches()
         {
-            string Comm = @"CREATE FUNCTION ONEX.GETBATCHES (@GOODS INT, @LOCATION INT) RETURNS TABLE AS RETURN SELECT BATCH.*, ONEX.GETGOODSCBAL(@GOODS, BATCH.ID, @LOCATION) 
+            return @"CREATE FUNCTION ONEX.GETBATCHES (@GOODS INT, @LOCATION INT) RETURNS TABLE AS RETURN SELECT BATCH.*, ONEX.GETGOODSCBAL(@GOODS, BATCH.ID, @LOCATION) 
                             AS STOCK FROM ONEX.BATCH WHERE GOODS = @GOODS AND ACTIVE = 'Y'; ";
-
-            return Comm;
         }
 
         public static string UpdateCost()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.UPDATECOST (@OPERATOR INT, @SESSION INT, @ID INT, 
+            return @"CREATE PROCEDURE ONEX.UPDATECOST (@OPERATOR INT, @SESSION INT, @ID INT, 
                             @UCOST CHAR(1), @COST DECIMAL(18,4), @UMRP CHAR(1), @MRP DECIMAL(18,4), @USALE CHAR(1), @SALE DECIMAL(18,4), 
                             @UPURCHASE CHAR(1), @PURCHASE DECIMAL(18,4), @PCT INT, @RA DECIMAL(18,4), @RB DECIMAL(18,4), 
                             @RC DECIMAL(18,4), @RD DECIMAL(18,4)) AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); 
@@ -1321,8 +1232,6 @@ namespace Dorleno
                             BEGIN UPDATE ONEX.BATCH SET SRATEA = @RA, SRATEB = @RB, SRATEC = @RC, 
                             SRATED = @RD WHERE ID = @ID; END; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; 
                             THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -1331,15 +1240,13 @@ namespace Dorleno
         /// </summary>
         public static string DirectPriceUpdate()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DIRECTPRICEUPDATE (@OPERATOR INT, @SESSION INT, @BATCH INT, @PRATE DECIMAL(18,4), @MRP DECIMAL(18,4), 
+            return @"CREATE PROCEDURE ONEX.DIRECTPRICEUPDATE (@OPERATOR INT, @SESSION INT, @BATCH INT, @PRATE DECIMAL(18,4), @MRP DECIMAL(18,4), 
                             @COSTRATE DECIMAL(18,4), @SRATEA DECIMAL(18,4), @SRATEB DECIMAL(18,4), @SRATEC DECIMAL(18,4), @SRATED DECIMAL(18,4)) 
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             UPDATE ONEX.BATCH SET PRATE = @PRATE, MRP = @MRP, COSTRATE = @COSTRATE, SRATEA = @SRATEA, SRATEB = @SRATEB, SRATEC = @SRATEC, SRATED = @SRATED 
                             WHERE ID = @BATCH; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Batch is not available now !'; THROW @ENO, @ERROR, 51; END; 
                             COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -1348,14 +1255,12 @@ namespace Dorleno
         /// </summary>
         public static string SaveBinNumber()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.SAVEBINNUMBER (@OPERATOR INT, @SESSION INT, @GOODS INT, @LOCATION INT, @BIN VARCHAR(20)) AS SET NOCOUNT ON; 
+            return @"CREATE PROCEDURE ONEX.SAVEBINNUMBER (@OPERATOR INT, @SESSION INT, @GOODS INT, @LOCATION INT, @BIN VARCHAR(20)) AS SET NOCOUNT ON; 
                             SET XACT_ABORT ON; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; 
                             BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SELECT * FROM ONEX.BIN WHERE GOODS = @GOODS AND LOCATION = @LOCATION; IF @@ROWCOUNT = 0 BEGIN 
                             INSERT INTO ONEX.BIN (GOODS, LOCATION) VALUES (@GOODS, @LOCATION); END; UPDATE ONEX.BIN SET BIN = @BIN WHERE GOODS = @GOODS AND LOCATION = @LOCATION; 
                             COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -1367,7 +1272,7 @@ namespace Dorleno
         /// </summary>
         public static string DeleteGoods()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEGOODS (@OPERATOR INT, @SESSION INT, @GOODS INT)
+            return @"CREATE PROCEDURE ONEX.DELETEGOODS (@OPERATOR INT, @SESSION INT, @GOODS INT)
                             AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @NAME VARCHAR(50); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @MESSAGE VARCHAR(200); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION;
                             SELECT @NAME = NAME FROM ONEX.GOODS WHERE ID = @GOODS; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Item (Goods or Service) is not available now !'; 
@@ -1382,13 +1287,11 @@ namespace Dorleno
                             DELETE FROM ONEX.GOODSTAX WHERE GOODS = @GOODS; DELETE FROM ONEX.BOMDETAIL WHERE GOODS = @GOODS; DELETE FROM ONEX.ITEMINFO WHERE ITEM NOT IN(SELECT ID FROM ONEX.ITEM); 
                             SET @MESSAGE = 'Deleted Item : ' + @NAME; EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; COMMIT TRANSACTION; END TRY BEGIN CATCH 
                             IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string DeleteBatch()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEBATCH (@OPERATOR INT, @SESSION INT, @GOODSNAME VARCHAR(50), @BATCH INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEBATCH (@OPERATOR INT, @SESSION INT, @GOODSNAME VARCHAR(50), @BATCH INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @NAME VARCHAR(30); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @MESSAGE VARCHAR(200); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SELECT @NAME = NAME FROM ONEX.BATCH WHERE ID = @BATCH; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Batch is not available now !'; 
@@ -1398,13 +1301,11 @@ namespace Dorleno
                             DELETE FROM ONEX.GPBAL WHERE BATCH = @BATCH; DELETE FROM ONEX.PRICEUPDATE WHERE BATCH = @BATCH; 
                             SET @MESSAGE = 'Deleted Batch [' + @GOODSNAME + '] : ' + @NAME; EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; COMMIT TRANSACTION; END TRY BEGIN CATCH 
                             IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string DeleteItem()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEITEM (@OPERATOR INT, @SESSION INT, @GOODSNAME VARCHAR(50), @ITEM INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEITEM (@OPERATOR INT, @SESSION INT, @GOODSNAME VARCHAR(50), @ITEM INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @NAME VARCHAR(50); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @MESSAGE VARCHAR(200);
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             SELECT @NAME = NAME FROM ONEX.ITEM WHERE ID = @ITEM; IF @@ROWCOUNT = 0 BEGIN SET @ERROR = 'Selected unit of' + CHAR(13) + CHAR(10) + @GOODSNAME + CHAR(13) 
@@ -1413,21 +1314,17 @@ namespace Dorleno
                             DELETE FROM ONEX.ITEM WHERE ID = @ITEM; DELETE FROM ONEX.ITEMINFO WHERE ITEM = @ITEM; SET @MESSAGE = 'Deleted Unit [' + @GOODSNAME + '] : ' + @NAME; 
                             EXEC ONEX.LOGMESSAGE @OPERATOR, @SESSION, @MESSAGE; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; 
                             THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string ImportHSNSAC()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.IMPORTHSNSAC (@OPERATOR INT, @SESSION INT, @TYPE CHAR(1), @HSNSAC ONEX.HSNSACTYPE READONLY) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.IMPORTHSNSAC (@OPERATOR INT, @SESSION INT, @TYPE CHAR(1), @HSNSAC ONEX.HSNSACTYPE READONLY) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @COUNT INT; DECLARE @COUNTER INT; DECLARE @CODE VARCHAR(20); DECLARE @DESCRIPTION VARCHAR(MAX); DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); 
                             SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; 
                             DELETE FROM ONEX.HSNSAC WHERE TYPE = @TYPE; SELECT @COUNT = COUNT(*) FROM @HSNSAC; IF @COUNT > 0 BEGIN 
                             SET @COUNTER = 0; WHILE @COUNTER < @COUNT BEGIN SET @COUNTER = @COUNTER + 1; SELECT @CODE = CODE, @DESCRIPTION = DESCRIPTION FROM @HSNSAC WHERE SNO = @COUNTER; 
                             INSERT INTO ONEX.HSNSAC (CODE, TYPE, DESCRIPTION) VALUES (@CODE, @TYPE, @DESCRIPTION); END; END; COMMIT TRANSACTION; END TRY BEGIN CATCH 
                             IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -1436,14 +1333,12 @@ namespace Dorleno
         /// </summary>
         public static string AddBarcode()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.ADDBARCODE (@OPERATOR INT, @SESSION INT, @GOODS INT, @BARCODE VARCHAR(50)) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.ADDBARCODE (@OPERATOR INT, @SESSION INT, @GOODS INT, @BARCODE VARCHAR(50)) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY 
                             BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; SELECT ID FROM ONEX.BARCODE WHERE CODE = @BARCODE; IF @@ROWCOUNT > 0 BEGIN 
                             SET @ERROR = 'Barcode' + CHAR(13) + CHAR(10) + @BARCODE + CHAR(13) + CHAR(10) + 'already exists !'; THROW @ENO, @ERROR, 51; END; 
                             INSERT INTO ONEX.BARCODE (GOODS, CODE) VALUES (@GOODS, @BARCODE); COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; 
                             END; THROW; END CATCH; RETURN; ";
-
-            return Comm;
         }
 
         /// <summary>
@@ -1451,19 +1346,17 @@ namespace Dorleno
         /// </summary>
         public static string DeleteBarcode()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.DELETEBARCODE (@OPERATOR INT, @SESSION INT, @BARCODE INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
+            return @"CREATE PROCEDURE ONEX.DELETEBARCODE (@OPERATOR INT, @SESSION INT, @BARCODE INT) AS SET NOCOUNT ON; SET XACT_ABORT ON; 
                             DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY 
                             BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; DELETE FROM ONEX.BARCODE WHERE ID = @BARCODE; COMMIT TRANSACTION; END TRY 
                             BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
 
         public static string GetGoodsDayBal()
         {
             // Totals are grouped per batch before dividing, so every batch is converted with its
             // own factor.
-            string Comm = @"CREATE FUNCTION ONEX.GETGOODSDAYBAL (@GOODS INT, @BATCH INT, @LOCATION INT, @DATE DATETIME) RETURNS DECIMAL(18,4) AS BEGIN 
+            return @"CREATE FUNCTION ONEX.GETGOODSDAYBAL (@GOODS INT, @BATCH INT, @LOCATION INT, @DATE DATETIME) RETURNS DECIMAL(18,4) AS BEGIN 
                             DECLARE @QUANTITY DECIMAL(18,4) = 0; DECLARE @BALANCE DECIMAL(18,4) = 0; DECLARE @BAL TABLE (BATCH INT, QUANTITY DECIMAL(18,4)); 
                             
                             INSERT INTO @BAL SELECT I.BATCH, SUM(I.OSTOCK) FROM ONEX.INVENTORY AS I WHERE I.GOODS = @GOODS AND 
@@ -1484,8 +1377,6 @@ namespace Dorleno
                             INNER JOIN ONEX.BATCH AS B ON D.BATCH = B.ID; 
                             
                             SET @QUANTITY = @QUANTITY + COALESCE(@BALANCE, 0); RETURN @QUANTITY; END;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -1494,7 +1385,7 @@ namespace Dorleno
         /// </summary>
         public static string GetGoodsDayCount()
         {
-            string Comm = @"CREATE FUNCTION ONEX.GETGOODSDAYCOUNT (@GOODS INT, @BATCH INT, @LOCATION INT, @DATE DATETIME) RETURNS DECIMAL(18,4) AS 
+            return @"CREATE FUNCTION ONEX.GETGOODSDAYCOUNT (@GOODS INT, @BATCH INT, @LOCATION INT, @DATE DATETIME) RETURNS DECIMAL(18,4) AS 
                             BEGIN DECLARE @QUANTITY DECIMAL(18,4) = 0; DECLARE @BALANCE DECIMAL(18,4) = 0;
 
                             SELECT @BALANCE = SUM(I.OSTOCK) FROM ONEX.INVENTORY AS I WHERE I.GOODS = @GOODS AND 
@@ -1509,21 +1400,17 @@ namespace Dorleno
                             IIF(@LOCATION > 0, IIF(I.LOCATION = @LOCATION, 'Y', 'N'), 'Y') = 'Y' AND D.DATE <= @DATE; 
                             
                             SET @QUANTITY = @QUANTITY + COALESCE(@BALANCE, 0); RETURN @QUANTITY; END;";
-
-            return Comm;
         }
 
         public static string IsGRBNegative()
         {
-            string Comm = @"CREATE FUNCTION ONEX.ISGRBNEGATIVE (@GOODS INT, @BATCH INT, @LOCATION INT, 
+            return @"CREATE FUNCTION ONEX.ISGRBNEGATIVE (@GOODS INT, @BATCH INT, @LOCATION INT, 
                             @OLDQUANTITY DECIMAL(18,4), @OLDDATE DATETIME, @NEWQUANTITY DECIMAL(18,4), @NEWDATE DATETIME, 
                             @BEGIN DATETIME, @END DATETIME) RETURNS CHAR(1) AS BEGIN DECLARE @RUN DATETIME = @BEGIN; DECLARE @QUANTITY DECIMAL(18,4) = 0; 
                             DECLARE @NEGATIVE CHAR(1) = 'N'; WHILE @RUN <= @END BEGIN SET @QUANTITY = 0; 
                             SELECT @QUANTITY = ONEX.GETGOODSDAYCOUNT (@GOODS, @BATCH, @LOCATION, @RUN); IF @OLDQUANTITY != 0 BEGIN 
                             IF @RUN >= @OLDDATE BEGIN SET @QUANTITY = @QUANTITY - @OLDQUANTITY; END; END; IF @RUN >= @NEWDATE BEGIN SET @QUANTITY = @QUANTITY + @NEWQUANTITY; END; 
                             IF @QUANTITY < 0 BEGIN SET @NEGATIVE = 'Y'; BREAK; END; SET @RUN = DATEADD(DAY, 1, @RUN); END; RETURN @NEGATIVE; END;";
-
-            return Comm;
         }
 
         /// <summary>
@@ -1532,13 +1419,11 @@ namespace Dorleno
         /// </summary>
         public static string SaveGoodsLongText()
         {
-            string Comm = @"CREATE PROCEDURE ONEX.SAVEGOODSLONGTEXT (@OPERATOR INT, @SESSION INT, @GOODS INT, @TEXT VARCHAR(MAX)) AS SET NOCOUNT ON; 
+            return @"CREATE PROCEDURE ONEX.SAVEGOODSLONGTEXT (@OPERATOR INT, @SESSION INT, @GOODS INT, @TEXT VARCHAR(MAX)) AS SET NOCOUNT ON; 
                             SET XACT_ABORT ON; DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY 
                             BEGIN TRANSACTION; EXEC ONEX.VALIDATESESSION @OPERATOR, @SESSION; UPDATE ONEX.GOODSINFO SET LONGTEXT = @TEXT WHERE GOODS = @GOODS; IF @@ROWCOUNT = 0 
                             BEGIN SET @ERROR = 'Selected Goods or Service is not available now !'; THROW @ENO, @ERROR, 51; END; COMMIT TRANSACTION; END TRY BEGIN CATCH 
                             IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN;";
-
-            return Comm;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Dorleno {
 		}
 
 		public static DataTable GetOlBillTypeTable() {
-			DataTable t = new() { Columns = {
+			return new() { Columns = {
 				new DataColumn("SNO", typeof(int)),
 				new DataColumn("GOODS", typeof(int)),
 				new DataColumn("BATCH", typeof(int)),
@@ -17,7 +17,6 @@ namespace Dorleno {
 				new DataColumn("RATE", typeof(decimal)),
 				new DataColumn("DISCOUNT", typeof(decimal))
 			}};
-			return t;
 		}
 
 		public static DataRow GetOlBillLine(DataTable T) {

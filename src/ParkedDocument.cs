@@ -210,8 +210,7 @@ namespace Dorleno
                 }
             }
 
-            var Tuple = new Tuple_PDOC(IsLast, PDOC);
-            return Tuple;
+            return new Tuple_PDOC(IsLast, PDOC);
         }
     }
 }

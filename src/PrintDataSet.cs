@@ -377,9 +377,7 @@ public static class PrintDataSet
 
 	public static DataTable GetDocumentTable()
 	{
-		DataTable DocumentTable = new DataTable();
-
-		return DocumentTable;
+		return new DataTable();
 	}
 
 	/// <summary>
@@ -441,8 +439,6 @@ public static class PrintDataSet
 
 	public static DataTable GetLedgerTable()
 	{
-		DataTable LedgerTable = new DataTable();
-
-		return LedgerTable;
+		return new DataTable();
 	}
 }

@@ -49,27 +49,24 @@ namespace Dorleno
         {
             // The INSERTs below name one T<id> column per entry in Settings.TaxSystem.TaxTypes, so
             // the columns from GSTFieldsSql must match that list.
-            var sql = "CREATE TABLE ONEX." + Params.Transactions + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, TRANS INT DEFAULT 0, SORTCOL VARCHAR(30) DEFAULT '', DOCUMENT INT DEFAULT 0, DATE DATETIME, DTYPE CHAR(3) DEFAULT '', " +
+            return "CREATE TABLE ONEX." + Params.Transactions + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, TRANS INT DEFAULT 0, SORTCOL VARCHAR(30) DEFAULT '', DOCUMENT INT DEFAULT 0, DATE DATETIME, DTYPE CHAR(3) DEFAULT '', " +
                         "NUMBER VARCHAR(20) DEFAULT '', ACCOUNT INT DEFAULT 0, SALESMAN INT DEFAULT 0, ROUTE INT DEFAULT 0, AMOUNT DECIMAL(18,4) DEFAULT 0, DPOSTED DECIMAL(18,4) DEFAULT 0, TAXABLE DECIMAL(18,4) DEFAULT 0, " +
                         FinancialFunctions.GSTFieldsSql() + "NET DECIMAL(18,4) DEFAULT 0, SNAME VARCHAR(100) DEFAULT '', CNAME VARCHAR(100) DEFAULT '', COST DECIMAL(18,4) DEFAULT 0)";
-            return sql;
         }
 
         public string BuildReport()
         {
-            var sql = "CREATE TABLE ONEX." + Params.Report + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, SAID INT DEFAULT 0, DOCS INT DEFAULT 0, " +
+            return "CREATE TABLE ONEX." + Params.Report + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, SAID INT DEFAULT 0, DOCS INT DEFAULT 0, " +
                         "NAME VARCHAR(50) DEFAULT '', AMOUNT DECIMAL(18,4) DEFAULT 0, DPOSTED DECIMAL(18,4) DEFAULT 0, TAXABLE DECIMAL(18,4) DEFAULT 0, " +
                         FinancialFunctions.GSTFieldsSql() + "NET DECIMAL(18,4) DEFAULT 0, COST DECIMAL(18,4) DEFAULT 0, MARGIN DECIMAL(18,4) DEFAULT 0)";
-            return sql;
         }
 
         public string BuildGoodsReport()
         {
-            var sql = "CREATE TABLE ONEX." + Params.GoodsReport + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, GOODS INT DEFAULT 0, BATCH INT DEFAULT 0, UNIT INT DEFAULT 0, MAINTAX INT DEFAULT 0, " +
+            return "CREATE TABLE ONEX." + Params.GoodsReport + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, GOODS INT DEFAULT 0, BATCH INT DEFAULT 0, UNIT INT DEFAULT 0, MAINTAX INT DEFAULT 0, " +
                         "NAME VARCHAR(50) DEFAULT '', BNAME VARCHAR(50) DEFAULT '', QUANTITY DECIMAL(18,4) DEFAULT 0, FREE DECIMAL(18,4) DEFAULT 0, " +
                         "PACKS DECIMAL(18,4) DEFAULT 0, UNITS DECIMAL(18,4) DEFAULT 0, AMOUNT DECIMAL(18,4) DEFAULT 0, DPOSTED DECIMAL(18,4) DEFAULT 0, TAXABLE DECIMAL(18,4) DEFAULT 0, " +
                         FinancialFunctions.GSTFieldsSql() + "NET DECIMAL(18,4) DEFAULT 0, MRP DECIMAL(18,4) DEFAULT 0)";
-            return sql;
         }
 
         public string TransactionsSQL()

@@ -14,7 +14,7 @@ namespace Dorleno
         /// AffectsRender means that incrementing this counter forces OnRender to run again. The
         /// value itself has no meaning.
         /// </summary>
-        public static DependencyProperty RenderProperty = DependencyProperty.Register("Render", typeof(int), typeof(GraphCanvas), new FrameworkPropertyMetadata((int)0, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static DependencyProperty RenderProperty = DependencyProperty.Register("Render", typeof(int), typeof(GraphCanvas), new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsRender));
 
         public DynamicGraph Graph
         {

@@ -143,7 +143,7 @@ namespace Dorleno
         public static DependencyProperty FillProperty = DependencyProperty.Register("Fill", typeof(Brush), typeof(IconBox), new FrameworkPropertyMetadata(Brushes.Transparent));
         public static DependencyProperty WaitColorProperty = DependencyProperty.Register("WaitColor", typeof(Brush), typeof(IconBox), new FrameworkPropertyMetadata(Brushes.DodgerBlue));
         public static DependencyProperty StrokeProperty = DependencyProperty.Register("Stroke", typeof(Brush), typeof(IconBox), new FrameworkPropertyMetadata(Brushes.DarkSlateGray));
-        public static DependencyProperty StrokeWidthProperty = DependencyProperty.Register("StrokeWidth", typeof(double), typeof(IconBox), new FrameworkPropertyMetadata((double)1.5));
+        public static DependencyProperty StrokeWidthProperty = DependencyProperty.Register("StrokeWidth", typeof(double), typeof(IconBox), new FrameworkPropertyMetadata(1.5));
         /// <summary>
         /// The Wait frame number. StartWait animates it, and AffectsRender makes each new value
         /// redraw the spinner.

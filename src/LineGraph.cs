@@ -71,7 +71,7 @@ namespace Dorleno {
 
             foreach (PieChartItem Row in GraphItems) {
                 Row.StringFormat = StringFormat;
-                Total = Total + (decimal)Row.Number;
+                Total = Total + Row.Number;
                 Row.Color = AllColors.GetRandomSolidBrush();
                 XMargin = Math.Max(XMargin, GetFormattedText(Row.Title).Width);
             }

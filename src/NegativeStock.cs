@@ -90,8 +90,8 @@ namespace Dorleno
                                 Stock.Conversion = obj.Goods.Batch.Conversion > 0 ? obj.Goods.Batch.Conversion : 1;
                                 Stocks.Add(Stock);
                             }
-                            Stock.Quantity += (decimal)obj.quantity;
-                            Stock.OldQuantity += (decimal)obj.OldQuantity;
+                            Stock.Quantity += obj.quantity;
+                            Stock.OldQuantity += obj.OldQuantity;
                         }
                     }
                 }

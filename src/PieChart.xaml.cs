@@ -19,8 +19,8 @@ namespace Dorleno
         public static DependencyProperty HoleProperty = DependencyProperty.Register("Hole", typeof(bool), typeof(PieChart), new FrameworkPropertyMetadata(true));
         public static DependencyProperty AutoColorProperty = DependencyProperty.Register("AutoColor", typeof(bool), typeof(PieChart), new FrameworkPropertyMetadata(true));
         public static DependencyProperty ChartTypeProperty = DependencyProperty.Register("ChartType", typeof(PieChartType), typeof(PieChart), new FrameworkPropertyMetadata(PieChartType.Visual));
-        public static DependencyProperty BoxWidthProperty = DependencyProperty.Register("BoxWidth", typeof(double), typeof(PieChart), new FrameworkPropertyMetadata((double)424.00));
-        public static DependencyProperty BoxHeightProperty = DependencyProperty.Register("BoxHeight", typeof(double), typeof(PieChart), new FrameworkPropertyMetadata((double)424.00));
+        public static DependencyProperty BoxWidthProperty = DependencyProperty.Register("BoxWidth", typeof(double), typeof(PieChart), new FrameworkPropertyMetadata(424.00));
+        public static DependencyProperty BoxHeightProperty = DependencyProperty.Register("BoxHeight", typeof(double), typeof(PieChart), new FrameworkPropertyMetadata(424.00));
         public static DependencyProperty SortItemsProperty = DependencyProperty.Register("SortItems", typeof(bool), typeof(PieChart), new FrameworkPropertyMetadata(false));
 
         public string Title

@@ -222,7 +222,7 @@ namespace Dorleno
             // reused.
             Base = IsPurchase ? PurchasePlusGST : Cost;
             // GMARGIN compares the rate as entered, not the net GrossRate, against the base.
-            r["GMARGIN"] = (decimal)Rate - Base;
+            r["GMARGIN"] = Rate - Base;
             if (Base > 0)
                 r["GPERCENT"] = ((decimal)r["GMARGIN"] * 100) / Base;
 

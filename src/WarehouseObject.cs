@@ -831,8 +831,8 @@ namespace Dorleno
             // changed in this handler.
             if (IsChanged)
             {
-                ReNumber((List<object>)((BrowseList)grid.BrowseData).List);
-                MarkDifference((List<object>)((BrowseList)grid.BrowseData).List);
+                ReNumber(((BrowseList)grid.BrowseData).List);
+                MarkDifference(((BrowseList)grid.BrowseData).List);
                 grid.RefreshGrid();
             }
 
@@ -977,7 +977,7 @@ namespace Dorleno
 
             // This runs even after a rejected edit, so the flags and the display always match the
             // stored values.
-            MarkDifference((List<object>)((BrowseList)grid.BrowseData).List);
+            MarkDifference(((BrowseList)grid.BrowseData).List);
             grid.RefreshGrid();
 
             return true;

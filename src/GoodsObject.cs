@@ -475,9 +475,9 @@ namespace Dorleno
                                     TempGoods.Weight = TempGoods.Weight / Settings.CountFA;
                                 }
                             }
-                            // Schemes apply only to outward supplies whose document class is 0.
+                            // Schemes apply only to outward supplies whose document class is Regular.
                             // For all other documents the flag is cleared.
-                            if (TempGoods.HasScheme && (int)G.DocumentClass == 0 && G.Document.DocumentType == DocumentType.SuppliesOutwards)
+                            if (TempGoods.HasScheme && G.DocumentClass == DocumentClass.Regular && G.Document.DocumentType == DocumentType.SuppliesOutwards)
                             {
                                 TempGoods.HasScheme = false;
                                 int SchemeId = EntityObjects.GetScheme(TempGoods.ID, InventoryLocation.GetState(TempGoods.Location), Connection);
@@ -505,9 +505,9 @@ namespace Dorleno
                             {
                                 TempGoods.HasScheme = false;
                             }
-                            // Deposits are loaded only in mode 0 on outward supplies. An empty
+                            // Deposits are loaded only in New mode on outward supplies. An empty
                             // deposit list clears the flag.
-                            if (TempGoods.HasDeposits && (int)G.Mode == 0 && G.Document.DocumentType == DocumentType.SuppliesOutwards)
+                            if (TempGoods.HasDeposits && G.Mode == DocumentEditMode.New && G.Document.DocumentType == DocumentType.SuppliesOutwards)
                             {
                                 TempGoods.Deposits = DepositObject.ReadDeposits(TempGoods.ID, Connection);
                                 if (TempGoods.Deposits.Count == 0)

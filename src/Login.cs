@@ -39,13 +39,13 @@ namespace Dorleno {
             SqlConnection Connection = null;
 
             try {
-                string UsernID = Utility.GetValidatedSQLText(UserID.Text);
-                string Pssword = Password.Password.Trim();
-                if (UsernID.Length == 0 || Pssword.Length == 0) {
+                string UserIdText = Utility.GetValidatedSQLText(UserID.Text);
+                string PasswordText = Password.Password.Trim();
+                if (UserIdText.Length == 0 || PasswordText.Length == 0) {
                     throw new DorlenoException("User ID or Password is empty !");
                 }
 
-                int Hash = Utility.GetPasswordHash(Pssword);
+                int Hash = Utility.GetPasswordHash(PasswordText);
                 Connection = ConnectionString.GetConnection();
 
                 SqlCommand Command = new SqlCommand("", Connection);
@@ -54,7 +54,7 @@ namespace Dorleno {
                 }
                 string LoginSQL = "EXEC ONEX.LOGIN @USERID, @PASSWORD, @MACHINE, @TILL, @FORCED, @OPERATOR OUTPUT, @NAME OUTPUT, @SESSION OUTPUT, @LOCATION OUTPUT, @FINYEAR OUTPUT, @ADMIN OUTPUT, @ACCOUNT OUTPUT, @GOODS OUTPUT, @GROUPS OUTPUT, @DOCUMENT OUTPUT, @DOCUMENTCRUD OUTPUT, @GENERAL OUTPUT; ";
                 Command.CommandText = LoginSQL;
-                Command.Parameters.AddWithValue("@USERID", UsernID);
+                Command.Parameters.AddWithValue("@USERID", UserIdText);
                 Command.Parameters.AddWithValue("@PASSWORD", Hash);
                 Command.Parameters.AddWithValue("@MACHINE", Utility.CleanSQLText(Environment.MachineName));
                 Command.Parameters.AddWithValue("@TILL", Settings.Till);
@@ -85,7 +85,7 @@ namespace Dorleno {
                 Command.Parameters["@GENERAL"].Direction = ParameterDirection.Output;
                 Command.ExecuteNonQuery();
 
-                Settings.UserId = UsernID;
+                Settings.UserId = UserIdText;
                 Settings.Password = Hash;
                 Settings.Operator = (int)Command.Parameters["@OPERATOR"].Value;
                 Settings.UserName = (string)Command.Parameters["@NAME"].Value;

@@ -598,7 +598,7 @@ namespace Dorleno
         public string AccountCode;
         public int FieldWidth;
         public int Start;
-        public string FotmatString;
+        public string FormatString;
         public bool NonZero;
         public int Decimals;
         public bool MultiLine;
@@ -676,7 +676,7 @@ namespace Dorleno
 
             PropertyName = (string)R["PROPERTYNAME"];
             AccountCode = (string)R["ACCOUNTCODE"];
-            FotmatString = (string)R["FORMATSTRING"];
+            FormatString = (string)R["FORMATSTRING"];
             if ((string)R["NONZERO"] == "Y")
             {
                 NonZero = true;
@@ -808,7 +808,7 @@ namespace Dorleno
             FieldWidth = (int)R["FIELDWIDTH"];
             Start = (int)R["START"];
             Decimals = (int)R["DECIMALS"];
-            FotmatString = (string)R["FORMATSTRING"];
+            FormatString = (string)R["FORMATSTRING"];
             if ((string)R["NONZERO"] == "Y")
             {
                 NonZero = true;

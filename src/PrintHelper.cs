@@ -459,7 +459,7 @@ namespace Dorleno
         {
             string Result = "";
 
-            string DateFormat = controlData.FotmatString;
+            string DateFormat = controlData.FormatString;
 
             bool NonZero = controlData.NonZero;
 

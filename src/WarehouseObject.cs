@@ -349,7 +349,7 @@ namespace Dorleno
         /// PutAway and Picking. In view mode no key or edit handlers are attached, so the grid is
         /// read-only.
         /// </summary>
-        public static void StartGrid(DGrid grid, List<object> list, WHTTypes wwhtType, bool isview)
+        public static void StartGrid(DGrid grid, List<object> list, WHTTypes whtType, bool isview)
         {
             DGridColumn Column;
 
@@ -453,7 +453,7 @@ namespace Dorleno
 
             grid.Columns.Add(Column);
 
-            if (wwhtType == WHTTypes.Receipt)
+            if (whtType == WHTTypes.Receipt)
             {
                 Column = new(DGridColumnType.TextBox, grid)
                 {
@@ -494,12 +494,12 @@ namespace Dorleno
 
             grid.Columns.Add(Column);
 
-            if (wwhtType == WHTTypes.PutAway || wwhtType == WHTTypes.Picking)
+            if (whtType == WHTTypes.PutAway || whtType == WHTTypes.Picking)
             {
                 Column = new(DGridColumnType.TextBox, grid)
                 {
                     DataType = DGridDataType.Decimal,
-                    Header = wwhtType == WHTTypes.PutAway ? "Put" : "Picked",
+                    Header = whtType == WHTTypes.PutAway ? "Put" : "Picked",
                     FieldName = "Delivered",
                     Decimals = Settings.Global.QuantityDecimals,
                     FormatString = Settings.Global.QuantityFormat,
@@ -518,7 +518,7 @@ namespace Dorleno
 
             grid.Columns.Add(Column);
 
-            if (wwhtType == WHTTypes.Receipt)
+            if (whtType == WHTTypes.Receipt)
             {
                 Column = new(DGridColumnType.TextBox, grid)
                 {

@@ -427,9 +427,9 @@ public static class SettingsSwitch
 					Utility.GetExclusiveMode(settingsButton.Text, mainWindow);
 					if (Settings.Global.IsExclusive && AlertBox.MessageBoxEx("Please take enough backups before proceeding.\nProceed ?", "Import Batches", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
 					{
-						ImportBatch javoice = new ImportBatch();
-						javoice.Owner = mainWindow;
-						javoice.ShowDialog();
+						ImportBatch importBatch = new ImportBatch();
+						importBatch.Owner = mainWindow;
+						importBatch.ShowDialog();
 					}
 					break;
 				case SettingsIconType.Document:

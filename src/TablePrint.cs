@@ -283,17 +283,17 @@ namespace Dorleno
                               bool IsBold = false, bool IsItalic = false)
         {
             //translate the logical font weight selections into real font weights   
-            FontWeight weightWToUse = FontWeights.Normal;
+            FontWeight weightToUse = FontWeights.Normal;
 
             // Bold maps to ExtraBold rather than Bold, so captions stand out more strongly.
-            if (IsBold) weightWToUse = FontWeights.ExtraBold;
+            if (IsBold) weightToUse = FontWeights.ExtraBold;
 
             FontStyle styleToUse = FontStyles.Normal;
 
             if (IsItalic) styleToUse = FontStyles.Italic;
 
             Typeface fontToUse = new Typeface(new FontFamily(FontName),
-                styleToUse, weightWToUse, FontStretches.Normal);
+                styleToUse, weightToUse, FontStretches.Normal);
 
             // make the formatted text object
             return new FormattedText(

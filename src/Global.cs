@@ -105,7 +105,7 @@ namespace Dorleno
             get { return token; }
             set { token = value; }
         }
-        public PermisionReturnType RetunType
+        public PermisionReturnType ReturnType
         {
             get { return returnType; }
             set { returnType = value; }
@@ -132,19 +132,19 @@ namespace Dorleno
 
         #endregion
 
-        public PermissionExtension() { RetunType = PermisionReturnType.Visibility; }
+        public PermissionExtension() { ReturnType = PermisionReturnType.Visibility; }
 
         public PermissionExtension(AccessEntity an, AccessToken tn, PermisionReturnType pr = PermisionReturnType.Visibility)
         {
             Entity = an;
             Token = tn;
-            RetunType = pr;
+            ReturnType = pr;
         }
 
         public PermissionExtension(DocumentType tn, PermisionReturnType pr = PermisionReturnType.Visibility)
         {
             DocumentType = tn;
-            RetunType = pr;
+            ReturnType = pr;
         }
 
         #region Overrides of MarkupExtension
@@ -158,11 +158,11 @@ namespace Dorleno
             bool HP = AccessControl.HasPermission(Entity, Token);
             if (HP)
             {
-                if (RetunType == PermisionReturnType.Visibility) return Visibility.Visible; else return true;
+                if (ReturnType == PermisionReturnType.Visibility) return Visibility.Visible; else return true;
             }
             else
             {
-                if (RetunType == PermisionReturnType.Visibility) return Visibility.Collapsed; else return false;
+                if (ReturnType == PermisionReturnType.Visibility) return Visibility.Collapsed; else return false;
             }
 
         }

@@ -48,42 +48,42 @@ namespace Dorleno.Miscellaneous
 
         public void StartGrid()
         {
-            DGridColumn e = new(DGridColumnType.TextBox, ForemanGrid);
-            e.DataType = DGridDataType.String;
-            e.Header = "Name";
-            e.Footer = "";
-            e.FieldName = "NAME";
-            e.FillGrid = true;
-            e.IsSortColumn = true;
-            ForemanGrid.Columns.Add(e);
-            e = new DGridColumn(DGridColumnType.TextBox, ForemanGrid);
-            e.DataType = DGridDataType.String;
-            e.Header = "Location";
-            e.Footer = "";
-            e.FieldName = "LNAME";
+            DGridColumn Column = new(DGridColumnType.TextBox, ForemanGrid);
+            Column.DataType = DGridDataType.String;
+            Column.Header = "Name";
+            Column.Footer = "";
+            Column.FieldName = "NAME";
+            Column.FillGrid = true;
+            Column.IsSortColumn = true;
+            ForemanGrid.Columns.Add(Column);
+            Column = new DGridColumn(DGridColumnType.TextBox, ForemanGrid);
+            Column.DataType = DGridDataType.String;
+            Column.Header = "Location";
+            Column.Footer = "";
+            Column.FieldName = "LNAME";
             // The site name comes from ONEX.GETLOCATION applied to LOCATION in the query, aliased
             // LNAME to match FieldName.
-            e.Function = "ONEX.GETLOCATION(LOCATION) AS LNAME";
-            ForemanGrid.Columns.Add(e);
+            Column.Function = "ONEX.GETLOCATION(LOCATION) AS LNAME";
+            ForemanGrid.Columns.Add(Column);
             // LOCATION and ID are hidden but kept as columns so Select can read them from the
             // current row with GetCurrentFieldValue.
-            e = new DGridColumn(DGridColumnType.TextBox, ForemanGrid);
-            e.DataType = DGridDataType.Integer;
-            e.Header = "L";
-            e.Footer = "";
-            e.FieldName = "LOCATION";
-            e.Hidden = true;
-            e.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right;
-            ForemanGrid.Columns.Add(e);
-            e = new DGridColumn(DGridColumnType.TextBox, ForemanGrid);
-            e.DataType = DGridDataType.Integer;
-            e.Header = "ID";
-            e.Footer = "";
-            e.FieldName = "ID";
-            e.IsPrimaryKey = true;
-            e.Hidden = true;
-            e.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right;
-            ForemanGrid.Columns.Add(e);
+            Column = new DGridColumn(DGridColumnType.TextBox, ForemanGrid);
+            Column.DataType = DGridDataType.Integer;
+            Column.Header = "L";
+            Column.Footer = "";
+            Column.FieldName = "LOCATION";
+            Column.Hidden = true;
+            Column.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right;
+            ForemanGrid.Columns.Add(Column);
+            Column = new DGridColumn(DGridColumnType.TextBox, ForemanGrid);
+            Column.DataType = DGridDataType.Integer;
+            Column.Header = "ID";
+            Column.Footer = "";
+            Column.FieldName = "ID";
+            Column.IsPrimaryKey = true;
+            Column.Hidden = true;
+            Column.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right;
+            ForemanGrid.Columns.Add(Column);
             ForemanGrid.ProcessKey = new DGridProcessKey(ProcessKey);
             ForemanGrid.BrowseData = new SQLBrowse(ForemanGrid, ConnectionString.Database, "ONEX.FOREMAN", null, null);
             ForemanGrid.Start();
@@ -94,8 +94,8 @@ namespace Dorleno.Miscellaneous
         {
             // Restricts rows to the current site, e.g. Settings.Location 3 gives the condition
             // LOCATION = 3, stored under the key FILTER.
-            string t = "LOCATION = " + Settings.Location.ToString();
-            ForemanGrid.AddWhere("FILTER", t);
+            string FilterString = "LOCATION = " + Settings.Location.ToString();
+            ForemanGrid.AddWhere("FILTER", FilterString);
             ForemanGrid.Reset();
             PushFocus();
         }
@@ -106,19 +106,19 @@ namespace Dorleno.Miscellaneous
         /// </summary>
         public bool ProcessKey(DGrid Grid, Key Key)
         {
-            bool function = false;
+            bool Handled = false;
             switch (Key)
             {
                 case Key.Enter:
                     Select();
-                    function = true;
+                    Handled = true;
                     break;
                 case Key.Escape:
                     Cancel();
-                    function = true;
+                    Handled = true;
                     break;
             }
-            return function;
+            return Handled;
         }
 
         private void Select()

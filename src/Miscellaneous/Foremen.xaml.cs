@@ -43,31 +43,31 @@ namespace Dorleno.Miscellaneous
 
         public void StartGrid()
         {
-            DGridColumn t = new(DGridColumnType.TextBox, ForemenGrid);
-            t.DataType = DGridDataType.String;
-            t.Header = "Name";
-            t.Footer = "";
-            t.FieldName = "NAME";
-            t.IsSortColumn = true;
-            t.FillGrid = true;
-            ForemenGrid.Columns.Add(t);
-            t = new DGridColumn(DGridColumnType.TextBox, ForemenGrid);
-            t.DataType = DGridDataType.String;
-            t.Header = "Location";
-            t.Footer = "";
-            t.FieldName = "LNAME";
-            t.Function = "ONEX.GETLOCATION(LOCATION) AS LNAME";
-            ForemenGrid.Columns.Add(t);
+            DGridColumn Column = new(DGridColumnType.TextBox, ForemenGrid);
+            Column.DataType = DGridDataType.String;
+            Column.Header = "Name";
+            Column.Footer = "";
+            Column.FieldName = "NAME";
+            Column.IsSortColumn = true;
+            Column.FillGrid = true;
+            ForemenGrid.Columns.Add(Column);
+            Column = new DGridColumn(DGridColumnType.TextBox, ForemenGrid);
+            Column.DataType = DGridDataType.String;
+            Column.Header = "Location";
+            Column.Footer = "";
+            Column.FieldName = "LNAME";
+            Column.Function = "ONEX.GETLOCATION(LOCATION) AS LNAME";
+            ForemenGrid.Columns.Add(Column);
             // Only ID is hidden here, since Edit needs just the primary key of the current row.
-            t = new DGridColumn(DGridColumnType.TextBox, ForemenGrid);
-            t.DataType = DGridDataType.Integer;
-            t.Header = "ID";
-            t.Footer = "";
-            t.FieldName = "ID";
-            t.IsPrimaryKey = true;
-            t.Hidden = true;
-            t.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right;
-            ForemenGrid.Columns.Add(t);
+            Column = new DGridColumn(DGridColumnType.TextBox, ForemenGrid);
+            Column.DataType = DGridDataType.Integer;
+            Column.Header = "ID";
+            Column.Footer = "";
+            Column.FieldName = "ID";
+            Column.IsPrimaryKey = true;
+            Column.Hidden = true;
+            Column.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right;
+            ForemenGrid.Columns.Add(Column);
             ForemenGrid.BrowseData = new SQLBrowse(ForemenGrid, ConnectionString.Database, "ONEX.FOREMAN", null, null);
             ForemenGrid.Start();
             SetFilter();
@@ -77,8 +77,8 @@ namespace Dorleno.Miscellaneous
         {
             // Limits the list to the current site, e.g. Settings.Location 2 gives LOCATION = 2,
             // stored under the key FILTER.
-            string t = "LOCATION = " + Settings.Location.ToString();
-            ForemenGrid.AddWhere("FILTER", t);
+            string FilterString = "LOCATION = " + Settings.Location.ToString();
+            ForemenGrid.AddWhere("FILTER", FilterString);
             ForemenGrid.Reset();
             PushFocus();
         }
@@ -109,15 +109,15 @@ namespace Dorleno.Miscellaneous
                 {
                     // A fresh IOParams with no ID set goes to the dialog, and Done and ID are read
                     // back from it once the dialog closes.
-                    IOParams e1 = new();
-                    NewEditForeman t1 = new() { Params = e1, Owner = this };
-                    t1.ShowDialog();
-                    if (e1.Done)
+                    IOParams Params = new();
+                    NewEditForeman NE = new() { Params = Params, Owner = this };
+                    NE.ShowDialog();
+                    if (Params.Done)
                     {
-                        LastID = e1.ID;
+                        LastID = Params.ID;
                         // Moves the grid to the new row by its primary key as text, e.g. ID 57 is
                         // passed as "57".
-                        ForemenGrid.RepositionNew(e1.ID.ToString());
+                        ForemenGrid.RepositionNew(Params.ID.ToString());
                     }
                 }
                 catch (Exception ex)
@@ -139,19 +139,19 @@ namespace Dorleno.Miscellaneous
                 {
                     try
                     {
-                        IOParams t1 = new();
+                        IOParams Params = new();
                         // The current row's ID goes into IOParams before the dialog opens, and a
                         // missing value raises DataReadError.
-                        FieldValue t = ForemenGrid.GetCurrentFieldValue("ID");
-                        if (t.Present)
-                            t1.ID = (int)t.Value;
+                        FieldValue FV = ForemenGrid.GetCurrentFieldValue("ID");
+                        if (FV.Present)
+                            Params.ID = (int)FV.Value;
                         else
                             throw new DorlenoException(ErrorStrings.DataReadError);
-                        NewEditForeman t2 = new() { Params = t1, Owner = this };
-                        t2.ShowDialog();
+                        NewEditForeman NE = new() { Params = Params, Owner = this };
+                        NE.ShowDialog();
                         // The grid is refreshed through RepostionRefresh only when Done is set; a
                         // cancelled dialog leaves it as it was.
-                        if (t1.Done)
+                        if (Params.Done)
                             ForemenGrid.RepostionRefresh();
                     }
                     catch (Exception ex)

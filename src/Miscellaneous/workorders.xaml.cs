@@ -82,127 +82,127 @@ namespace Dorleno.Miscellaneous
         {
             // Each column maps a WORKORDER field or computed expression to the grid; FieldName is
             // the name that GetCurrentFieldValue later uses to read the current row.
-            var csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.String;
-            csc.Header = "Number";
-            csc.Footer = "";
-            csc.FieldName = "NUMBER";
+            var Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.String;
+            Column.Header = "Number";
+            Column.Footer = "";
+            Column.FieldName = "NUMBER";
             // NUMBER is marked as the sort column for the grid's browse.
-            csc.IsSortColumn = true;
-            WOGrid.Columns.Add(csc);
+            Column.IsSortColumn = true;
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.String;
-            csc.Header = "Name";
-            csc.Footer = "";
-            csc.FieldName = "NAME";
-            csc.FillGrid = true;
-            WOGrid.Columns.Add(csc);
+            Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.String;
+            Column.Header = "Name";
+            Column.Footer = "";
+            Column.FieldName = "NAME";
+            Column.FillGrid = true;
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.String;
-            csc.Header = "Customer";
-            csc.Footer = "";
-            csc.FieldName = "CUSTOMER";
+            Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.String;
+            Column.Header = "Customer";
+            Column.Footer = "";
+            Column.FieldName = "CUSTOMER";
             // Function supplies an SQL expression whose alias matches FieldName, so the customer
             // name is looked up on the server from the PEOPLE key.
-            csc.Function = "ONEX.GETPEOPLE(PEOPLE) AS CUSTOMER";
-            WOGrid.Columns.Add(csc);
+            Column.Function = "ONEX.GETPEOPLE(PEOPLE) AS CUSTOMER";
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.String;
+            Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.String;
             // The header text comes from Settings.ClientID, while the field stays CLIENTID, the
             // same field the Client ID search option filters on.
-            csc.Header = Settings.ClientID;
-            csc.Footer = "";
-            csc.FieldName = "CLIENTID";
-            WOGrid.Columns.Add(csc);
+            Column.Header = Settings.ClientID;
+            Column.Footer = "";
+            Column.FieldName = "CLIENTID";
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.String;
-            csc.Header = "Mobile";
-            csc.Footer = "";
-            csc.FieldName = "MOBILE";
-            WOGrid.Columns.Add(csc);
+            Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.String;
+            Column.Header = "Mobile";
+            Column.Footer = "";
+            Column.FieldName = "MOBILE";
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.String;
-            csc.Header = "Location";
-            csc.Footer = "";
-            csc.FieldName = "LOC";
-            csc.Function = "ONEX.GETLOCATION(LOCATION) AS LOC";
-            WOGrid.Columns.Add(csc);
+            Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.String;
+            Column.Header = "Location";
+            Column.Footer = "";
+            Column.FieldName = "LOC";
+            Column.Function = "ONEX.GETLOCATION(LOCATION) AS LOC";
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.CheckBox, WOGrid);
-            csc.Header = "I";
-            csc.ToolTip = "Invoiced";
-            csc.Footer = "";
-            csc.FieldName = "INVOICED";
-            csc.Function = "ONEX.ISWOINVOICED(ID) AS INVOICED";
+            Column = new DGridColumn(DGridColumnType.CheckBox, WOGrid);
+            Column.Header = "I";
+            Column.ToolTip = "Invoiced";
+            Column.Footer = "";
+            Column.FieldName = "INVOICED";
+            Column.Function = "ONEX.ISWOINVOICED(ID) AS INVOICED";
             // The server function yields a text flag; only exactly "Y" shows as checked, and any
             // other value, including an empty one, shows unchecked.
-            csc.GetBool = delegate(string b) { return b == "Y" ? true : false; };
-            csc.HorizontalContentAlignment = HorizontalAlignment.Center;
-            WOGrid.Columns.Add(csc);
+            Column.GetBool = delegate(string b) { return b == "Y" ? true : false; };
+            Column.HorizontalContentAlignment = HorizontalAlignment.Center;
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.DateTime;
-            csc.Header = "Started";
-            csc.ToolTip = "Date Started";
-            csc.Footer = "";
-            csc.FieldName = "STARTED";
-            csc.FormatString = Settings.Global.DateFormatString;
-            WOGrid.Columns.Add(csc);
+            Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.DateTime;
+            Column.Header = "Started";
+            Column.ToolTip = "Date Started";
+            Column.Footer = "";
+            Column.FieldName = "STARTED";
+            Column.FormatString = Settings.Global.DateFormatString;
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.DateTime;
-            csc.Header = "Projected";
-            csc.ToolTip = "Date Expected to Finish";
-            csc.Footer = "";
-            csc.FieldName = "PROJECTED";
-            csc.FormatString = Settings.Global.DateFormatString;
-            WOGrid.Columns.Add(csc);
+            Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.DateTime;
+            Column.Header = "Projected";
+            Column.ToolTip = "Date Expected to Finish";
+            Column.Footer = "";
+            Column.FieldName = "PROJECTED";
+            Column.FormatString = Settings.Global.DateFormatString;
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.DateTime;
-            csc.Header = "Finished";
-            csc.ToolTip = "Date Finished";
-            csc.Footer = "";
-            csc.FieldName = "ENDED";
-            csc.FormatString = Settings.Global.DateFormatString;
-            WOGrid.Columns.Add(csc);
+            Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.DateTime;
+            Column.Header = "Finished";
+            Column.ToolTip = "Date Finished";
+            Column.Footer = "";
+            Column.FieldName = "ENDED";
+            Column.FormatString = Settings.Global.DateFormatString;
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.Integer;
-            csc.Header = "AD";
-            csc.Footer = "";
-            csc.FieldName = "SHORTADDRESS";
+            Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.Integer;
+            Column.Header = "AD";
+            Column.Footer = "";
+            Column.FieldName = "SHORTADDRESS";
             // SHORTADDRESS, PEOPLE and ID are hidden but still loaded, because the Address,
             // Properties, Edit, Delete and Report handlers read them from the current row.
-            csc.Hidden = true;
-            csc.HorizontalContentAlignment = HorizontalAlignment.Right;
-            WOGrid.Columns.Add(csc);
+            Column.Hidden = true;
+            Column.HorizontalContentAlignment = HorizontalAlignment.Right;
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.Integer;
-            csc.Header = "P";
-            csc.Footer = "";
-            csc.FieldName = "PEOPLE";
-            csc.Hidden = true;
-            csc.HorizontalContentAlignment = HorizontalAlignment.Right;
-            WOGrid.Columns.Add(csc);
+            Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.Integer;
+            Column.Header = "P";
+            Column.Footer = "";
+            Column.FieldName = "PEOPLE";
+            Column.Hidden = true;
+            Column.HorizontalContentAlignment = HorizontalAlignment.Right;
+            WOGrid.Columns.Add(Column);
 
-            csc = new DGridColumn(DGridColumnType.TextBox, WOGrid);
-            csc.DataType = DGridDataType.Integer;
-            csc.Header = "ID";
-            csc.Footer = "";
-            csc.FieldName = "ID";
+            Column = new DGridColumn(DGridColumnType.TextBox, WOGrid);
+            Column.DataType = DGridDataType.Integer;
+            Column.Header = "ID";
+            Column.Footer = "";
+            Column.FieldName = "ID";
             // ID is the primary key that RepositionNew uses to find a newly created order by its
             // ID text.
-            csc.IsPrimaryKey = true;
-            csc.Hidden = true;
-            csc.HorizontalContentAlignment = HorizontalAlignment.Right;
-            WOGrid.Columns.Add(csc);
+            Column.IsPrimaryKey = true;
+            Column.Hidden = true;
+            Column.HorizontalContentAlignment = HorizontalAlignment.Right;
+            WOGrid.Columns.Add(Column);
 
             // The browse reads from ONEX.WORKORDER; the where clause is added later by SetFilter.
             WOGrid.BrowseData = new SQLBrowse(WOGrid, ConnectionString.Database, "ONEX.WORKORDER", null, null);
@@ -391,16 +391,16 @@ namespace Dorleno.Miscellaneous
             {
                 // The location condition is always present; the other conditions are appended with
                 // AND only when their input is set.
-                string w = "LOCATION = " + Location.ToString();
-                string id = ClientID.Text.Trim();
+                string Criteria = "LOCATION = " + Location.ToString();
+                string SearchText = ClientID.Text.Trim();
 
-                if (!string.IsNullOrEmpty(id))
+                if (!string.IsNullOrEmpty(SearchText))
                 {
-                    string to = SearchOption.SelectedIndex == 0 ? "CLIENTID" : "MOBILE";
+                    string SearchColumn = SearchOption.SelectedIndex == 0 ? "CLIENTID" : "MOBILE";
                     // Single quotes in the typed text are doubled so it stays inside the SQL
                     // string literal. Example: Location 3, Mobile chosen, text O'Neil gives
                     // LOCATION = 3 AND MOBILE LIKE '%O''Neil%'.
-                    w += " AND " + to + " LIKE '%" + id.Replace("'", "''") + "%'";
+                    Criteria += " AND " + SearchColumn + " LIKE '%" + SearchText.Replace("'", "''") + "%'";
                 }
 
                 // The Finished box has three states: null (indeterminate, the starting state) adds
@@ -408,19 +408,19 @@ namespace Dorleno.Miscellaneous
                 // keeps only finished ones.
                 if (Open.IsChecked != null)
                 {
-                    w += Open.IsChecked == false ? " AND ENDED IS NULL" : " AND ENDED IS NOT NULL";
+                    Criteria += Open.IsChecked == false ? " AND ENDED IS NULL" : " AND ENDED IS NOT NULL";
                 }
 
                 // An ID of zero or below means no customer is chosen, so no PEOPLE condition is
                 // added.
                 if (Customer.ID > 0)
                 {
-                    w += " AND PEOPLE = " + Customer.ID.ToString();
+                    Criteria += " AND PEOPLE = " + Customer.ID.ToString();
                 }
 
                 // The whole condition is handed to the grid under the key WO, and Reset is called
                 // right after it.
-                WOGrid.AddWhere("WO", w);
+                WOGrid.AddWhere("WO", Criteria);
                 WOGrid.Reset();
             }
         }

@@ -177,9 +177,9 @@ public partial class WOTransactions : Window
                     DocumentView.ViewDocument(Document.GetDocument(D), DocumentClass.Regular, ID, this, true);
                 }
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                ExceptionMessage.ShowError(x, Title);
+                ExceptionMessage.ShowError(ex, Title);
             }
         }
         PushFocus();
@@ -318,10 +318,10 @@ public partial class WOTransactions : Window
 
             OK = true;
         }
-        catch (Exception wx)
+        catch (Exception ex)
         {
             OK = false;
-            ExceptionMessage.ShowError(wx, Title);
+            ExceptionMessage.ShowError(ex, Title);
         }
         finally
         {
@@ -344,9 +344,9 @@ public partial class WOTransactions : Window
                     Owner = this
                 }.ShowDialog();
             }
-            catch (Exception wx)
+            catch (Exception ex)
             {
-                ExceptionMessage.ShowError(wx, Title);
+                ExceptionMessage.ShowError(ex, Title);
             }
         }
         PushFocus();

@@ -231,21 +231,21 @@ public partial class WorkOrderSelection : Window
     /// </summary>
     public bool ProcessKey(DGrid Grid, Key Key)
     {
-        bool r = false;
+        bool Handled = false;
 
         switch(Key)
         {
             case Key.Return:
                 Select();
-                r = true;
+                Handled = true;
                 break;
             case Key.Escape:
                 Cancel();
-                r = true;
+                Handled = true;
                 break;
 
         }
-        return r;
+        return Handled;
     }
 
     private void Select()

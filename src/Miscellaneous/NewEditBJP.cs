@@ -100,11 +100,11 @@ namespace Dorleno.Miscellaneous
                     int i = 0;
                     if (BatchId > 0)
                     {
-                        for (int iii = 0; iii < Batches.Count; iii++)
+                        for (int j = 0; j < Batches.Count; j++)
                         {
-                            if (Batches[iii].ID == BatchId)
+                            if (Batches[j].ID == BatchId)
                             {
-                                i = iii;
+                                i = j;
                                 break;
                             }
                         }

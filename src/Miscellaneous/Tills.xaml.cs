@@ -630,7 +630,7 @@ namespace Dorleno.Miscellaneous
                 StartWait();
 
                 // The amount is sent in full, including cents, e.g. 12.75 stays 12.75.
-                decimal amt = (decimal)Amount.Amount;
+                decimal amt = Amount.Amount;
                 // A reset may set the balance to 0, but a deposit or withdrawal of 0 is refused.
                 if (Mode != "R" && amt == 0)
                 {

@@ -254,7 +254,7 @@ namespace Dorleno.Miscellaneous
                     cmd.Parameters.AddWithValue("@OPERATOR", Settings.Operator);
                     cmd.Parameters.AddWithValue("@SESSION", Settings.Session);
                     // Params.ID identifies the record that is written.
-                    cmd.Parameters.AddWithValue("@ID", (int)Params.ID);
+                    cmd.Parameters.AddWithValue("@ID", Params.ID);
                     cmd.Parameters.AddWithValue("@NAME", NAME);
                     cmd.Parameters.AddWithValue("@COMPANY", Utility.GetValidatedSQLText(Company.Text).Trim());
                     cmd.Parameters.AddWithValue("@ADDRESSA", Utility.GetValidatedSQLText(AddressA.Text).Trim());

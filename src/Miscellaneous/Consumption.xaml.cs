@@ -383,8 +383,7 @@ namespace Dorleno.Miscellaneous
 
         private decimal GetStandardCost(int Id)
         {
-            decimal Cost = 0;
-            return Cost;
+            return 0;
         }
 
         /// <summary>

@@ -1194,8 +1194,8 @@ namespace Dorleno.Goods
                     {
                         int batch = 0;
                         bool manual = false;
-                        decimal sload = 0;
-                        int lload = 0;
+                        decimal safetyLevel = 0;
+                        int leadTime = 0;
                         // Finds the existing level row. A manual row stops the search and skips
                         // this item. Otherwise its safety level and lead time become the inputs.
                         foreach (DataRow Row1 in RT.Rows)
@@ -1207,8 +1207,8 @@ namespace Dorleno.Goods
                                     manual = true;
                                     break;
                                 }
-                                sload = (decimal)Row1["SAFETY"];
-                                lload = (int)Row1["LEADTIME"];
+                                safetyLevel = (decimal)Row1["SAFETY"];
+                                leadTime = (int)Row1["LEADTIME"];
                                 break;
                             }
                         }
@@ -1216,9 +1216,9 @@ namespace Dorleno.Goods
                         {
                             // A zero stored safety level or lead time falls back to the item's
                             // base safety or the global default lead time.
-                            sload = sload > 0M ? sload : safety;
-                            lload = lload > 0 ? lload : Settings.DLeadTime;
-                            quantity = await GetQuantityAsync(command, goods, batch, days, factor, sload, lload, formula, trans);
+                            safetyLevel = safetyLevel > 0M ? safetyLevel : safety;
+                            leadTime = leadTime > 0 ? leadTime : Settings.DLeadTime;
+                            quantity = await GetQuantityAsync(command, goods, batch, days, factor, safetyLevel, leadTime, formula, trans);
                             // Negative results, for example where inwards exceed outwards, are
                             // clamped to zero so no negative level is saved.
                             quantity = quantity > 0M ? quantity : 0M;
@@ -1244,8 +1244,8 @@ namespace Dorleno.Goods
                         {
                             int batch = (int)Row1["ID"];
                             bool manual = false;
-                            decimal sload = 0;
-                            int lload = 0;
+                            decimal safetyLevel = 0;
+                            int leadTime = 0;
                             foreach (DataRow Row2 in RT.Rows)
                             {
                                 if ((int)Row2["LOCATION"] == Settings.Location && (int)Row2["GOODS"] == goods && (int)Row2["BATCH"] == batch)
@@ -1255,16 +1255,16 @@ namespace Dorleno.Goods
                                         manual = true;
                                         break;
                                     }
-                                    sload = (decimal)Row2["SAFETY"];
-                                    lload = (int)Row2["LEADTIME"];
+                                    safetyLevel = (decimal)Row2["SAFETY"];
+                                    leadTime = (int)Row2["LEADTIME"];
                                     break;
                                 }
                             }
                             if (!manual)
                             {
-                                sload = sload > 0M ? sload : safety;
-                                lload = lload > 0 ? lload : Settings.DLeadTime;
-                                quantity = await GetQuantityAsync(command, goods, batch, days, factor, sload, lload, formula, trans);
+                                safetyLevel = safetyLevel > 0M ? safetyLevel : safety;
+                                leadTime = leadTime > 0 ? leadTime : Settings.DLeadTime;
+                                quantity = await GetQuantityAsync(command, goods, batch, days, factor, safetyLevel, leadTime, formula, trans);
                                 quantity = quantity > 0M ? quantity : 0M;
                                 DataRow Report1 = ExtendibleType.NewRow(ExtendibleParameters);
                                 Report1["LOCATION"] = Settings.Location;

@@ -637,9 +637,9 @@ namespace Dorleno.Goods
                         else
                             throw new DorlenoException(ErrorStrings.DataReadError);
 
-                        decimal madjQty = 0;
-                        decimal madjDual = 0;
-                        decimal madjDivision = 0;
+                        decimal stockQty = 0;
+                        decimal unitQty = 0;
+                        decimal divisionQty = 0;
 
                         // The unit's Dual, Conversion, Unit and Division decide how the quantities
                         // below are split and labelled.
@@ -647,8 +647,8 @@ namespace Dorleno.Goods
 
                         Connection = ConnectionString.GetConnection();
 
-                        // One command is reused. The first query fills madjQty; only for batch
-                        // goods in a dual unit is its text changed to fetch madjDual.
+                        // One command is reused. The first query fills stockQty; only for batch
+                        // goods in a dual unit is its text changed to fetch unitQty.
                         Cmd Command = new Cmd("SELECT ONEX.GETCURRENTSTOCK (@GOODS, 0, @LOCATION)", Connection);
 
                         Command.Parameters.AddWithValue("@GOODS", ID);
@@ -656,10 +656,10 @@ namespace Dorleno.Goods
 
                         object result = Command.ExecuteScalar();
 
-                        // A DBNull result leaves the value at 0; the same holds for madjDual
+                        // A DBNull result leaves the value at 0; the same holds for unitQty
                         // below.
                         if (result != DBNull.Value)                        
-                            madjQty = (decimal)result;
+                            stockQty = (decimal)result;
 
                         if (IsBatch && unit.Dual)
                         {
@@ -667,34 +667,34 @@ namespace Dorleno.Goods
                             result = Command.ExecuteScalar();
 
                             if (result != DBNull.Value)                            
-                                madjDual = (decimal)result;                            
+                                unitQty = (decimal)result;                            
                         }
 
                         // There are three display cases. For a single unit, the box shows the raw
-                        // quantity labelled unit.Unit. For a dual unit without batches, madjQty is
+                        // quantity labelled unit.Unit. For a dual unit without batches, stockQty is
                         // split by unit.Conversion: 30 with Conversion 12 shows 2.5, with text (2
                         // Unit 6 Division), since (30 - 6) / 12 = 2 and 30 % 12 = 6. For a dual
-                        // unit with batches, the box shows madjDual and the text shows madjQty in
+                        // unit with batches, the box shows unitQty and the text shows stockQty in
                         // unit.Division.
                         if (!unit.Dual)
                         {
-                            Stock.OriginalAmount = madjQty;
+                            Stock.OriginalAmount = stockQty;
                             StockText.Text = unit.Unit;
                         }
                         else if (!IsBatch)
                         {
-                            Stock.OriginalAmount = madjQty / unit.Conversion;
+                            Stock.OriginalAmount = stockQty / unit.Conversion;
 
-                            madjDual = (madjQty - madjQty % unit.Conversion) / unit.Conversion;
-                            madjDivision = madjQty % unit.Conversion;
+                            unitQty = (stockQty - stockQty % unit.Conversion) / unit.Conversion;
+                            divisionQty = stockQty % unit.Conversion;
 
-                            StockText.Text = unit.Unit + "    (" + madjDual.ToString("F0") + " " + unit.Unit + " " + madjDivision.ToString(Settings.Global.QuantityFormat) + " " + unit.Division + ")";
+                            StockText.Text = unit.Unit + "    (" + unitQty.ToString("F0") + " " + unit.Unit + " " + divisionQty.ToString(Settings.Global.QuantityFormat) + " " + unit.Division + ")";
                         }
                         else
                         {
-                            Stock.OriginalAmount = madjDual;
+                            Stock.OriginalAmount = unitQty;
 
-                            StockText.Text = unit.Unit + "    (" + madjQty.ToString(Settings.Global.QuantityFormat) + " " + unit.Division + ")";
+                            StockText.Text = unit.Unit + "    (" + stockQty.ToString(Settings.Global.QuantityFormat) + " " + unit.Division + ")";
                         }
 
                         Visible = true;

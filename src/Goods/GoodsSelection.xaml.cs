@@ -12,10 +12,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Conn = Microsoft.Data.SqlClient.SqlConnection;
-using Cmd = Microsoft.Data.SqlClient.SqlCommand;
-using Data = Microsoft.Data.SqlClient.SqlDataAdapter;
-using Table = System.Data.DataTable;
+using Microsoft.Data.SqlClient;
 
 namespace Dorleno.Goods
 {
@@ -569,7 +566,7 @@ namespace Dorleno.Goods
 
             if (GoodsGrid.HasRows())
             {
-                Conn Connection = null;
+                SqlConnection Connection = null;
 
                 try
                 {
@@ -649,7 +646,7 @@ namespace Dorleno.Goods
 
                         // One command is reused. The first query fills stockQty; only for batch
                         // goods in a dual unit is its text changed to fetch unitQty.
-                        Cmd Command = new Cmd("SELECT ONEX.GETCURRENTSTOCK (@GOODS, 0, @LOCATION)", Connection);
+                        SqlCommand Command = new SqlCommand("SELECT ONEX.GETCURRENTSTOCK (@GOODS, 0, @LOCATION)", Connection);
 
                         Command.Parameters.AddWithValue("@GOODS", ID);
                         Command.Parameters.AddWithValue("@LOCATION", RetParams.Location);

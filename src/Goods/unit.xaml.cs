@@ -250,12 +250,12 @@ namespace Dorleno.Goods
 
           // The connection is opened inside try so that finally always reaches CloseConnection,
           // passing null if GetConnection itself threw.
-          SqlConnection odbcConnection = null;
+          SqlConnection SQLConnection = null;
           try
           {
-            odbcConnection = ConnectionString.GetConnection();
+            SQLConnection = ConnectionString.GetConnection();
 
-            SqlCommand SQLCommand = new SqlCommand("EXEC ONEX.DELETEUNIT @OPERATOR, @SESSION, @ID; ", odbcConnection);
+            SqlCommand SQLCommand = new SqlCommand("EXEC ONEX.DELETEUNIT @OPERATOR, @SESSION, @ID; ", SQLConnection);
 
             SQLCommand.Parameters.AddWithValue("@OPERATOR", Settings.Operator);
             SQLCommand.Parameters.AddWithValue("@SESSION", Settings.Session);
@@ -271,7 +271,7 @@ namespace Dorleno.Goods
           }
           finally
           {
-            ConnectionString.CloseConnection(odbcConnection);
+            ConnectionString.CloseConnection(SQLConnection);
           }
 
           if (ErrorResult == ErrorReturnResult.NoError)

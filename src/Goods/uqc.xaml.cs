@@ -223,12 +223,12 @@ namespace Dorleno.Goods
     {
       ErrorResult = ErrorReturnResult.NoError;
 
-      SqlConnection odbcConnection = null;
+      SqlConnection SQLConnection = null;
       try
       {
-        odbcConnection = ConnectionString.GetConnection();
+        SQLConnection = ConnectionString.GetConnection();
 
-        SqlCommand SQLCommand = new SqlCommand("EXEC ONEX.DELETEUQC @OPERATOR, @SESSION, @ID, @FORCED; ", odbcConnection);
+        SqlCommand SQLCommand = new SqlCommand("EXEC ONEX.DELETEUQC @OPERATOR, @SESSION, @ID, @FORCED; ", SQLConnection);
 
         SQLCommand.Parameters.AddWithValue("@OPERATOR", Settings.Operator);
         SQLCommand.Parameters.AddWithValue("@SESSION", Settings.Session);
@@ -243,7 +243,7 @@ namespace Dorleno.Goods
       }
       finally
       {
-        ConnectionString.CloseConnection(odbcConnection);
+        ConnectionString.CloseConnection(SQLConnection);
       }
     }
 

@@ -798,25 +798,25 @@ namespace Dorleno.Goods
                             Params.PCT = CurrentObject.PCT;
                             Params.MainTax = CurrentObject.MainTax;
 
-                            NewEditBatch BatcParams = new NewEditBatch();
-                            BatcParams.Params = Params;
-                            BatcParams.Owner = this;
+                            NewEditBatch BatchWindow = new NewEditBatch();
+                            BatchWindow.Params = Params;
+                            BatchWindow.Owner = this;
                             // The new batch name is prefilled according to the item's batch
                             // method. "T" uses the typed batch number. "E" uses the expiry
                             // formatted as a date, or blank when there is none. Any other method
                             // uses the MRP, or blank when the MRP is 0.
-                            BatcParams.BatchName.Text = CurrentObject.BatchMethod == "T" ? CurrentObject.NewBatchNumber :
+                            BatchWindow.BatchName.Text = CurrentObject.BatchMethod == "T" ? CurrentObject.NewBatchNumber :
                                                         CurrentObject.BatchMethod == "E" ? (CurrentObject.NewExpiry.HasValue ? CurrentObject.NewExpiry.Value.ToString(Utility.GetDateFormatString()) : "") :
                                                         CurrentObject.NewMRP > 0 ? CurrentObject.NewMRP.ToString(Settings.Global.NumberFormat) : "";
 
                             if (CurrentObject.NewExpiry.HasValue)
                             {
-                                BatcParams.ExpDate.Date = CurrentObject.NewExpiry;
+                                BatchWindow.ExpDate.Date = CurrentObject.NewExpiry;
                             }
 
-                            BatcParams.MRP.OriginalAmount = CurrentObject.NewMRP;
-                            BatcParams.Margins.Visibility = Visibility.Hidden;
-                            BatcParams.ShowDialog();
+                            BatchWindow.MRP.OriginalAmount = CurrentObject.NewMRP;
+                            BatchWindow.Margins.Visibility = Visibility.Hidden;
+                            BatchWindow.ShowDialog();
                             // Params.Done is set by the batch dialog only when a batch was saved.
                             // Its new id is then loaded into the line.
                             if (Params.Done)

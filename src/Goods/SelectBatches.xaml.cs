@@ -410,7 +410,7 @@ namespace Dorleno.Goods
                 DateTime ToDate = DateExtension.GetJustDate(DateTime.Now);
                 foreach (DataRow R in B.Rows)
                 {
-                    bool NV = true;
+                    bool Include = true;
 
                     if (R["STOCK"] == System.DBNull.Value)
                     {
@@ -423,22 +423,22 @@ namespace Dorleno.Goods
                     {
                         if (R["EXPDATE"] == System.DBNull.Value || (DateTime)R["EXPDATE"] <= ToDate)
                         {
-                            NV = false;
+                            Include = false;
                         }
                     }
 
-                    if (NV == true)
+                    if (Include == true)
                     {
                         if (Negative.IsChecked.Value == false)
                         {
                             if ((decimal)R["STOCK"] <= decimal.Zero)
                             {
-                                NV = false;
+                                Include = false;
                             }
                         }
                     }
 
-                    if (NV == true)
+                    if (Include == true)
                     {
                         DataRow NR = T.NewRow();
 
@@ -508,16 +508,16 @@ namespace Dorleno.Goods
             }
             else
             {
-                bool QTV = false;
+                bool HasQuantity = false;
                 foreach (DataRow R in T.Rows)
                 {
                     if ((decimal)R["QUANTITY"] > decimal.Zero)
                     {
-                        QTV = true;
+                        HasQuantity = true;
                     }
                 }
 
-                if (QTV == true)
+                if (HasQuantity == true)
                 {
                     if (AlertBox.MessageBoxEx("Item : " + Goods.EntityName + "\nAdd selected batches ?", this.Title, MessageBoxButton.YesNo, MessageBoxImage.Question, false) == MessageBoxResult.Yes)
                     {

@@ -369,7 +369,7 @@ namespace Dorleno.Goods
                         throw new DorlenoException(ErrorStrings.DataReadError);
                     }
 
-                    decimal stock = 0, bal = 0, bcs = 0;
+                    decimal stock = 0, bal = 0, divisions = 0;
                     MeasurementUnit unit = MeasurementUnit.GetUnit(this.RetParams.Unit);
                     Conn = ConnectionString.GetConnection();
                     SqlCommand Cmd = new SqlCommand("SELECT ONEX.GETCURRENTSTOCK (@GOODS, @BATCH, @LOCATION)", Conn);
@@ -395,13 +395,13 @@ namespace Dorleno.Goods
                     {
                         this.Stock.OriginalAmount = stock / conversion;
                         // Splits stock into whole units and a remainder. Example: stock 25 with
-                        // conversion 12 gives bal 2 and bcs 1, so the text reads "2 unit 1
+                        // conversion 12 gives bal 2 and divisions 1, so the text reads "2 unit 1
                         // division". The subtraction before dividing keeps bal whole. With
                         // negative stock, % keeps the sign of the dividend, so -25 gives bal -2
-                        // and bcs -1.
+                        // and divisions -1.
                         bal = (stock - (stock % conversion)) / conversion;
-                        bcs = (stock % conversion);
-                        this.StockText.Text = unit.Unit + " (" + bal.ToString("F0") + " " + unit.Unit + " " + bcs.ToString(Settings.Global.QuantityFormat) + " " + unit.Division + ")";
+                        divisions = (stock % conversion);
+                        this.StockText.Text = unit.Unit + " (" + bal.ToString("F0") + " " + unit.Unit + " " + divisions.ToString(Settings.Global.QuantityFormat) + " " + unit.Division + ")";
                     }
                     gotbalance = true;
                 }

@@ -1749,8 +1749,7 @@ namespace Dorleno.Goods
 
         public bool SOSProcessData(DGrid grid, DGridEditBoxType EditType)
         {
-            bool Result = true;
-            return Result;
+            return true;
         }
 
         private void Refresh_Click(object sender, RoutedEventArgs e)

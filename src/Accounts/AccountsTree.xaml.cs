@@ -113,7 +113,7 @@ namespace Dorleno.Accounts
 
             // The hidden ORDINAL column is the sort key, so rows appear in the order the tree
             // procedure assigns.
-            DGridColumn _Name = new(DGridColumnType.TextBox, Tree)
+            DGridColumn _Ordinal = new(DGridColumnType.TextBox, Tree)
             {
                 DataType = DGridDataType.String,
                 Header = "Name",
@@ -122,7 +122,7 @@ namespace Dorleno.Accounts
                 Hidden = true,
                 IsSortColumn = true
             };
-            Tree.Columns.Add(_Name);
+            Tree.Columns.Add(_Ordinal);
 
             DGridColumn _ID = new(DGridColumnType.TextBox, Tree)
             {
@@ -162,7 +162,7 @@ namespace Dorleno.Accounts
                              ConnectionTwo
                              ).ExecuteNonQuery();
 
-            DGridColumn _Bame = new(DGridColumnType.TextBox, Ungrouped)
+            DGridColumn _Name = new(DGridColumnType.TextBox, Ungrouped)
             {
                 DataType = DGridDataType.String,
                 Header = "Name",
@@ -171,7 +171,7 @@ namespace Dorleno.Accounts
                 Width = 300,
                 IsSortColumn = true
             };
-            Ungrouped.Columns.Add(_Bame);
+            Ungrouped.Columns.Add(_Name);
 
             DGridColumn _UID = new(DGridColumnType.TextBox, Ungrouped)
             {

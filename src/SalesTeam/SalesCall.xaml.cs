@@ -234,7 +234,7 @@ namespace Dorleno.SalesTeam
         /// </summary>
         private async Task<bool> ReadDataAsync()
         {
-            bool _Act0 = false;
+            bool _Success = false;
             SqlConnection _Connection = null;
             try
             {
@@ -287,11 +287,11 @@ namespace Dorleno.SalesTeam
                 // Routes must be bound before RegionChanged sets RouteList.SelectedIndex.
                 RouteList.ItemsSource = Routes;
                 RegionChanged();
-                _Act0 = true;
+                _Success = true;
             }
             catch (Exception ex)
             {
-                _Act0 = false;
+                _Success = false;
                 ExceptionMessage.ShowError(ex, Title);
             }
             finally
@@ -303,7 +303,7 @@ namespace Dorleno.SalesTeam
                 Started = true;
                 SetFilter();
             }
-            return _Act0;
+            return _Success;
         }
 
         /// <summary>
@@ -894,7 +894,7 @@ namespace Dorleno.SalesTeam
 
         private void Save_Status(object sender, RoutedEventArgs e)
         {
-            bool _Act0 = false;
+            bool _Success = false;
             if (AlertBox.MessageBoxEx("Save Status.\nAre you sure you want to continue saving ?",
                 "Save Status", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
@@ -920,11 +920,11 @@ namespace Dorleno.SalesTeam
                     // Notes pass through GetValidatedSQLText and are trimmed before being sent.
                     _ = _Command.Parameters.AddWithValue("@NOTES", Remarks.Text.GetValidatedSQLText().Trim());
                     _ = _Command.ExecuteNonQuery();
-                    _Act0 = true;
+                    _Success = true;
                 }
                 catch (Exception ex)
                 {
-                    _Act0 = false;
+                    _Success = false;
                     ExceptionMessage.ShowError(ex, "");
                 }
                 finally
@@ -935,7 +935,7 @@ namespace Dorleno.SalesTeam
                     // editable with its entries intact.
                     StatusBorder.IsEnabled = true;
                 }
-                if (_Act0)
+                if (_Success)
                 {
                     // Refreshes the grid and keeps the current row, so the changed status shows
                     // without losing position.
@@ -952,7 +952,7 @@ namespace Dorleno.SalesTeam
         /// </summary>
         private bool GetSalesmen()
         {
-            bool _Act0 = false;
+            bool _Success = false;
             Salesmen.Clear();
             if (Regions.Count > 0 && RegionList.SelectedIndex >= 0)
             {
@@ -977,7 +977,7 @@ namespace Dorleno.SalesTeam
                     if (Salesmen.Count > 0)
                     {
                         SalespersonList.SelectedIndex = 0;
-                        _Act0 = true;
+                        _Success = true;
                     }
                     else
                     {
@@ -986,14 +986,14 @@ namespace Dorleno.SalesTeam
                 }
                 catch (Exception ex)
                 {
-                    _Act0 = false;
+                    _Success = false;
                     ExceptionMessage.ShowError(ex, Title);
                 }
                 finally
                 {
                     ConnectionString.CloseConnection(_Connection);
                 }
-                return _Act0;
+                return _Success;
             }
             else
             {
@@ -1029,7 +1029,7 @@ namespace Dorleno.SalesTeam
 
         private void Save_Call(object sender, RoutedEventArgs e)
         {
-            bool _Act0 = false;
+            bool _Success = false;
             int _Id = 0;
             if (AlertBox.MessageBoxEx("Save Field Visit.\nAre you sure you want to continue saving ?",
                 "Save Field Visit", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
@@ -1063,11 +1063,11 @@ namespace Dorleno.SalesTeam
                     _Command.Parameters["@NID"].Direction = System.Data.ParameterDirection.Output;
                     _ = _Command.ExecuteNonQuery();
                     _Id = (int)_Command.Parameters["@NID"].Value;
-                    _Act0 = true;
+                    _Success = true;
                 }
                 catch (Exception ex)
                 {
-                    _Act0 = false;
+                    _Success = false;
                     ExceptionMessage.ShowError(ex, "");
                 }
                 finally
@@ -1076,7 +1076,7 @@ namespace Dorleno.SalesTeam
                     CWait.StopWait();
                     NewCallBorder.IsEnabled = true;
                 }
-                if (_Act0)
+                if (_Success)
                 {
                     SCallGrid.RepositionNew(_Id.ToString());
                     ReturnToCalls();

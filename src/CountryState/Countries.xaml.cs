@@ -280,7 +280,7 @@ namespace Dorleno.CountryState
                 string EURCode = "EUR";
                 bool Euro = Settings.Country.ISOCurrencySymbol == EURCode;
 
-                DataTable rth = CommonSQL.GetParamsTable();
+                DataTable RateTable = CommonSQL.GetParamsTable();
                 foreach (var rate in rates)
                 {
                     decimal R = decimal.Zero;
@@ -300,30 +300,30 @@ namespace Dorleno.CountryState
                             }
                             else
                             {
-                                DataRow dr = rth.NewRow();
+                                DataRow dr = RateTable.NewRow();
                                 dr["CODE"] = rate.Currency;
                                 dr["RATE"] = R;
-                                rth.Rows.Add(dr);
+                                RateTable.Rows.Add(dr);
                             }
                         }    
                     }
                 }
 
                 // An empty table means nothing usable was downloaded, so no update is sent.
-                if (rth.Rows.Count > 0)
+                if (RateTable.Rows.Count > 0)
                 {
                     // For a euro home currency the feed values are foreign units per home unit, so
                     // each is inverted to home units per foreign unit. EUR itself is added at 1.
                     if (Euro)
                     {
-                        foreach (DataRow dra in rth.Rows)
+                        foreach (DataRow dra in RateTable.Rows)
                         {
                             dra["RATE"] = decimal.One / (decimal)dra["RATE"];
                         }
-                        DataRow dr = rth.NewRow();
+                        DataRow dr = RateTable.NewRow();
                         dr["CODE"] = EURCode;
                         dr["RATE"] = decimal.One;
-                        rth.Rows.Add(dr);
+                        RateTable.Rows.Add(dr);
                         Changed = true;
                     }
                     else
@@ -332,7 +332,7 @@ namespace Dorleno.CountryState
                         // the method returns false without a message.
                         if (EURRate > decimal.Zero)
                         {
-                            foreach (DataRow dra in rth.Rows)
+                            foreach (DataRow dra in RateTable.Rows)
                             {
                                 if (((string)dra["CODE"] != Settings.Country.ISOCurrencySymbol) && ((decimal)dra["RATE"] != decimal.Zero))
                                 {
@@ -342,12 +342,12 @@ namespace Dorleno.CountryState
                                     dra["RATE"] = EURRate / (decimal)dra["RATE"];
                                 }
                             }
-                            DataRow Row = rth.NewRow();
+                            DataRow Row = RateTable.NewRow();
                             Row["CODE"] = EURCode;
                             // One EUR costs EURRate home units, so EUR gets the home currency's
                             // raw feed rate.
                             Row["RATE"] = EURRate;
-                            rth.Rows.Add(Row);
+                            RateTable.Rows.Add(Row);
                             Changed = true;
                         }
                     }
@@ -363,7 +363,7 @@ namespace Dorleno.CountryState
                     // CODE and RATE layout.
                     Command.Parameters.Add("@RATES", SqlDbType.Structured);
                     Command.Parameters["@RATES"].TypeName = "ONEX.PARAMSTABLE";
-                    Command.Parameters["@RATES"].Value = rth;
+                    Command.Parameters["@RATES"].Value = RateTable;
                     Command.ExecuteNonQuery();
                     Result = true;
                 }

@@ -259,8 +259,8 @@ namespace Dorleno.SalesTeam
             if (Id > 0)
             {
                 Filter.Text = "Regions under " + Name + ". Press F2 to clear the Filter";
-                string wy = "PARENT = " + Id.ToString();
-                RegionGrid.AddWhere("PT", wy);
+                string Where = "PARENT = " + Id.ToString();
+                RegionGrid.AddWhere("PT", Where);
             }
             else
             {

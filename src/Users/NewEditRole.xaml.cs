@@ -116,34 +116,32 @@ namespace Dorleno.Users
         /// </summary>
         public void SetACL()
         {
-            AN.IsChecked = ((Account & 1) > 0);
-            AE.IsChecked = ((Account & 2) > 0);
-            AD.IsChecked = ((Account & 4) > 0);
+            AN.IsChecked = ((Account & (int)AccessToken.New) > 0);
+            AE.IsChecked = ((Account & (int)AccessToken.Edit) > 0);
+            AD.IsChecked = ((Account & (int)AccessToken.Delete) > 0);
 
-            MN.IsChecked = ((Goods & 1) > 0);
-            ME.IsChecked = ((Goods & 2) > 0);
-            MD.IsChecked = ((Goods & 4) > 0);
+            MN.IsChecked = ((Goods & (int)AccessToken.New) > 0);
+            ME.IsChecked = ((Goods & (int)AccessToken.Edit) > 0);
+            MD.IsChecked = ((Goods & (int)AccessToken.Delete) > 0);
 
-            GN.IsChecked = ((Groups & 1) > 0);
-            GE.IsChecked = ((Groups & 2) > 0);
-            GD.IsChecked = ((Groups & 4) > 0);
+            GN.IsChecked = ((Groups & (int)AccessToken.New) > 0);
+            GE.IsChecked = ((Groups & (int)AccessToken.Edit) > 0);
+            GD.IsChecked = ((Groups & (int)AccessToken.Delete) > 0);
 
-            // DocumentCRUD uses the literal values 1 to 4096. GetACL writes it through AccessToken
-            // members, so both methods must keep the same bit for each box.
-            DN.IsChecked = ((DocumentCRUD & 1) > 0);
-            DE.IsChecked = ((DocumentCRUD & 2) > 0);
-            DD.IsChecked = ((DocumentCRUD & 4) > 0);
-            DR.IsChecked = ((DocumentCRUD & 16) > 0);
-            DX.IsChecked = ((DocumentCRUD & 32) > 0);
-            DU.IsChecked = ((DocumentCRUD & 64) > 0);
-            DT.IsChecked = ((DocumentCRUD & 128) > 0);
-            DS.IsChecked = ((DocumentCRUD & 256) > 0);
-            DM.IsChecked = ((DocumentCRUD & 512) > 0);  // Margin
-            DL.IsChecked = ((DocumentCRUD & 1024) > 0);  // Unlock
+            DN.IsChecked = ((DocumentCRUD & (int)AccessToken.New) > 0);
+            DE.IsChecked = ((DocumentCRUD & (int)AccessToken.Edit) > 0);
+            DD.IsChecked = ((DocumentCRUD & (int)AccessToken.Delete) > 0);
+            DR.IsChecked = ((DocumentCRUD & (int)AccessToken.Rate) > 0);
+            DX.IsChecked = ((DocumentCRUD & (int)AccessToken.Tax) > 0);
+            DU.IsChecked = ((DocumentCRUD & (int)AccessToken.Discount) > 0);
+            DT.IsChecked = ((DocumentCRUD & (int)AccessToken.Date) > 0);
+            DS.IsChecked = ((DocumentCRUD & (int)AccessToken.SupplyType) > 0);
+            DM.IsChecked = ((DocumentCRUD & (int)AccessToken.Margin) > 0);
+            DL.IsChecked = ((DocumentCRUD & (int)AccessToken.Unlock) > 0);
             // Price Update reads 4096 and No Stock reads 2048, so the bit order does not follow
             // the order of the boxes.
-            DI.IsChecked = ((DocumentCRUD & 4096) > 0);  // PriceUPdate
-            DO.IsChecked = ((DocumentCRUD & 2048) > 0); // Stock;
+            DI.IsChecked = ((DocumentCRUD & (int)AccessToken.PriceUpdate) > 0);
+            DO.IsChecked = ((DocumentCRUD & (int)AccessToken.NoStock) > 0);
 
             for (int i = 0; i < Settings.Documents.Count; i++)
             {

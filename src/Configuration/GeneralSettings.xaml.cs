@@ -122,11 +122,9 @@ namespace Dorleno.Configuration
             PurchasePrice.IsChecked = Settings.PurchasePrice;
             ItemProp.IsChecked = Settings.ItemProp;
             MergeBatch.IsChecked = Settings.MergeBatch;
-            // Discount and MinGST are cast to decimal here, while the other limits are assigned as
-            // they are.
-            Discount.OriginalAmount = (decimal)Settings.Discount;
+            Discount.OriginalAmount = Settings.Discount;
             MinGSTCaption.Text = "Minimum " + Settings.Global.TaxSystem + " for " + Settings.Global.SpecialCess;
-            MinGST.OriginalAmount = (decimal)Settings.MinGST;
+            MinGST.OriginalAmount = Settings.MinGST;
             SPCessCaption.Text = (!string.IsNullOrEmpty(Settings.Global.SpecialCess) ?
                 Settings.Global.SpecialCess : "State Cess") + " : Applied Dealers";
             // Stored code "R" selects index 1 and "U" selects index 2. Any other value, including

@@ -245,7 +245,7 @@ namespace Dorleno.Accounts
 
                 // SubAccount.IsEnabled is false only when the flag was already stored, so the
                 // warning appears only when the choice is first being made.
-                if ((bool)SubAccount.IsEnabled && ((bool)SubAccount.IsChecked || (bool)SplControl.IsChecked))
+                if (SubAccount.IsEnabled && ((bool)SubAccount.IsChecked || (bool)SplControl.IsChecked))
                 {
                     if (AlertBox.MessageBoxEx("P L E A S E    N O T E\n\nYou have selected this account as\n" + (SubAccount.IsChecked == true ? (string)SubAccount.Content : (string)SplControl.Content) + ".\nThis can NOT be reversed later !!!\n\nContinue saving ?", "Save", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                     {

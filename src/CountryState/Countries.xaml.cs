@@ -271,8 +271,8 @@ namespace Dorleno.CountryState
                             where item.Attributes("rate").Count() > 0
                             select new
                             {
-                                Currency = (item.Attribute("currency") as XAttribute).Value,
-                                Rate = double.Parse((item.Attribute("rate") as XAttribute).Value, CultureInfo.InvariantCulture)
+                                Currency = item.Attribute("currency").Value,
+                                Rate = double.Parse(item.Attribute("rate").Value, CultureInfo.InvariantCulture)
                             };
 
                 bool Changed = false;

@@ -92,10 +92,10 @@ namespace Dorleno.SalesTeam
                 string SQL;
                 Conn = await ConnectionString.GetConnectionAsync();
                 SQL = "SELECT R.ID, R.NAME FROM ONEX.S_SALESMANTREE(@SALESMAN) AS RS INNER JOIN ONEX.S_REGION AS R ON RS.REGION = R.ID WHERE RS.TYPE = 'R' AND RS.SALESMAN = @SALESMAN ORDER BY R.NAME;";
-                SqlCommand CmdX = new SqlCommand(SQL, Conn) {CommandTimeout = 0};
-                CmdX.Parameters.Clear();
-                CmdX.Parameters.AddWithValue("@SALESMAN", Salesman);
-                System.Data.DataTable Tbl = await AsyncSQL.GetTable(new SqlDataAdapter(CmdX));
+                SqlCommand Cmd = new SqlCommand(SQL, Conn) {CommandTimeout = 0};
+                Cmd.Parameters.Clear();
+                Cmd.Parameters.AddWithValue("@SALESMAN", Salesman);
+                System.Data.DataTable Tbl = await AsyncSQL.GetTable(new SqlDataAdapter(Cmd));
                 foreach (System.Data.DataRow Row in Tbl.Rows)
                 {
                     Regions.Add(new GeneralClass() { ID = (int)Row["ID"], Name = (string)Row["NAME"] });
@@ -185,12 +185,12 @@ namespace Dorleno.SalesTeam
                     string SQL;
                     Conn = await ConnectionString.GetConnectionAsync();
                     SQL = "SELECT * FROM ONEX.S_LEAVE WHERE DATE >= @MBEGIN AND DATE <= @MEND AND SALESMAN = @SALESMAN;";
-                    SqlCommand CmdX = new SqlCommand(SQL, Conn) {CommandTimeout = 0};
-                    CmdX.Parameters.Clear();
-                    CmdX.Parameters.AddWithValue("@MBEGIN", MC.Date.Value.MonthBegin());
-                    CmdX.Parameters.AddWithValue("@MEND", MC.Date.Value.MonthEnd());
-                    CmdX.Parameters.AddWithValue("@SALESMAN", Salesmen[SalesmanList.SelectedIndex].ID);
-                    System.Data.DataTable Tbl = await AsyncSQL.GetTable(new SqlDataAdapter(CmdX));
+                    SqlCommand Cmd = new SqlCommand(SQL, Conn) {CommandTimeout = 0};
+                    Cmd.Parameters.Clear();
+                    Cmd.Parameters.AddWithValue("@MBEGIN", MC.Date.Value.MonthBegin());
+                    Cmd.Parameters.AddWithValue("@MEND", MC.Date.Value.MonthEnd());
+                    Cmd.Parameters.AddWithValue("@SALESMAN", Salesmen[SalesmanList.SelectedIndex].ID);
+                    System.Data.DataTable Tbl = await AsyncSQL.GetTable(new SqlDataAdapter(Cmd));
                     List<GeneralClass> Leaves = new List<GeneralClass>();
                     foreach (System.Data.DataRow Row in Tbl.Rows)
                     {
@@ -235,9 +235,9 @@ namespace Dorleno.SalesTeam
                     string SQL;
                     SQL = "SELECT S.ID, S.NAME FROM ONEX.S_REGIONSALESMAN AS RS INNER JOIN ONEX.S_SALESMAN AS S ON RS.SALESMAN = S.ID WHERE RS.REGION = @REGION ORDER BY S.NAME; ";
                     Conn = await ConnectionString.GetConnectionAsync();
-                    SqlCommand CmdX = new SqlCommand(SQL, Conn) {CommandTimeout = 0};
-                    CmdX.Parameters.AddWithValue("@REGION", Regions[RegionList.SelectedIndex].ID);
-                    System.Data.DataTable Tbl = await AsyncSQL.GetTable(new SqlDataAdapter(CmdX));
+                    SqlCommand Cmd = new SqlCommand(SQL, Conn) {CommandTimeout = 0};
+                    Cmd.Parameters.AddWithValue("@REGION", Regions[RegionList.SelectedIndex].ID);
+                    System.Data.DataTable Tbl = await AsyncSQL.GetTable(new SqlDataAdapter(Cmd));
                     foreach (System.Data.DataRow Row in Tbl.Rows)
                     {
                         Salesmen.Add(new GeneralClass() { ID = (int)Row["ID"], Name = (string)Row["NAME"] });
@@ -286,14 +286,14 @@ namespace Dorleno.SalesTeam
                     string SQL;
                     SQL = "EXEC ONEX.S_SETLEAVE @OPERATOR, @SESSION, @SOURCE, @SALESMAN, @DATE, @DESCRIPTION;";
                     Conn = await ConnectionString.GetConnectionAsync();
-                    SqlCommand CmdX = new SqlCommand(SQL, Conn) {CommandTimeout = 0};
-                    CmdX.Parameters.AddWithValue("@OPERATOR", Settings.Operator);
-                    CmdX.Parameters.AddWithValue("@SESSION", Settings.Session);
-                    CmdX.Parameters.AddWithValue("@SOURCE", "D");
-                    CmdX.Parameters.AddWithValue("@SALESMAN", Salesmen[SalesmanList.SelectedIndex].ID);
-                    CmdX.Parameters.AddWithValue("@DATE", MC.CurrentDate.GetJustDateSQL());
-                    CmdX.Parameters.AddWithValue("@DESCRIPTION", Utility.GetValidatedSQLText(Reason.Text).Trim());
-                    await CmdX.ExecuteNonQueryAsync();
+                    SqlCommand Cmd = new SqlCommand(SQL, Conn) {CommandTimeout = 0};
+                    Cmd.Parameters.AddWithValue("@OPERATOR", Settings.Operator);
+                    Cmd.Parameters.AddWithValue("@SESSION", Settings.Session);
+                    Cmd.Parameters.AddWithValue("@SOURCE", "D");
+                    Cmd.Parameters.AddWithValue("@SALESMAN", Salesmen[SalesmanList.SelectedIndex].ID);
+                    Cmd.Parameters.AddWithValue("@DATE", MC.CurrentDate.GetJustDateSQL());
+                    Cmd.Parameters.AddWithValue("@DESCRIPTION", Utility.GetValidatedSQLText(Reason.Text).Trim());
+                    await Cmd.ExecuteNonQueryAsync();
                     Ret = true;
                 }
                 catch (Exception Ex)

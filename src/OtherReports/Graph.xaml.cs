@@ -44,7 +44,7 @@ namespace Dorleno.OtherReports
         string AccountName = "";
         string GoodsName = "";
 
-        GraphType SQLPerid;
+        GraphType GraphKind;
         SolidColorBrush DefaultBrush;
         Random Random = new Random(Environment.TickCount);
 
@@ -277,8 +277,8 @@ namespace Dorleno.OtherReports
             Wait.StopWait();
             // For Top graphs the icon becomes a Notes button offering the full result list, and
             // Show_Full checks for that icon before opening it.
-            Wait.IconType = SQLPerid == GraphType.Top ? IconType.Notes : IconType.BarChart;
-            Wait.ToolTip = SQLPerid == GraphType.Top ? "Show All Values" : null;
+            Wait.IconType = GraphKind == GraphType.Top ? IconType.Notes : IconType.BarChart;
+            Wait.ToolTip = GraphKind == GraphType.Top ? "Show All Values" : null;
             IsEnabled = true;
         }
 
@@ -685,7 +685,7 @@ namespace Dorleno.OtherReports
 
         private void Show_Full(object sender, MouseButtonEventArgs e)
         {
-            if (SQLPerid == GraphType.Top && Wait.IconType == IconType.Notes && Data != null)
+            if (GraphKind == GraphType.Top && Wait.IconType == IconType.Notes && Data != null)
             {
                 try
                 {
@@ -715,7 +715,7 @@ namespace Dorleno.OtherReports
 
         private void ProcessData()
         {
-            if (SQLPerid == GraphType.Daily)
+            if (GraphKind == GraphType.Daily)
             {
                 foreach (DataRow Row in Data.Rows)
                 {
@@ -744,7 +744,7 @@ namespace Dorleno.OtherReports
                 }
             }
 
-            if (SQLPerid == GraphType.Hourly)
+            if (GraphKind == GraphType.Hourly)
             {
                 T.Rows.Clear();
 
@@ -780,7 +780,7 @@ namespace Dorleno.OtherReports
             // Percent mode rewrites AMOUNT in Data itself, so the "Show All Values" list later
             // shows percentages too. Each share is AMOUNT * 100 / Total, for example 250 out of a
             // total of 1000 gives 25.00; if the total is zero or negative, every share stays 0.
-            if (SQLPerid == GraphType.Top)
+            if (GraphKind == GraphType.Top)
             {
                 // StringFormat is reset to the global number format at the start of every GetSql,
                 // so the "F2" set here lasts only until the next refresh.
@@ -830,7 +830,7 @@ namespace Dorleno.OtherReports
                 }
             }
 
-            if (SQLPerid == GraphType.Breakup)
+            if (GraphKind == GraphType.Breakup)
             {
                 T.Rows.Clear();
 
@@ -844,7 +844,7 @@ namespace Dorleno.OtherReports
                 }
             }
 
-            if (SQLPerid == GraphType.Count)
+            if (GraphKind == GraphType.Count)
             {
                 T.Rows.Clear();
 
@@ -880,7 +880,7 @@ namespace Dorleno.OtherReports
         {
             string Sql;
 
-            SQLPerid = GraphType.Daily;
+            GraphKind = GraphType.Daily;
             StringFormat = Settings.Global.NumberFormat;
             DefaultBrush = GetBrush();
             SetCaption();
@@ -949,7 +949,7 @@ namespace Dorleno.OtherReports
                     Sql = Sql + " GROUP BY T.DATE;";
                     break;
                 case 8 /* Hourly Sales */:
-                    SQLPerid = GraphType.Hourly;
+                    GraphKind = GraphType.Hourly;
                     Caption = GraphList[GraphNames.SelectedIndex] + " (" + Today.ToLongDateString() + ")";
                     Begin = Today;
                     End = Today;
@@ -999,7 +999,7 @@ namespace Dorleno.OtherReports
                     }
                     break;
                 case 13 /* TopExpense */:
-                    SQLPerid = GraphType.Top;
+                    GraphKind = GraphType.Top;
                     Caption = GraphList[GraphNames.SelectedIndex] + " (" + Begin.Value.ToString(Settings.Global.DateFormatString) + "  To  " + End.Value.ToString(Settings.Global.DateFormatString) + ")";
                     SubCaption = (Percent.IsChecked == true) ? "Percent" : "Amount";
 
@@ -1036,7 +1036,7 @@ namespace Dorleno.OtherReports
                     break;
                 case 14 /* TopGoods */:
                 case 15 /* TopServices */:
-                    SQLPerid = GraphType.Top;
+                    GraphKind = GraphType.Top;
                     Caption = GraphList[GraphNames.SelectedIndex] + " (" + Begin.Value.ToString(Settings.Global.DateFormatString) + "  To  " + End.Value.ToString(Settings.Global.DateFormatString) + ")";
                     SubCaption = (Percent.IsChecked == true) ? "Percent" : "Amount";
 
@@ -1051,7 +1051,7 @@ namespace Dorleno.OtherReports
                     break;
                 case 16 /* TopReceivables */:
                 case 17 /* TopPayables */:
-                    SQLPerid = GraphType.Top;
+                    GraphKind = GraphType.Top;
                     Caption = GraphList[GraphNames.SelectedIndex] + " (" + Today.ToLongDateString() + ")";
                     SubCaption = (Percent.IsChecked == true) ? "Percent" : "Amount";
 
@@ -1070,7 +1070,7 @@ namespace Dorleno.OtherReports
                     Sql = Sql + " AND " + D + " GROUP BY T.ACCOUNT) AS R INNER JOIN ONEX.ACCOUNT AS A ON R.ACCOUNT = A.ID ORDER BY R.AMOUNT DESC;";
                     break;
                 case 18 /* TopIncome */:
-                    SQLPerid = GraphType.Top;
+                    GraphKind = GraphType.Top;
                     Caption = GraphList[GraphNames.SelectedIndex] + " (" + Begin.Value.ToString(Settings.Global.DateFormatString) + "  To  " + End.Value.ToString(Settings.Global.DateFormatString) + ")";
                     SubCaption = (Percent.IsChecked == true) ? "Percent" : "Amount";
 
@@ -1102,7 +1102,7 @@ namespace Dorleno.OtherReports
                 // and the result column is CUSTOMERS rather than AMOUNT, which ProcessData reads
                 // under GraphType.Count.
                 case 19 /* HourlyCust */:
-                    SQLPerid = GraphType.Count;
+                    GraphKind = GraphType.Count;
                     Caption = GraphList[GraphNames.SelectedIndex] + " (" + Today.ToLongDateString() + ")";
                     SubCaption = "Count";
                     Begin = Today;
@@ -1120,7 +1120,7 @@ namespace Dorleno.OtherReports
                     break;
                 case 20 /* Top1 */:
                 case 21 /* Top2 */:
-                    SQLPerid = GraphType.Top;
+                    GraphKind = GraphType.Top;
                     Caption = GraphList[GraphNames.SelectedIndex] + " (" + Begin.Value.ToString(Settings.Global.DateFormatString) + "  To  " + End.Value.ToString(Settings.Global.DateFormatString) + ")";
                     SubCaption = (Percent.IsChecked == true) ? "Percent" : "Amount";
 
@@ -1140,7 +1140,7 @@ namespace Dorleno.OtherReports
                     break;
                 case 22 /* TopCustomer*/:
                 case 23 /* TopSupplier*/:
-                    SQLPerid = GraphType.Top;
+                    GraphKind = GraphType.Top;
                     Caption = GraphList[GraphNames.SelectedIndex] + " (" + Begin.Value.ToString(Settings.Global.DateFormatString) + "  To  " + End.Value.ToString(Settings.Global.DateFormatString) + ")";
                     SubCaption = (Percent.IsChecked == true) ? "Percent" : "Amount";
 

@@ -32,20 +32,20 @@ public partial class RedeemPoints : Window
             // so 12.5 is shown as 12.5000.
             Info.Text = "Name : " + Params.PointsCardName + "\nCode : " + Params.Code + "\nMobile Phone : " + Params.Mobile + "\nUsing From : " + Params.Date.ToString(Settings.Global.DateFormatString) + "\nEarned Points : " + Params.Points.ToString("F4") + "\nPeriod : " + Params.From.ToString(Settings.Global.DateFormatString) + " to " + Params.To.ToString(Settings.Global.DateFormatString);
             StartGrid();
-            decimal num = 0m;
-            decimal num2 = 0m;
+            decimal PointsTotal = 0m;
+            decimal RedeemedTotal = 0m;
             // Null cells count as zero: a row with POINTS 3.5 and REDEEMED null adds 3.5 to the
             // first total and nothing to the second. Non-null cells are cast straight to decimal.
             foreach (DataRow row in Params.T.Rows)
             {
-                num += ((row["POINTS"] != DBNull.Value) ? ((decimal)row["POINTS"]) : 0m);
-                num2 += ((row["REDEEMED"] != DBNull.Value) ? ((decimal)row["REDEEMED"]) : 0m);
+                PointsTotal += ((row["POINTS"] != DBNull.Value) ? ((decimal)row["POINTS"]) : 0m);
+                RedeemedTotal += ((row["REDEEMED"] != DBNull.Value) ? ((decimal)row["REDEEMED"]) : 0m);
             }
             // Footers are set after StartGrid because GetColumn can only find columns once they
             // exist. Both footers use four decimals, matching the Decimals setting on those
             // columns.
-            CardTGrid.GetColumn("POINTS").Footer = num.ToString("F4");
-            CardTGrid.GetColumn("REDEEMED").Footer = num2.ToString("F4");
+            CardTGrid.GetColumn("POINTS").Footer = PointsTotal.ToString("F4");
+            CardTGrid.GetColumn("REDEEMED").Footer = RedeemedTotal.ToString("F4");
             CardTGrid.RefreshGrid();
         }
         catch (Exception x)

@@ -463,25 +463,25 @@ namespace Dorleno.FinancialReports
                 DataTable Table = await AsyncSQL.GetTable(new SqlDataAdapter(Command));
                 // The totals default to zero. SUM over an empty table returns one row of NULLs,
                 // and the DBNull checks leave those totals at zero.
-                decimal Z1 = 0;
-                decimal Z2 = 0;
-                decimal Z3 = 0;
-                decimal Z4 = 0;
-                decimal Z5 = 0;
+                decimal AmountTotal = 0;
+                decimal DPostedTotal = 0;
+                decimal TaxableTotal = 0;
+                decimal NetTotal = 0;
+                decimal MarginTotal = 0;
 
                 if (Table.Rows.Count == 1)
                 {
                     DataRow Row = Table.Rows[0];
                     if (Row["AMOUNT"] != DBNull.Value)
-                        Z1 = (decimal)Row["AMOUNT"];
+                        AmountTotal = (decimal)Row["AMOUNT"];
                     if (Row["DPOSTED"] != DBNull.Value)
-                        Z2 = (decimal)Row["DPOSTED"];
+                        DPostedTotal = (decimal)Row["DPOSTED"];
                     if (Row["TAXABLE"] != DBNull.Value)
-                        Z3 = (decimal)Row["TAXABLE"];
+                        TaxableTotal = (decimal)Row["TAXABLE"];
                     if (Row["NET"] != DBNull.Value)
-                        Z4 = (decimal)Row["NET"];
+                        NetTotal = (decimal)Row["NET"];
                     if (Row["MARGIN"] != DBNull.Value)
-                        Z5 = (decimal)Row["MARGIN"];
+                        MarginTotal = (decimal)Row["MARGIN"];
 
                     foreach (TaxType TT in Settings.TaxSystem.TaxTypes)
                     {
@@ -494,11 +494,11 @@ namespace Dorleno.FinancialReports
                 }
                 // These footers are written outside the row check, so they always show either the
                 // new totals or zero.
-                GDGrid.GetColumn("AMOUNT").Footer = Z1.ToString(Settings.Global.NumberFormat);
-                GDGrid.GetColumn("DPOSTED").Footer = Z2.ToString(Settings.Global.NumberFormat);
-                GDGrid.GetColumn("TAXABLE").Footer = Z3.ToString(Settings.Global.NumberFormat);
-                GDGrid.GetColumn("NET").Footer = Z4.ToString(Settings.Global.NumberFormat);
-                GDGrid.GetColumn("MARGIN").Footer = Z5.ToString(Settings.Global.NumberFormat);
+                GDGrid.GetColumn("AMOUNT").Footer = AmountTotal.ToString(Settings.Global.NumberFormat);
+                GDGrid.GetColumn("DPOSTED").Footer = DPostedTotal.ToString(Settings.Global.NumberFormat);
+                GDGrid.GetColumn("TAXABLE").Footer = TaxableTotal.ToString(Settings.Global.NumberFormat);
+                GDGrid.GetColumn("NET").Footer = NetTotal.ToString(Settings.Global.NumberFormat);
+                GDGrid.GetColumn("MARGIN").Footer = MarginTotal.ToString(Settings.Global.NumberFormat);
 
                 Return = true;
             }

@@ -101,7 +101,7 @@ namespace Dorleno.OtherReports
 			C = new("DISCOUNT", typeof(decimal));
 			T.Columns.Add(C);
 		}
-		private void Change_Location(object Sende, MouseButtonEventArgs E)
+		private void Change_Location(object sender, MouseButtonEventArgs E)
 		{
 			GetLocation();
 		}

@@ -297,12 +297,12 @@ namespace Dorleno.FinancialReports
 
 				// Example: Book 1000, one line with Add 200 and one with Deduct 50 gives Bank 1000
 				// + 200 - 50 = 1150.
-				foreach (DataRow Object1 in T.Rows)
+				foreach (DataRow Row in T.Rows)
 				{
-					if (Object1["DEBIT"] != System.DBNull.Value)
-						Bank = Bank + (Decimal)Object1["DEBIT"];
-					if (Object1["CREDIT"] != System.DBNull.Value)
-						Bank = Bank - (Decimal)Object1["CREDIT"];
+					if (Row["DEBIT"] != System.DBNull.Value)
+						Bank = Bank + (Decimal)Row["DEBIT"];
+					if (Row["CREDIT"] != System.DBNull.Value)
+						Bank = Bank - (Decimal)Row["CREDIT"];
 				}
 
 
@@ -340,12 +340,12 @@ namespace Dorleno.FinancialReports
 				Decimal DW = 0;
 				Decimal CR = 0;
 
-				foreach (DataRow Object1 in T.Rows)
+				foreach (DataRow Row in T.Rows)
 				{
-					if (Object1["DEBIT"] != System.DBNull.Value)
-						DW = DW + (Decimal)Object1["DEBIT"];
-					if (Object1["CREDIT"] != System.DBNull.Value)
-						CR = CR + (Decimal)Object1["CREDIT"];
+					if (Row["DEBIT"] != System.DBNull.Value)
+						DW = DW + (Decimal)Row["DEBIT"];
+					if (Row["CREDIT"] != System.DBNull.Value)
+						CR = CR + (Decimal)Row["CREDIT"];
 				}
 
 				ReconcileGrid.GetColumn("DEBIT").Footer = DW.ToString(Settings.Global.NumberFormat);

@@ -114,14 +114,14 @@ namespace Dorleno.OtherReports
         /// </summary>
         public int GetDocument()
         {
-            int Document_ = 0;
-            if (SUI.IsChecked == true) { Document_ = Document.GetDocument(SUI.Name).ID; }
-            if (DNI.IsChecked == true) { Document_ = Document.GetDocument(DNI.Name).ID; }
-            if (CNI.IsChecked == true) { Document_ = Document.GetDocument(CNI.Name).ID; }
-            if (SUO.IsChecked == true) { Document_ = Document.GetDocument(SUO.Name).ID; }
-            if (DNO.IsChecked == true) { Document_ = Document.GetDocument(DNO.Name).ID; }
-            if (CNO.IsChecked == true) { Document_ = Document.GetDocument(CNO.Name).ID; }
-            return Document_;
+            int DocumentId = 0;
+            if (SUI.IsChecked == true) { DocumentId = Document.GetDocument(SUI.Name).ID; }
+            if (DNI.IsChecked == true) { DocumentId = Document.GetDocument(DNI.Name).ID; }
+            if (CNI.IsChecked == true) { DocumentId = Document.GetDocument(CNI.Name).ID; }
+            if (SUO.IsChecked == true) { DocumentId = Document.GetDocument(SUO.Name).ID; }
+            if (DNO.IsChecked == true) { DocumentId = Document.GetDocument(DNO.Name).ID; }
+            if (CNO.IsChecked == true) { DocumentId = Document.GetDocument(CNO.Name).ID; }
+            return DocumentId;
         }
 
         /// <summary>

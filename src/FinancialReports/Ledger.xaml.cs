@@ -778,7 +778,7 @@ namespace Dorleno.FinancialReports
                 InProcess = true;
                 // The task is deliberately not awaited. GetBalancesAsync catches and reports its
                 // own exceptions.
-                var DummyTask = GetBalancesAsync(NewUpdate);
+                _ = GetBalancesAsync(NewUpdate);
             }
         }
         public async Task<bool> GetBalancesAsync(DateTime? NewUpdate = null)

@@ -704,7 +704,7 @@ namespace Dorleno.FinancialReports
                         Params.Unit = ((string)Row["UNIT"]).Trim();
                         Params.Location = Location;
                         Params.Begin = (DateTime)Settings.StartDate;
-                        Params.End = (DateTime)StockParams.Date;
+                        Params.End = StockParams.Date;
 
                         GetBatchesAsync(Params);
                     }

@@ -1549,7 +1549,7 @@ namespace Dorleno.OtherReports
                     switch (Sort.SelectedIndex)
                     {
                         case 0:
-                            value = (decimal)row.Count;
+                            value = row.Count;
                             break;
                         case 1:
                             value = row.Sales;
@@ -1579,7 +1579,7 @@ namespace Dorleno.OtherReports
                     switch (Sort.SelectedIndex)
                     {
                         case 0:
-                            value = (decimal)row.Count;
+                            value = row.Count;
                             break;
                         case 1:
                             value = row.Sales;

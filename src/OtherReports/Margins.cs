@@ -26,7 +26,7 @@ namespace Dorleno.OtherReports
         public Margins()
         {
             InitializeComponent();
-            CommonProperties.SetWindowProperties((Window)this);
+            CommonProperties.SetWindowProperties(this);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

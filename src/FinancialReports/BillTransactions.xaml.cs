@@ -110,13 +110,13 @@ namespace Dorleno.FinancialReports
                         _DataSet = new DataSet();
                         new SqlDataAdapter(command).Fill(_DataSet, "T");
                         _DataTable = _DataSet.Tables["T"];
-                        foreach (DataRow _ROW1 in _DataTable.Rows)
+                        foreach (DataRow Payment in _DataTable.Rows)
                         {
-                            _ROW = this.AddRow(_ROW1);
+                            _ROW = this.AddRow(Payment);
                             // In bill mode the Allocation column is the part of each payment
                             // applied to this bill, taken from ONEX.BILL.AMOUNT. It is not the
                             // payment's full amount.
-                            _ROW["ALLOCATION"] = (decimal)_ROW1["ALLOCATION"];
+                            _ROW["ALLOCATION"] = (decimal)Payment["ALLOCATION"];
                             this.TX.Rows.Add(_ROW);
                         }
                     }

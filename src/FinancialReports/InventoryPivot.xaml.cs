@@ -130,7 +130,7 @@ namespace Dorleno.FinancialReports
                 }
             else if (Column == "GOODSCOMPANY")
             {
-                bool I = false;
+                bool Fetched = false;
                 // This local T shadows the field, so inside this block T is the manufacturer list
                 // and this.T is the source data.
                 System.Data.DataTable T = default;
@@ -145,11 +145,11 @@ namespace Dorleno.FinancialReports
                     T = DS.Tables["M"];
                     // The flag is set only after the fill succeeds, so a failed query shows the
                     // error and leaves PT empty for this grouping instead of throwing.
-                    I = true;
+                    Fetched = true;
                 }
                 catch (Exception EX)
                 {
-                    I = false;
+                    Fetched = false;
                     ExceptionMessage.ShowError(EX, this.Title);
                 }
                 finally
@@ -157,7 +157,7 @@ namespace Dorleno.FinancialReports
                     // Runs on success and failure alike, so the connection is closed either way.
                     ConnectionString.CloseConnection(CN);
                 }
-                if (I)
+                if (Fetched)
                     foreach (System.Data.DataRow R in this.T.Rows)
                     {
                         System.Data.DataRow NR = this.PT.NewRow();
@@ -176,7 +176,7 @@ namespace Dorleno.FinancialReports
             // Tree columns
             else if (Column == "GOODSGROUP")
             {
-                bool I = false;
+                bool Fetched = false;
                 // Again a shadowing local: the category list, not the source data.
                 System.Data.DataTable T = null;
                 SqlConnection CN = null;
@@ -188,18 +188,18 @@ namespace Dorleno.FinancialReports
                     SqlDataAdapter AD = new SqlDataAdapter(CM);
                     AD.Fill(DS, "G");
                     T = DS.Tables["G"];
-                    I = true;
+                    Fetched = true;
                 }
                 catch (Exception EX)
                 {
-                    I = false;
+                    Fetched = false;
                     ExceptionMessage.ShowError(EX, this.Title);
                 }
                 finally
                 {
                     ConnectionString.CloseConnection(CN);
                 }
-                if (I)
+                if (Fetched)
                 {
                     // Every category is copied with zero totals so that Bubble has a value to add
                     // to.

@@ -133,9 +133,9 @@ public partial class ImportBatch : Window, IComponentConnector
 				textPrintPreview.Owner = this;
 				textPrintPreview.ShowDialog();
 			}
-			catch (Exception exception2)
+			catch (Exception exception)
 			{
-				ExceptionMessage.ShowError(exception2, "Error");
+				ExceptionMessage.ShowError(exception, "Error");
 			}
 		}
 		return IsValid;
@@ -218,19 +218,19 @@ public partial class ImportBatch : Window, IComponentConnector
 					throw new DorlenoException("Line : " + l + "\nMissing or excess column(s) !");
 				}
 				ImportBatchItem importBatchItem = new ImportBatchItem();
-				decimal result2 = 0m;
-				DateTime result3 = DateTime.Now;
+				decimal Number = 0m;
+				DateTime Date = DateTime.Now;
 				for (int j = 0; j < Columns.Count; j++)
 				{
-					string text2 = ColumnNames[j].Trim();
-					string text3 = Columns[j];
-					switch (text3)
+					string Value = ColumnNames[j].Trim();
+					string Column = Columns[j];
+					switch (Column)
 					{
 					case "CODE":
-						text2 = text2.Trim();
-						if (text2.Length > 0)
+						Value = Value.Trim();
+						if (Value.Length > 0)
 						{
-							importBatchItem.Code = text2;
+							importBatchItem.Code = Value;
 							GetGoods(importBatchItem, SW, l);
 						}
 						else
@@ -243,12 +243,12 @@ public partial class ImportBatch : Window, IComponentConnector
 						{
 							break;
 						}
-						text2 = Utility.GetValidatedSQLText(text2).Trim();
-						if (text2.Length > 0)
+						Value = Utility.GetValidatedSQLText(Value).Trim();
+						if (Value.Length > 0)
 						{
-							if (text2.Length <= 30)
+							if (Value.Length <= 30)
 							{
-								importBatchItem.Name = text2;
+								importBatchItem.Name = Value;
 							}
 							else
 							{
@@ -261,13 +261,13 @@ public partial class ImportBatch : Window, IComponentConnector
 						}
 						break;
 					case "EXPIRY":
-						if (text2.Length <= 0)
+						if (Value.Length <= 0)
 						{
 							break;
 						}
-						if (DateTime.TryParse(text2, out result3))
+						if (DateTime.TryParse(Value, out Date))
 						{
-							importBatchItem.Expiry = result3;
+							importBatchItem.Expiry = Date;
 						}
 						else
 						{
@@ -275,16 +275,16 @@ public partial class ImportBatch : Window, IComponentConnector
 						}
 						break;
 					case "MRP":
-						if (text2.Length <= 0)
+						if (Value.Length <= 0)
 						{
 							break;
 						}
-						if (decimal.TryParse(text2, out result2))
+						if (decimal.TryParse(Value, out Number))
 						{
-							if (result2 >= 0m)
+							if (Number >= 0m)
 							{
-								importBatchItem.MRP = result2;
-								if (result2 > 0m && Settings.Global.BatchName == BatchName.MRP)
+								importBatchItem.MRP = Number;
+								if (Number > 0m && Settings.Global.BatchName == BatchName.MRP)
 								{
 									importBatchItem.Name = importBatchItem.MRP.ToString(Settings.Global.NumberFormat);
 								}
@@ -300,15 +300,15 @@ public partial class ImportBatch : Window, IComponentConnector
 						}
 						break;
 					case "PURCHASE":
-						if (text2.Length <= 0)
+						if (Value.Length <= 0)
 						{
 							break;
 						}
-						if (decimal.TryParse(text2, out result2))
+						if (decimal.TryParse(Value, out Number))
 						{
-							if (result2 >= 0m)
+							if (Number >= 0m)
 							{
-								importBatchItem.Purchase = result2;
+								importBatchItem.Purchase = Number;
 							}
 							else
 							{
@@ -321,16 +321,16 @@ public partial class ImportBatch : Window, IComponentConnector
 						}
 						break;
 					case "SALE":
-						if (text2.Length <= 0)
+						if (Value.Length <= 0)
 						{
 							break;
 						}
-						if (decimal.TryParse(text2, out result2))
+						if (decimal.TryParse(Value, out Number))
 						{
-							if (result2 >= 0m)
+							if (Number >= 0m)
 							{
-								importBatchItem.Sales = result2;
-								if (result2 > 0m && Settings.Global.BatchName == BatchName.Sale)
+								importBatchItem.Sales = Number;
+								if (Number > 0m && Settings.Global.BatchName == BatchName.Sale)
 								{
 									importBatchItem.Name = importBatchItem.Sales.ToString(Settings.Global.NumberFormat);
 								}
@@ -346,15 +346,15 @@ public partial class ImportBatch : Window, IComponentConnector
 						}
 						break;
 					case "COST":
-						if (text2.Length <= 0)
+						if (Value.Length <= 0)
 						{
 							break;
 						}
-						if (decimal.TryParse(text2, out result2))
+						if (decimal.TryParse(Value, out Number))
 						{
-							if (result2 > 0m)
+							if (Number > 0m)
 							{
-								importBatchItem.Cost = result2;
+								importBatchItem.Cost = Number;
 							}
 							else
 							{
@@ -367,15 +367,15 @@ public partial class ImportBatch : Window, IComponentConnector
 						}
 						break;
 					case "WHOLE":
-						if (text2.Length <= 0)
+						if (Value.Length <= 0)
 						{
 							break;
 						}
-						if (decimal.TryParse(text2, out result2))
+						if (decimal.TryParse(Value, out Number))
 						{
-							if (result2 > 0m)
+							if (Number > 0m)
 							{
-								importBatchItem.Whole = result2;
+								importBatchItem.Whole = Number;
 							}
 							else
 							{
@@ -388,15 +388,15 @@ public partial class ImportBatch : Window, IComponentConnector
 						}
 						break;
 					case "CARD":
-						if (text2.Length <= 0)
+						if (Value.Length <= 0)
 						{
 							break;
 						}
-						if (decimal.TryParse(text2, out result2))
+						if (decimal.TryParse(Value, out Number))
 						{
-							if (result2 > 0m)
+							if (Number > 0m)
 							{
-								importBatchItem.Card = result2;
+								importBatchItem.Card = Number;
 							}
 							else
 							{
@@ -409,15 +409,15 @@ public partial class ImportBatch : Window, IComponentConnector
 						}
 						break;
 					case "QUANTITY":
-						if (text2.Length <= 0)
+						if (Value.Length <= 0)
 						{
 							break;
 						}
-						if (decimal.TryParse(text2, out result2))
+						if (decimal.TryParse(Value, out Number))
 						{
-							if (result2 >= 0m)
+							if (Number >= 0m)
 							{
-								importBatchItem.Quantity = result2;
+								importBatchItem.Quantity = Number;
 							}
 							else
 							{
@@ -430,15 +430,15 @@ public partial class ImportBatch : Window, IComponentConnector
 						}
 						break;
 					case "AMOUNT":
-						if (text2.Length <= 0)
+						if (Value.Length <= 0)
 						{
 							break;
 						}
-						if (decimal.TryParse(text2, out result2))
+						if (decimal.TryParse(Value, out Number))
 						{
-							if (result2 >= 0m)
+							if (Number >= 0m)
 							{
-								importBatchItem.Amount = result2;
+								importBatchItem.Amount = Number;
 							}
 							else
 							{
@@ -489,9 +489,9 @@ public partial class ImportBatch : Window, IComponentConnector
 			if (Batches.Count > 0)
 			{
 				IsValid = true;
-				foreach (ImportBatchItem Item2 in Batches)
+				foreach (ImportBatchItem Item in Batches)
 				{
-					if (Item2.IsError)
+					if (Item.IsError)
 					{
 						IsValid = false;
 						IsError = true;
@@ -541,18 +541,18 @@ public partial class ImportBatch : Window, IComponentConnector
 				break;
 			}
 			S.Goods = (int)dataRow["ID"];
-			int num = (int)dataRow["UNIT"];
-			bool flag = false;
+			int UnitId = (int)dataRow["UNIT"];
+			bool Found = false;
 			foreach (DataRow row in UNIT.Rows)
 			{
-				if ((int)row["ID"] == num)
+				if ((int)row["ID"] == UnitId)
 				{
 					S.Conversion = (decimal)row["CONVERSION"];
-					flag = true;
+					Found = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!Found)
 			{
 				WriteError(SW, "Line : " + Row + " Could not find Unit of Measurement", S);
 			}

@@ -49,7 +49,7 @@ public partial class ImportBatch : Window, IComponentConnector
 
 	private string GetValidColums()
 	{
-		return "\nFormat of CSV Import File\n\nCODE : Item Code\nNAME : Batch Name\nEXPIRY : Expiry Date in System Format\nMRP : Maximum Retail Price\nPURCHASE : Purchase Price\nSALE : Sale Price\nCOST : Cost Price (Standard Price)\nWHOLE : Wholesale Price\nCARD : Card Price\nQUANTITY : Quantity\nAMOUNT : Amount\n\n" + ((Settings.Global.BatchName != BatchName.Automatic) ? ((((int)Settings.Global.BatchName == 0) ? "NAME" : ((Settings.Global.BatchName == BatchName.MRP) ? "MRP" : "SALE")) + " column with value is Mandatory\n") : "") + "Missing batches will be added automatically.\n";
+		return "\nFormat of CSV Import File\n\nCODE : Item Code\nNAME : Batch Name\nEXPIRY : Expiry Date in System Format\nMRP : Maximum Retail Price\nPURCHASE : Purchase Price\nSALE : Sale Price\nCOST : Cost Price (Standard Price)\nWHOLE : Wholesale Price\nCARD : Card Price\nQUANTITY : Quantity\nAMOUNT : Amount\n\n" + ((Settings.Global.BatchName != BatchName.Automatic) ? (((Settings.Global.BatchName == BatchName.Manual) ? "NAME" : ((Settings.Global.BatchName == BatchName.MRP) ? "MRP" : "SALE")) + " column with value is Mandatory\n") : "") + "Missing batches will be added automatically.\n";
 	}
 
 	private void Cancel_Click(object sender, RoutedEventArgs e)
@@ -180,7 +180,7 @@ public partial class ImportBatch : Window, IComponentConnector
 			{
 				throw new DorlenoException("CODE column is missing !" + GetValidColums());
 			}
-			if ((int)Settings.Global.BatchName == 0 && !Columns.Contains("NAME"))
+			if (Settings.Global.BatchName == BatchName.Manual && !Columns.Contains("NAME"))
 			{
 				throw new DorlenoException("NAME column is missing !" + GetValidColums());
 			}
@@ -239,7 +239,7 @@ public partial class ImportBatch : Window, IComponentConnector
 						}
 						break;
 					case "NAME":
-						if ((int)Settings.Global.BatchName != 0)
+						if (Settings.Global.BatchName != BatchName.Manual)
 						{
 							break;
 						}

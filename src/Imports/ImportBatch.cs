@@ -681,9 +681,9 @@ public partial class ImportBatch : Window, IComponentConnector
 				Command.Parameters.AddWithValue("@SRATED", 0);
 				Command.Parameters.AddWithValue("@ACTIVE", "Y");
 				Command.Parameters.Add("@NID", SqlDbType.Int);
-				((DbParameter)Command.Parameters["@NID"]).Direction = ParameterDirection.Output;
+				Command.Parameters["@NID"].Direction = ParameterDirection.Output;
 				_ = await Command.ExecuteNonQueryAsync();
-				S.Batch = (int)((DbParameter)Command.Parameters["@NID"]).Value;
+				S.Batch = (int)Command.Parameters["@NID"].Value;
 			}
 			if (S.Quantity > 0m)
 			{

@@ -302,28 +302,28 @@ namespace Dorleno.QuickReports {
     private void StartGrid() {
       DGridColumn C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.String;
-      C.Header = (string) "Item";
+      C.Header = "Item";
       C.Footer = "";
       C.FieldName = "NAME";
       DOCSGrid.Columns.Add(C);
 
       C = new DGridColumn(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.String;
-      C.Header = (string) "Code";
+      C.Header = "Code";
       C.Footer = "";
       C.FieldName = "CODE";
       DOCSGrid.Columns.Add(C);
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.String;
-      C.Header = (string) "Unit";
+      C.Header = "Unit";
       C.Footer = "";
       C.FieldName = "UNIT";
       DOCSGrid.Columns.Add(C);
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.Decimal;
-      C.Header = (string) "SAO";
+      C.Header = "SAO";
       C.ToolTip = Document.GetDocument("SAO").Name;
       C.Footer = "";
       C.FieldName = "SAO";
@@ -334,7 +334,7 @@ namespace Dorleno.QuickReports {
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.Decimal;
-      C.Header = (string) "SUO";
+      C.Header = "SUO";
       C.ToolTip = Document.GetDocument("SUO").Name;
       C.Footer = "";
       C.FieldName = "SUO";
@@ -345,7 +345,7 @@ namespace Dorleno.QuickReports {
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.Decimal;
-      C.Header = (string) "DLN";
+      C.Header = "DLN";
       C.ToolTip = Document.GetDocument("DLN").Name;
       C.Footer = "";
       C.FieldName = "DLN";
@@ -356,7 +356,7 @@ namespace Dorleno.QuickReports {
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.Decimal;
-      C.Header = (string) "CNO";
+      C.Header = "CNO";
       C.ToolTip = Document.GetDocument("CNO").Name;
       C.Footer = "";
       C.FieldName = "CNO";
@@ -367,7 +367,7 @@ namespace Dorleno.QuickReports {
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.Decimal;
-      C.Header = (string) "DNO";
+      C.Header = "DNO";
       C.ToolTip = Document.GetDocument("DNO").Name;
       C.Footer = "";
       C.FieldName = "DNO";
@@ -378,7 +378,7 @@ namespace Dorleno.QuickReports {
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.Decimal;
-      C.Header = (string) "PUO";
+      C.Header = "PUO";
       C.ToolTip = Document.GetDocument("PUO").Name;
       C.Footer = "";
       C.FieldName = "PUO";
@@ -389,7 +389,7 @@ namespace Dorleno.QuickReports {
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.Decimal;
-      C.Header = (string) "GRN";
+      C.Header = "GRN";
       C.ToolTip = Document.GetDocument("GRN").Name;
       C.Footer = "";
       C.FieldName = "GRN";
@@ -400,7 +400,7 @@ namespace Dorleno.QuickReports {
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.Decimal;
-      C.Header = (string) "SUI";
+      C.Header = "SUI";
       C.ToolTip = Document.GetDocument("SUI").Name;
       C.Footer = "";
       C.FieldName = "SUI";
@@ -411,7 +411,7 @@ namespace Dorleno.QuickReports {
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.Decimal;
-      C.Header = (string) "DNI";
+      C.Header = "DNI";
       C.ToolTip = Document.GetDocument("DNI").Name;
       C.Footer = "";
       C.FieldName = "DNI";
@@ -422,7 +422,7 @@ namespace Dorleno.QuickReports {
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.Decimal;
-      C.Header = (string) "CNI";
+      C.Header = "CNI";
       C.ToolTip = Document.GetDocument("CNI").Name;
       C.Footer = "";
       C.FieldName = "CNI";
@@ -433,7 +433,7 @@ namespace Dorleno.QuickReports {
 
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.Decimal;
-      C.Header = (string) "Balance";
+      C.Header = "Balance";
       C.ToolTip = "";
       C.Footer = "";
       C.FieldName = "BALANCE";
@@ -445,7 +445,7 @@ namespace Dorleno.QuickReports {
       // The last column is bound to BLANK, which is always an empty string.
       C = new(DGridColumnType.TextBox, this.DOCSGrid);
       C.DataType = DGridDataType.String;
-      C.Header = (string)".";
+      C.Header = ".";
       C.Footer = "";
       C.FieldName = "BLANK";
       C.FillGrid = true;

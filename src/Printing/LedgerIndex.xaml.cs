@@ -33,18 +33,18 @@ public partial class LedgerIndex
 
   public void StartGrid()
   {
-    var column1 = new DGridColumn(DGridColumnType.TextBox, LedgerIndexGrid);
-    column1.DataType = DGridDataType.String;
-    column1.Header = "Account";
-    column1.FieldName = "NAME";
-    column1.FillGrid = true;
-    LedgerIndexGrid.Columns.Add(column1);
-    var column2 = new DGridColumn(DGridColumnType.TextBox, LedgerIndexGrid);
-    column2.DataType = DGridDataType.Integer;
-    column2.Header = "Page No.";
-    column2.FieldName = "PAGE";
-    column2.HorizontalContentAlignment = HorizontalAlignment.Center;
-    LedgerIndexGrid.Columns.Add(column2);
+    var AccountColumn = new DGridColumn(DGridColumnType.TextBox, LedgerIndexGrid);
+    AccountColumn.DataType = DGridDataType.String;
+    AccountColumn.Header = "Account";
+    AccountColumn.FieldName = "NAME";
+    AccountColumn.FillGrid = true;
+    LedgerIndexGrid.Columns.Add(AccountColumn);
+    var PageColumn = new DGridColumn(DGridColumnType.TextBox, LedgerIndexGrid);
+    PageColumn.DataType = DGridDataType.Integer;
+    PageColumn.Header = "Page No.";
+    PageColumn.FieldName = "PAGE";
+    PageColumn.HorizontalContentAlignment = HorizontalAlignment.Center;
+    LedgerIndexGrid.Columns.Add(PageColumn);
     // Both columns are added before the data is bound and Start is called, so NAME and PAGE in
     // Index map to the Account and Page No. columns.
     LedgerIndexGrid.BrowseData = new BrowseTable(LedgerIndexGrid, Index);

@@ -101,29 +101,29 @@ public partial class NewEditPrintCode
     SqlConnection connection = null;
     try
     {
-      var validatedSqlText1 = Utility.GetValidatedSQLText(CodeName.Text).Trim();
-      if (string.IsNullOrEmpty(validatedSqlText1))
+      var NameText = Utility.GetValidatedSQLText(CodeName.Text).Trim();
+      if (string.IsNullOrEmpty(NameText))
       {
         throw new DorlenoException("Name is empty !");
       }
       // Each character is uppercased and looked up in DGrid.ColumnIDs, so for "ab1" the strings
       // "A", "B" and "1" must all be found or the save is refused.
-      for (var index = 0; index < validatedSqlText1.Length; ++index)
+      for (var index = 0; index < NameText.Length; ++index)
       {
-        if (DGrid.ColumnIDs.IndexOf(validatedSqlText1.Substring(index, 1).ToUpper()) < 0)
+        if (DGrid.ColumnIDs.IndexOf(NameText.Substring(index, 1).ToUpper()) < 0)
         {
           throw new DorlenoException("Letters and numbers are only allowed for name !");
         }
       }
-      var text = Code.Text.Trim();
+      var CodeText = Code.Text.Trim();
       // The conversion serves only as a check, and a null or empty result stops the save with
       // Printer.ErrorMsg.
-      var printControlCode = Printer.GetPrintControlCode(text);
+      var printControlCode = Printer.GetPrintControlCode(CodeText);
       if ((printControlCode == null) || (printControlCode.Length == 0))
       {
         throw new DorlenoException(Printer.ErrorMsg);
       }
-      var validatedSqlText2 = Utility.GetValidatedSQLText(Description.Text).Trim();
+      var DescriptionText = Utility.GetValidatedSQLText(Description.Text).Trim();
       connection = ConnectionString.GetConnection();
       var command =
         new SqlCommand(
@@ -132,10 +132,10 @@ public partial class NewEditPrintCode
       command.Parameters.AddWithValue("@OPERATOR", Settings.Operator);
       command.Parameters.AddWithValue("@SESSION", Settings.Session);
       command.Parameters.AddWithValue("@ID", Params.ID);
-      command.Parameters.AddWithValue("@NAME", validatedSqlText1);
+      command.Parameters.AddWithValue("@NAME", NameText);
       // The trimmed text as typed is stored here, not the converted control code.
-      command.Parameters.AddWithValue("@CONTROLCODE", text);
-      command.Parameters.AddWithValue("@DESCRIPTION", validatedSqlText2);
+      command.Parameters.AddWithValue("@CONTROLCODE", CodeText);
+      command.Parameters.AddWithValue("@DESCRIPTION", DescriptionText);
       command.Parameters.Add("@NID", SqlDbType.Int);
       command.Parameters["@NID"].Direction = ParameterDirection.Output;
       command.ExecuteNonQuery();

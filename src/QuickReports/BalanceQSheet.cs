@@ -102,20 +102,20 @@ namespace Dorleno.QuickReports
         public void BuildTable()
         {
             T = new DataTable();
-            DataColumn column1 = new DataColumn() { ColumnName = "ID", DataType = typeof(int) };
-            T.Columns.Add(column1);
-            column1 = new DataColumn() { ColumnName = "NAME", DataType = typeof(string) };
-            T.Columns.Add(column1);
-            column1 = new DataColumn() { ColumnName = "SCH", DataType = typeof(string) };
-            T.Columns.Add(column1);
-            column1 = new DataColumn() { ColumnName = "PYEAR", DataType = typeof(decimal) };
-            T.Columns.Add(column1);
-            column1 = new DataColumn() { ColumnName = "CYEAR", DataType = typeof(decimal) };
-            T.Columns.Add(column1);
-            column1 = new DataColumn() { ColumnName = "BOLD", DataType = typeof(string) };
-            T.Columns.Add(column1);
-            column1 = new DataColumn() { ColumnName = "TOTAL", DataType = typeof(string) };
-            T.Columns.Add(column1);
+            DataColumn Column = new DataColumn() { ColumnName = "ID", DataType = typeof(int) };
+            T.Columns.Add(Column);
+            Column = new DataColumn() { ColumnName = "NAME", DataType = typeof(string) };
+            T.Columns.Add(Column);
+            Column = new DataColumn() { ColumnName = "SCH", DataType = typeof(string) };
+            T.Columns.Add(Column);
+            Column = new DataColumn() { ColumnName = "PYEAR", DataType = typeof(decimal) };
+            T.Columns.Add(Column);
+            Column = new DataColumn() { ColumnName = "CYEAR", DataType = typeof(decimal) };
+            T.Columns.Add(Column);
+            Column = new DataColumn() { ColumnName = "BOLD", DataType = typeof(string) };
+            T.Columns.Add(Column);
+            Column = new DataColumn() { ColumnName = "TOTAL", DataType = typeof(string) };
+            T.Columns.Add(Column);
         }
 
         /// <summary>

@@ -49,10 +49,10 @@ public partial class GSTTSummary : Window
 					taxType.TaxAmount += ((row[taxType.SQLField] != DBNull.Value) ? ((decimal)row[taxType.SQLField]) : 0m);
 				}
 			}
-			foreach (TaxType taxType2 in Settings.TaxSystem.TaxTypes)
+			foreach (TaxType taxType in Settings.TaxSystem.TaxTypes)
 			{
 				// Assumes StartGrid added a column for every tax type, keyed by SQLField.
-				GSTSummary.GetColumn(taxType2.SQLField).Footer = taxType2.TaxAmount.ToString(Settings.Global.NumberFormat);
+				GSTSummary.GetColumn(taxType.SQLField).Footer = taxType.TaxAmount.ToString(Settings.Global.NumberFormat);
 			}
 			GSTSummary.RefreshGrid();
 		}

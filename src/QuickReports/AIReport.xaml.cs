@@ -362,8 +362,8 @@ namespace Dorleno.QuickReports
 				{
 					txt = txt + '}';
 				}
-				dynamic responseObject2 = Newtonsoft.Json.JsonConvert.DeserializeObject(txt);
-				txt = responseObject2.query.ToString();
+				dynamic queryObject = Newtonsoft.Json.JsonConvert.DeserializeObject(txt);
+				txt = queryObject.query.ToString();
 				txt = ValidateQuery(txt);
 				Query.Text = txt;
 				if (txt.Length > 0)

@@ -368,15 +368,15 @@ namespace Dorleno.TaxReports
                     // Cleared again so that a failure in the read or in drawing the report is not
                     // reported as success.
                     Success = false;
-                    SqlDataAdapter mda = new SqlDataAdapter();
+                    SqlDataAdapter Adapter = new SqlDataAdapter();
                     // The empty LERROR column is added here so that the checks can write a
                     // per-line message into each matrix row, which Detail later shows. The
                     // ordering by TRANS keeps every line of one document consecutive, which the
                     // grouping in BuildReport depends on.
-                    SqlCommand mcom = new SqlCommand("SELECT T.*, '' AS LERROR FROM ONEX." + TableName + " AS T WHERE T.DOCUMENT = " + GetDocument().ToString() + " ORDER BY T.TRANSORT, T.TRANS, T.SNO;", Connection);
-                    mcom.CommandTimeout = 0;
-                    mda.SelectCommand = mcom;
-                    DataTable MT = await AsyncSQL.GetTable(mda);
+                    SqlCommand Command = new SqlCommand("SELECT T.*, '' AS LERROR FROM ONEX." + TableName + " AS T WHERE T.DOCUMENT = " + GetDocument().ToString() + " ORDER BY T.TRANSORT, T.TRANS, T.SNO;", Connection);
+                    Command.CommandTimeout = 0;
+                    Adapter.SelectCommand = Command;
+                    DataTable MT = await AsyncSQL.GetTable(Adapter);
                     this.TM = MT;
                     // The report is built off the UI thread. Grid.Reset only runs after this
                     // returns, once T has been filled.
@@ -564,23 +564,23 @@ namespace Dorleno.TaxReports
                 {
                     bool TaxFlag = true;
                     DataRow D = TM.Rows[R];
-                    // Every configured tax type is compared for the line. b1 is that tax's amount
-                    // and b2 is the line's rate, with null read as 0.
+                    // Every configured tax type is compared for the line. TaxAmount is that tax's amount
+                    // and Rate is the line's rate, with null read as 0.
                     foreach (TaxType T in Settings.TaxSystem.TaxTypes)
                     {
-                        decimal b1 = 0;
-                        decimal b2 = 0;
+                        decimal TaxAmount = 0;
+                        decimal Rate = 0;
                         if (D[T.SQLField] != System.DBNull.Value)
                         {
-                            b1 = (decimal)D[T.SQLField];
+                            TaxAmount = (decimal)D[T.SQLField];
                         }
                         if (D["GST"] != System.DBNull.Value)
                         {
-                            b2 = (decimal)D["GST"];
+                            Rate = (decimal)D["GST"];
                         }
                         if (!IsTaxable)
                         {
-                            if (b1 > 0)
+                            if (TaxAmount > 0)
                             {
                                 TaxFlag = false;
                                 Possibility = "Not taxable";
@@ -590,7 +590,7 @@ namespace Dorleno.TaxReports
                         else
                         {
                             // Test not taxable rows
-                            if (b1 > 0)
+                            if (TaxAmount > 0)
                             {
                                 if (TaxMatrix.IsNonGST(D))
                                 {
@@ -607,7 +607,7 @@ namespace Dorleno.TaxReports
                             }
                             if (TaxFlag)
                             {
-                                if (b1 > 0)
+                                if (TaxAmount > 0)
                                 {
                                     bool f = false;
                                     foreach (TaxType TT in LTT)
@@ -634,13 +634,13 @@ namespace Dorleno.TaxReports
                                     {
                                         if (TT.Cess == "N" && TT.ID == T.ID)
                                         {
-                                            if (b2 > 0 && (b1 == 0))
+                                            if (Rate > 0 && (TaxAmount == 0))
                                             {
                                                 TaxFlag = false;
                                                 Possibility = T.ShortName + " is NOT present";
                                                 D["LERROR"] = Possibility;
                                             }
-                                            if (TaxFlag && (b2 == 0) && (b1 > 0))
+                                            if (TaxFlag && (Rate == 0) && (TaxAmount > 0))
                                             {
                                                 TaxFlag = false;
                                                 Possibility = T.ShortName + " is present";

@@ -376,8 +376,7 @@ namespace Dorleno.TaxReports
                     SqlCommand Command = new SqlCommand("SELECT T.*, '' AS LERROR FROM ONEX." + TableName + " AS T WHERE T.DOCUMENT = " + GetDocument().ToString() + " ORDER BY T.TRANSORT, T.TRANS, T.SNO;", Connection);
                     Command.CommandTimeout = 0;
                     Adapter.SelectCommand = Command;
-                    DataTable MT = await AsyncSQL.GetTable(Adapter);
-                    this.TM = MT;
+                    this.TM = await AsyncSQL.GetTable(Adapter);
                     // The report is built off the UI thread. Grid.Reset only runs after this
                     // returns, once T has been filled.
                     Success = await this.DrawReportAsync();

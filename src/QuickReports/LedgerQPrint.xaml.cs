@@ -198,22 +198,18 @@ namespace Dorleno.QuickReports
         }
         public string BuildAccountTable()
         {
-            string Sql = "CREATE TABLE ONEX." + Accounts + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, SNO INT DEFAULT 0, ACCOUNT INT DEFAULT 0, PARENT INT DEFAULT 0, TYPE CHAR(1) DEFAULT 'O', "
+            return "CREATE TABLE ONEX." + Accounts + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, SNO INT DEFAULT 0, ACCOUNT INT DEFAULT 0, PARENT INT DEFAULT 0, TYPE CHAR(1) DEFAULT 'O', "
                             + "NAME VARCHAR(50) DEFAULT '', CODE VARCHAR(20) DEFAULT '', PAGE INT DEFAULT 0, SELECTED CHAR(1) DEFAULT 'Y')";            
-            return Sql;
         }
         public string BuildFinanceTable()
         {
-            string Sql = "CREATE TABLE ONEX." + Finance + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, FINTRANS INT DEFAULT 0, TRANS INT DEFAULT 0, DOCUMENT INT DEFAULT 0, DATE DATETIME, TRANSORT VARCHAR(30) DEFAULT '', NUMBER VARCHAR(20) DEFAULT '', "
+            return "CREATE TABLE ONEX." + Finance + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, FINTRANS INT DEFAULT 0, TRANS INT DEFAULT 0, DOCUMENT INT DEFAULT 0, DATE DATETIME, TRANSORT VARCHAR(30) DEFAULT '', NUMBER VARCHAR(20) DEFAULT '', "
                      + "ACCOUNT INT DEFAULT 0, OACCOUNT INT DEFAULT 0, DEBIT DECIMAL(18,4) DEFAULT 0, CREDIT DECIMAL(18,4) DEFAULT 0)";
-            return Sql;
         }
 
         public string BuildNarrationTable()
         {
-            string Sql = "CREATE TABLE ONEX." + Narration + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, TRANS INT DEFAULT 0, NARRATION VARCHAR(200) DEFAULT '')";
-
-            return Sql;
+            return "CREATE TABLE ONEX." + Narration + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, TRANS INT DEFAULT 0, NARRATION VARCHAR(200) DEFAULT '')";
         }
 
         public async Task<bool> BuildAccountsAsync()

@@ -704,9 +704,7 @@ namespace Dorleno.TaxReports
                     // limit.
                     string SelectQuery = "SELECT T.* FROM ONEX." + TableName + " AS T WHERE T.DOCUMENT = " + GetDocument().ToString() + " ORDER BY T.TRANSORT, T.TRANS, T.SNO;";
 
-                    DataTable DT = await AsyncSQL.GetTable(new SqlDataAdapter(new SqlCommand(SelectQuery, Connection) { CommandTimeout = 0 }));
-
-                    TM = DT;
+                    TM = await AsyncSQL.GetTable(new SqlDataAdapter(new SqlCommand(SelectQuery, Connection) { CommandTimeout = 0 }));
 
                     // BuildReport fills T off the UI thread. The grid is only reset after the
                     // await returns to the UI thread.

@@ -96,8 +96,8 @@ namespace Dorleno.Communication
 
                     // The dialog reports back through param, and Done and ID are read once it
                     // closes.
-                    NewEditMFormats player = new NewEditMFormats() { Params = param, Owner = this };
-                    player.ShowDialog();
+                    NewEditMFormats Editor = new NewEditMFormats() { Params = param, Owner = this };
+                    Editor.ShowDialog();
 
                     if (param.Done)
                     {
@@ -131,8 +131,8 @@ namespace Dorleno.Communication
                         // any other type throws, and the catch shows the error.
                         param.ID = (int)fv.Value;
 
-                        NewEditMFormats player = new NewEditMFormats() { Params = param, Owner = this };
-                        player.ShowDialog();
+                        NewEditMFormats Editor = new NewEditMFormats() { Params = param, Owner = this };
+                        Editor.ShowDialog();
 
                         if (param.Done)
                         {

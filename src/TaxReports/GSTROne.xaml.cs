@@ -720,7 +720,7 @@ namespace Dorleno.TaxReports
                                         // are added with a sign of -1. For example, a 1000 invoice
                                         // and a 200 credit note at the same state, rate and
                                         // e-commerce operator give one line with 800.
-                                        int VSNP = R.GetDocumentType() == DocumentType.CreditNoteOutwards ? -1 : 1;
+                                        int Sign = R.GetDocumentType() == DocumentType.CreditNoteOutwards ? -1 : 1;
                                         for (int i = StartRow; i <= EndRow; i++)
                                         {
                                             R = TM.Rows[i];
@@ -755,8 +755,8 @@ namespace Dorleno.TaxReports
                                                             Item.Type = string.IsNullOrEmpty(Item.ECom) ? "OE" : "E";
                                                             Lines.Add(Item);
                                                         }
-                                                        Item.Taxable = Item.Taxable + R.GetTaxable() * VSNP;
-                                                        Item.NormalCess = Item.NormalCess + R.GetNormalCess() * VSNP;
+                                                        Item.Taxable = Item.Taxable + R.GetTaxable() * Sign;
+                                                        Item.NormalCess = Item.NormalCess + R.GetNormalCess() * Sign;
                                                     }
                                                 }
                                             }
@@ -1213,7 +1213,7 @@ namespace Dorleno.TaxReports
                                     // value, taxable amount and every tax head all take the -1
                                     // sign. For example, 10 units sold and 2 returned on a credit
                                     // note give a total quantity of 8.
-                                    int VSNP = R.GetDocumentType() == DocumentType.CreditNoteOutwards ? -1 : 1;
+                                    int Sign = R.GetDocumentType() == DocumentType.CreditNoteOutwards ? -1 : 1;
                                     for (int i = StartRow; i <= EndRow; i++)
                                     {
                                         R = TM.Rows[i];
@@ -1281,13 +1281,13 @@ namespace Dorleno.TaxReports
                                                         Item.UQC = R.GetUQC();
                                                         Lines.Add(Item);
                                                     }
-                                                    Item.Quantity = Item.Quantity + R.GetQuantityInUnit() * VSNP;
-                                                    Item.Amount = Item.Amount + R.GetAmountAfterDiscount() * VSNP;
-                                                    Item.Taxable = Item.Taxable + R.GetTaxable() * VSNP;
-                                                    Item.SGST = Item.SGST + R.GetTaxAmount("SGST") * VSNP;
-                                                    Item.CGST = Item.CGST + R.GetTaxAmount("CGST") * VSNP;
-                                                    Item.IGST = Item.IGST + R.GetTaxAmount("IGST") * VSNP;
-                                                    Item.CESS = Item.CESS + R.GetTaxAmount("CESS") * VSNP;
+                                                    Item.Quantity = Item.Quantity + R.GetQuantityInUnit() * Sign;
+                                                    Item.Amount = Item.Amount + R.GetAmountAfterDiscount() * Sign;
+                                                    Item.Taxable = Item.Taxable + R.GetTaxable() * Sign;
+                                                    Item.SGST = Item.SGST + R.GetTaxAmount("SGST") * Sign;
+                                                    Item.CGST = Item.CGST + R.GetTaxAmount("CGST") * Sign;
+                                                    Item.IGST = Item.IGST + R.GetTaxAmount("IGST") * Sign;
+                                                    Item.CESS = Item.CESS + R.GetTaxAmount("CESS") * Sign;
                                                 }
                                             }
                                         }
@@ -1335,7 +1335,7 @@ namespace Dorleno.TaxReports
                         {
                             // Same sign rule as HSN: credit notes are subtracted, while sales and
                             // debit notes add.
-                            int VSNP = R.GetDocumentType() == DocumentType.CreditNoteOutwards ? -1 : 1;
+                            int Sign = R.GetDocumentType() == DocumentType.CreditNoteOutwards ? -1 : 1;
                             for (int i = StartRow; i <= EndRow; i++)
                             {
                                 R = TM.Rows[i];
@@ -1385,13 +1385,13 @@ namespace Dorleno.TaxReports
                                                 Item.UQC = R.GetUQC();
                                                 Lines.Add(Item);
                                             }
-                                            Item.Quantity = Item.Quantity + R.GetQuantityInUnit() * VSNP;
-                                            Item.Amount = Item.Amount + R.GetAmountAfterDiscount() * VSNP;
-                                            Item.Taxable = Item.Taxable + R.GetTaxable() * VSNP;
-                                            Item.SGST = Item.SGST + R.GetTaxAmount("SGST") * VSNP;
-                                            Item.CGST = Item.CGST + R.GetTaxAmount("CGST") * VSNP;
-                                            Item.IGST = Item.IGST + R.GetTaxAmount("IGST") * VSNP;
-                                            Item.CESS = Item.CESS + R.GetTaxAmount("CESS") * VSNP;
+                                            Item.Quantity = Item.Quantity + R.GetQuantityInUnit() * Sign;
+                                            Item.Amount = Item.Amount + R.GetAmountAfterDiscount() * Sign;
+                                            Item.Taxable = Item.Taxable + R.GetTaxable() * Sign;
+                                            Item.SGST = Item.SGST + R.GetTaxAmount("SGST") * Sign;
+                                            Item.CGST = Item.CGST + R.GetTaxAmount("CGST") * Sign;
+                                            Item.IGST = Item.IGST + R.GetTaxAmount("IGST") * Sign;
+                                            Item.CESS = Item.CESS + R.GetTaxAmount("CESS") * Sign;
                                         }
                                     }
                                 }

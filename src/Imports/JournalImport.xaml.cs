@@ -29,7 +29,7 @@ namespace Dorleno.Imports
         /// Built by ReadFileAsync for the current FileName; Missing_Click and Import_Data call into
         /// it.
         /// </summary>
-        JournalImportHelper TIHelper;
+        JournalImportHelper JIHelper;
 
         public JournalImport()
         {
@@ -103,13 +103,13 @@ namespace Dorleno.Imports
             {
                 SelectFile.IsEnabled = false;
 
-                TIHelper = new JournalImportHelper(FileName);
+                JIHelper = new JournalImportHelper(FileName);
 
-                Done = await TIHelper.ReadFileAsync();
+                Done = await JIHelper.ReadFileAsync();
                 
                 if (Done)
                 {
-                    if (TIHelper.Missing == true)
+                    if (JIHelper.Missing == true)
                     {
                         MissingButton.IsEnabled = true;
                     }
@@ -145,7 +145,7 @@ namespace Dorleno.Imports
 
                 Printer.CheckDataPath();
 
-                System.IO.File.WriteAllText(MissingFile, TIHelper.GetMissing());
+                System.IO.File.WriteAllText(MissingFile, JIHelper.GetMissing());
 
                 TextPrintPreview TPP = new TextPrintPreview();
                 TPP.Title = "Missing Items";
@@ -171,7 +171,7 @@ namespace Dorleno.Imports
                 ImportButton.IsEnabled = false;
                 // Import is disabled first so the same file cannot be parked twice from this
                 // window.
-                TIHelper.SaveDataAsync();
+                JIHelper.SaveDataAsync();
             }
         }    
     }

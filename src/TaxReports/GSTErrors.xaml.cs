@@ -452,32 +452,32 @@ namespace Dorleno.TaxReports
         }
         /// <summary>
         /// Runs the enabled checks on one document, whose lines are TM rows StartRow..EndRow. The
-        /// checks are chained through b, so the first failing check stops the rest, and its
+        /// checks are chained through Valid, so the first failing check stops the rest, and its
         /// Possibility text becomes the document's error. Only a document that fails gets a row in
         /// T.
         /// </summary>
         public void CheckError(int StartRow, int EndRow)
         {
-            bool b = true;
+            bool Valid = true;
             string Possibility = "";
             // Whether the document as a whole is taxed. The line checks below treat any tax on an
             // untaxed document as an error.
             bool IsTaxable = TaxMatrix.IsTaxed(TM.Rows[StartRow]);
 
             // Check TIN
-            if (b && IsGSTIN)
+            if (Valid && IsGSTIN)
             {
-                b = CheckGSTIN(StartRow, EndRow);
-                if (!b)
+                Valid = CheckGSTIN(StartRow, EndRow);
+                if (!Valid)
                 {
                     Possibility = "Invalid " + Settings.Country.TINName;
                 }
             }
 
             // Check SupplyType
-            if (b && IsSupplyType)
+            if (Valid && IsSupplyType)
             {
-                // Set before the tests but shown only if b turns false below. A failure appends
+                // Set before the tests but shown only if Valid turns false below. A failure appends
                 // the expected supply type in brackets.
                 Possibility = "Invalid Supply Type";
                 int SupplyTypeId = (int)TM.Rows[StartRow]["SUPPLYTYPE"];
@@ -488,7 +488,7 @@ namespace Dorleno.TaxReports
                 {
                     if (SupplyTypeId != (int)SupplyTypeID.EXPORT)
                     {
-                        b = false;
+                        Valid = false;
                         Possibility = Possibility + " [ " + Dorleno.SupplyType.GetSupplyTypeObject(((int)SupplyTypeID.EXPORT)).Description + " ]";
                     }
                 }
@@ -496,17 +496,17 @@ namespace Dorleno.TaxReports
                 {
                     if ((int)TM.Rows[StartRow]["STATE"] == 0)
                     {
-                        b = false;
+                        Valid = false;
                         Possibility = Settings.Global.StateType + " is not selected";
                     }
 
-                    if (b && SupplyTypeId != (int)SupplyTypeID.EXPORT)
+                    if (Valid && SupplyTypeId != (int)SupplyTypeID.EXPORT)
                     {
                         if ((int)TM.Rows[StartRow]["STATE"] == this.StateId)
                         {
                             if (SupplyTypeId != (int)SupplyTypeID.INTRASTATE)
                             {
-                                b = false;
+                                Valid = false;
                                 Possibility = Possibility + " [ " + Dorleno.SupplyType.GetSupplyTypeObject(((int)SupplyTypeID.INTRASTATE)).Description + " ]";
                             }
                         }
@@ -514,7 +514,7 @@ namespace Dorleno.TaxReports
                         {
                             if (SupplyTypeId != (int)SupplyTypeID.INTERSTATE)
                             {
-                                b = false;
+                                Valid = false;
                                 Possibility = Possibility + " [ " + Dorleno.SupplyType.GetSupplyTypeObject(((int)SupplyTypeID.INTERSTATE)).Description + " ]";
                             }
                         }
@@ -523,19 +523,19 @@ namespace Dorleno.TaxReports
             }
 
             // Check Registered
-            if (b && IsRegistered && Settings.CountryId == (int)TM.Rows[StartRow]["COUNTRY"])
+            if (Valid && IsRegistered && Settings.CountryId == (int)TM.Rows[StartRow]["COUNTRY"])
             {
                 string GSTIN = ((string)TM.Rows[StartRow]["TIN"]).Trim();
                 if ((string)TM.Rows[StartRow]["REGISTERED"] == "Y" || (string)TM.Rows[StartRow]["COMPOSIT"] == "Y")
                 {
                     if (String.IsNullOrEmpty(GSTIN))
                     {
-                        b = false;
+                        Valid = false;
                         Possibility = "No " + Settings.Global.TINName;
                     }
-                    if (b && (string)TM.Rows[StartRow]["REGISTERED"] == "N" && (string)TM.Rows[StartRow]["COMPOSIT"] == "Y")
+                    if (Valid && (string)TM.Rows[StartRow]["REGISTERED"] == "N" && (string)TM.Rows[StartRow]["COMPOSIT"] == "Y")
                     {
-                        b = false;
+                        Valid = false;
                         Possibility = "Party is NOT Registered but opted for Composition Scheme";
                     }
                 }
@@ -543,14 +543,14 @@ namespace Dorleno.TaxReports
                 {
                     if (!String.IsNullOrEmpty(GSTIN))
                     {
-                        b = false;
+                        Valid = false;
                         Possibility = "Unregistered Party but " + Settings.Global.TINName + " is present";
                     }
                 }
             }
 
             // Check Component
-            if (b && IsComponent)
+            if (Valid && IsComponent)
             {
                 int Document = (int)TM.Rows[StartRow]["DOCUMENT"];
                 int SupplyType = (int)TM.Rows[StartRow]["SUPPLYTYPE"];
@@ -698,13 +698,13 @@ namespace Dorleno.TaxReports
                     // Prepare Error
                     if (!TaxFlag)
                     {
-                        b = TaxFlag;
+                        Valid = TaxFlag;
                     }
                 }
             }
 
             // Check Reference
-            if (b && IsReference)
+            if (Valid && IsReference)
             {
                 int Document = (int)TM.Rows[StartRow]["DOCUMENT"];
                 int NoteReasonId = (int)TM.Rows[StartRow]["NOTEREASON"];
@@ -715,19 +715,19 @@ namespace Dorleno.TaxReports
                 {
                     if (TM.Rows[StartRow]["OINVDATE"] == System.DBNull.Value || TM.Rows[StartRow]["OINVNUMBER"] == System.DBNull.Value || String.IsNullOrEmpty((string)TM.Rows[StartRow]["OINVNUMBER"]))
                     {
-                        b = false;
+                        Valid = false;
                         Possibility = "No reference to original Invoice [ Date and Number ]";
                     }
-                    if (b && NoteReasonId == 0)
+                    if (Valid && NoteReasonId == 0)
                     {
-                        b = false;
+                        Valid = false;
                         Possibility = "No reason for Debit/Credit Note";
                     }
                 }
             }
 
             // Check HSN Codes
-            if (b && (IsHSN || IsHSNTax || IsGoodsTax))
+            if (Valid && (IsHSN || IsHSNTax || IsGoodsTax))
             {
                 for (int R = StartRow; R <= EndRow; R++)
                 {
@@ -784,13 +784,13 @@ namespace Dorleno.TaxReports
                     // Prepare Error
                     if (!TaxFlag)
                     {
-                        b = TaxFlag;
+                        Valid = TaxFlag;
                     }
                 }
             }
 
             // Add an Error
-            if (!b)
+            if (!Valid)
             {
                 // The error row keeps STARTROW and ENDROW so that Detail can find the document's
                 // lines in TM. Those indexes stay valid only until the next refresh replaces TM.
@@ -817,14 +817,14 @@ namespace Dorleno.TaxReports
         /// </summary>
         public bool CheckGSTIN(int StartRow, int EndRow)
         {
-            bool b = true;
+            bool Valid = true;
             string TIN = ((string)TM.Rows[StartRow]["TIN"]).Trim();
             string StateCode = ((string)TM.Rows[StartRow]["STATECODE"]).Trim();
             if (!String.IsNullOrEmpty(TIN) && Settings.Global.CountryName.ToUpper() == "INDIA")
             {
-                b = ValidateTIN.India(TIN, StateCode);
+                Valid = ValidateTIN.India(TIN, StateCode);
             }
-            return b;
+            return Valid;
         }
 
         /// <summary>

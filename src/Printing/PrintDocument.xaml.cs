@@ -1053,7 +1053,7 @@ namespace Dorleno.Printing
         /// </summary>
         public void AddForms()
         {
-            int s = 0, c = -1;
+            int Selected = 0, Index = -1;
             bool Found = false;
 
             // On SUO documents the settings form overrides the stored form, and a positive
@@ -1074,17 +1074,17 @@ namespace Dorleno.Printing
                     continue;
 
                 PrintForms.Add(Form);
-                c++;
+                Index++;
                 if (Form.ID == PrintForm)
                 {
-                    s = c;
+                    Selected = Index;
                     Found = true;
                 }
             }
             Forms.ItemsSource = PrintForms;
             if (PrintForms.Count > 0)
             {
-                Forms.SelectedIndex = s;
+                Forms.SelectedIndex = Selected;
                 PrintButton.IsEnabled = true;
             }
             if (!Found)

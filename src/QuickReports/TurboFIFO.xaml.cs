@@ -382,7 +382,7 @@ namespace Dorleno.QuickReports
                 // Matches the chosen group itself or any group returned by GOODSGROUPCHILDREN for
                 // it, so picking a parent group includes its whole subtree. The clause is only
                 // added when Groups.ID is above zero.
-                var Resolve = "(G.GOODSGROUP = " + Groups.ID.ToString() + " OR G.GOODSGROUP IN (SELECT ID FROM ONEX.GOODSGROUPCHILDREN(" + Groups.ID.ToString() + ")))";
+                var GroupClause = "(G.GOODSGROUP = " + Groups.ID.ToString() + " OR G.GOODSGROUP IN (SELECT ID FROM ONEX.GOODSGROUPCHILDREN(" + Groups.ID.ToString() + ")))";
                 var Exists = false;
                 // LOCATION is selected and grouped only when one location is chosen, so the outer
                 // filter on I.LOCATION has a column to test. With all locations (Location 0) each
@@ -397,7 +397,7 @@ namespace Dorleno.QuickReports
                 {
                     Sql += " WHERE ";
                     Exists = true;
-                    Sql += Resolve;
+                    Sql += GroupClause;
                 }
                 if (Company.ID > 0)
                 {
@@ -681,7 +681,7 @@ namespace Dorleno.QuickReports
             try
             {
                 var Exists = false;
-                string Resolve = "(G.GOODSGROUP = " + Groups.ID.ToString() + " OR G.GOODSGROUP IN (SELECT ID FROM ONEX.GOODSGROUPCHILDREN(" + Groups.ID.ToString() + ")))";
+                string GroupClause = "(G.GOODSGROUP = " + Groups.ID.ToString() + " OR G.GOODSGROUP IN (SELECT ID FROM ONEX.GOODSGROUPCHILDREN(" + Groups.ID.ToString() + ")))";
                 // Inner joins to LOCATION and BATCH mean that a negative row whose location or
                 // batch ID has no match in those tables is left out.
                 var Sql = "SELECT L.NAME AS LOCATION, G.NAME, G.CODE, B.NAME AS BATCH, U.UNIT, N.QUANTITY FROM ONEX." + NegativeTable + " AS N INNER JOIN ONEX.LOCATION AS L ON N.LOCATION = L.ID INNER JOIN ONEX.GOODS AS G ON N.ITEM = G.ID INNER JOIN ONEX.BATCH AS B ON N.BATCH = B.ID INNER JOIN ONEX.UNIT AS U ON G.UNIT = U.ID";
@@ -689,7 +689,7 @@ namespace Dorleno.QuickReports
                 {
                     Sql += " WHERE ";
                     Exists = true;
-                    Sql += Resolve;
+                    Sql += GroupClause;
                 }
                 if (Company.ID > 0)
                 {

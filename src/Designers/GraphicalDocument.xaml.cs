@@ -693,7 +693,7 @@ namespace Dorleno.Designers
         {
             if (Controls.Items.Count > 0 && Controls.SelectedIndex >= 0)
             {
-                ((FrameworkElement)((GraphicalField)Controls.SelectedItem).PrintFormControl).ContextMenu.IsOpen = true;
+                ((GraphicalField)Controls.SelectedItem).PrintFormControl.ContextMenu.IsOpen = true;
             }
         }
         //------------------------------------------------

@@ -114,7 +114,7 @@ namespace Dorleno.Designers
                 if(GraphicalField.StartPoint == "H")
                 {
                     GraphicalField.EndPoint = "H";
-                    GraphicalField.HXB = GraphicalField.HXA + (double)(decimal)LineWidth.Amount;
+                    GraphicalField.HXB = GraphicalField.HXA + (double)LineWidth.Amount;
                     GraphicalField.HYB = GraphicalField.HYA;
                 }
                 else
@@ -131,13 +131,13 @@ namespace Dorleno.Designers
                     if ((bool)BL.IsChecked == false)
                     {
                         GraphicalField.EndPoint = "H";
-                        GraphicalField.HYB = GraphicalField.HYA + (double)(decimal)LineHeight.Amount;
+                        GraphicalField.HYB = GraphicalField.HYA + (double)LineHeight.Amount;
                         GraphicalField.HXB = GraphicalField.HXA;
                     }
                     else
                     {
                         GraphicalField.EndPoint = "F";
-                        GraphicalField.FYB = (double)(decimal)LineHeight.Amount;
+                        GraphicalField.FYB = (double)LineHeight.Amount;
                         // The footer end takes its X from HXA, so the line stays vertical across
                         // the two coordinate sets.
                         GraphicalField.FXB = GraphicalField.HXA;
@@ -146,7 +146,7 @@ namespace Dorleno.Designers
                 else
                 {
                     GraphicalField.EndPoint = "F";
-                    GraphicalField.FYB = GraphicalField.FYA + (double)(decimal)LineHeight.Amount;
+                    GraphicalField.FYB = GraphicalField.FYA + (double)LineHeight.Amount;
                     GraphicalField.FXB = GraphicalField.FXA;
                 }
             }

@@ -127,7 +127,7 @@ namespace Dorleno.Printing
 				// The length is cast to int, so the whole file is read into memory at once.
 				int Length = (int)fs.Length; 
 				BinaryReader br = new BinaryReader(fs);
-				byte[] Data = br.ReadBytes((int)Length);
+				byte[] Data = br.ReadBytes(Length);
 				br.Close();
 				fs.Close();
 

@@ -1317,12 +1317,12 @@ namespace Dorleno.Printing
                             if (!PrintDataSet.DocumentData.IsOffset)
                             {
                                 using GraphicalPrinting GraphicalPrinting = new GraphicalPrinting(printDialog, PrintDataSet.DocumentData, C, false);
-                                printDialog.PrintDocument((DocumentPaginator)GraphicalPrinting, "Document");
+                                printDialog.PrintDocument(GraphicalPrinting, "Document");
                             }
                             else
                             {
                                 using GraphicalPrintingEx GraphicalPrintingEx = new(printDialog, PrintDataSet.DocumentData, C, false);
-                                printDialog.PrintDocument((DocumentPaginator)GraphicalPrintingEx, "Document");
+                                printDialog.PrintDocument(GraphicalPrintingEx, "Document");
                             }
                         }
                         else

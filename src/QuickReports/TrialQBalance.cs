@@ -463,7 +463,7 @@ namespace Dorleno.QuickReports
             {
                 K = Side + "DEBIT";
                 // A DBNull cell counts as 0, so several accounts can add into one group row.
-                D[K] = (decimal)(D[K] != DBNull.Value ? (decimal)D[K] : 0.0m) + Amount;
+                D[K] = (D[K] != DBNull.Value ? (decimal)D[K] : 0.0m) + Amount;
                 if (Side == "L")
                     LDT += Amount;
                 else
@@ -473,7 +473,7 @@ namespace Dorleno.QuickReports
             {
                 K = Side + "CREDIT";
                 Amount = Math.Abs(Amount);
-                D[K] = (decimal)(D[K] != DBNull.Value ? (decimal)D[K] : 0.0m) + Amount;
+                D[K] = (D[K] != DBNull.Value ? (decimal)D[K] : 0.0m) + Amount;
                 if (Side == "L")
                     LCT += Amount;
                 else

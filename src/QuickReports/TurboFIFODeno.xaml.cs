@@ -329,7 +329,7 @@ namespace Dorleno.QuickReports
         /// </summary>
         public void SetLocation(ReturnValue R)
         {
-            Location = (int)R.ID;
+            Location = R.ID;
 
             LocationName.Text = R.Name;
         }

@@ -115,7 +115,7 @@ public partial class GSTTSummary : Window
 		dGridColumn.FieldName = "LOCKED";
 		// A cell shows as ticked only for exactly "Y". Null, "N" or any other value shows
 		// unticked.
-		dGridColumn.GetBool = (DGridGetBool)((string b) => (b == "Y") ? true : false);
+		dGridColumn.GetBool = (string b) => (b == "Y") ? true : false;
 		dGridColumn.HorizontalContentAlignment = HorizontalAlignment.Center;
 		GSTSummary.Columns.Add(dGridColumn);
 		dGridColumn = new DGridColumn(DGridColumnType.CheckBox, GSTSummary);
@@ -124,7 +124,7 @@ public partial class GSTTSummary : Window
 		dGridColumn.Footer = "";
 		dGridColumn.ToolTip = "Reverse Charge Mechanism [ RCM ]";
 		dGridColumn.FieldName = "RCM";
-		dGridColumn.GetBool = (DGridGetBool)((string b) => (b == "Y") ? true : false);
+		dGridColumn.GetBool = (string b) => (b == "Y") ? true : false;
 		dGridColumn.HorizontalContentAlignment = HorizontalAlignment.Center;
 		GSTSummary.Columns.Add(dGridColumn);
 		dGridColumn = new DGridColumn(DGridColumnType.TextBox, GSTSummary);

@@ -25,7 +25,7 @@ namespace Dorleno
    {
     CompanyData = null;
     RestoreButton.IsEnabled = false;
-    string Result = Utility.FileExporer(this, true, "BAK");
+    string Result = Utility.FileExplorer(this, true, "BAK");
     if (!string.IsNullOrEmpty(Result))
     {
      FileName = "";

@@ -40,7 +40,7 @@ namespace Dorleno
                 RestoreButton.IsEnabled = false;
                 // An empty result means no file was chosen. The state reset above then stands: no
                 // company is selected and Restore is disabled.
-                string FullName = Utility.FileExporer(this, true, "BAK");
+                string FullName = Utility.FileExplorer(this, true, "BAK");
                 if (!string.IsNullOrEmpty(FullName))
                 {
                     FileName = "";

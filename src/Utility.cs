@@ -1074,7 +1074,7 @@ namespace Dorleno
             return b;
         }
 
-        public static string FileExporer(Window Owner = null, bool IsFile = false, string Extension = "")
+        public static string FileExplorer(Window Owner = null, bool IsFile = false, string Extension = "")
         {
             string FullPath = "";
             try

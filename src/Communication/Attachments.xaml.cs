@@ -295,9 +295,9 @@ namespace Dorleno.Communication
         {
             try
             {
-                // FileExporer with true is used as the open-file picker here; the call with false
+                // FileExplorer with true is used as the open-file picker here; the call with false
                 // in Copy_File is used to choose a folder.
-                string FileName = Utility.FileExporer(this, true, "*.*");
+                string FileName = Utility.FileExplorer(this, true, "*.*");
 
                 if (!string.IsNullOrEmpty(FileName))
                 {
@@ -536,7 +536,7 @@ namespace Dorleno.Communication
                     string DocName = Docs[DocList.SelectedIndex].Name + "." + Docs[DocList.SelectedIndex].Extension;
                     if (AlertBox.MessageBoxEx("Copy\n" + DocName + " ?", "Copy", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
-                        string Path = Utility.FileExporer(this, false, "");
+                        string Path = Utility.FileExplorer(this, false, "");
                         if (!string.IsNullOrEmpty(Path))
                         {
                             DocName = System.IO.Path.Combine(Path, DocName);

@@ -79,7 +79,7 @@ namespace Dorleno.Communication
                 FileName = "";
                 UploadFileName = "";
                 FilePath.Text = "";
-                FileName = Utility.FileExporer(this, true, "*.*");
+                FileName = Utility.FileExplorer(this, true, "*.*");
                 if (!string.IsNullOrEmpty(FileName))
                 {
                     // Not awaited, so Attach_File returns at once and any upload error is reported

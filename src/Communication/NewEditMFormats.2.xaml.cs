@@ -201,7 +201,7 @@ namespace Dorleno.Communication
         private void Select_Click(object sender, RoutedEventArgs e)
         {
             Message.Text = "";
-            FileName = Utility.FileExporer(this, true, "*");
+            FileName = Utility.FileExplorer(this, true, "*");
             Url.Text = FileName;
         }
 

@@ -200,7 +200,7 @@ public partial class NewEditMFormats : Window
     {
         Message.Text = "";
         // An empty result leaves FileName empty, so a later Upload does nothing.
-        FileName = Utility.FileExporer(this, true, "*");
+        FileName = Utility.FileExplorer(this, true, "*");
         Url.Text = FileName;
     }
 

@@ -29,7 +29,7 @@ namespace Dorleno.Communication
 
             try
             {
-                FileName = Utility.FileExporer(this, true, "BAK");
+                FileName = Utility.FileExplorer(this, true, "BAK");
 
                 if (!string.IsNullOrEmpty(FileName))
                 {

@@ -36,7 +36,7 @@ public partial class RestoreDocs : Window
         RestoreButton.IsEnabled = false;
         try
         {
-            FileName = Utility.FileExporer(this, true, "BAK");
+            FileName = Utility.FileExplorer(this, true, "BAK");
             if (!string.IsNullOrEmpty(FileName))
             {
                 BackupFile.Text = FileName;

@@ -83,7 +83,7 @@ namespace Dorleno.Communication
         {
             try
             {
-                string filename = Utility.FileExporer(this, true, "PDF");
+                string filename = Utility.FileExplorer(this, true, "PDF");
 
                 // A cancelled file dialog returns an empty name, which leaves any earlier
                 // attachment in place.

@@ -816,7 +816,7 @@ namespace Dorleno.Designers
             try
             {
                 // An empty path means the user cancelled, so nothing is changed.
-                string S = Utility.FileExporer(this,true,"GPF");
+                string S = Utility.FileExplorer(this,true,"GPF");
                 if(!string.IsNullOrEmpty(S))
                 {
                     // A file that StringToTables rejects leaves the current layout untouched. A

@@ -524,7 +524,7 @@ namespace Dorleno.Designers
         {
             try
             {
-                string FilePath = Utility.FileExporer(this, true, "TPF");
+                string FilePath = Utility.FileExplorer(this, true, "TPF");
                 if (string.IsNullOrEmpty(FilePath) == false)
                 {
                     string Text = System.IO.File.ReadAllText(FilePath);

@@ -705,7 +705,7 @@ namespace Dorleno.Goods
       {
         try
         {
-          string ImageFilePath = Utility.FileExporer(this, true);
+          string ImageFilePath = Utility.FileExplorer(this, true);
 
           if (!string.IsNullOrEmpty(ImageFilePath))
           {

@@ -60,7 +60,7 @@ namespace Dorleno.Goods
         {
             try
             {
-                String FilePath = Utility.FileExporer(this, true, "CSV");
+                String FilePath = Utility.FileExplorer(this, true, "CSV");
                 if(String.IsNullOrEmpty(FilePath) == false)
                 {
                     WriteMessage("");

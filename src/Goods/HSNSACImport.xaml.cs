@@ -62,7 +62,7 @@ namespace Dorleno.Goods
 		{
 			try
 			{
-				string file = Utility.FileExporer(this, true, "CSV");
+				string file = Utility.FileExplorer(this, true, "CSV");
 
 				if (!string.IsNullOrEmpty(file))
 				{

@@ -35,7 +35,7 @@ namespace Dorleno.Imports
         {
             try
             {
-                string filename = Utility.FileExporer(this, true, "CSV");
+                string filename = Utility.FileExplorer(this, true, "CSV");
                 if (!string.IsNullOrEmpty(filename))
                 {
                     ImportFile.Text = filename;

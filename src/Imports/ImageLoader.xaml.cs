@@ -53,7 +53,7 @@ namespace Dorleno.Imports
 
         private void File_Down(object sender, MouseButtonEventArgs e)
         {
-            string file = Utility.FileExporer(this, true, "");
+            string file = Utility.FileExplorer(this, true, "");
             if (!string.IsNullOrEmpty(file))
             {
                 // The content type from the extension is kept and reused as the upload's

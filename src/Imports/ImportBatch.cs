@@ -61,7 +61,7 @@ public partial class ImportBatch : Window, IComponentConnector
 	{
 		try
 		{
-			string text = Utility.FileExporer(this, true, "CSV");
+			string text = Utility.FileExplorer(this, true, "CSV");
 			if (!string.IsNullOrEmpty(text))
 			{
 				FileName = text;

@@ -47,7 +47,7 @@ namespace Dorleno.Imports
                 ImportButton.IsEnabled = false;
                 MissingButton.IsEnabled = false;
 
-                string Result = Utility.FileExporer(this, true, "CSV");
+                string Result = Utility.FileExplorer(this, true, "CSV");
                 if (!string.IsNullOrEmpty(Result))
                 {
                     FileName = Result;

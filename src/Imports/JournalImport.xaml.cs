@@ -59,7 +59,7 @@ namespace Dorleno.Imports
                 ImportButton.IsEnabled = false;
                 MissingButton.IsEnabled = false;
 
-                String Excel = Utility.FileExporer(this, true, "CSV");
+                String Excel = Utility.FileExplorer(this, true, "CSV");
 
                 // An empty path means no file was chosen, and FileName keeps its old value.
                 if (!String.IsNullOrEmpty(Excel))

@@ -132,7 +132,7 @@ namespace Dorleno.Imports
         {
             try
             {
-                string Path = Utility.FileExporer(this, true, "CSV");
+                string Path = Utility.FileExplorer(this, true, "CSV");
 
                 if(!string.IsNullOrEmpty(Path))
                 {

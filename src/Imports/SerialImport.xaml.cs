@@ -144,7 +144,7 @@ namespace Dorleno.Imports
         {
             try
             {
-                string FileName = Utility.FileExporer(this, true, "CSV");
+                string FileName = Utility.FileExplorer(this, true, "CSV");
                 if (!string.IsNullOrEmpty(FileName))
                 {
                     // All action buttons are turned off so no step can run on old or half-read

@@ -58,7 +58,7 @@ public partial class StockImport : Window
     {
         try
         {
-            string fileName = Utility.FileExporer(this, true, "CSV");
+            string fileName = Utility.FileExplorer(this, true, "CSV");
             if (!string.IsNullOrEmpty(fileName))
             {
                 FileName = fileName;

@@ -43,7 +43,7 @@ public partial class TransImport : Window
             // file.
             ImportButton.IsEnabled = false;
             MissingButton.IsEnabled = false;
-            string fileName = Utility.FileExporer(this, true, "CSV");
+            string fileName = Utility.FileExplorer(this, true, "CSV");
             if (!string.IsNullOrEmpty(fileName))
             {
                 FileName = fileName;

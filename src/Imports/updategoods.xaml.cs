@@ -241,7 +241,7 @@ namespace Dorleno.Imports
                 StartWait();
                 // A cancelled dialog returns an empty name, which leaves the previous file, table
                 // and button state untouched.
-                string FileName = Utility.FileExporer(this, true, "CSV");
+                string FileName = Utility.FileExplorer(this, true, "CSV");
                 if (!String.IsNullOrEmpty(FileName))
                 {
                     FBox.Text = FileName;

@@ -82,7 +82,7 @@ namespace Dorleno.Miscellaneous
 
         private void Select_Click(object sender, RoutedEventArgs e)
         {
-            string img=Utility.FileExporer(this, true, "");
+            string img=Utility.FileExplorer(this, true, "");
             if(!string.IsNullOrEmpty(img))
             {
                 FullPath = img;

@@ -78,7 +78,7 @@ namespace Dorleno.Miscellaneous
 
         private void Select_Click(object sender, RoutedEventArgs e)
         {
-            string _FullPath = Utility.FileExporer(this, true, "");
+            string _FullPath = Utility.FileExplorer(this, true, "");
             // An empty result leaves the current image and path as they were and saves nothing.
             if (!string.IsNullOrEmpty(_FullPath))
             {

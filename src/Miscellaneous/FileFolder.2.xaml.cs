@@ -41,7 +41,7 @@ namespace Dorleno.Miscellaneous
 
         public void GetFolder()
         {
-            string fileExporer = Utility.FileExporer((Window)this, false);
+            string fileExporer = Utility.FileExplorer((Window)this, false);
             // An empty result, such as a cancelled browse, keeps the current folder text.
             if (string.IsNullOrEmpty(fileExporer))
                 return;

@@ -49,7 +49,7 @@ namespace Dorleno.Miscellaneous
 
         public void GetFolder()
         {
-            string message = Utility.FileExporer(this);
+            string message = Utility.FileExplorer(this);
 
             // An empty result keeps the current folder text.
             if (!string.IsNullOrEmpty(message))

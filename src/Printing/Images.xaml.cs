@@ -99,7 +99,7 @@ namespace Dorleno.Printing
         private void Add_Click(object sender, System.Windows.RoutedEventArgs e)
 		{
             // Saves only when a file was picked, and reloads only when the save returned an ID.
-            string FileName = Utility.FileExporer(this, true);
+            string FileName = Utility.FileExplorer(this, true);
             if (!string.IsNullOrEmpty(FileName))
             {
                 int ID = SaveImage(FileName);

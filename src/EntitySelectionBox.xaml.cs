@@ -406,27 +406,27 @@ namespace Dorleno {
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.Account = retParams.ID; }
             break;
             case EntitySelectionBoxType.Charge:
-               var window2 = new Accounts.ChargeSelection { RetParams = retParams };
+               var chargeSelection = new Accounts.ChargeSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.Charge;
-               if(ParentWindow != null) window2.Owner = ParentWindow;
-               window2.ShowDialog();
+               if(ParentWindow != null) chargeSelection.Owner = ParentWindow;
+               chargeSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.Charge = retParams.ID; }
             break;
             case EntitySelectionBoxType.AccountGroup:
-               var window3 = new Accounts.AccountGroupSelection { RetParams = retParams };
+               var accountGroupSelection = new Accounts.AccountGroupSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.AccountGroup;
-               if(ParentWindow != null) window3.Owner = ParentWindow;
-               window3.ShowDialog();
+               if(ParentWindow != null) accountGroupSelection.Owner = ParentWindow;
+               accountGroupSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.AccountGroup = retParams.ID; }
             break;
             case EntitySelectionBoxType.Goods:
-               var window4 = new Goods.GoodsSelection { RetParams = retParams };
+               var goodsSelection = new Goods.GoodsSelection { RetParams = retParams };
                // Goods always starts from the current ID, never from a session value. It is given
                // a fresh SubDocument rather than the box's own SubDocument.
                retParams.ID = ID;
                retParams.SubDocument = new SubDocument { };
-               if(ParentWindow != null) window4.Owner = ParentWindow;
-               window4.ShowDialog();
+               if(ParentWindow != null) goodsSelection.Owner = ParentWindow;
+               goodsSelection.ShowDialog();
                if(!retParams.Cancelled) {
                   ID = retParams.ID;
                   EntityName = retParams.Name;
@@ -437,10 +437,10 @@ namespace Dorleno {
                } // if
             break;
             case EntitySelectionBoxType.PriceCategory:
-               var window5 = new PriceCategory.PriceCategorySelection { RetParams = retParams };
+               var priceCategorySelection = new PriceCategory.PriceCategorySelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window5.Owner = ParentWindow;
-               window5.ShowDialog();
+               if(ParentWindow != null) priceCategorySelection.Owner = ParentWindow;
+               priceCategorySelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Route:
@@ -480,24 +480,24 @@ namespace Dorleno {
                }
             break;
             case EntitySelectionBoxType.PaymentTerm:
-               var window6 = new PaymentTerm.PaymentTermSelection { RetParams = retParams };
+               var paymentTermSelection = new PaymentTerm.PaymentTermSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.PaymentTerm;
-               if(ParentWindow != null) window6.Owner = ParentWindow;
-               window6.ShowDialog();
+               if(ParentWindow != null) paymentTermSelection.Owner = ParentWindow;
+               paymentTermSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.PaymentTerm = retParams.ID; }
             break;
             case EntitySelectionBoxType.ShipMethod:
-               var window7 = new Transporter.ShipMethodSelection { RetParams = retParams };
+               var shipMethodSelection = new Transporter.ShipMethodSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.ShipMethod;
-               if(ParentWindow != null) window7.Owner = ParentWindow;
-               window7.ShowDialog();
+               if(ParentWindow != null) shipMethodSelection.Owner = ParentWindow;
+               shipMethodSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.ShipMethod = retParams.ID; }
             break;
             case EntitySelectionBoxType.Transporter:
-               var window8 = new Transporter.TransporterSelection { RetParams = retParams };
+               var transporterSelection = new Transporter.TransporterSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.Transporter;
-               if(ParentWindow != null) window8.Owner = ParentWindow;
-               window8.ShowDialog();
+               if(ParentWindow != null) transporterSelection.Owner = ParentWindow;
+               transporterSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.Transporter = retParams.ID; }
             break;
             case EntitySelectionBoxType.State:
@@ -515,119 +515,119 @@ namespace Dorleno {
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; EntityCode = retParams.Code; SessionData.State = retParams.ID; }
             break;
             case EntitySelectionBoxType.MainTax:
-               var window9 = new TaxationClasses.MainTaxSelection { RetParams = retParams };
+               var mainTaxSelection = new TaxationClasses.MainTaxSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.MainTax;
-               if(ParentWindow != null) window9.Owner = ParentWindow;
-               window9.ShowDialog();
+               if(ParentWindow != null) mainTaxSelection.Owner = ParentWindow;
+               mainTaxSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; Rate = retParams.Rate; AccountSet = retParams.AccountSet; SessionData.MainTax = retParams.ID; }
             break;
             case EntitySelectionBoxType.HSN:
-               var window10 = new Goods.HSNSelection { RetParams = retParams };
+               var hSNSelection = new Goods.HSNSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.HSN;
-               if(ParentWindow != null) window10.Owner = ParentWindow;
-               window10.ShowDialog();
+               if(ParentWindow != null) hSNSelection.Owner = ParentWindow;
+               hSNSelection.ShowDialog();
                if(!retParams.Cancelled) { MainTax = retParams.MainTax; ID = retParams.ID; EntityName = retParams.Name; SessionData.HSN = retParams.ID; }
             break;
             case EntitySelectionBoxType.Country:
-               var window11 = new CountryState.CountrySelection { RetParams = retParams };
+               var countrySelection = new CountryState.CountrySelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window11.Owner = ParentWindow;
-               window11.ShowDialog();
+               if(ParentWindow != null) countrySelection.Owner = ParentWindow;
+               countrySelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.GoodsGroup:
-               var window12 = new Goods.GoodsGroupSelection { RetParams = retParams };
+               var goodsGroupSelection = new Goods.GoodsGroupSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.GoodsGroup;
-               if(ParentWindow != null) window12.Owner = ParentWindow;
-               window12.ShowDialog();
+               if(ParentWindow != null) goodsGroupSelection.Owner = ParentWindow;
+               goodsGroupSelection.ShowDialog();
                if(!retParams.Cancelled) { HSN = retParams.HSN; ID = retParams.ID; EntityName = retParams.Name; SessionData.GoodsGroup = retParams.ID; }
             break;
             case EntitySelectionBoxType.Manufacturer:
-               var window13 = new Goods.ManufacturerSelection { RetParams = retParams };
+               var manufacturerSelection = new Goods.ManufacturerSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.GoodsCompany;
-               if(ParentWindow != null) window13.Owner = ParentWindow;
-               window13.ShowDialog();
+               if(ParentWindow != null) manufacturerSelection.Owner = ParentWindow;
+               manufacturerSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.GoodsCompany = retParams.ID; }
             break;
             case EntitySelectionBoxType.UQC:
-               var window14 = new Goods.UQCSelection { RetParams = retParams };
+               var uQCSelection = new Goods.UQCSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.UQC;
-               if(ParentWindow != null) window14.Owner = ParentWindow;
-               window14.ShowDialog();
+               if(ParentWindow != null) uQCSelection.Owner = ParentWindow;
+               uQCSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.UQC = retParams.ID; }
             break;
             case EntitySelectionBoxType.Unit:
-               var window15 = new Goods.UnitSelection { RetParams = retParams };
+               var unitSelection = new Goods.UnitSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.Unit;
-               if(ParentWindow != null) window15.Owner = ParentWindow;
-               window15.ShowDialog();
+               if(ParentWindow != null) unitSelection.Owner = ParentWindow;
+               unitSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.Unit = retParams.ID; }
             break;
             case EntitySelectionBoxType.PCT:
-               var window16 = new Goods.PCTSelection { RetParams = retParams };
+               var pCTSelection = new Goods.PCTSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.PCT;
-               if(ParentWindow != null) window16.Owner = ParentWindow;
-               window16.ShowDialog();
+               if(ParentWindow != null) pCTSelection.Owner = ParentWindow;
+               pCTSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.PCT = retParams.ID; }
             break;
             case EntitySelectionBoxType.AccountSet:
-               var window17 = new Goods.AccountSetSelection { RetParams = retParams };
+               var accountSetSelection = new Goods.AccountSetSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window17.Owner = ParentWindow;
-               window17.ShowDialog();
+               if(ParentWindow != null) accountSetSelection.Owner = ParentWindow;
+               accountSetSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Property:
-               var window18 = new PropertySystem.PropertySelection { RetParams = retParams };
+               var propertySelection = new PropertySystem.PropertySelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window18.Owner = ParentWindow;
-               window18.ShowDialog();
+               if(ParentWindow != null) propertySelection.Owner = ParentWindow;
+               propertySelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Item:
-               var window19 = new Goods.ItemSelection { RetParams = retParams };
+               var itemSelection = new Goods.ItemSelection { RetParams = retParams };
                // The item list is scoped by the Goods, GoodsName and Type already set on the box.
                retParams.ID = ID;
                retParams.Goods = Goods;
                retParams.GoodsName = GoodsName;
                retParams.Type = Type;
-               if(ParentWindow != null) window19.Owner = ParentWindow;
-               window19.ShowDialog();
+               if(ParentWindow != null) itemSelection.Owner = ParentWindow;
+               itemSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Relation:
-               var window20 = new TaxationClasses.RelationSelection { RetParams = retParams };
+               var relationSelection = new TaxationClasses.RelationSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window20.Owner = ParentWindow;
-               window20.ShowDialog();
+               if(ParentWindow != null) relationSelection.Owner = ParentWindow;
+               relationSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.CountryType:
-               var window21 = new CountryState.CountryTypeSelection { RetParams = retParams };
+               var countryTypeSelection = new CountryState.CountryTypeSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window21.Owner = ParentWindow;
-               window21.ShowDialog();
+               if(ParentWindow != null) countryTypeSelection.Owner = ParentWindow;
+               countryTypeSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.StateType:
-               var window22 = new CountryState.StateTypeSelection { RetParams = retParams };
+               var stateTypeSelection = new CountryState.StateTypeSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window22.Owner = ParentWindow;
-               window22.ShowDialog();
+               if(ParentWindow != null) stateTypeSelection.Owner = ParentWindow;
+               stateTypeSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Narration:
-               var window23 = new Miscellaneous.NarrationSelection { RetParams = retParams };
+               var narrationSelection = new Miscellaneous.NarrationSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window23.Owner = ParentWindow;
-               window23.ShowDialog();
+               if(ParentWindow != null) narrationSelection.Owner = ParentWindow;
+               narrationSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Series:
-               var window24 = new Miscellaneous.SeriesSelection { RetParams = retParams };
+               var seriesSelection = new Miscellaneous.SeriesSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window24.Owner = ParentWindow;
-               window24.ShowDialog();
+               if(ParentWindow != null) seriesSelection.Owner = ParentWindow;
+               seriesSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.People:
@@ -655,36 +655,36 @@ namespace Dorleno {
                }
             break;
             case EntitySelectionBoxType.NameTable:
-               var window25 = new Miscellaneous.NameTableSelection { RetParams = retParams };
+               var nameTableSelection = new Miscellaneous.NameTableSelection { RetParams = retParams };
                retParams.ID = ID;
                retParams.NameTable = NameTable;
 
-               if(ParentWindow != null) window25.Owner = ParentWindow;
-               window25.ShowDialog();
+               if(ParentWindow != null) nameTableSelection.Owner = ParentWindow;
+               nameTableSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Role:
-               var window26 = new Users.RoleSelection { RetParams = retParams };
+               var roleSelection = new Users.RoleSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window26.Owner = ParentWindow;
-               window26.ShowDialog();
+               if(ParentWindow != null) roleSelection.Owner = ParentWindow;
+               roleSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.PrintForm:
-               var window27 = new Designers.PrintFormSelection { RetParams = retParams };
+               var printFormSelection = new Designers.PrintFormSelection { RetParams = retParams };
                retParams.ID = ID;
                // Report and Document must be set first; they pass the print form context.
                retParams.Report = Report;
                retParams.Document = Document;
-               if(ParentWindow != null) window27.Owner = ParentWindow;
-               window27.ShowDialog();
+               if(ParentWindow != null) printFormSelection.Owner = ParentWindow;
+               printFormSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.SupplyType:
-               var window28 = new TaxationClasses.SupplyTypeSelection { RetParams = retParams };
+               var supplyTypeSelection = new TaxationClasses.SupplyTypeSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window28.Owner = ParentWindow;
-               window28.ShowDialog();
+               if(ParentWindow != null) supplyTypeSelection.Owner = ParentWindow;
+               supplyTypeSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Consultant:
@@ -702,24 +702,24 @@ namespace Dorleno {
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Movement:
-               var window29 = new Miscellaneous.MovementSelection { RetParams = retParams };
+               var movementSelection = new Miscellaneous.MovementSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window29.Owner = ParentWindow;
-               window29.ShowDialog();
+               if(ParentWindow != null) movementSelection.Owner = ParentWindow;
+               movementSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Rule:
-               var window30 = new TaxationClasses.RuleSelection { RetParams = retParams };
+               var ruleSelection = new TaxationClasses.RuleSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window30.Owner = ParentWindow;
-               window30.ShowDialog();
+               if(ParentWindow != null) ruleSelection.Owner = ParentWindow;
+               ruleSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.TaxAdjustment:
-               var window31 = new TaxationClasses.AdjustmentSelection { RetParams = retParams };
+               var adjustmentSelection = new TaxationClasses.AdjustmentSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window31.Owner = ParentWindow;
-               window31.ShowDialog();
+               if(ParentWindow != null) adjustmentSelection.Owner = ParentWindow;
+               adjustmentSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.PointsCard:
@@ -745,117 +745,117 @@ namespace Dorleno {
                }
             break;
             case EntitySelectionBoxType.DocumentName:
-               var window32 = new Designers.DocNameSelection { RetParams = retParams };
+               var docNameSelection = new Designers.DocNameSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window32.Owner = ParentWindow;
-               window32.ShowDialog();
+               if(ParentWindow != null) docNameSelection.Owner = ParentWindow;
+               docNameSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.JWPBNList:
-               var window33 = new Miscellaneous.JWPBSelection { RetParams = retParams };
+               var jWPBSelection = new Miscellaneous.JWPBSelection { RetParams = retParams };
                retParams.ID = ID;
                retParams.JWPBNType = JWPBNType;
-               if(ParentWindow != null) window33.Owner = ParentWindow;
-               window33.ShowDialog();
+               if(ParentWindow != null) jWPBSelection.Owner = ParentWindow;
+               jWPBSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.WorkOrder:
-               var window34 = new Miscellaneous.WorkOrderSelection { RetParams = retParams };
+               var workOrderSelection = new Miscellaneous.WorkOrderSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window34.Owner = ParentWindow;
-               window34.ShowDialog();
+               if(ParentWindow != null) workOrderSelection.Owner = ParentWindow;
+               workOrderSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; People = retParams.People; }
             break;
             case EntitySelectionBoxType.EWAYIOVCList:
-               var window35 = new Miscellaneous.EWAYIOVCSelection { RetParams = retParams };
+               var eWAYIOVCSelection = new Miscellaneous.EWAYIOVCSelection { RetParams = retParams };
                retParams.ID = ID;
                retParams.EWAYIOVCType = EWAYIOVCType;
-               if(ParentWindow != null) window35.Owner = ParentWindow;
-               window35.ShowDialog();
+               if(ParentWindow != null) eWAYIOVCSelection.Owner = ParentWindow;
+               eWAYIOVCSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.InvoiceType:
-               var window36 = new Miscellaneous.InvoiceTypeSelection { RetParams = retParams };
+               var invoiceTypeSelection = new Miscellaneous.InvoiceTypeSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window36.Owner = ParentWindow;
-               window36.ShowDialog();
+               if(ParentWindow != null) invoiceTypeSelection.Owner = ParentWindow;
+               invoiceTypeSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Operator:
-               var window37 = new Users.UserSelection { RetParams = retParams };
+               var userSelection = new Users.UserSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window37.Owner = ParentWindow;
-               window37.ShowDialog();
+               if(ParentWindow != null) userSelection.Owner = ParentWindow;
+               userSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Production:
-               var window38 = new Miscellaneous.ProductionSelection { RetParams = retParams };
+               var productionSelection = new Miscellaneous.ProductionSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window38.Owner = ParentWindow;
-               window38.ShowDialog();
+               if(ParentWindow != null) productionSelection.Owner = ParentWindow;
+               productionSelection.ShowDialog();
                if(!retParams.Cancelled) {
                   ID = retParams.ID; EntityName = retParams.Name; Goods = retParams.Goods; Batch = retParams.Batch; Started = retParams.Started;
                   Ended = retParams.Ended; IsApproved = retParams.IsApproved; Location = retParams.Location; }
             break;
             case EntitySelectionBoxType.Machine:
-               var window39 = new Miscellaneous.MachineSelection { RetParams = retParams };
+               var machineSelection = new Miscellaneous.MachineSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window39.Owner = ParentWindow;
-               window39.ShowDialog();
+               if(ParentWindow != null) machineSelection.Owner = ParentWindow;
+               machineSelection.ShowDialog();
                if(!retParams.Cancelled) {
                   ID = retParams.ID; EntityName = retParams.Name; Location = retParams.Location; }
             break;
             case EntitySelectionBoxType.Foreman:
-               var window40 = new Miscellaneous.ForemanSelection { RetParams = retParams };
+               var foremanSelection = new Miscellaneous.ForemanSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window40.Owner = ParentWindow;
-               window40.ShowDialog();
+               if(ParentWindow != null) foremanSelection.Owner = ParentWindow;
+               foremanSelection.ShowDialog();
                if(!retParams.Cancelled) {
                   ID = retParams.ID; EntityName = retParams.Name; Location = retParams.Location; }
             break;
             case EntitySelectionBoxType.PricingPolicy:
-               var window41 = new Miscellaneous.PricingPolicySelection { RetParams = retParams };
+               var pricingPolicySelection = new Miscellaneous.PricingPolicySelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window41.Owner = ParentWindow;
-               window41.ShowDialog();
+               if(ParentWindow != null) pricingPolicySelection.Owner = ParentWindow;
+               pricingPolicySelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Budgets:
-               var window42 = new OtherReports.BudgetSelection { RetParams = retParams };
+               var budgetSelection = new OtherReports.BudgetSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window42.Owner = ParentWindow;
-               window42.ShowDialog();
+               if(ParentWindow != null) budgetSelection.Owner = ParentWindow;
+               budgetSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Brand:
-               var window43 = new Goods.BrandSelection { RetParams = retParams };
+               var brandSelection = new Goods.BrandSelection { RetParams = retParams };
                // Brand and SaleType share the same dialog. "B" or "S" in Type selects which list
                // it shows, and SaleType also passes Document.
                retParams.Type = "B";
                retParams.ID = ID;
-               if(ParentWindow != null) window43.Owner = ParentWindow;
-               window43.ShowDialog();
+               if(ParentWindow != null) brandSelection.Owner = ParentWindow;
+               brandSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.SaleType:
-               var window44 = new Goods.BrandSelection { RetParams = retParams };
+               var saleTypeSelection = new Goods.BrandSelection { RetParams = retParams };
                retParams.Type = "S";
                retParams.ID = ID;
                retParams.Document = Document;
-               if(ParentWindow != null) window44.Owner = ParentWindow;
-               window44.ShowDialog();
+               if(ParentWindow != null) saleTypeSelection.Owner = ParentWindow;
+               saleTypeSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.Transaction:
-               var window45 = new Documents.TranSelection { RetParams = retParams };
+               var tranSelection = new Documents.TranSelection { RetParams = retParams };
                retParams.ID = ID;
                retParams.Document = Document;
                // Warehouse and WarehouseName are passed so the transaction list can be filtered by
                // them.
                retParams.Warehouse = Warehouse;
                retParams.WarehouseName = WarehouseName;
-               if(ParentWindow != null) window45.Owner = ParentWindow;
-               window45.ShowDialog();
+               if(ParentWindow != null) tranSelection.Owner = ParentWindow;
+               tranSelection.ShowDialog();
                if(!retParams.Cancelled) {
                   ID = retParams.ID;
                   Date = retParams.Date;
@@ -867,35 +867,35 @@ namespace Dorleno {
                }
             break;
             case EntitySelectionBoxType.Till:
-               var window46 = new Miscellaneous.TillSelection { RetParams = retParams };
+               var tillSelection = new Miscellaneous.TillSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window46.Owner = ParentWindow;
-               window46.ShowDialog();
+               if(ParentWindow != null) tillSelection.Owner = ParentWindow;
+               tillSelection.ShowDialog();
                if(!retParams.Cancelled) {
                   ID = retParams.ID; EntityName = retParams.Name; Location = retParams.Location; }
             break;
             case EntitySelectionBoxType.BOM:
-               var window47 = new Miscellaneous.ProdBOMSelection { RetParams = retParams };
+               var prodBOMSelection = new Miscellaneous.ProdBOMSelection { RetParams = retParams };
                // Type and Goods narrow the BOM list. The pick writes Goods and Batch back.
                retParams.Type = Type;
                retParams.Goods = Goods;
                retParams.ID = ID;
-               if(ParentWindow != null) window47.Owner = ParentWindow;
-               window47.ShowDialog();
+               if(ParentWindow != null) prodBOMSelection.Owner = ParentWindow;
+               prodBOMSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; Goods = retParams.Goods; Batch = retParams.Batch; }
             break;
             case EntitySelectionBoxType.SMSalesman:
-               var window48 = new SalesTeam.SMSalesmanSelection { RetParams = retParams };
+               var sMSalesmanSelection = new SalesTeam.SMSalesmanSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window48.Owner = ParentWindow;
-               window48.ShowDialog();
+               if(ParentWindow != null) sMSalesmanSelection.Owner = ParentWindow;
+               sMSalesmanSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.SMRegion:
-               var window49 = new SalesTeam.RegionSelection { RetParams = retParams };
+               var regionSelection = new SalesTeam.RegionSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) window49.Owner = ParentWindow;
-               window49.ShowDialog();
+               if(ParentWindow != null) regionSelection.Owner = ParentWindow;
+               regionSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.SMCity:
@@ -903,14 +903,14 @@ namespace Dorleno {
             case EntitySelectionBoxType.SMPartner:
             case EntitySelectionBoxType.Location:
                retParams.ID = ID;
-               Window window50 = EntityType switch {
+               Window selectionWindow = EntityType switch {
                   EntitySelectionBoxType.SMCity => new SalesTeam.CitySelection { RetParams = retParams },
                   EntitySelectionBoxType.SMRoute => new SalesTeam.SMRouteSelection { RetParams = retParams },
                   EntitySelectionBoxType.SMPartner => new SalesTeam.PartnerSelection { RetParams = retParams },
                   _ => new Locations.LocationSelection { RetParams = retParams }
                };
-               if(ParentWindow != null) window50.Owner = ParentWindow;
-               window50.ShowDialog();
+               if(ParentWindow != null) selectionWindow.Owner = ParentWindow;
+               selectionWindow.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
          }

@@ -548,7 +548,7 @@ namespace Dorleno.Documents
                 {
 
                     case "Allocation":
-                        BO.Allocation = (decimal)grid.NumberBox.Amount;
+                        BO.Allocation = grid.NumberBox.Amount;
                         UpdateDisplay();
                         break;
 
@@ -556,10 +556,10 @@ namespace Dorleno.Documents
 
                         if (BO.Balance > 0)
                         {
-                            if ((decimal)grid.NumberBox.Amount <= 100)
+                            if (grid.NumberBox.Amount <= 100)
                             {
-                                BO.Percent = (decimal)grid.NumberBox.Amount;
-                                BO.Discount = Rounding.GetRounded((decimal)((decimal)BO.Balance * BO.Percent / 100), Settings.Global.DiscountRoundOff);
+                                BO.Percent = grid.NumberBox.Amount;
+                                BO.Discount = Rounding.GetRounded(BO.Balance * BO.Percent / 100, Settings.Global.DiscountRoundOff);
                                 UpdateDisplay();
                             }
                         }
@@ -570,10 +570,10 @@ namespace Dorleno.Documents
 
                         if (BO.Balance > 0)
                         {
-                            if ((decimal)grid.NumberBox.Amount <= BO.Balance)
+                            if (grid.NumberBox.Amount <= BO.Balance)
                             {
-                                BO.Discount = (decimal)grid.NumberBox.Amount;
-                                BO.Percent = Rounding.GetRounded((decimal)(BO.Discount * 100 / BO.Balance), Settings.Global.DiscountRoundOff);
+                                BO.Discount = grid.NumberBox.Amount;
+                                BO.Percent = Rounding.GetRounded(BO.Discount * 100 / BO.Balance, Settings.Global.DiscountRoundOff);
                                 UpdateDisplay();
 
                             }

@@ -482,8 +482,8 @@ namespace Dorleno.Documents
             }
             else
             {
-                ((DGridColumn)FinGrid.GetColumn("Debit")).Footer = Debit.ToString(Settings.Global.NumberFormat);
-                ((DGridColumn)FinGrid.GetColumn("Credit")).Footer = Credit.ToString(Settings.Global.NumberFormat);
+                FinGrid.GetColumn("Debit").Footer = Debit.ToString(Settings.Global.NumberFormat);
+                FinGrid.GetColumn("Credit").Footer = Credit.ToString(Settings.Global.NumberFormat);
             }
 
             // Net is debit minus credit for a journal. A receipt flips the sign, so Net is the

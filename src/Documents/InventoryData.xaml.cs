@@ -240,7 +240,7 @@ namespace Dorleno.Documents
             bool R = false;
             this.Message.Visibility = Visibility.Visible;
             this.Wait.StartWait();
-            SqlConnection Connection = (SqlConnection)null;
+            SqlConnection Connection = null;
             try
             {
                 Connection = await ConnectionString.GetConnectionAsync();
@@ -264,7 +264,7 @@ namespace Dorleno.Documents
                     Decimal num2 = (Decimal)dataRow["AMOUNT"];
                     if (num1 > 0M && num2 > 0M)
                         newValue = Rounding.GetRounded(num2 / num1, Settings.Global.RateRoundOff);
-                    dataRow["RATE"] = (object)newValue;
+                    dataRow["RATE"] = newValue;
                 }
                 R = true;
             }

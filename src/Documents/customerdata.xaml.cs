@@ -132,7 +132,7 @@ namespace Dorleno.Documents
                 // Order matters: the ID is set first, ReadData loads that customer, PeopleSelected
                 // applies it to the document, and only then is the mobile box refreshed from the
                 // document's phone.
-                this.GenBox.People.ID = (int)this.People.ID;
+                this.GenBox.People.ID = this.People.ID;
                 this.GenBox.People.ReadData();
                 this.GenBox.PeopleSelected();
                 this.Mobile.Text = this.GenBox.AddressPanel.Phone.Text;
@@ -155,7 +155,7 @@ namespace Dorleno.Documents
                     // Same order as SetPeople; afterwards the customer box mirrors whichever
                     // customer GenBox holds once the card is applied, or is cleared when it holds
                     // none.
-                    this.GenBox.Card.ID = (int)this.Card.ID;
+                    this.GenBox.Card.ID = this.Card.ID;
                     this.GenBox.Card.ReadData();
                     this.GenBox.CardSelected();
 
@@ -189,7 +189,7 @@ namespace Dorleno.Documents
                 {
                     // A consultant does not affect the name panel or the mobile box, so only
                     // GenBox is updated.
-                    this.GenBox.Consultant.ID = (int)this.Consultant.ID;
+                    this.GenBox.Consultant.ID = this.Consultant.ID;
                     this.GenBox.Consultant.ReadData();
                 }
                 catch (Exception ex)

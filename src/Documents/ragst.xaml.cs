@@ -222,7 +222,7 @@ namespace Dorleno.Documents
                         NEAdv.AdvanceGST = this.AdvanceGST;
                         // The edit dialog works on the grid's current DataRow in place, so a
                         // refresh is all that is needed afterwards.
-                        NEAdv.CurrentRow = (DataRow)RAGrid.GetCurrentDataRow();
+                        NEAdv.CurrentRow = RAGrid.GetCurrentDataRow();
                         NEAdv.Owner = this;
                         NEAdv.ShowDialog();
                         if (!NEAdv.IsCancelled)

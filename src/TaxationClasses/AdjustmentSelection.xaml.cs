@@ -53,7 +53,7 @@ public partial class AdjustmentSelection : Window
 		dGridColumn.Footer = "";
 		dGridColumn.FieldName = "INOUT";
 		// Only "I" means inwards. Every other value, null included, is shown as outwards.
-		dGridColumn.CoerceString = (DGridCoerceString)((string g) => (!(g == "I")) ? "Outwards Tax" : "Inwards Tax");
+		dGridColumn.CoerceString = (string g) => (!(g == "I")) ? "Outwards Tax" : "Inwards Tax";
 		AdjustGrid.Columns.Add(dGridColumn);
 		dGridColumn = new DGridColumn(DGridColumnType.TextBox, AdjustGrid);
 		dGridColumn.DataType = DGridDataType.String;
@@ -61,7 +61,7 @@ public partial class AdjustmentSelection : Window
 		dGridColumn.Footer = "";
 		dGridColumn.FieldName = "CHANGE";
 		// Only "I" means increase. Every other value is shown as decrease.
-		dGridColumn.CoerceString = (DGridCoerceString)((string g) => (!(g == "I")) ? "Decrease" : "Increase");
+		dGridColumn.CoerceString = (string g) => (!(g == "I")) ? "Decrease" : "Increase";
 		AdjustGrid.Columns.Add(dGridColumn);
 		dGridColumn = new DGridColumn(DGridColumnType.TextBox, AdjustGrid);
 		dGridColumn.DataType = DGridDataType.Integer;

@@ -1575,18 +1575,18 @@ namespace Dorleno.Documents
                         if (Settings.CountryId != Country.ID)
                         {
                             if (AdvanceGST.SupplyTypeID != SupplyTypeID.EXPORT)
-                                throw new DorlenoException("Supply Type is not " + SupplyType.GetSupplyTypeObject(4).Description + " !");
+                                throw new DorlenoException("Supply Type is not " + SupplyType.GetSupplyTypeObject((int)SupplyTypeID.EXPORT).Description + " !");
                         }
                         else
                         {
                             if (State.ID == 0) throw new DorlenoException(Settings.Global.StateType + " is not selected !");
                             if (State.ID == Settings.StateId)
                             {
-                                if (AdvanceGST.SupplyTypeID != SupplyTypeID.INTRASTATE) throw new DorlenoException("Supply Type is not " + SupplyType.GetSupplyTypeObject(2).Description + " !");
+                                if (AdvanceGST.SupplyTypeID != SupplyTypeID.INTRASTATE) throw new DorlenoException("Supply Type is not " + SupplyType.GetSupplyTypeObject((int)SupplyTypeID.INTRASTATE).Description + " !");
                             }
                             else
                             {
-                                if (AdvanceGST.SupplyTypeID == SupplyTypeID.INTRASTATE) throw new DorlenoException("Supply Type can not be " + SupplyType.GetSupplyTypeObject(2).Description + " !");
+                                if (AdvanceGST.SupplyTypeID == SupplyTypeID.INTRASTATE) throw new DorlenoException("Supply Type can not be " + SupplyType.GetSupplyTypeObject((int)SupplyTypeID.INTRASTATE).Description + " !");
                             }
                         }
                     }

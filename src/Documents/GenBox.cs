@@ -208,7 +208,7 @@ namespace Dorleno.Documents
                 Connection = await ConnectionString.GetConnectionAsync();
 
                 // Set Supply Type...first time
-                SetSupplyType(2);
+                SetSupplyType((int)SupplyTypeID.INTRASTATE);
 
                 // Set Date
                 DocDate.OriginalDate = Settings.Today;

@@ -621,7 +621,7 @@ namespace Dorleno
         /// Repositioning is skipped when there are no rows, since there is no current key to return
         /// to. The grid still repaints.
         /// </summary>
-        public void RepostionRefresh()
+        public void RepositionRefresh()
         {
             if (HasRows())
             {
@@ -631,7 +631,7 @@ namespace Dorleno
             }
             RefreshGrid();
         }
-        public void RepostionDelete()
+        public void RepositionDelete()
         {
             var B = (SQLBrowse)BrowseData;
             DGridRedraw R = new DGridRedraw(this, "", DGridRedrawReason.Delete);
@@ -647,7 +647,7 @@ namespace Dorleno
         }
         public void ReadSQLDataAndRefreshGrid()
         {
-            RepostionRefresh();
+            RepositionRefresh();
         }
         public DataTable GetTable()
         {
@@ -2204,7 +2204,7 @@ namespace Dorleno
 
         private void GridRefresh(object sender, MouseButtonEventArgs e)
         {
-            RepostionRefresh();
+            RepositionRefresh();
         }
 
         private void MoveRight(object sender, MouseButtonEventArgs e)

@@ -156,7 +156,7 @@ namespace Dorleno.Accounts
 				if (wnd.LastID > 0)
 					 AccountGroupGrid.RepositionNew(wnd.LastID.ToString());
 				else
-					 AccountGroupGrid.RepostionRefresh();
+					 AccountGroupGrid.RepositionRefresh();
 			}
 			catch(Exception ex)
 			{

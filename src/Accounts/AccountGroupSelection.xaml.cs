@@ -187,7 +187,7 @@ namespace Dorleno.Accounts
                 }
                 else
                 {
-                    AccountGroupGrid.RepostionRefresh();
+                    AccountGroupGrid.RepositionRefresh();
                 }
             }
             catch (Exception E)

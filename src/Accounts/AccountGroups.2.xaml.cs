@@ -340,7 +340,7 @@ namespace Dorleno.Accounts
 						{
 							// Neither the grid refresh nor the grid repositions after a delete
 							// rebuild the tree. It goes stale until Refresh is pressed.
-							GroupGrid.RepostionRefresh();
+							GroupGrid.RepositionRefresh();
 						}
 					}
 					else
@@ -391,7 +391,7 @@ namespace Dorleno.Accounts
 						// The row is removed from the grid only when the procedure ran without
 						// error, so a rejected delete leaves the row in place.
 						if (Result == ErrorReturnResult.NoError)
-							GroupGrid.RepostionDelete();
+							GroupGrid.RepositionDelete();
 					}
 				}
 			}

@@ -374,7 +374,7 @@ namespace Dorleno.Accounts
                         FR.ShowDialog();
                         if (Params.Done)
                         {
-                            GroupGrid.RepostionRefresh();
+                            GroupGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -430,7 +430,7 @@ namespace Dorleno.Accounts
 
                         if (ER == ErrorReturnResult.NoError)
                         {
-                            GroupGrid.RepostionDelete();
+                            GroupGrid.RepositionDelete();
                         }
                     }
                 }

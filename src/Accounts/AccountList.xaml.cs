@@ -411,7 +411,7 @@ namespace Dorleno.Accounts
                         W.ShowDialog();
 
                         if (W.Params.Done)
-                            this.AccountGrid.RepostionRefresh();   
+                            this.AccountGrid.RepositionRefresh();   
                     }
                     catch (Exception Exc)
                     {
@@ -573,7 +573,7 @@ namespace Dorleno.Accounts
                         W.ShowDialog();
                         // Refreshes the grid every time POSAddress closes, whether or not anything
                         // was saved.
-                        this.AccountGrid.RepostionRefresh();       
+                        this.AccountGrid.RepositionRefresh();       
                     }
                     catch (Exception Exc)
                     {
@@ -646,7 +646,7 @@ namespace Dorleno.Accounts
                                 }
 
                                 if (Error == ErrorReturnResult.NoError)
-                                    this.AccountGrid.RepostionDelete();
+                                    this.AccountGrid.RepositionDelete();
                             }
                         }
                     }

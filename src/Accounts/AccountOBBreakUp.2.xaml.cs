@@ -377,7 +377,7 @@ namespace Dorleno.Accounts
                 // row was already deleted, so the grid stays in step with the database.
                 if (Confirm || ER == ErrorReturnResult.AccountOBRowDeleted)
                 {
-                    AccountOBGrid.RepostionDelete();
+                    AccountOBGrid.RepositionDelete();
                 }
 
                 // The totals are recomputed after each delete attempt, including ones that failed.

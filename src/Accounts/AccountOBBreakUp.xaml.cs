@@ -367,7 +367,7 @@ namespace Dorleno.Accounts
                 // that case as well.
                 if (Done || Result == ErrorReturnResult.AccountOBRowDeleted)
                 {
-                    AccountOBGrid.RepostionDelete();
+                    AccountOBGrid.RepositionDelete();
                 }
 
                 GetBalanceAsync();

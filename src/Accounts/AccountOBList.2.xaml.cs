@@ -436,7 +436,7 @@ namespace Dorleno.Accounts
                                 }
                                 // The current row is refreshed even if the dialog was cancelled,
                                 // so the recomputed balances show up.
-                                AccountGrid.RepostionRefresh();
+                                AccountGrid.RepositionRefresh();
                             }
                             catch (Exception Ex)
                             {

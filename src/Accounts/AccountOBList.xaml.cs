@@ -422,7 +422,7 @@ namespace Dorleno.Accounts
 
                                 // Runs after either window has closed, so the row's computed Debit
                                 // and Credit cells show what was saved.
-                                AccountGrid.RepostionRefresh();
+                                AccountGrid.RepositionRefresh();
                             }
 
                             catch (Exception ex)

@@ -415,7 +415,7 @@ namespace Dorleno.Accounts
                     TrySelect(F.LastID);
                 }
                 else
-                    AccountGrid.RepostionRefresh();
+                    AccountGrid.RepositionRefresh();
             }
             catch (Exception E)
             {

@@ -611,7 +611,7 @@ namespace Dorleno.Accounts
                 }
                 else
                 {
-                    AccountGrid.RepostionRefresh();
+                    AccountGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex)

@@ -141,7 +141,7 @@ namespace Dorleno.Accounts
                     P.ShowDialog();
                     if (P.Params.Done)
                     {
-                        this.POSGrid.RepostionRefresh();
+                        this.POSGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception Ex)
@@ -187,7 +187,7 @@ namespace Dorleno.Accounts
                     }
                     if (Del)
                     {
-                        this.POSGrid.RepostionDelete();
+                        this.POSGrid.RepositionDelete();
                     }
                 }
             }

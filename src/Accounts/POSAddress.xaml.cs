@@ -117,7 +117,7 @@ namespace Dorleno.Accounts
                     NewEditPOS dialog = new NewEditPOS() { Params = Params, Owner = this };
                     dialog.ShowDialog();
                     if (dialog.Params.Done)
-                        POSGrid.RepostionRefresh();
+                        POSGrid.RepositionRefresh();
                 }
                 catch (Exception er)
                 { ExceptionMessage.ShowError(er, Title); }
@@ -155,7 +155,7 @@ namespace Dorleno.Accounts
                     finally
                     { ConnectionString.CloseConnection(connection); }
                     if (proceed)
-                        POSGrid.RepostionDelete();
+                        POSGrid.RepositionDelete();
                 }
             }
             PushFocus();

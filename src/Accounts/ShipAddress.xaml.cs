@@ -137,7 +137,7 @@ namespace Dorleno.Accounts
                     if (W.Params.Done)
                     {
                         // Keeps the current row and reloads it so the edited values show.
-                        AddressGrid.RepostionRefresh();
+                        AddressGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception ex)
@@ -190,7 +190,7 @@ namespace Dorleno.Accounts
                         {
                             // The grid is moved off the deleted row only after the connection has
                             // been closed.
-                            AddressGrid.RepostionDelete();
+                            AddressGrid.RepositionDelete();
                         }
                     }
                 }

@@ -282,7 +282,7 @@ namespace Dorleno.Accounts
                 }
                 else
                 {
-                    POSPayGrid.RepostionRefresh();
+                    POSPayGrid.RepositionRefresh();
                 }
                 PushFocus();
             }

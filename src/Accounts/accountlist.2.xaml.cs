@@ -377,7 +377,7 @@ namespace Dorleno.Accounts
 					CAG.ShowDialog();
 					if (P.Done)
 					{
-						AccountGrid.RepostionRefresh();
+						AccountGrid.RepositionRefresh();
 					}
 				}
 				catch (Exception Ex)
@@ -518,7 +518,7 @@ namespace Dorleno.Accounts
 					Address.ShowDialog();
 
 					// Refreshed unconditionally because the POS dialog reports no result back.
-					AccountGrid.RepostionRefresh();
+					AccountGrid.RepositionRefresh();
 				}
 				catch (Exception Ex)
 				{
@@ -570,7 +570,7 @@ namespace Dorleno.Accounts
                         // failed delete leaves the row in place.
                         if (E == ErrorReturnResult.NoError)
                         {
-                            AccountGrid.RepostionDelete();
+                            AccountGrid.RepositionDelete();
                         }
                     }
                 }

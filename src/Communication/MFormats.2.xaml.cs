@@ -131,7 +131,7 @@ namespace Dorleno.Communication
 
                         if (iop.Done)
                         {
-                            MFGrid.RepostionRefresh();
+                            MFGrid.RepositionRefresh();
                         }
                     }
                     else

@@ -138,7 +138,7 @@ namespace Dorleno.Communication
                         {
                             // Called only when the dialog reports a save, so cancelling leaves the
                             // grid as it was.
-                            MFGrid.RepostionRefresh();
+                            MFGrid.RepositionRefresh();
                         }
                     }
                     else

@@ -513,9 +513,9 @@ namespace Dorleno.Communication
                 if (SE.IsValid && PrintDocument(RegTrans, false, SE))
                 {
                     SentEmail(RegTrans);
-                    // RepostionRefresh reloads the grid while keeping the current row, so the
+                    // RepositionRefresh reloads the grid while keeping the current row, so the
                     // email icon updates in place.
-                    TransCommGrid.RepostionRefresh();
+                    TransCommGrid.RepositionRefresh();
                 }
             }
             PushFocus();
@@ -662,7 +662,7 @@ namespace Dorleno.Communication
                 // The wait state and the grid refresh run in finally, so the UI is re-enabled even
                 // after an exception.
                 StopWait();
-                TransCommGrid.RepostionRefresh();
+                TransCommGrid.RepositionRefresh();
             }
             return Done;
         }
@@ -772,7 +772,7 @@ namespace Dorleno.Communication
             finally
             {
                 StopWait();
-                TransCommGrid.RepostionRefresh();
+                TransCommGrid.RepositionRefresh();
             }
             return Done;
         }
@@ -853,7 +853,7 @@ namespace Dorleno.Communication
             finally
             {
                 StopWait();
-                TransCommGrid.RepostionRefresh();
+                TransCommGrid.RepositionRefresh();
             }
             return Done;
         }
@@ -957,7 +957,7 @@ namespace Dorleno.Communication
                     W.ShowDialog();
                     // The grid is refreshed whatever the dialog result, so manual edits show at
                     // once.
-                    TransCommGrid.RepostionRefresh();
+                    TransCommGrid.RepositionRefresh();
                 }
                 catch (Exception ex)
                 {
@@ -1006,7 +1006,7 @@ namespace Dorleno.Communication
             finally
             {
                 StopWait();
-                TransCommGrid.RepostionRefresh();
+                TransCommGrid.RepositionRefresh();
             }
             return Done;
         }
@@ -1102,7 +1102,7 @@ namespace Dorleno.Communication
             finally
             {
                 StopWait();
-                TransCommGrid.RepostionRefresh();
+                TransCommGrid.RepositionRefresh();
             }
             return Done;
         }
@@ -1150,7 +1150,7 @@ namespace Dorleno.Communication
             finally
             {
                 StopWait();
-                TransCommGrid.RepostionRefresh();
+                TransCommGrid.RepositionRefresh();
             }
             return Done;
         }
@@ -1249,7 +1249,7 @@ namespace Dorleno.Communication
             finally
             {
                 StopWait();
-                TransCommGrid.RepostionRefresh();
+                TransCommGrid.RepositionRefresh();
             }
             return Done;
         }
@@ -1346,7 +1346,7 @@ namespace Dorleno.Communication
             finally
             {
                 StopWait();
-                TransCommGrid.RepostionRefresh();
+                TransCommGrid.RepositionRefresh();
             }
             return Done;
         }
@@ -1430,7 +1430,7 @@ namespace Dorleno.Communication
             finally
             {
                 StopWait();
-                TransCommGrid.RepostionRefresh();
+                TransCommGrid.RepositionRefresh();
             }
             return Done;
         }
@@ -1509,7 +1509,7 @@ namespace Dorleno.Communication
             finally
             {
                 StopWait();
-                TransCommGrid.RepostionRefresh();
+                TransCommGrid.RepositionRefresh();
             }
             return Done;
         }

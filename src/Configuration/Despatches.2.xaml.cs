@@ -113,7 +113,7 @@ namespace Dorleno.Configuration
 
                         if (Params.Done)
                         {
-                            DespatchGrid.RepostionRefresh();
+                            DespatchGrid.RepositionRefresh();
                         }
                     }
                     else

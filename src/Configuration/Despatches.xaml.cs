@@ -124,9 +124,9 @@ namespace Dorleno.Configuration
                     }.ShowDialog();
                     if (Params.Done)
                     {
-                        // After an edit only RepostionRefresh is called, with no key passed,
+                        // After an edit only RepositionRefresh is called, with no key passed,
                         // unlike the RepositionNew call after New.
-                        this.DespatchGrid.RepostionRefresh();
+                        this.DespatchGrid.RepositionRefresh();
                     }
                 }
                 else

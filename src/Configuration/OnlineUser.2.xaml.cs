@@ -209,7 +209,7 @@ namespace Dorleno.Configuration {
                 if(success) {
                     // Removes the row from the grid, since the procedure call for this
                     // registration has completed.
-                    OlUserGrid.RepostionDelete();
+                    OlUserGrid.RepositionDelete();
                     AlertBox.MessageBoxEx("Saved New User." + "\nName : " + name + "\nMobile Number : " + mobile,
                                           this.Title, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
@@ -264,7 +264,7 @@ namespace Dorleno.Configuration {
                     ConnectionString.CloseConnection(connection);
                 }
                 if(success) {
-                    OlUserGrid.RepostionDelete();
+                    OlUserGrid.RepositionDelete();
                     AlertBox.MessageBoxEx("Deleted Registered User." + "\n" + name, this.Title,
                                           MessageBoxButton.OK, MessageBoxImage.Information);
                 }

@@ -239,10 +239,10 @@ namespace Dorleno.Configuration
 
                 // This runs after finally, so the connection is already closed. Who and Mob hold
                 // the values that were actually sent. A saved registration gets the same
-                // RepostionDelete step as a deleted one in Delete_Click.
+                // RepositionDelete step as a deleted one in Delete_Click.
                 if (Result)
                 {
-                    OlUserGrid.RepostionDelete();
+                    OlUserGrid.RepositionDelete();
                     AlertBox.MessageBoxEx("Saved New User.\nName : " + Who + "\nMobile Number : " + Mob, this.Title, MessageBoxButton.OK, MessageBoxImage.Information, false);
                 }
             }
@@ -300,7 +300,7 @@ namespace Dorleno.Configuration
 
                 if (Result)
                 {
-                    OlUserGrid.RepostionDelete();
+                    OlUserGrid.RepositionDelete();
                     AlertBox.MessageBoxEx("Deleted Registered User.\n" + Who, this.Title, MessageBoxButton.OK, MessageBoxImage.Information, false);
                 }
             }

@@ -265,7 +265,7 @@ namespace Dorleno.CountryState
                         EditCountry.Params = IO;
                         EditCountry.Owner = this;
                         EditCountry.ShowDialog();
-                        CountryGrid.RepostionRefresh();
+                        CountryGrid.RepositionRefresh();
                     }
                     else
                     {
@@ -457,7 +457,7 @@ namespace Dorleno.CountryState
                 bool Changed = GetExchangeRates();
                 if (Changed)
                 {
-                    CountryGrid.RepostionRefresh();
+                    CountryGrid.RepositionRefresh();
                     AlertBox.MessageBoxEx(
                         "Exchange Rate download completed !",
                         "Exchange Rate",

@@ -228,7 +228,7 @@ namespace Dorleno.CountryState
                     Win.ShowDialog();
                     // Reloads the grid after the edit dialog closes, so changes show up, and keeps
                     // the current row.
-                    CountryGrid.RepostionRefresh();
+                    CountryGrid.RepositionRefresh();
                 }
                 catch (Exception excep)
                 {
@@ -413,7 +413,7 @@ namespace Dorleno.CountryState
                 // Failures were already shown inside GetExchangeRates.
                 if (GetExchangeRates())
                 {
-                    CountryGrid.RepostionRefresh();
+                    CountryGrid.RepositionRefresh();
                     AlertBox.MessageBoxEx("Exchange Rate download completed !", "Exchange Rate", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
             }

@@ -147,7 +147,7 @@ namespace Dorleno.CountryState
                         // position instead of searching for a new row.
                         if (p.Done)
                         {
-                            StateGrid.RepostionRefresh();
+                            StateGrid.RepositionRefresh();
                         }
                     }
                     else

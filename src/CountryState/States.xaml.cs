@@ -125,7 +125,7 @@ namespace Dorleno.CountryState
 						{
 							// An edit keeps the same ID, so the grid refreshes in place rather
 							// than moving to another row.
-							StateGrid.RepostionRefresh();
+							StateGrid.RepositionRefresh();
 						}
 					}
 					else

@@ -194,7 +194,7 @@ namespace Dorleno.Designers
                 }
                 else
                 {
-                    this.DocNameGrid.RepostionRefresh();
+                    this.DocNameGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex) { ExceptionMessage.ShowError(ex, "Error"); }

@@ -178,7 +178,7 @@ namespace Dorleno.Designers
                 }
                 else
                 {
-                    DocNameGrid.RepostionRefresh();
+                    DocNameGrid.RepositionRefresh();
                 }
             }
             catch (Exception exp)

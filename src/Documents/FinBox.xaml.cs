@@ -1704,10 +1704,10 @@ namespace Dorleno.Documents
                                 if (DocDate.Date.Value >= DashBoard.TransBox.From.Date.Value && DocDate.Date.Value <= DashBoard.TransBox.To.Date.Value)
                                     DashBoard.TransBox.TransGrid.RepositionNew(Token.ID.ToString());
                                 else
-                                    DashBoard.TransBox.TransGrid.RepostionRefresh();
+                                    DashBoard.TransBox.TransGrid.RepositionRefresh();
                             }
                             else
-                                DashBoard.TransBox.TransGrid.RepostionRefresh();
+                                DashBoard.TransBox.TransGrid.RepositionRefresh();
                         }
 
                         var AddNew = AddNewDocument();

@@ -1511,7 +1511,7 @@ namespace Dorleno.Documents
                             }
                             if (!IsRepositioned)
                             {
-                                DashBoard.TransBox.TransGrid.RepostionRefresh();
+                                DashBoard.TransBox.TransGrid.RepositionRefresh();
                             }
 
                             // Save and Print

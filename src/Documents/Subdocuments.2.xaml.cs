@@ -164,7 +164,7 @@ namespace Dorleno.Documents
 
                         if (Params.Done)
                         {
-                            SubDocumentGrid.RepostionRefresh();
+                            SubDocumentGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -228,7 +228,7 @@ namespace Dorleno.Documents
                     // leaves the current row in place.
                     if (Result == ErrorReturnResult.NoError)
                     {
-                        SubDocumentGrid.RepostionDelete();
+                        SubDocumentGrid.RepositionDelete();
                     }
                 }
             }

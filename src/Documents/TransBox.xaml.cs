@@ -1621,7 +1621,7 @@ namespace Dorleno.Documents
                 {
                     // This is called only after a successful delete, so the grid drops the row and
                     // keeps a nearby position.
-                    TransGrid.RepostionDelete();
+                    TransGrid.RepositionDelete();
                     DashBoard.WriteStatusMessage("Document Deleted. (Document : " +
                     (IsContra == false ? Document.Name : GlobalStrings.ContraEntry) +
                     " Type : " + DocumentClass.ToString() +
@@ -1800,7 +1800,7 @@ namespace Dorleno.Documents
             }
             if (Done)
             {
-                TransGrid.RepostionRefresh();
+                TransGrid.RepositionRefresh();
             }
         }
         private void Email_Click(object sender, RoutedEventArgs e)
@@ -1815,7 +1815,7 @@ namespace Dorleno.Documents
                 if (SE.IsValid && PrintDocument(ID, false, SE))
                 {
                     SentEmail(ID);
-                    TransGrid.RepostionRefresh();
+                    TransGrid.RepositionRefresh();
                 }
             }
             PushFocus();
@@ -2120,7 +2120,7 @@ namespace Dorleno.Documents
             }
             if (Done)
             {
-                TransGrid.RepostionRefresh();
+                TransGrid.RepositionRefresh();
             }
         }
         private void NoInvoice_Click(object sender, RoutedEventArgs e)
@@ -2206,7 +2206,7 @@ namespace Dorleno.Documents
             }
             if (Done)
             {
-                TransGrid.RepostionRefresh();
+                TransGrid.RepositionRefresh();
             }
         }
         /// <summary>
@@ -2410,7 +2410,7 @@ namespace Dorleno.Documents
             }
             if (Done)
             {
-                TransGrid.RepostionRefresh();
+                TransGrid.RepositionRefresh();
             }
         }
         private void Bar_Click(object sender, RoutedEventArgs e)

@@ -170,7 +170,7 @@ namespace Dorleno.Documents
 
                         if (P.Done)
                         {
-                            SubDocumentGrid.RepostionRefresh();
+                            SubDocumentGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -237,7 +237,7 @@ namespace Dorleno.Documents
 
                     if (RR == ErrorReturnResult.NoError)
                     {
-                        SubDocumentGrid.RepostionDelete();
+                        SubDocumentGrid.RepositionDelete();
                     }
                 }
             }

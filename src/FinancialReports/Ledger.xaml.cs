@@ -667,7 +667,7 @@ namespace Dorleno.FinancialReports
         {
             // UpdateLedger runs after the user accepts the "Updated" notice. Passing CurrentUpdate
             // makes the balance reload also move LastUpdate forward and hide the notice.
-            LedgerGrid.RepostionRefresh();
+            LedgerGrid.RepositionRefresh();
             CallGetBalances(CurrentUpdate);
 
             PushFocus();
@@ -991,17 +991,17 @@ namespace Dorleno.FinancialReports
                                     }
                                     else
                                     {
-                                        LedgerGrid.RepostionRefresh();
+                                        LedgerGrid.RepositionRefresh();
                                     }
                                 }
                                 else
                                 {
-                                    LedgerGrid.RepostionRefresh();
+                                    LedgerGrid.RepositionRefresh();
                                 }
                             }
                             else
                             {
-                                LedgerGrid.RepostionRefresh();
+                                LedgerGrid.RepositionRefresh();
                             }
 
                             // CurrentUpdate is passed so the balance reload also clears the
@@ -1148,7 +1148,7 @@ namespace Dorleno.FinancialReports
                         // only then, after the connection is closed.
                         if (Cancel)
                         {
-                            LedgerGrid.RepostionDelete();
+                            LedgerGrid.RepositionDelete();
                             CallGetBalances(CurrentUpdate);
                         }
                     }
@@ -1354,7 +1354,7 @@ namespace Dorleno.FinancialReports
                     }
                     // The grid refreshes after the dialog, or after an error, to show any
                     // reconciliation change.
-                    LedgerGrid.RepostionRefresh();
+                    LedgerGrid.RepositionRefresh();
                 }
             }
             else

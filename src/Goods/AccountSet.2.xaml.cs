@@ -107,7 +107,7 @@ namespace Dorleno.Goods
                         NewEdit.ShowDialog();
                         if (Params.Done)
                         {
-                            AccountSetGrid.RepostionRefresh();
+                            AccountSetGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -170,7 +170,7 @@ namespace Dorleno.Goods
                         }
                         if (SQLResult == ErrorReturnResult.NoError)
                         {
-                            AccountSetGrid.RepostionDelete();
+                            AccountSetGrid.RepositionDelete();
                         }
                     }
                 }

@@ -155,7 +155,7 @@ namespace Dorleno.Goods
                 }
                 else
                 {
-                    AccountSetGrid.RepostionRefresh();
+                    AccountSetGrid.RepositionRefresh();
                 }
             }
             catch (Exception Ex)

@@ -168,7 +168,7 @@ namespace Dorleno.Goods
                 if (AccountSetWindow.LastID > 0)
                     AccountSetGrid.RepositionNew(AccountSetWindow.LastID.ToString());
                 else
-                    AccountSetGrid.RepostionRefresh();
+                    AccountSetGrid.RepositionRefresh();
             }
 
             catch (Exception excp)

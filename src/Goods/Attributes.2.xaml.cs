@@ -180,7 +180,7 @@ private void E_A_Click(object sender, RoutedEventArgs e)
 				Win.ShowDialog();
 				if (MyParams.Done)
 					{
-					AttributeGrid.RepostionRefresh();
+					AttributeGrid.RepositionRefresh();
 					}
 				}
 			else
@@ -237,7 +237,7 @@ private void D_A_Click(object sender, RoutedEventArgs e)
 					}
 				if (Ret == ErrorReturnResult.NoError)
 					{
-					AttributeGrid.RepostionDelete();
+					AttributeGrid.RepositionDelete();
 					}
 				}
 			}
@@ -310,7 +310,7 @@ private void E_D_Click(object sender, RoutedEventArgs e)
 				Win.ShowDialog();
 				if (MyParams.Done)
 					{
-					ValueGrid.RepostionRefresh();
+					ValueGrid.RepositionRefresh();
 					}
 				}
 			else
@@ -363,7 +363,7 @@ private void D_D_Click(object sender, RoutedEventArgs e)
 					}
 				if (Ret == ErrorReturnResult.NoError)
 					{
-					ValueGrid.RepostionDelete();
+					ValueGrid.RepositionDelete();
 					}
 				}
 			}

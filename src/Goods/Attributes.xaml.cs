@@ -176,7 +176,7 @@ namespace Dorleno.Goods
                         NEAttributeWindow.ShowDialog();
 
                         if (AParams.Done)
-                            AttributeGrid.RepostionRefresh();
+                            AttributeGrid.RepositionRefresh();
                     }
                     else
                         throw new DorlenoException(ErrorStrings.DataReadError);
@@ -232,7 +232,7 @@ namespace Dorleno.Goods
                     // result, so the row leaves the grid only when the procedure ran without an
                     // exception.
                     if (OperationResult == ErrorReturnResult.NoError)
-                        AttributeGrid.RepostionDelete();
+                        AttributeGrid.RepositionDelete();
                 }
             }
 
@@ -305,7 +305,7 @@ namespace Dorleno.Goods
                         NEADomainWindow.ShowDialog();
 
                         if (DVParams.Done)
-                            ValueGrid.RepostionRefresh();
+                            ValueGrid.RepositionRefresh();
                     }
                     else
                         throw new DorlenoException(ErrorStrings.DataReadError);
@@ -358,7 +358,7 @@ namespace Dorleno.Goods
                     // Same rule as for attribute deletion: the row is removed from the grid only
                     // when no exception was reported.
                     if (OperationResult == ErrorReturnResult.NoError)
-                        ValueGrid.RepostionDelete();
+                        ValueGrid.RepositionDelete();
                 }
             }
 

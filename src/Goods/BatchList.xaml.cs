@@ -378,7 +378,7 @@ namespace Dorleno.Goods
                         B.ShowDialog();
                         if (P.Done)
                         {
-                            BatchGrid.RepostionRefresh();
+                            BatchGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -435,7 +435,7 @@ namespace Dorleno.Goods
                         // so grid and table stay in step.
                         if (Error == ErrorReturnResult.NoError)
                         {
-                            BatchGrid.RepostionDelete();
+                            BatchGrid.RepositionDelete();
                         }
                     }
                 }

@@ -236,7 +236,7 @@ namespace Dorleno.Goods {
 										Batch.ShowDialog();
 										// Refreshes the row after the dialog so the recomputed
 										// opening balance shows.
-										BatchGrid.RepostionRefresh();
+										BatchGrid.RepositionRefresh();
 									}
 									catch (Exception Err) {
 										ExceptionMessage.ShowError(Err, this.Title);
@@ -297,7 +297,7 @@ namespace Dorleno.Goods {
 						BatchGrid.RepositionNew(List.LastID.ToString());
 					}
 					else {
-						BatchGrid.RepostionRefresh();
+						BatchGrid.RepositionRefresh();
 					}
 				}
 				catch (Exception Err) {

@@ -383,7 +383,7 @@ namespace Dorleno.Goods
                         // cancelled edit leaves the rows as they are.
                         if (GParams.Done)
                         {
-                            BatchGrid.RepostionRefresh();
+                            BatchGrid.RepositionRefresh();
                         }
                     }
                     else

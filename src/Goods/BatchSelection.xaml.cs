@@ -812,7 +812,7 @@ namespace Dorleno.Goods
                     }
                     else
                     {
-                        this.BatchGrid.RepostionRefresh();
+                        this.BatchGrid.RepositionRefresh();
                     }
 
                     // If the refresh leaves no rows, for example because the filters hide the new

@@ -208,7 +208,7 @@ namespace Dorleno.Goods
                         NewEdit.ShowDialog();
                         if (ObjParams.Done)
                         {
-                            BrandGrid.RepostionRefresh();
+                            BrandGrid.RepositionRefresh();
                         }
                     }
                     else

@@ -231,7 +231,7 @@ public partial class Brand : Window
                     NB.ShowDialog();
 
                     if (NewParams.Done)
-                        BrandGrid.RepostionRefresh();
+                        BrandGrid.RepositionRefresh();
                 }
                 else
                     throw new DorlenoException(ErrorStrings.DataReadError);

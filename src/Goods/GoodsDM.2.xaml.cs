@@ -670,7 +670,7 @@ namespace Dorleno.Goods
                 if (New)
                     DMDGrid.RepositionNew(NId.ToString());
                 else
-                    DMDGrid.RepostionRefresh();
+                    DMDGrid.RepositionRefresh();
             }
             else
                 DMHeader.Focus();
@@ -762,7 +762,7 @@ namespace Dorleno.Goods
                 if (New)
                     DMIGrid.RepositionNew(NId.ToString());
                 else
-                    DMIGrid.RepostionRefresh();
+                    DMIGrid.RepositionRefresh();
             }
             else
                 MMHeader.Focus();
@@ -869,7 +869,7 @@ namespace Dorleno.Goods
                 {
                     // Runs after the finally block, so the connection is already closed when the
                     // grid reloads.
-                    DMDGrid.RepostionDelete();
+                    DMDGrid.RepositionDelete();
                 }
             }
         }
@@ -935,7 +935,7 @@ namespace Dorleno.Goods
                 {
                     // As with descriptions, the image row is removed from the grid only after a
                     // confirmed and successful delete.
-                    DMIGrid.RepostionDelete();
+                    DMIGrid.RepositionDelete();
                 }
             }
         }

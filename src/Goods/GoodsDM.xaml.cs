@@ -26,7 +26,7 @@ namespace Dorleno.Goods
         /// ID of the description or image row being worked on, where 0 means a new row. New_D_Click
         /// and Add_M_Click reset it to 0, and Edit_D_Click and View_D_Click load it from the grid.
         /// After a successful save, Id == 0 selects RepositionNew and any other value selects
-        /// RepostionRefresh. Descriptions and images share this one field.
+        /// RepositionRefresh. Descriptions and images share this one field.
         /// </summary>
         private int Id = 0;
         /// <summary>
@@ -696,7 +696,7 @@ namespace Dorleno.Goods
                 }
                 else
                 {
-                    DMDGrid.RepostionRefresh();
+                    DMDGrid.RepositionRefresh();
                 }
             }
             else
@@ -777,7 +777,7 @@ namespace Dorleno.Goods
                 }
                 else
                 {
-                    DMIGrid.RepostionRefresh();
+                    DMIGrid.RepositionRefresh();
                 }
             }
             else
@@ -885,7 +885,7 @@ namespace Dorleno.Goods
                 }
                 if (R)
                 {
-                    DMDGrid.RepostionDelete();
+                    DMDGrid.RepositionDelete();
                 }
             }
         }
@@ -947,7 +947,7 @@ namespace Dorleno.Goods
                 }
                 if (R)
                 {
-                    DMIGrid.RepostionDelete();
+                    DMIGrid.RepositionDelete();
                 }
             }
         }

@@ -226,7 +226,7 @@ namespace Dorleno.Goods
                     TrySelect(N.LastID);
                 }
                 else
-                    GoodsGroupGrid.RepostionRefresh();
+                    GoodsGroupGrid.RepositionRefresh();
             }
 
             catch (Exception error)

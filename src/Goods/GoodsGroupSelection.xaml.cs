@@ -259,7 +259,7 @@ namespace Dorleno.Goods
                 }
                 else
                 {
-                    GoodsGroupGrid.RepostionRefresh();
+                    GoodsGroupGrid.RepositionRefresh();
                 }
             }
             catch (Exception Ex)

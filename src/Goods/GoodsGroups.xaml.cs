@@ -251,7 +251,7 @@ namespace Dorleno.Goods
                             }.ShowDialog();
                             if (P.Done)
                             {
-                                GoodsGroupGrid.RepostionRefresh();
+                                GoodsGroupGrid.RepositionRefresh();
                             }
                         }
                         else
@@ -322,7 +322,7 @@ namespace Dorleno.Goods
                         }
                         if (ErrorResult == ErrorReturnResult.NoError)
                         {
-                            GoodsGroupGrid.RepostionDelete();
+                            GoodsGroupGrid.RepositionDelete();
                         }
                     }
                 }

@@ -555,7 +555,7 @@ namespace Dorleno.Goods
                         if (Params.Done)
                         {
                             //Just refresh the row being edited
-                            GoodsGrid.RepostionRefresh();
+                            GoodsGrid.RepositionRefresh();
                         }
                     }
                     catch (Exception ex)
@@ -851,7 +851,7 @@ namespace Dorleno.Goods
                         {
                             // The grid row is only dropped after the server delete succeeded, so
                             // the grid never hides an item that still exists.
-                            GoodsGrid.RepostionDelete();
+                            GoodsGrid.RepositionDelete();
                         }
                     }
                 }

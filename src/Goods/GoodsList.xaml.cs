@@ -539,7 +539,7 @@ namespace Dorleno.Goods
 				//# Edit Goods
 					new EditGoods { Params = Params, Owner = this}.ShowDialog();
 					if (Params.Done)
-						GoodsGrid.RepostionRefresh();
+						GoodsGrid.RepositionRefresh();
 				}
 				catch (Exception E)
 				{
@@ -763,7 +763,7 @@ namespace Dorleno.Goods
 						ConnectionString.CloseConnection(Connection);
 					}
 					if (Result == ErrorReturnResult.NoError)
-						GoodsGrid.RepostionDelete();
+						GoodsGrid.RepositionDelete();
 				}
 			}
 			PushFocus();

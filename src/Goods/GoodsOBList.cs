@@ -457,7 +457,7 @@ namespace Dorleno.Goods
 
                                         // The grid is refreshed at the current row so the quantity
                                         // and value columns show what the dialog saved.
-                                        GoodsGrid.RepostionRefresh ();
+                                        GoodsGrid.RepositionRefresh ();
                                     }
                                     else
                                     {
@@ -691,7 +691,7 @@ namespace Dorleno.Goods
                         Owner = this
                     }.ShowDialog ();
 
-                    GoodsGrid.RepostionRefresh ();
+                    GoodsGrid.RepositionRefresh ();
                 }
                 catch (Exception ex)
                 {
@@ -717,7 +717,7 @@ namespace Dorleno.Goods
             }
             else
             {
-                GoodsGrid.RepostionRefresh ();
+                GoodsGrid.RepositionRefresh ();
             }
         }
 
@@ -768,7 +768,7 @@ namespace Dorleno.Goods
                         Owner = this
                     }.ShowDialog ();
 
-                    GoodsGrid.RepostionRefresh ();
+                    GoodsGrid.RepositionRefresh ();
                 }
                 catch (Exception ex)
                 {

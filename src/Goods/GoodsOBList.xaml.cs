@@ -441,7 +441,7 @@ namespace Dorleno.Goods
                     
                     // Runs after the dialog closes, and also for batched items where no dialog was
                     // opened.
-                    GoodsGrid.RepostionRefresh();
+                    GoodsGrid.RepositionRefresh();
                   }
 
                   else
@@ -683,7 +683,7 @@ namespace Dorleno.Goods
 
          // Refreshes once the batch dialog has closed, so the row's Quantity and Value expressions
          // are read again.
-         GoodsGrid.RepostionRefresh();
+         GoodsGrid.RepositionRefresh();
         }
 
         catch (Exception ex)
@@ -710,7 +710,7 @@ namespace Dorleno.Goods
         GoodsGrid.RepositionNew (d.LastID.ToString());
 
       else
-        GoodsGrid.RepostionRefresh();
+        GoodsGrid.RepositionRefresh();
     }
 
     /// <summary>
@@ -766,7 +766,7 @@ namespace Dorleno.Goods
         
           // Reset
 
-          GoodsGrid.RepostionRefresh();   
+          GoodsGrid.RepositionRefresh();   
         }
 
         catch (Exception ex)

@@ -316,7 +316,7 @@ namespace Dorleno.Goods
 					}
 					catch (Exception Ex) { ExceptionMessage.ShowError(Ex, this.Title); }
 					finally { ConnectionString.CloseConnection(Connection); }
-					if (OK) { GoodsOLGrid.RepostionRefresh(); }
+					if (OK) { GoodsOLGrid.RepositionRefresh(); }
 				}
 			}
 			PushFocus();
@@ -363,7 +363,7 @@ namespace Dorleno.Goods
 				}
 				catch (Exception Ex) { ExceptionMessage.ShowError(Ex, this.Title); }
 				finally { ConnectionString.CloseConnection(Connection); }
-				GoodsOLGrid.RepostionRefresh();
+				GoodsOLGrid.RepositionRefresh();
 
 			}
 			PushFocus();

@@ -129,7 +129,7 @@ namespace Dorleno.Goods
                         // the error dialog, so a failed delete leaves the row in the grid.
                         if (Result == ErrorReturnResult.NoError)
                         {
-                            PriceUpdateGrid.RepostionDelete();
+                            PriceUpdateGrid.RepositionDelete();
                         }
                     }
                 }

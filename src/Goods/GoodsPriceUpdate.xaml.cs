@@ -147,7 +147,7 @@ namespace Dorleno.Goods
                     // A delete that raised an error leaves the row in the grid.
                     if (result == ErrorReturnResult.NoError)
                     {
-                        PriceUpdateGrid.RepostionDelete();
+                        PriceUpdateGrid.RepositionDelete();
                     }
                 }
             }

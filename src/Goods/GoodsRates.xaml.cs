@@ -528,7 +528,7 @@ namespace Dorleno.Goods
                     // The grid is refreshed and repositioned only when the dialog reports Done, so
                     // a cancelled edit leaves the current row as it was.
                     if (Params.Done)
-                        GoodsGrid.RepostionRefresh();
+                        GoodsGrid.RepositionRefresh();
                 }
                 catch (Exception ex)
                 {

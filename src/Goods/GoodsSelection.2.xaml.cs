@@ -995,7 +995,7 @@ namespace Dorleno.Goods
                 }
                 else
                 {
-                    GoodsGrid.RepostionRefresh();
+                    GoodsGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex)
@@ -1064,7 +1064,7 @@ namespace Dorleno.Goods
                     // The grid is refreshed only when the editor reports a saved change.
                     if (Params.Done)
                     {
-                        GoodsGrid.RepostionRefresh();
+                        GoodsGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception ex)

@@ -855,7 +855,7 @@ namespace Dorleno.Goods
                     TrySelect(GoodsList.LastID);
                 }
                 else
-                    GoodsGrid.RepostionRefresh();
+                    GoodsGrid.RepositionRefresh();
             }
             catch (Exception Ex)
             {
@@ -916,7 +916,7 @@ namespace Dorleno.Goods
                     EditGoods.ShowDialog();
 
                     if (Params.Done)
-                        GoodsGrid.RepostionRefresh();
+                        GoodsGrid.RepositionRefresh();
                 }
                 catch (Exception Ex)
                 {

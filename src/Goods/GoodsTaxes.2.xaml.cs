@@ -336,7 +336,7 @@ namespace Dorleno.Goods
 					A.ShowDialog();
 					// The grid is refreshed only if the dialog reports a change, keeping the
 					// current row position.
-					if (P.Done) this.GoodsTaxGrid.RepostionRefresh();
+					if (P.Done) this.GoodsTaxGrid.RepositionRefresh();
 				}
 				catch (Exception X) {ExceptionMessage.ShowError(X, this.Title);}
 			}
@@ -363,7 +363,7 @@ namespace Dorleno.Goods
 					else throw new DorlenoException(ErrorStrings.DataReadError);
 					var A = new EditGoods() {Params = P, Owner = this};
 					A.ShowDialog();
-					if (P.Done) this.GoodsTaxGrid.RepostionRefresh();
+					if (P.Done) this.GoodsTaxGrid.RepositionRefresh();
 				}
 				catch (Exception X) {ExceptionMessage.ShowError(X, this.Title);}
 			}
@@ -381,7 +381,7 @@ namespace Dorleno.Goods
 					var A = new GoodsBulkUpdate() {Params = P, Owner = this};
 					A.ShowDialog();
 					// Unlike the edit dialogs, this refreshes even when Done is not set.
-					this.GoodsTaxGrid.RepostionRefresh();
+					this.GoodsTaxGrid.RepositionRefresh();
 				}
 				catch (Exception X) {ExceptionMessage.ShowError(X, this.Title);}
 			}

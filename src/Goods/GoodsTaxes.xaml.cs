@@ -520,7 +520,7 @@ namespace Dorleno.Goods
                         // The grid is refreshed only when the dialog set Done.
                         if (Params.Done == true)
                         {
-                            GoodsTaxGrid.RepostionRefresh();
+                            GoodsTaxGrid.RepositionRefresh();
                         }
                     }
                     catch (Exception ex)
@@ -578,7 +578,7 @@ namespace Dorleno.Goods
 
                         if (Params.Done == true)
                         {
-                            GoodsTaxGrid.RepostionRefresh();
+                            GoodsTaxGrid.RepositionRefresh();
                         }
                     }
                     catch (Exception ex)
@@ -616,7 +616,7 @@ namespace Dorleno.Goods
                         Goods.Owner = this;
                         Goods.ShowDialog();
 
-                        GoodsTaxGrid.RepostionRefresh();
+                        GoodsTaxGrid.RepositionRefresh();
                     }
                     catch (Exception ex)
                     {

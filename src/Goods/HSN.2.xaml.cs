@@ -250,7 +250,7 @@ namespace Dorleno.Goods
                             {
                                 // Refreshes in place so the edited row stays current instead of
                                 // jumping to the top.
-                                HSNGrid.RepostionRefresh();
+                                HSNGrid.RepositionRefresh();
                             }
                         }
                         else
@@ -299,7 +299,7 @@ namespace Dorleno.Goods
                             // not, had no error.
                             if (ErrorResult == ErrorReturnResult.NoError)
                             {
-                                HSNGrid.RepostionDelete();
+                                HSNGrid.RepositionDelete();
                             }
                         }
                     }

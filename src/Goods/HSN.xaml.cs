@@ -211,7 +211,7 @@ namespace Dorleno.Goods
 						nhsn.ShowDialog();
 						if (P.Done)
 						{
-							HSNGrid.RepostionRefresh();
+							HSNGrid.RepositionRefresh();
 						}
 					}
 					else
@@ -253,7 +253,7 @@ namespace Dorleno.Goods
 						}
 						if(ErrorResult == ErrorReturnResult.NoError)
 						{
-							HSNGrid.RepostionDelete();
+							HSNGrid.RepositionDelete();
 						}
 					}
 				}

@@ -279,7 +279,7 @@ namespace Dorleno.Goods
                     this.TrySelect(Item.LastID);
                 }
                 else
-                    this.HSNGrid.RepostionRefresh();
+                    this.HSNGrid.RepositionRefresh();
             }
             catch (Exception Ex)
             {

@@ -290,7 +290,7 @@ namespace Dorleno.Goods
                 }
                 else
                 {
-                    this.HSNGrid.RepostionRefresh();
+                    this.HSNGrid.RepositionRefresh();
                 }
 
             }

@@ -288,7 +288,7 @@ namespace Dorleno.Goods
                     // Refreshes even when the call failed, so the row shows what the database
                     // really holds.
                     ConnectionString.CloseConnection(Connection);
-                    this.ItemGrid.RepostionRefresh();
+                    this.ItemGrid.RepositionRefresh();
                     this.ItemGrid.RefreshGrid();
                 }
             }
@@ -383,7 +383,7 @@ namespace Dorleno.Goods
 
                         if (Params.Done)
                         {
-                            this.ItemGrid.RepostionRefresh();
+                            this.ItemGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -500,7 +500,7 @@ namespace Dorleno.Goods
                         // error; otherwise it stays visible.
                         if (TransResult == ErrorReturnResult.NoError)
                         {
-                            this.ItemGrid.RepostionDelete();
+                            this.ItemGrid.RepositionDelete();
                         }
                     }
                 }

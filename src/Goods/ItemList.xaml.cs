@@ -275,7 +275,7 @@ namespace Dorleno.Goods
                     // Runs on success and on failure, so the connection is closed and the grid
                     // re-reads the unit's current state either way.
                     ConnectionString.CloseConnection(Conn);
-                    ItemGrid.RepostionRefresh();
+                    ItemGrid.RepositionRefresh();
                     ItemGrid.RefreshGrid();
                 }
             }
@@ -372,7 +372,7 @@ namespace Dorleno.Goods
                             if (Params.Done)
                             {
                                 // The grid is refreshed in place so it shows the edited values.
-                                ItemGrid.RepostionRefresh();
+                                ItemGrid.RepositionRefresh();
                             }
 
                         }
@@ -503,7 +503,7 @@ namespace Dorleno.Goods
                         // Only then is the current row removed from the grid.
                         if (ReturnResult == ErrorReturnResult.NoError)
                         {
-                            ItemGrid.RepostionDelete();
+                            ItemGrid.RepositionDelete();
                         }
                     }
                 }

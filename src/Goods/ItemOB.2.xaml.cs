@@ -193,7 +193,7 @@ public partial class ItemOB : Window
             if (Completed)
             {
                 // The deleted row is dropped from the grid only after the procedure succeeded.
-                ItemGrid.RepostionDelete();
+                ItemGrid.RepositionDelete();
             }
         }
         PushFocus();

@@ -452,7 +452,7 @@ public partial class ItemSelection : Window
             }
             else
             {
-                ItemGrid.RepostionRefresh();
+                ItemGrid.RepositionRefresh();
             }
         }
         catch (Exception Ex)

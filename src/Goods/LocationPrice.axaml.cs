@@ -681,7 +681,7 @@ namespace Dorleno.Goods
 
                 // Refreshes the grid at its current position so the edited row shows the new
                 // location rates, then closes the overlay and returns focus to the grid.
-                LOPGrid.RepostionRefresh();
+                LOPGrid.RepositionRefresh();
                 ReturnToMain();
             }
         }

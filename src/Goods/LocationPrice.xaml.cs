@@ -553,7 +553,7 @@ namespace Dorleno.Goods
                 GridPanel.IsEnabled = true;
                 // The grid is refreshed at the same position so the new location prices appear in
                 // the RATEA to RATEC columns.
-                LOPGrid.RepostionRefresh();
+                LOPGrid.RepositionRefresh();
 
                 ReturnToMain();
             }

@@ -109,7 +109,7 @@ namespace Dorleno.Goods
                     ManufacturerGrid.RepositionNew(RetWin.LastID.ToString());
                     TrySelect(RetWin.LastID);
                 }
-                else ManufacturerGrid.RepostionRefresh();
+                else ManufacturerGrid.RepositionRefresh();
             }
             catch (Exception x)
             {

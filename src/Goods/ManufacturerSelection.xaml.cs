@@ -202,7 +202,7 @@ namespace Dorleno.Goods
                 }
                 else
                 {
-                    ManufacturerGrid.RepostionRefresh();
+                    ManufacturerGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex)

@@ -181,7 +181,7 @@ namespace Dorleno.Goods
                         // Refreshes only after a completed edit; a cancelled dialog leaves the
                         // grid as it was.
                         if (Params.Done)
-                            ManufacturerGrid.RepostionRefresh();
+                            ManufacturerGrid.RepositionRefresh();
                     }
                     else
                         throw new DorlenoException(ErrorStrings.DataReadError);
@@ -226,7 +226,7 @@ namespace Dorleno.Goods
                     }
 
                     if (ErrorResult == ErrorReturnResult.NoError)
-                        ManufacturerGrid.RepostionDelete();
+                        ManufacturerGrid.RepositionDelete();
                 }
             }
 

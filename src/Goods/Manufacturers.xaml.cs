@@ -159,7 +159,7 @@ namespace Dorleno.Goods
                             // The grid is refreshed only when the dialog reports a change; Cancel
                             // leaves it untouched.
                             if (p.Done)
-                                ManufacturerGrid.RepostionRefresh();
+                                ManufacturerGrid.RepositionRefresh();
                         }
                         else
                             throw new DorlenoException(ErrorStrings.DataReadError);
@@ -202,7 +202,7 @@ namespace Dorleno.Goods
                             DeleteManufacturer(ID);
                         }
                         if (ErrorResult == ErrorReturnResult.NoError)
-                            ManufacturerGrid.RepostionDelete();
+                            ManufacturerGrid.RepositionDelete();
                     }
                 }
             }

@@ -120,7 +120,7 @@ public partial class PCT : Window
 
                     if (P.Done)
                     {
-                        PCTGrid.RepostionRefresh();
+                        PCTGrid.RepositionRefresh();
                     }
                 }
                 else
@@ -182,7 +182,7 @@ public partial class PCT : Window
 
                     if (RetVal == ErrorReturnResult.NoError)
                     {
-                        PCTGrid.RepostionDelete();
+                        PCTGrid.RepositionDelete();
                     }
                 }
             }

@@ -130,7 +130,7 @@ namespace Dorleno.Goods
                     {
                         // Only a saved edit refreshes the grid, so a cancelled dialog leaves the
                         // current row and its position unchanged.
-                        PCTGrid.RepostionRefresh();
+                        PCTGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception ex)
@@ -186,7 +186,7 @@ namespace Dorleno.Goods
                     // the error has already been shown and the grid stays as it was.
                     if (RetVal == ErrorReturnResult.NoError)
                     {
-                        PCTGrid.RepostionDelete();
+                        PCTGrid.RepositionDelete();
                     }
                 }
             }

@@ -165,7 +165,7 @@ public partial class PCTSelection : Window
             }
             else
             {
-                PCTGrid.RepostionRefresh();
+                PCTGrid.RepositionRefresh();
             }
         }
         catch (Exception Excep)

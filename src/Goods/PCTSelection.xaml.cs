@@ -190,7 +190,7 @@ namespace Dorleno.Goods
                 }
                 else
                 {
-                    PCTGrid.RepostionRefresh();
+                    PCTGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex)

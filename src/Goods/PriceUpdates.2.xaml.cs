@@ -442,7 +442,7 @@ namespace Dorleno.Goods
 		{
 			if (Started) {
 				PUDGrid.ResetColumnFields ();
-				PUDGrid.RepostionRefresh ();
+				PUDGrid.RepositionRefresh ();
 				PushFocus ();
 			}
 		}
@@ -594,7 +594,7 @@ namespace Dorleno.Goods
 				GridPanel.IsEnabled = true;
 				// The grid refreshes in place, so the row's new scheduled prices appear without
 				// the user losing their position.
-				PUDGrid.RepostionRefresh ();
+				PUDGrid.RepositionRefresh ();
 				ReturnToMain ();
 			}
 		}
@@ -693,7 +693,7 @@ namespace Dorleno.Goods
 
 			// The grid is refreshed whether or not the run was confirmed or succeeded, so the
 			// shown new prices always match the current queue.
-			PUDGrid.RepostionRefresh ();
+			PUDGrid.RepositionRefresh ();
 
 			PushFocus ();
 			return Done;

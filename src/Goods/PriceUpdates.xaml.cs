@@ -497,7 +497,7 @@ namespace Dorleno.Goods
 			if (Started)
 			{
 				PUDGrid.ResetColumnFields();
-				PUDGrid.RepostionRefresh();
+				PUDGrid.RepositionRefresh();
 				PushFocus();
 			}
 		}
@@ -671,7 +671,7 @@ namespace Dorleno.Goods
 				AlertBox.MessageBoxEx(GoodsName + "\nSaved new prices from " + Date.Date.Value.ToString(Settings.Global.DateFormatString) + (LocPrice.IsChecked.Value ? "\nfor Location " + Settings.Global.LocationName : "") + ".", "Save", MessageBoxButton.OK, MessageBoxImage.Information);
 				LBorder.Visibility = Visibility.Collapsed;
 				GridPanel.IsEnabled = true;
-				PUDGrid.RepostionRefresh();
+				PUDGrid.RepositionRefresh();
 				ReturnToMain();
 			}
 		}
@@ -788,7 +788,7 @@ namespace Dorleno.Goods
 			if (done)
 				AlertBox.MessageBoxEx("Price update\ncompleted successfully !", this.Title, MessageBoxButton.OK, MessageBoxImage.Information);
 
-			PUDGrid.RepostionRefresh();
+			PUDGrid.RepositionRefresh();
 			PushFocus();
 			return done;
 		}

@@ -693,7 +693,7 @@ namespace Dorleno.Goods
                 if (retval)
                 {
                     AlertBox.MessageBoxEx(ROBox.GoodsName + "\nSaved reorder settings !", "Save", MessageBoxButton.OK, MessageBoxImage.Information);
-                    ROGrid.RepostionRefresh();
+                    ROGrid.RepositionRefresh();
                 }
                 PushFocus();
             }
@@ -1084,10 +1084,10 @@ namespace Dorleno.Goods
                     GridPanel.IsEnabled = true;
                     // The item grid is refreshed in every case. The batch grid is refreshed only
                     // when a batch was edited, because only then can its values have changed.
-                    ROGrid.RepostionRefresh();
+                    ROGrid.RepositionRefresh();
                     if (Batch > 0)
                     {
-                        ROBGrid.RepostionRefresh();
+                        ROBGrid.RepositionRefresh();
                     }
                 }
                 PushFocus();
@@ -1361,7 +1361,7 @@ namespace Dorleno.Goods
         {
             ROBorder.Visibility = Visibility.Hidden;
             GridPanel.IsEnabled = true;
-            ROGrid.RepostionRefresh();
+            ROGrid.RepositionRefresh();
             PushFocus();
         }
         #endregion ReOrderLevel Formula
@@ -1555,7 +1555,7 @@ namespace Dorleno.Goods
             BatchName = "";
             BBorder.Visibility = Visibility.Hidden;
             GridPanel.IsEnabled = true;
-            ROGrid.RepostionRefresh();
+            ROGrid.RepositionRefresh();
             PushFocus();
         }
 

@@ -143,7 +143,7 @@ namespace Dorleno.Goods
 
 					// Check
 					if (Params.Done)
-						UQCGrid.RepostionRefresh();
+						UQCGrid.RepositionRefresh();
 				}
 				catch (Exception Excep)
 				{
@@ -185,7 +185,7 @@ namespace Dorleno.Goods
 						// Checks the result of the last attempt, which is the forced retry if one
 						// ran.
 						if (ErrorResult == ErrorReturnResult.NoError)
-						    UQCGrid.RepostionDelete();
+						    UQCGrid.RepositionDelete();
 					}
 				}
 			}

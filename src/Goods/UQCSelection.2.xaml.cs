@@ -189,7 +189,7 @@ namespace Dorleno.Goods
                 if (UQ.LastID > 0)
                     UQCGrid.RepositionNew(UQ.LastID.ToString());
                 else
-                    UQCGrid.RepostionRefresh();
+                    UQCGrid.RepositionRefresh();
             }
             catch (Exception Excep)
             {

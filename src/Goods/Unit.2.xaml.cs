@@ -196,7 +196,7 @@ namespace Dorleno.Goods
                     if (IPOPs.Done)
                     {
                         // Refreshes the grid in place so the edited row keeps its position.
-                        UnitGrid.RepostionRefresh();
+                        UnitGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception Excep)
@@ -263,7 +263,7 @@ namespace Dorleno.Goods
 
                         // The grid drops the row only after the database delete succeeded.
                         if (Result == ErrorReturnResult.NoError)
-                            UnitGrid.RepostionDelete();
+                            UnitGrid.RepositionDelete();
                     }
                 }
             }

@@ -218,7 +218,7 @@ namespace Dorleno.Goods
                     TrySelect(UN.LastID);
                 }
                 else 
-                    UnitGrid.RepostionRefresh();
+                    UnitGrid.RepositionRefresh();
             }
             catch (Exception Excep)
             {

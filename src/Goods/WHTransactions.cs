@@ -586,7 +586,7 @@ namespace Dorleno.Goods
                 // The grid is repositioned only when the procedure ran and no error was shown.
                 if (Deleted && Result == ErrorReturnResult.NoError)
                 {
-                    WHTransGrid.RepostionDelete();
+                    WHTransGrid.RepositionDelete();
                 }
             }
             PushFocus();
@@ -666,7 +666,7 @@ namespace Dorleno.Goods
                 }
                 if (Done)
                 {
-                    WHTransGrid.RepostionRefresh();
+                    WHTransGrid.RepositionRefresh();
                 }
             }
             PushFocus();

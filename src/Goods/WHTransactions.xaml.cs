@@ -731,7 +731,7 @@ namespace Dorleno.Goods
                     // and the error handler did not report an error.
                     if (done && (Error == ErrorReturnResult.NoError))
                     {
-                        WHTransGrid.RepostionDelete();
+                        WHTransGrid.RepositionDelete();
                     }
                 }
             }
@@ -825,7 +825,7 @@ namespace Dorleno.Goods
                     {
                         // The grid is refreshed in place so the A or C check box shows the new
                         // state.
-                        WHTransGrid.RepostionRefresh();
+                        WHTransGrid.RepositionRefresh();
                     }
                 }
             }

@@ -114,7 +114,7 @@ namespace Dorleno.Goods
                         Window.ShowDialog();
                         if (Parameters.Done)
                         {
-                            AccountSetGrid.RepostionRefresh();
+                            AccountSetGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -175,7 +175,7 @@ namespace Dorleno.Goods
                     }
                     if (Result == ErrorReturnResult.NoError)
                     {
-                        AccountSetGrid.RepostionDelete();
+                        AccountSetGrid.RepositionDelete();
                     }
                 }
             }

@@ -163,7 +163,7 @@ namespace Dorleno.Goods
                         if (Params.ID > 0)
                             GoodsOBGrid.RepositionNew(Params.ID.ToString());
                         else
-                            GoodsOBGrid.RepostionRefresh();
+                            GoodsOBGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception ex)
@@ -210,7 +210,7 @@ namespace Dorleno.Goods
                 // the list matches the database.
                 if (IsDeleted || Err == ErrorReturnResult.GoodsOSRowDeleted)
                 {
-                    GoodsOBGrid.RepostionDelete();
+                    GoodsOBGrid.RepositionDelete();
                 }
             }
             PushFocus();

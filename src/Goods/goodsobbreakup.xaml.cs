@@ -194,7 +194,7 @@ namespace Dorleno.Goods
                         }
                         else
                         {
-                            GoodsOBGrid.RepostionRefresh();
+                            GoodsOBGrid.RepositionRefresh();
                         }
                     }
                 }
@@ -249,7 +249,7 @@ namespace Dorleno.Goods
                 // reports GoodsOSRowDeleted.
                 if (Deleted || Result == ErrorReturnResult.GoodsOSRowDeleted)
                 {
-                    GoodsOBGrid.RepostionDelete();
+                    GoodsOBGrid.RepositionDelete();
                 }
             }
             PushFocus();

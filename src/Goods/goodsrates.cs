@@ -629,7 +629,7 @@ namespace Dorleno.Goods
                     // The grid refreshes only when the dialog set Done, so a cancelled edit leaves
                     // the grid as it was.
                     if (Params.Done)
-                        GoodsGrid.RepostionRefresh();
+                        GoodsGrid.RepositionRefresh();
 
                 }
                 catch (Exception exe)

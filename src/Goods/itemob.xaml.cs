@@ -210,7 +210,7 @@ namespace Dorleno.Goods
                 {
                     // Called only after the delete succeeded, so the grid never moves off a row
                     // that still exists.
-                    this.ItemGrid.RepostionDelete();
+                    this.ItemGrid.RepositionDelete();
                 }
             }
             this.PushFocus();

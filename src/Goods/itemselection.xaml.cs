@@ -488,7 +488,7 @@ namespace Dorleno.Goods
                 }
                 else
                 {
-                    this.ItemGrid.RepostionRefresh();
+                    this.ItemGrid.RepositionRefresh();
                 }
             }
             catch (Exception error)

@@ -765,7 +765,7 @@ namespace Dorleno.Goods
                 if (OK)
                 {
                     AlertBox.MessageBoxEx(ROBox.GoodsName + "\nSaved reorder settings !", "Save", MessageBoxButton.OK, MessageBoxImage.Information);
-                    ROGrid.RepostionRefresh();
+                    ROGrid.RepositionRefresh();
                 }
 
                 PushFocus();
@@ -1204,12 +1204,12 @@ namespace Dorleno.Goods
                     AlertBox.MessageBoxEx(GoodsName + (Batch > 0 ? "\n" + Settings.BatchCaption + " : " + BatchName : "") + "\nSaved Reorder and Safety Levels !", "Save", MessageBoxButton.OK, MessageBoxImage.Information);
                     SafetyBorder.Visibility = Visibility.Hidden;
                     GridPanel.IsEnabled = true;
-                    ROGrid.RepostionRefresh();
+                    ROGrid.RepositionRefresh();
 
                     // The batch grid is refreshed only when a batch was edited, because it shows
                     // per-batch levels.
                     if (Batch > 0)
-                        ROBGrid.RepostionRefresh();
+                        ROBGrid.RepositionRefresh();
                 }
 
                 PushFocus();
@@ -1552,7 +1552,7 @@ namespace Dorleno.Goods
         {
             ROBorder.Visibility = Visibility.Hidden;
             GridPanel.IsEnabled = true;
-            ROGrid.RepostionRefresh();
+            ROGrid.RepositionRefresh();
             PushFocus();
         }
 
@@ -1769,7 +1769,7 @@ namespace Dorleno.Goods
             BatchName = "";
             BBorder.Visibility = Visibility.Hidden;
             GridPanel.IsEnabled = true;
-            ROGrid.RepostionRefresh();
+            ROGrid.RepositionRefresh();
             PushFocus();
         }
 

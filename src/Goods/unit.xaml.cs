@@ -208,7 +208,7 @@ namespace Dorleno.Goods
               Frm.ShowDialog();
               if (Params.Done)
               {
-                UnitGrid.RepostionRefresh();
+                UnitGrid.RepositionRefresh();
               }
             }
             else
@@ -276,7 +276,7 @@ namespace Dorleno.Goods
 
           if (ErrorResult == ErrorReturnResult.NoError)
           {
-            UnitGrid.RepostionDelete();
+            UnitGrid.RepositionDelete();
           }
         }
       }

@@ -223,7 +223,7 @@ namespace Dorleno.Goods
         }
         else
         {
-          UnitGrid.RepostionRefresh();
+          UnitGrid.RepositionRefresh();
         }
       }
       catch (Exception Fault)

@@ -160,7 +160,7 @@ namespace Dorleno.Goods
               Frm.ShowDialog();
               if (Params.Done)
               {
-                UQCGrid.RepostionRefresh();
+                UQCGrid.RepositionRefresh();
               }
             }
             else
@@ -206,7 +206,7 @@ namespace Dorleno.Goods
 
           if (ErrorResult == ErrorReturnResult.NoError)
           {
-            UQCGrid.RepostionDelete();
+            UQCGrid.RepositionDelete();
           }
         }
       }

@@ -191,7 +191,7 @@ namespace Dorleno.Goods
         else
         {
           // Edits and deletes leave LastID at 0 and take this branch instead.
-          UQCGrid.RepostionRefresh();
+          UQCGrid.RepositionRefresh();
         }
       }
       catch (Exception Fault)

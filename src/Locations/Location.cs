@@ -151,7 +151,7 @@ namespace Dorleno.Locations
                         {
                             // Edits keep their ID, so the grid only refreshes around the current
                             // row.
-                            LocationGrid.RepostionRefresh();
+                            LocationGrid.RepositionRefresh();
                         }
                     }
                     catch (Exception ex)

@@ -129,7 +129,7 @@ namespace Dorleno.Locations
                             new NewEditLocation() { Params = Params, Owner = this }.ShowDialog();
                             if (Params.Done)
                             {
-                                LocationGrid.RepostionRefresh();
+                                LocationGrid.RepositionRefresh();
                             }
                         }
                         else

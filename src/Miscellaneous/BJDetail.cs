@@ -299,7 +299,7 @@ namespace Dorleno.Miscellaneous
                     // step with the database.
                     if (ret == ErrorReturnResult.NoError)
                     {
-                        this.BJDGrid.RepostionDelete();
+                        this.BJDGrid.RepositionDelete();
                     }
 
                 }

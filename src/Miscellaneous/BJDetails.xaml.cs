@@ -295,7 +295,7 @@ namespace Dorleno.Miscellaneous
                 // The row leaves the grid only after the procedure succeeded, so after a failure
                 // the grid still matches the stored lines.
                 if (Result == ErrorReturnResult.NoError)
-                    BJDGrid.RepostionDelete();
+                    BJDGrid.RepositionDelete();
             }
 
             PushFocus();

@@ -213,7 +213,7 @@ namespace Dorleno.Miscellaneous
                         new NewEditBJP() { Params = Params, Owner = this }.ShowDialog();
                         if (Params.Done)
                         {
-                            BJGrid.RepostionRefresh();
+                            BJGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -282,7 +282,7 @@ namespace Dorleno.Miscellaneous
 
                     if (Result == ErrorReturnResult.NoError)
                     {
-                        BJGrid.RepostionDelete();
+                        BJGrid.RepositionDelete();
                     }
                 }
             }

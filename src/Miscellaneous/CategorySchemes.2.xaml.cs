@@ -205,7 +205,7 @@ namespace Dorleno.Miscellaneous
                     // refreshed only when it set Done.
                     if (Params.Done)
                     {
-                        GoodsCatGrid.RepostionRefresh();
+                        GoodsCatGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception ex)
@@ -270,7 +270,7 @@ namespace Dorleno.Miscellaneous
 
                     if (Result == ErrorReturnResult.NoError)
                     {
-                        GoodsCatGrid.RepostionRefresh();
+                        GoodsCatGrid.RepositionRefresh();
                     }
                 }
             }

@@ -223,7 +223,7 @@ namespace Dorleno.Miscellaneous
                     // is refreshed only when Done is true.
                     if (Params.Done)
                     {
-                        GoodsCatGrid.RepostionRefresh();
+                        GoodsCatGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception error)
@@ -308,7 +308,7 @@ namespace Dorleno.Miscellaneous
                     // NoError.
                     if (result == ErrorReturnResult.NoError)
                     {
-                        GoodsCatGrid.RepostionRefresh();
+                        GoodsCatGrid.RepositionRefresh();
                     }
                 }
             }

@@ -191,7 +191,7 @@ namespace Dorleno.Miscellaneous
                 }
                 else
                 {
-                    ConsultantGrid.RepostionRefresh();
+                    ConsultantGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex)

@@ -219,7 +219,7 @@ namespace Dorleno.Miscellaneous
                 }
                 else
                 {
-                    ConsultantGrid.RepostionRefresh();
+                    ConsultantGrid.RepositionRefresh();
                 }
 
             }

@@ -145,7 +145,7 @@ namespace Dorleno.Miscellaneous
 
                     if (Params.Done)
                     {
-                       ConsultantGrid.RepostionRefresh();
+                       ConsultantGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception ex)
@@ -213,7 +213,7 @@ namespace Dorleno.Miscellaneous
                     // row stays.
                     if (Result == ErrorReturnResult.NoError)
                     {
-                        ConsultantGrid.RepostionDelete();
+                        ConsultantGrid.RepositionDelete();
                     }
 
                 }

@@ -147,7 +147,7 @@ namespace Dorleno.Miscellaneous
                         // Nothing is reloaded when the dialog closed without setting Done.
                         if (Params.Done)
                         {
-                            ConsultantGrid.RepostionRefresh();
+                            ConsultantGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -232,7 +232,7 @@ namespace Dorleno.Miscellaneous
                     // left as it was.
                     if (result == ErrorReturnResult.NoError)
                     {
-                        ConsultantGrid.RepostionDelete();
+                        ConsultantGrid.RepositionDelete();
                     }
                 }
             }

@@ -303,7 +303,7 @@ public partial class Coupons : Window
             try
             {
                 // Id 0 marks the save as an insert. Save_Click reads the same value to choose
-                // between RepositionNew and RepostionRefresh.
+                // between RepositionNew and RepositionRefresh.
                 Id = 0;
                 TCaption.Text = "New Coupon " + (Location > 0 ? ("( " + LocationName.Text + " )") : "( All Locations )");
                 ResetControls();
@@ -498,7 +498,7 @@ public partial class Coupons : Window
             }
             else
             {
-                CouponGrid.RepostionRefresh();
+                CouponGrid.RepositionRefresh();
             }
 
             PushFocus();

@@ -471,7 +471,7 @@ namespace Dorleno.Miscellaneous
                 }
                 else
                 {
-                    CouponGrid.RepostionRefresh();
+                    CouponGrid.RepositionRefresh();
                 }
                 PushFocus();
             }

@@ -140,7 +140,7 @@ public partial class DCNoteReasons : Window
                 _ = F.ShowDialog();
                 if (R.Done)
                 {
-                    DCNoteGrid.RepostionRefresh();
+                    DCNoteGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex)
@@ -195,7 +195,7 @@ public partial class DCNoteReasons : Window
                 // delete leaves the list as it was.
                 if (ER == ErrorReturnResult.NoError)
                 {
-                    DCNoteGrid.RepostionDelete();
+                    DCNoteGrid.RepositionDelete();
                 }
             }
         }

@@ -137,7 +137,7 @@ namespace Dorleno.Miscellaneous
                     NE.ShowDialog();
                     if (P.Done)
                     {
-                        DCNoteGrid.RepostionRefresh();
+                        DCNoteGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception Ex)
@@ -194,7 +194,7 @@ namespace Dorleno.Miscellaneous
                         {
                             // Reached only when the delete raised no exception, so the grid never
                             // drops a row that is still in the table.
-                            DCNoteGrid.RepostionDelete();
+                            DCNoteGrid.RepositionDelete();
                         }
                     }
                 }

@@ -128,7 +128,7 @@ namespace Dorleno.Miscellaneous
 
                         if (param.Done)
                         {
-                            DNGrid.RepostionRefresh();
+                            DNGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -242,7 +242,7 @@ namespace Dorleno.Miscellaneous
 
             if (eRT == ErrorReturnResult.NoError)
             {
-                DNGrid.RepostionDelete();
+                DNGrid.RepositionDelete();
             }
         }
     }

@@ -111,7 +111,7 @@ namespace Dorleno.Miscellaneous
                         new NewEditName { Params = P, Owner = this }.ShowDialog();
                         if (P.Done)
                         {
-                            DNGrid.RepostionRefresh();
+                            DNGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -207,7 +207,7 @@ namespace Dorleno.Miscellaneous
             }
             if (E == ErrorReturnResult.NoError)
             {
-                DNGrid.RepostionDelete();
+                DNGrid.RepositionDelete();
             }
         }
     }

@@ -158,7 +158,7 @@ namespace Dorleno.Miscellaneous
      NewEditName newEditName = new NewEditName() { Params = ioParams, Owner = ((Window) this) };
      newEditName.ShowDialog();
      if (newEditName.Params.Done)
-      grid.RepostionRefresh();
+      grid.RepositionRefresh();
     }
     catch (Exception ex)
     {
@@ -231,7 +231,7 @@ namespace Dorleno.Miscellaneous
    // The grid drops the row only after the delete succeeded. After an error the row stays visible.
    if (returnResult != ErrorReturnResult.NoError)
     return;
-   grid.RepostionDelete();
+   grid.RepositionDelete();
   }
 
   private void OT_GotFocus(object sender, RoutedEventArgs e)

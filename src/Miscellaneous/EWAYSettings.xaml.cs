@@ -219,7 +219,7 @@ namespace Dorleno.Miscellaneous
 
                     if (dlgNewEdit.Params.Done)
                     {
-                        grid.RepostionRefresh();
+                        grid.RepositionRefresh();
                     }
                 }
                 catch (Exception Ex)
@@ -322,7 +322,7 @@ namespace Dorleno.Miscellaneous
 
             if (Result == ErrorReturnResult.NoError)
             {
-                grid.RepostionDelete();
+                grid.RepositionDelete();
             }
         }
 

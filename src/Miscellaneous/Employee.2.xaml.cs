@@ -439,7 +439,7 @@ namespace Dorleno.Miscellaneous
                 }
                 else
                 {
-                    EmployeeGrid.RepostionRefresh();
+                    EmployeeGrid.RepositionRefresh();
                 }
 
                 PushFocus();

@@ -400,7 +400,7 @@ namespace Dorleno.Miscellaneous
                 }
                 else
                 {
-                    EmployeeGrid.RepostionRefresh();
+                    EmployeeGrid.RepositionRefresh();
                 }
                 PushFocus();
             }

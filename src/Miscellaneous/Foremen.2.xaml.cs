@@ -164,7 +164,7 @@ namespace Dorleno.Miscellaneous
                             {
                                 // After an edit, the grid is refreshed in place so changed names
                                 // show while keeping the current position.
-                                ForemenGrid.RepostionRefresh();
+                                ForemenGrid.RepositionRefresh();
                             }
                         }
                         else

@@ -149,10 +149,10 @@ namespace Dorleno.Miscellaneous
                             throw new DorlenoException(ErrorStrings.DataReadError);
                         NewEditForeman NE = new() { Params = Params, Owner = this };
                         NE.ShowDialog();
-                        // The grid is refreshed through RepostionRefresh only when Done is set; a
+                        // The grid is refreshed through RepositionRefresh only when Done is set; a
                         // cancelled dialog leaves it as it was.
                         if (Params.Done)
-                            ForemenGrid.RepostionRefresh();
+                            ForemenGrid.RepositionRefresh();
                     }
                     catch (Exception ex)
                     {

@@ -145,7 +145,7 @@ namespace Dorleno.Miscellaneous
                     // The grid is refreshed only when the child saved. A cancelled edit leaves the
                     // grid unchanged.
                     if (P.Done)
-                        InvoiceTypeGrid.RepostionRefresh();
+                        InvoiceTypeGrid.RepositionRefresh();
                 }
                 catch (Exception X)
                 {
@@ -202,7 +202,7 @@ namespace Dorleno.Miscellaneous
                         // The row is removed from the grid only after the database delete
                         // succeeded.
                         if (RetResult == ErrorReturnResult.NoError)
-                            InvoiceTypeGrid.RepostionDelete();
+                            InvoiceTypeGrid.RepositionDelete();
                     }
                 }
             }

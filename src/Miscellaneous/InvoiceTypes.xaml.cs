@@ -153,7 +153,7 @@ namespace Dorleno.Miscellaneous
                     // The grid is refreshed only when the dialog reports Done, so a cancelled edit
                     // leaves it untouched.
                     if (Params.Done)
-                        InvoiceTypeGrid.RepostionRefresh();
+                        InvoiceTypeGrid.RepositionRefresh();
                 }
                 catch(Exception Ex)
                 {
@@ -205,7 +205,7 @@ namespace Dorleno.Miscellaneous
                         ConnectionString.CloseConnection(Connection);
                     }
                     if (RetRes == ErrorReturnResult.NoError)
-                        InvoiceTypeGrid.RepostionDelete();
+                        InvoiceTypeGrid.RepositionDelete();
                 }
             }
             // Focus returns to the grid even when nothing was deleted.

@@ -268,7 +268,7 @@ namespace Dorleno.Miscellaneous
                     }
                     else
                     {
-                        this.JWPBGrid.RepostionRefresh();
+                        this.JWPBGrid.RepositionRefresh();
                     }
                 }
             }

@@ -149,7 +149,7 @@ namespace Dorleno.Miscellaneous
                         {
                             // The grid is refreshed only after a confirmed save. Cancelling the
                             // dialog leaves the grid as it is.
-                            MachineGrid.RepostionRefresh();
+                            MachineGrid.RepositionRefresh();
                         }
                     }
                     else

@@ -144,7 +144,7 @@ namespace Dorleno.Miscellaneous
 						AddWindow.ShowDialog();
 
 						if (Params.Done)
-							MachineGrid.RepostionRefresh();
+							MachineGrid.RepositionRefresh();
 					}
 					else
 						throw new DorlenoException(ErrorStrings.DataReadError);

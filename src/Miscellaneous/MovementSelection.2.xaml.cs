@@ -166,7 +166,7 @@ namespace Dorleno.Miscellaneous
                 if (Win.LastID > 0)
                     MovementGrid.RepositionNew(Win.LastID.ToString());
                 else
-                    MovementGrid.RepostionRefresh();
+                    MovementGrid.RepositionRefresh();
             }
             catch (Exception ex)
             {

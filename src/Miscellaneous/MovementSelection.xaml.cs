@@ -159,7 +159,7 @@ namespace Dorleno.Miscellaneous
                 if (wMovements.LastID > 0)
                     MovementGrid.RepositionNew(wMovements.LastID.ToString());
                 else
-                    MovementGrid.RepostionRefresh();
+                    MovementGrid.RepositionRefresh();
             }
             catch (Exception ex)
             {

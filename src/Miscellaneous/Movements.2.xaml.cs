@@ -120,7 +120,7 @@ namespace Dorleno.Miscellaneous
                         }.ShowDialog();
 
                         if (Params.Done)
-                            MovementGrid.RepostionRefresh();
+                            MovementGrid.RepositionRefresh();
                     }
                     else
                         throw new DorlenoException(ErrorStrings.DataReadError);
@@ -190,7 +190,7 @@ namespace Dorleno.Miscellaneous
                     {
                         // Removes the row from the grid only after the stored procedure has
                         // completed without error.
-                        MovementGrid.RepostionDelete();
+                        MovementGrid.RepositionDelete();
                     }
                 }
             }

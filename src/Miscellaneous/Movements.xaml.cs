@@ -132,7 +132,7 @@ namespace Dorleno.Miscellaneous
                         if (Params.Done)
                         {
                             // Only a completed edit refreshes the grid at the current position.
-                            MovementGrid.RepostionRefresh();
+                            MovementGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -190,7 +190,7 @@ namespace Dorleno.Miscellaneous
                     // delete keeps it shown.
                     if (Result == ErrorReturnResult.NoError)
                     {
-                        MovementGrid.RepostionDelete();
+                        MovementGrid.RepositionDelete();
                     }
                 }
             }

@@ -118,7 +118,7 @@ namespace Dorleno.Miscellaneous
 
                         if (X.Done)
                         {
-                            NarrationGrid.RepostionRefresh();
+                            NarrationGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -184,7 +184,7 @@ namespace Dorleno.Miscellaneous
                         // delete keeps it visible.
                         if (ReturnValue == ErrorReturnResult.NoError)
                         {
-                            NarrationGrid.RepostionDelete();
+                            NarrationGrid.RepositionDelete();
                         }
                     }
                 }

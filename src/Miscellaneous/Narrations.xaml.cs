@@ -107,7 +107,7 @@ namespace Dorleno.Miscellaneous
                         new NewEditNarration() { Params = Params, Owner = this }.ShowDialog();
                         // An edit refreshes the grid at its current position, rather than
                         // repositioning by ID as New does.
-                        if (Params.Done) NarrationGrid.RepostionRefresh();
+                        if (Params.Done) NarrationGrid.RepositionRefresh();
                     }
                     else throw new DorlenoException(ErrorStrings.DataReadError);
                 }
@@ -176,7 +176,7 @@ namespace Dorleno.Miscellaneous
                         {
                             // Reached only after the database call; when ShowError returned
                             // anything other than NoError, the grid is left as it is.
-                            NarrationGrid.RepostionDelete();
+                            NarrationGrid.RepositionDelete();
                         }
                     }
                 }

@@ -480,7 +480,7 @@ namespace Dorleno.Miscellaneous
                 }
                 else
                 {
-                    this.CardGrid.RepostionRefresh();
+                    this.CardGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex)

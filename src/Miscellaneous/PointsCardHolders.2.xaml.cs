@@ -208,7 +208,7 @@ namespace Dorleno.Miscellaneous
                         // reposition the grid if anything happened
                         if (returnparams.Done)
                         {
-                            this.CardGrid.RepostionRefresh();
+                            this.CardGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -273,7 +273,7 @@ namespace Dorleno.Miscellaneous
                     // Make adjustment in screen list
                     if (result == ErrorReturnResult.NoError)
                     {
-                        this.CardGrid.RepostionDelete();
+                        this.CardGrid.RepositionDelete();
                     }
                 }                
             }

@@ -401,7 +401,7 @@ namespace Dorleno.Miscellaneous
                     d.ShowDialog();
                     // Refreshes whether or not the dialog reports Done, keeping the cursor on the
                     // same row.
-                    PriceListGrid.RepostionRefresh();
+                    PriceListGrid.RepositionRefresh();
                 }
                 catch (Exception e1) { ExceptionMessage.ShowError(e1, Title); }
             }

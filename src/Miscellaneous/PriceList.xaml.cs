@@ -433,7 +433,7 @@ namespace Dorleno.Miscellaneous
                     Dialog.Params = Params;
                     Dialog.Owner = this;
                     Dialog.ShowDialog();
-                    PriceListGrid.RepostionRefresh();
+                    PriceListGrid.RepositionRefresh();
                 }
                 catch (Exception Ex)
                 {

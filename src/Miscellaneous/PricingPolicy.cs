@@ -107,7 +107,7 @@ namespace Dorleno.Miscellaneous
                         d.ShowDialog();
                         if (Params.Done == true)
                         {
-                            PolicyGrid.RepostionRefresh();
+                            PolicyGrid.RepositionRefresh();
                         }
                     }
                     else throw new DorlenoException(ErrorStrings.DataReadError);

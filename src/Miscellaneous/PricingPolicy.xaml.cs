@@ -118,7 +118,7 @@ namespace Dorleno.Miscellaneous
                         {
                             // Refreshes the current row in place, and only when the edit was
                             // saved.
-                            PolicyGrid.RepostionRefresh();
+                            PolicyGrid.RepositionRefresh();
                         }
                     }
                     else

@@ -288,7 +288,7 @@ namespace Dorleno.Miscellaneous
 
                         if (Params.Done)
                         {
-                            BOMGrid.RepostionRefresh();
+                            BOMGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -359,7 +359,7 @@ namespace Dorleno.Miscellaneous
 
                         if (Res1 == ErrorReturnResult.NoError)
                         {
-                            BOMGrid.RepostionDelete();
+                            BOMGrid.RepositionDelete();
                         }
                     }
                 }
@@ -459,7 +459,7 @@ namespace Dorleno.Miscellaneous
             }
             // Refreshes even when nothing was opened, because the detail window may have changed
             // amounts shown in this grid.
-            BOMGrid.RepostionRefresh();
+            BOMGrid.RepositionRefresh();
             PushFocus();
         }
 
@@ -537,7 +537,7 @@ namespace Dorleno.Miscellaneous
             }
 
             // Always refreshes, as in Items_Click.
-            BOMGrid.RepostionRefresh();
+            BOMGrid.RepositionRefresh();
             PushFocus();
         }
         #endregion

@@ -313,7 +313,7 @@ namespace Dorleno.Miscellaneous
                         // The grid is refreshed only when the dialog reports Done.
                         if (Params.Done)
                         {
-                            BOMGrid.RepostionRefresh();
+                            BOMGrid.RepositionRefresh();
                         }
                     }
                     catch (Exception Exp)
@@ -377,7 +377,7 @@ namespace Dorleno.Miscellaneous
                             if (RetVal == ErrorReturnResult.NoError)
                             {
                                 // Reached only when the delete raised no error.
-                                BOMGrid.RepostionDelete();
+                                BOMGrid.RepositionDelete();
                             }
                         }
                     }
@@ -445,7 +445,7 @@ namespace Dorleno.Miscellaneous
 
             // This refresh runs after every click, even when IsValid fails, the grid is empty or
             // the dialog threw, so changes made in BJDetail appear in the list.
-            BOMGrid.RepostionRefresh();
+            BOMGrid.RepositionRefresh();
             PushFocus();
         }
 
@@ -495,7 +495,7 @@ namespace Dorleno.Miscellaneous
                 }
             }
 
-            BOMGrid.RepostionRefresh();
+            BOMGrid.RepositionRefresh();
             PushFocus();
         }
 

@@ -565,7 +565,7 @@ namespace Dorleno.Miscellaneous
 
                         if (Params.Done)
                         {
-                            ProductionGrid.RepostionRefresh();
+                            ProductionGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -640,7 +640,7 @@ namespace Dorleno.Miscellaneous
 
                         if (Result == ErrorReturnResult.NoError)
                         {
-                            ProductionGrid.RepostionDelete();
+                            ProductionGrid.RepositionDelete();
                         }
                     }
                 }
@@ -1024,7 +1024,7 @@ namespace Dorleno.Miscellaneous
             }
 
             // The refresh and the focus change happen even when collection or display failed.
-            ProductionGrid.RepostionRefresh();
+            ProductionGrid.RepositionRefresh();
 
             PushFocus();
 
@@ -1145,7 +1145,7 @@ namespace Dorleno.Miscellaneous
                 }
             }
 
-            ProductionGrid.RepostionRefresh();
+            ProductionGrid.RepositionRefresh();
 
             PushFocus();
 
@@ -1253,7 +1253,7 @@ namespace Dorleno.Miscellaneous
                 }
             }
 
-            ProductionGrid.RepostionRefresh();
+            ProductionGrid.RepositionRefresh();
 
             PushFocus();
         }

@@ -214,7 +214,7 @@ namespace Dorleno.Miscellaneous
                             {
                                 // An edit can change the sort column (Name), so the grid is
                                 // refreshed and repositioned rather than updated in place.
-                                ProjectGrid.RepostionRefresh();
+                                ProjectGrid.RepositionRefresh();
                             }
                         }
                         else
@@ -286,7 +286,7 @@ namespace Dorleno.Miscellaneous
 
                             if (ret == ErrorReturnResult.NoError)
                             {
-                                ProjectGrid.RepostionDelete();
+                                ProjectGrid.RepositionDelete();
                             }
                         }
                     }

@@ -227,7 +227,7 @@ namespace Dorleno.Miscellaneous
                             if (_IOParams.Done)
                             {
                                 // The grid is refreshed only when the dialog reports Done.
-                                ProjectGrid.RepostionRefresh();
+                                ProjectGrid.RepositionRefresh();
                             }
                         }
                         else
@@ -293,7 +293,7 @@ namespace Dorleno.Miscellaneous
                             }
                             if (Result == ErrorReturnResult.NoError)
                             {
-                                ProjectGrid.RepostionDelete();
+                                ProjectGrid.RepositionDelete();
                             }
                         }
                     }

@@ -339,7 +339,7 @@ namespace Dorleno.Miscellaneous
         /// Collects the current item's ID and name and the state into IOParams. A missing value
         /// throws DataReadError, which is caught below and shown with the window title. The dialog
         /// is modal, so P.Done is read only after it closes, and the grid is refreshed with
-        /// RepostionRefresh only when Done is set.
+        /// RepositionRefresh only when Done is set.
         /// </summary>
         private void New_Click(object sender, RoutedEventArgs e)
         {
@@ -377,7 +377,7 @@ namespace Dorleno.Miscellaneous
                     NS.Owner = this;
                     NS.ShowDialog();
 
-                    if (P.Done) GoodsGrid.RepostionRefresh();
+                    if (P.Done) GoodsGrid.RepositionRefresh();
                 }
                 catch (Exception exc)
                 {
@@ -444,7 +444,7 @@ namespace Dorleno.Miscellaneous
 
                         if (Result == ErrorReturnResult.NoError)
                         {
-                            GoodsGrid.RepostionRefresh();
+                            GoodsGrid.RepositionRefresh();
                         }
                     }
                 }

@@ -224,7 +224,7 @@ namespace Dorleno.Miscellaneous {
                     new NewScheme() { Params = Params, Owner = this }.ShowDialog();
                     // The grid is refreshed only when the dialog reports the scheme was saved.
                     if(Params.Done) {
-                        GoodsGrid.RepostionRefresh();
+                        GoodsGrid.RepositionRefresh();
                     }
                 } catch(Exception Ex) {
                     ExceptionMessage.ShowError(Ex, Title);
@@ -270,7 +270,7 @@ namespace Dorleno.Miscellaneous {
                             ConnectionString.CloseConnection(Connection);
                         }
                         if(ERR == ErrorReturnResult.NoError) {
-                            GoodsGrid.RepostionRefresh();
+                            GoodsGrid.RepositionRefresh();
                         }
                     }
                 }

@@ -141,7 +141,7 @@ namespace Dorleno.Miscellaneous
                         NESeries.ShowDialog();
                         if(Params.Done)
                         {//  Update Grid accordingly
-                          SeriesGrid.RepostionRefresh();
+                          SeriesGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -206,7 +206,7 @@ namespace Dorleno.Miscellaneous
                     }
 
                     if (DorlenoResult == ErrorReturnResult.NoError)
-                        SeriesGrid.RepostionDelete();
+                        SeriesGrid.RepositionDelete();
                 }
 
             }

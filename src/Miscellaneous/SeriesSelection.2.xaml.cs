@@ -165,7 +165,7 @@ namespace Dorleno.Miscellaneous
                 }
                 else
                 {//  Update Grid accordingly
-                  SeriesGrid.RepostionRefresh(); 
+                  SeriesGrid.RepositionRefresh(); 
                 }
             }
             catch(Exception Ex)

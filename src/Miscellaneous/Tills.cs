@@ -457,7 +457,7 @@ namespace Dorleno.Miscellaneous
                 }
                 else
                 {
-                    TillGrid.RepostionRefresh();
+                    TillGrid.RepositionRefresh();
                 }
                 PushFocus();
             }
@@ -708,7 +708,7 @@ namespace Dorleno.Miscellaneous
             if (OK)
             {
                 ReturnToMain();
-                TillGrid.RepostionRefresh();
+                TillGrid.RepositionRefresh();
                 PushFocus();
             }
             else

@@ -466,7 +466,7 @@ namespace Dorleno.Miscellaneous
                 }
                 else
                 {
-                    TillGrid.RepostionRefresh();
+                    TillGrid.RepositionRefresh();
                 }
                 PushFocus();
             }
@@ -704,7 +704,7 @@ namespace Dorleno.Miscellaneous
             if (Ok)
             {
                 ReturnToMain();
-                TillGrid.RepostionRefresh();
+                TillGrid.RepositionRefresh();
                 PushFocus();
             }
             else

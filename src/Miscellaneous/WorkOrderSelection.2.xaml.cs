@@ -262,7 +262,7 @@ namespace Dorleno.Miscellaneous {
                 else {
                     // When nothing was saved the grid still refreshes, because the order window
                     // may have changed existing rows.
-                    WOSGrid.RepostionRefresh();
+                    WOSGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex) {

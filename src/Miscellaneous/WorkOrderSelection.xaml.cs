@@ -347,7 +347,7 @@ public partial class WorkOrderSelection : Window
             }
             else
             {
-                WOSGrid.RepostionRefresh();
+                WOSGrid.RepositionRefresh();
             }
         }
         catch (Exception x)

@@ -282,7 +282,7 @@ namespace Dorleno.Miscellaneous
                             Form.ShowDialog();
                             if (Params.Done)
                             {
-                                WOGrid.RepostionRefresh();
+                                WOGrid.RepositionRefresh();
                             }
                         }
                         else
@@ -351,7 +351,7 @@ namespace Dorleno.Miscellaneous
                             }
                             if (Result == ErrorReturnResult.NoError)
                             {
-                                WOGrid.RepostionDelete();
+                                WOGrid.RepositionDelete();
                             }
                         }
                     }

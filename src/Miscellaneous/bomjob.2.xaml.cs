@@ -201,7 +201,7 @@ namespace Dorleno.Miscellaneous
                             form.ShowDialog();
                             if (p.Done)
                             {
-                                BJGrid.RepostionRefresh();
+                                BJGrid.RepositionRefresh();
                             }
                         }
                         else
@@ -266,7 +266,7 @@ namespace Dorleno.Miscellaneous
                         // reported.
                         if (result == ErrorReturnResult.NoError)
                         {
-                            BJGrid.RepostionDelete();
+                            BJGrid.RepositionDelete();
                         }
                     }
                 }

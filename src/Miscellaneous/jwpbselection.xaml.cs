@@ -257,7 +257,7 @@ namespace Dorleno.Miscellaneous
                     }
                     else
                     {
-                        JWPBGrid.RepostionRefresh();
+                        JWPBGrid.RepositionRefresh();
                     }
                 }
             }

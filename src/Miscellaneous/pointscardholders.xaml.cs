@@ -213,11 +213,11 @@ namespace Dorleno.Miscellaneous
 
                             NewEdit.ShowDialog();
 
-                            // Only a completed edit calls RepostionRefresh; a dialog closed with
+                            // Only a completed edit calls RepositionRefresh; a dialog closed with
                             // Done false leaves the grid untouched.
                             if (Params.Done)
                             {
-                                CardGrid.RepostionRefresh();
+                                CardGrid.RepositionRefresh();
                             }
                         }
                         else
@@ -251,7 +251,7 @@ namespace Dorleno.Miscellaneous
                         if (AlertBox.MessageBoxEx((string)Name.Value + "\n\nThis card might have been used in transactions.\nPlease delete it\nonly when it is no longer needed in any manner.\n\nDelete it anyway ?", this.Title, System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, false) == System.Windows.MessageBoxResult.Yes)
                         {
                             // Err starts as NoError and is replaced by ShowError's result only if
-                            // the EXEC throws; RepostionDelete runs only when Err is still NoError
+                            // the EXEC throws; RepositionDelete runs only when Err is still NoError
                             // afterwards.
                             ErrorReturnResult Err = ErrorReturnResult.NoError;
                             int ID = (int)Id.Value;
@@ -287,7 +287,7 @@ namespace Dorleno.Miscellaneous
 
                             if (Err == ErrorReturnResult.NoError)
                             {
-                                CardGrid.RepostionDelete();
+                                CardGrid.RepositionDelete();
                             }
                         }
                     }

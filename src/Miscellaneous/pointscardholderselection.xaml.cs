@@ -467,7 +467,7 @@ namespace Dorleno.Miscellaneous
             try
             {
                 // Opens the holders window as an owned dialog. If any card was added there, LastID
-                // > 0 moves the grid to the last one added; otherwise RepostionRefresh is called,
+                // > 0 moves the grid to the last one added; otherwise RepositionRefresh is called,
                 // so edits or deletes made there are reloaded.
                 PointsCardHolders Card = new()
                 {
@@ -481,7 +481,7 @@ namespace Dorleno.Miscellaneous
                 }
                 else
                 {
-                    CardGrid.RepostionRefresh();
+                    CardGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex)

@@ -487,7 +487,7 @@ namespace Dorleno.Miscellaneous
 
 						if (aParam.Done)
 						{
-							ProductionGrid.RepostionRefresh();
+							ProductionGrid.RepositionRefresh();
 						}
 					}
 
@@ -578,7 +578,7 @@ namespace Dorleno.Miscellaneous
 							// The grid row is removed only when the delete raised no error.
 							if (anOutput == ErrorReturnResult.NoError)
 							{
-								ProductionGrid.RepostionDelete();
+								ProductionGrid.RepositionDelete();
 							}
 						}
 					}
@@ -970,7 +970,7 @@ namespace Dorleno.Miscellaneous
 				}
 			}
 
-			ProductionGrid.RepostionRefresh();
+			ProductionGrid.RepositionRefresh();
 			PushFocus();
 			return Result;
 		}
@@ -1059,7 +1059,7 @@ namespace Dorleno.Miscellaneous
 				}
 			}
 
-			ProductionGrid.RepostionRefresh();
+			ProductionGrid.RepositionRefresh();
 			PushFocus();
 			return Result;
 		}
@@ -1179,7 +1179,7 @@ namespace Dorleno.Miscellaneous
 			}
 
 			// The grid refreshes even if planning was cancelled or failed.
-			ProductionGrid.RepostionRefresh();
+			ProductionGrid.RepositionRefresh();
 			PushFocus();
 		}
 

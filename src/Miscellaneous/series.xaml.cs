@@ -139,7 +139,7 @@ namespace Dorleno.Miscellaneous
                         n.ShowDialog();
                         if (p.Done)
                         {
-                            SeriesGrid.RepostionRefresh();
+                            SeriesGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -195,7 +195,7 @@ namespace Dorleno.Miscellaneous
                     }
                     if (ret == ErrorReturnResult.NoError)
                     {
-                        SeriesGrid.RepostionDelete();
+                        SeriesGrid.RepositionDelete();
                     }
                 }
             }

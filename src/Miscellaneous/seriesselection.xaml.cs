@@ -169,7 +169,7 @@ namespace Dorleno.Miscellaneous
                 }
                 else
                 {
-                    SeriesGrid.RepostionRefresh();
+                    SeriesGrid.RepositionRefresh();
                 }
             }
             catch (Exception Ex)

@@ -296,7 +296,7 @@ namespace Dorleno.Miscellaneous
                         {
                             // Refreshes and keeps the position only when the dialog reports a
                             // save; a cancelled edit leaves the grid as it is.
-                            WOGrid.RepostionRefresh();
+                            WOGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -354,7 +354,7 @@ namespace Dorleno.Miscellaneous
                     if (rslt == ErrorReturnResult.NoError)
                     {
                         // Repositions the grid after a delete only when no error was reported.
-                        WOGrid.RepostionDelete();
+                        WOGrid.RepositionDelete();
                     }
                 }
             }

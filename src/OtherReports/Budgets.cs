@@ -371,7 +371,7 @@ namespace Dorleno.OtherReports
                         }
                         else
                         {
-                            BudgetGrid.RepostionRefresh();
+                            BudgetGrid.RepositionRefresh();
                         }
                         EnablePanel(true);
                         PushFocus();
@@ -1031,7 +1031,7 @@ namespace Dorleno.OtherReports
                         // error result was recorded, the grid is fully reset instead.
                         if (Result == ErrorReturnResult.NoError)
                         {
-                            BudgetGrid.RepostionDelete();
+                            BudgetGrid.RepositionDelete();
                         }
                         else
                         {

@@ -177,7 +177,7 @@ namespace Dorleno.OtherReports
             };
             DAMGrid.Columns.Add(DGC);
 
-            // The ID column is the primary key that RepositionNew and RepostionDelete use to find
+            // The ID column is the primary key that RepositionNew and RepositionDelete use to find
             // rows, and Delete and View read it back as an int.
             DGC = new DGridColumn(DGridColumnType.TextBox, DAMGrid)
             {
@@ -437,7 +437,7 @@ namespace Dorleno.OtherReports
 
                 if (Deleted && DeleteError == ErrorReturnResult.NoError)
                 {
-                    DAMGrid.RepostionDelete();
+                    DAMGrid.RepositionDelete();
                 }
             }
 

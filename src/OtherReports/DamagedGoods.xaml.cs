@@ -386,7 +386,7 @@ namespace Dorleno.OtherReports
                 // delete ran and no exception reached the catch.
                 if (Deleted && result == ErrorReturnResult.NoError)
                 {
-                    DAMGrid.RepostionDelete();
+                    DAMGrid.RepositionDelete();
                 }
             }
             PushFocus();

@@ -555,7 +555,7 @@ namespace Dorleno.OtherReports
 			GoodsName = "";
 			BBorder.Visibility = Visibility.Hidden;
 			GridPanel.IsEnabled = true;
-			RORGrid.RepostionRefresh();
+			RORGrid.RepositionRefresh();
 			PushFocus();
 		}
 		/// <summary>
@@ -587,7 +587,7 @@ namespace Dorleno.OtherReports
 			if (Started)
 			{
 				RORGrid.ResetColumnFields();
-				RORGrid.RepostionRefresh();
+				RORGrid.RepositionRefresh();
 				PushFocus();
 			}
 		}
@@ -710,7 +710,7 @@ namespace Dorleno.OtherReports
 			GoodsName = "";
 			CVBorder.Visibility = Visibility.Hidden;
 			GridPanel.IsEnabled = true;
-			RORGrid.RepostionRefresh();
+			RORGrid.RepositionRefresh();
 			PushFocus();
 		}
 		#endregion

@@ -1071,7 +1071,7 @@ namespace Dorleno.OtherReports
             GoodsName = "";
             BBorder.Visibility = Visibility.Collapsed;
             GridPanel.IsEnabled = true;
-            RORGrid.RepostionRefresh();
+            RORGrid.RepositionRefresh();
             PushFocus();
         }
 
@@ -1107,7 +1107,7 @@ namespace Dorleno.OtherReports
             if (Started)
             {
                 RORGrid.ResetColumnFields();
-                RORGrid.RepostionRefresh();
+                RORGrid.RepositionRefresh();
                 PushFocus();
             }
         }
@@ -1285,7 +1285,7 @@ namespace Dorleno.OtherReports
             GoodsName = "";
             CVBorder.Visibility = Visibility.Collapsed;
             GridPanel.IsEnabled = true;
-            RORGrid.RepostionRefresh();
+            RORGrid.RepositionRefresh();
             PushFocus();
         }
     }

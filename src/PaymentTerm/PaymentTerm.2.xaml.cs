@@ -59,7 +59,7 @@ namespace Dorleno.PaymentTerm
             Column.Header = "ID";
             Column.Footer = "";
             Column.FieldName = "ID";
-            // The hidden ID column is the primary key that RepositionNew, RepostionRefresh and
+            // The hidden ID column is the primary key that RepositionNew, RepositionRefresh and
             // GetCurrentFieldValue("ID") rely on; removing or renaming it breaks every handler
             // below.
             Column.IsPrimaryKey = true;
@@ -128,7 +128,7 @@ namespace Dorleno.PaymentTerm
                             NewWindow.ShowDialog();
 
                             if (Params.Done)
-                                PaymentTermGrid.RepostionRefresh();
+                                PaymentTermGrid.RepositionRefresh();
                         }
                         else
                             throw new DorlenoException(ErrorStrings.DataReadError);
@@ -194,7 +194,7 @@ namespace Dorleno.PaymentTerm
                             }
 
                             if (Result == ErrorReturnResult.NoError)
-                                PaymentTermGrid.RepostionDelete();
+                                PaymentTermGrid.RepositionDelete();
                         }
                     }
                 }

@@ -134,7 +134,7 @@ namespace Dorleno.PaymentTerm
 
                             if (Params.Done)
                             {
-                                PaymentTermGrid.RepostionRefresh();
+                                PaymentTermGrid.RepositionRefresh();
                             }
                         } else {
                             throw new DorlenoException (ErrorStrings.DataReadError);
@@ -197,7 +197,7 @@ namespace Dorleno.PaymentTerm
                         
                         if (Ret == ErrorReturnResult.NoError)
                         {
-                            PaymentTermGrid.RepostionDelete();
+                            PaymentTermGrid.RepositionDelete();
                         }
                     }
                 }

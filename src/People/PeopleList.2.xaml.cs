@@ -213,7 +213,7 @@ namespace Dorleno.People
                     c2.Owner = this;
                     c2.ShowDialog();
                     if (c2.Params.Done)
-                        this.PeopleGrid.RepostionRefresh();
+                        this.PeopleGrid.RepositionRefresh();
                 }
                 catch (Exception ex)
                 {
@@ -263,7 +263,7 @@ namespace Dorleno.People
                     c2.ShowDialog();
                     // Refreshes after every close, not only on Done, because the address columns
                     // may have changed.
-                    this.PeopleGrid.RepostionRefresh();
+                    this.PeopleGrid.RepositionRefresh();
                 }
                 catch (Exception ex)
                 {
@@ -309,7 +309,7 @@ namespace Dorleno.People
                     c2.Params = prms;
                     c2.Owner = this;
                     c2.ShowDialog();
-                    this.PeopleGrid.RepostionRefresh();
+                    this.PeopleGrid.RepositionRefresh();
                 }
                 catch (Exception ex)
                 {
@@ -358,7 +358,7 @@ namespace Dorleno.People
                     // The grid drops the row only if the procedure raised no error, keeping the
                     // grid in line with the database.
                     if (errorReturn == ErrorReturnResult.NoError)
-                        this.PeopleGrid.RepostionDelete();
+                        this.PeopleGrid.RepositionDelete();
                 }
             }
             this.PushFocus();

@@ -243,7 +243,7 @@ namespace Dorleno.People
                         frm.ShowDialog();
                         if (frm.Params.Done)
                         {
-                            PeopleGrid.RepostionRefresh();
+                            PeopleGrid.RepositionRefresh();
                         }
                     }
                     catch (Exception ex)
@@ -308,7 +308,7 @@ namespace Dorleno.People
                         }
                         var frm = new NewEditShipMethod() { Params = par, Owner = this };
                         frm.ShowDialog();
-                        PeopleGrid.RepostionRefresh();
+                        PeopleGrid.RepositionRefresh();
                     }
                     catch (Exception ex)
                     {
@@ -370,7 +370,7 @@ namespace Dorleno.People
                         }
                         var frm = new NewEditPOS() { Params = par, Owner = this };
                         frm.ShowDialog();
-                        PeopleGrid.RepostionRefresh();
+                        PeopleGrid.RepositionRefresh();
                     }
                     catch (Exception ex)
                     {
@@ -426,7 +426,7 @@ namespace Dorleno.People
                             }
                             if (RetVal == ErrorReturnResult.NoError)
                             {
-                                PeopleGrid.RepostionDelete();
+                                PeopleGrid.RepositionDelete();
                             }
                         }
                     }

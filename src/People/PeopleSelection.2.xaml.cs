@@ -304,7 +304,7 @@ namespace Dorleno.People
                 }
                 else
                 {
-                    PeopleGrid.RepostionRefresh();
+                    PeopleGrid.RepositionRefresh();
                 }
             }
             catch (Exception Ex)

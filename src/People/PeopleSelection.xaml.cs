@@ -313,7 +313,7 @@ namespace Dorleno.People
 				}
 				else
 				{
-					PeopleGrid.RepostionRefresh();
+					PeopleGrid.RepositionRefresh();
 				}
 			}
 			catch (Exception ex)

@@ -58,7 +58,7 @@ namespace Dorleno.Printing
             Column.DataType = DGridDataType.Integer;
             Column.Header = "ID"; Column.Footer = "";
             Column.FieldName = "ID";
-            // ID is hidden but marked as the primary key so RepositionNew, RepostionRefresh and
+            // ID is hidden but marked as the primary key so RepositionNew, RepositionRefresh and
             // GetCurrentFieldValue("ID") can find rows by it.
             Column.IsPrimaryKey = true;
             Column.Hidden = true;
@@ -125,7 +125,7 @@ namespace Dorleno.Printing
                     new NewEditBarForm { Params = P, Owner = this }.ShowDialog();
                     if (P.Done == true)
                     {
-                        BarcodeGrid.RepostionRefresh();
+                        BarcodeGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception ex)
@@ -192,7 +192,7 @@ namespace Dorleno.Printing
 
                     if (Error == ErrorReturnResult.NoError)
                     {
-                        BarcodeGrid.RepostionDelete();
+                        BarcodeGrid.RepositionDelete();
                     }
                 }
             }

@@ -143,7 +143,7 @@ namespace Dorleno.Printing
 
                             if (P.Done)
                             {
-                                BarcodeGrid.RepostionRefresh();
+                                BarcodeGrid.RepositionRefresh();
                             }
                         }
                         else
@@ -223,7 +223,7 @@ namespace Dorleno.Printing
 
                             if (ER == ErrorReturnResult.NoError)
                             {
-                                BarcodeGrid.RepostionDelete();
+                                BarcodeGrid.RepositionDelete();
                             }
                         }
                     }

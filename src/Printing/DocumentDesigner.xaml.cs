@@ -245,7 +245,7 @@ namespace Dorleno.Printing
 							}
 							if (ErrorNumber == ErrorReturnResult.NoError)
 							{
-								PrintFormGrid.RepostionDelete();
+								PrintFormGrid.RepositionDelete();
 							}
 						}
 					}
@@ -284,7 +284,7 @@ namespace Dorleno.Printing
 							Window.ShowDialog();
 							// Refreshes the row after the modal designer closes, since the
 							// designer may have changed the form.
-							PrintFormGrid.RepostionRefresh();
+							PrintFormGrid.RepositionRefresh();
 						}
 						else
 						{
@@ -295,7 +295,7 @@ namespace Dorleno.Printing
 								Owner = this
 							};
 							Window.ShowDialog();
-							PrintFormGrid.RepostionRefresh();
+							PrintFormGrid.RepositionRefresh();
 						}
 					}
 				}

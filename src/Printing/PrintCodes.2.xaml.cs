@@ -138,7 +138,7 @@ namespace Dorleno.Printing
                             O.ShowDialog();
                             if (parameters.Done)
                             {
-                                PrintGrid.RepostionRefresh();
+                                PrintGrid.RepositionRefresh();
                             }
                         }
                         else

@@ -110,7 +110,7 @@ public partial class PrintCodes : Window {
 						newForm.Owner = this;
 						newForm.ShowDialog();
 						if (rsParams.Done) {
-							PrintGrid.RepostionRefresh();
+							PrintGrid.RepositionRefresh();
 						}
 					} else {
 						// A current row without an ID goes through the same catch and shows the

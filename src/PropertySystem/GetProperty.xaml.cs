@@ -681,7 +681,7 @@ namespace Dorleno.PropertySystem
                 }
                 else
                 {
-                    PropertyGrid.RepostionRefresh();
+                    PropertyGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex)

@@ -218,7 +218,7 @@ namespace Dorleno.PropertySystem
                 }
                 else
                 {
-                    PropertyGrid.RepostionRefresh();
+                    PropertyGrid.RepositionRefresh();
                 }
            }
             catch (Exception ex)

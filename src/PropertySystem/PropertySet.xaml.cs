@@ -296,7 +296,7 @@ namespace Dorleno.PropertySystem
                     Edit.ShowDialog();
                     if (Edit.Params.Done)
                     {
-                        PropertySetGrid.RepostionRefresh();
+                        PropertySetGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception ex)
@@ -340,7 +340,7 @@ namespace Dorleno.PropertySystem
                         // leaves the grid untouched.
                         if (ErrorResult == ErrorReturnResult.NoError)
                         {
-                            PropertySetGrid.RepostionDelete();
+                            PropertySetGrid.RepositionDelete();
                         }
                     }
                 }

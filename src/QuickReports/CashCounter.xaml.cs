@@ -452,10 +452,10 @@ namespace Dorleno.QuickReports
                     DocumentWindow.ShowDialog();
 
                     if (DocumentWindow.Paid)
-                        CounterGrid.RepostionRefresh();
+                        CounterGrid.RepositionRefresh();
 
                     else
-                        CounterGrid.RepostionRefresh();
+                        CounterGrid.RepositionRefresh();
                 }
 
                 catch (Exception Error)

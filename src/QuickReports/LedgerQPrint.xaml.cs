@@ -389,7 +389,7 @@ namespace Dorleno.QuickReports
                                 SqlCommand Command = new SqlCommand("", Connection);
                                 Command.CommandText = "UPDATE ONEX." + Accounts + " SET SELECTED = CASE WHEN SELECTED = 'Y' THEN 'N' ELSE 'Y' END WHERE ACCOUNT = " + ID.ToString() + ";";                                
                                 Command.ExecuteNonQuery();
-                                LedgerQGrid.RepostionRefresh();
+                                LedgerQGrid.RepositionRefresh();
                             }
                         }
                         else

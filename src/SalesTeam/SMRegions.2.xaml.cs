@@ -463,7 +463,7 @@ namespace Dorleno.SalesTeam
                     if (RegionId == 0)
                         RegionGrid.RepositionNew(NewId.ToString());
                     else
-                        RegionGrid.RepostionRefresh();
+                        RegionGrid.RepositionRefresh();
                     ReturnToMain();
                 }
             }
@@ -692,7 +692,7 @@ namespace Dorleno.SalesTeam
                     if (CityId == 0)
                         CityGrid.RepositionNew(NewId.ToString());
                     else
-                        CityGrid.RepostionRefresh();
+                        CityGrid.RepositionRefresh();
                     NECityDismiss();
                 }
             }

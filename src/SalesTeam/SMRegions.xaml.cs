@@ -630,7 +630,7 @@ namespace Dorleno.SalesTeam
                     if (RegionId == 0)
                         RegionGrid.RepositionNew(Id.ToString());
                     else
-                        RegionGrid.RepostionRefresh();
+                        RegionGrid.RepositionRefresh();
                     ReturnToMain();
                 }
             }
@@ -925,7 +925,7 @@ namespace Dorleno.SalesTeam
                     if (CityId == 0)
                         CityGrid.RepositionNew(Id.ToString());
                     else
-                        CityGrid.RepostionRefresh();
+                        CityGrid.RepositionRefresh();
                     NECityDismiss();
                 }
             }
@@ -1396,7 +1396,7 @@ namespace Dorleno.SalesTeam
                     if (RouteId == 0)
                         RouteGrid.RepositionNew(Id.ToString());
                     else
-                        RouteGrid.RepostionRefresh();
+                        RouteGrid.RepositionRefresh();
                     NERouteDismiss();
                 }
             }
@@ -1811,7 +1811,7 @@ namespace Dorleno.SalesTeam
                     if (CustomerId == 0)
                         SMCGrid.RepositionNew(Id.ToString());
                     else
-                        SMCGrid.RepostionRefresh();
+                        SMCGrid.RepositionRefresh();
                     NECustomerDismiss();
                 }
             }
@@ -2151,7 +2151,7 @@ namespace Dorleno.SalesTeam
                     if (PartnerId == 0)
                         PartnerGrid.RepositionNew(Id.ToString());
                     else
-                        PartnerGrid.RepostionRefresh();
+                        PartnerGrid.RepositionRefresh();
                     NEPartnerDismiss();
                 }
             }
@@ -2486,7 +2486,7 @@ namespace Dorleno.SalesTeam
                     if (SalespersonId == 0)
                         SGrid.RepositionNew(Id.ToString());
                     else
-                        SGrid.RepostionRefresh();
+                        SGrid.RepositionRefresh();
                     NESalespersonDismiss();
                 }
             }
@@ -3468,7 +3468,7 @@ namespace Dorleno.SalesTeam
                     if (UserId == 0)
                         PUGrid.RepositionNew(Id.ToString());
                     else
-                        PUGrid.RepostionRefresh();
+                        PUGrid.RepositionRefresh();
                     NEPUDismiss();
                 }
             }

@@ -939,7 +939,7 @@ namespace Dorleno.SalesTeam
                 {
                     // Refreshes the grid and keeps the current row, so the changed status shows
                     // without losing position.
-                    SCallGrid.RepostionRefresh();
+                    SCallGrid.RepositionRefresh();
                     ReturnToCalls();
                 }
             }

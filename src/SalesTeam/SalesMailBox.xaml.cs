@@ -743,7 +743,7 @@ namespace Dorleno.SalesTeam
                     }
                     else
                     {
-                        MCatGrid.RepostionRefresh();
+                        MCatGrid.RepositionRefresh();
                     }
 
                     NECategoryDismiss();
@@ -1054,7 +1054,7 @@ namespace Dorleno.SalesTeam
                             // refreshed in place.
                             if (await DisMissDelete("R", Id))
                             {
-                                MailBoxGrid.RepostionRefresh();
+                                MailBoxGrid.RepositionRefresh();
                             }
                         }
                     }
@@ -1082,7 +1082,7 @@ namespace Dorleno.SalesTeam
                         // refreshing it.
                         if (await DisMissDelete("D", Id))
                         {
-                            MailBoxGrid.RepostionDelete();
+                            MailBoxGrid.RepositionDelete();
                         }
                     }
                 }

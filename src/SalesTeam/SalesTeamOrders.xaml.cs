@@ -852,7 +852,7 @@ namespace Dorleno.SalesTeam
                     AlertBox.MessageBoxEx(Msg, "Import", MessageBoxButton.OK, MessageBoxImage.Information, false);
                     ReturnToMain();
                     // Refreshes the order grid so that it shows the new imported flag.
-                    STOGrid.RepostionRefresh();
+                    STOGrid.RepositionRefresh();
                 }
             }
         }

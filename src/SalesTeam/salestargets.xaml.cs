@@ -630,7 +630,7 @@ namespace Dorleno.SalesTeam
                 // an error the panel stays open for another try.
                 if (Done)
                 {
-                    TargetGrid.RepostionRefresh();
+                    TargetGrid.RepositionRefresh();
                     TargetsDismiss();
                 }
             }            

@@ -141,7 +141,7 @@ namespace Dorleno.Salesman
                         if (I.Done)
                         {
                             // Refresh keeps the edited row current, since its ID stays the same.
-                            AreaSalesmanGrid.RepostionRefresh();
+                            AreaSalesmanGrid.RepositionRefresh();
                         }
                     }
                     else
@@ -199,7 +199,7 @@ namespace Dorleno.Salesman
                         }
                         if (ERR == ErrorReturnResult.NoError)
                         {
-                            AreaSalesmanGrid.RepostionDelete();
+                            AreaSalesmanGrid.RepositionDelete();
                         }
                     }
                 }

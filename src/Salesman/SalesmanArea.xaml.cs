@@ -161,7 +161,7 @@ namespace Dorleno.Salesman
                         {
                             // An edited row keeps its ID, so the grid refreshes in place instead
                             // of repositioning to a new key.
-                            AreaSalesmanGrid.RepostionRefresh();
+                            AreaSalesmanGrid.RepositionRefresh();
                         }
                     }
                     else { throw new DorlenoException(ErrorStrings.DataReadError); }
@@ -229,7 +229,7 @@ namespace Dorleno.Salesman
                         // from the grid only while Result equals NoError.
                         if (Result == ErrorReturnResult.NoError)
                         {
-                            AreaSalesmanGrid.RepostionDelete();
+                            AreaSalesmanGrid.RepositionDelete();
                         }
                     }
                 }

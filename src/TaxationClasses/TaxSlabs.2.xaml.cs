@@ -145,7 +145,7 @@ namespace Dorleno.TaxationClasses
 
                                 // The current row is kept and only reloaded, since an edit does
                                 // not change the key.
-                                TaxSlabGrid.RepostionRefresh();
+                                TaxSlabGrid.RepositionRefresh();
                             }
                         }
                         else

@@ -136,7 +136,7 @@ namespace Dorleno.TaxationClasses
                     {
                         // The key does not change on edit, so the current row is refreshed in
                         // place rather than found again by ID.
-                        TaxSlabGrid.RepostionRefresh();
+                        TaxSlabGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception ex)

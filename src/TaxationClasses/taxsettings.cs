@@ -241,7 +241,7 @@ namespace Dorleno.TaxationClasses
                     // other edit handlers test.
                     if (mWindow.Params.Done)
                     {
-                        SupplyTypeGrid.RepostionRefresh();
+                        SupplyTypeGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception Ex) { ExceptionMessage.ShowError(Ex, Title); }
@@ -332,7 +332,7 @@ namespace Dorleno.TaxationClasses
                     mWindow.ShowDialog();
                     if (Params.Done)
                     {
-                        TaxTypeGrid.RepostionRefresh();
+                        TaxTypeGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception Ex) { ExceptionMessage.ShowError(Ex, Title); }
@@ -392,7 +392,7 @@ namespace Dorleno.TaxationClasses
             {
                 // Runs after the connection is closed in finally, so the grid refresh does not
                 // overlap this command's connection.
-                TaxTypeGrid.RepostionDelete();
+                TaxTypeGrid.RepositionDelete();
             }
         }
 
@@ -457,7 +457,7 @@ namespace Dorleno.TaxationClasses
                     mWindow.ShowDialog();
                     if (Params.Done)
                     {
-                        RelationGrid.RepostionRefresh();
+                        RelationGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception Ex) { ExceptionMessage.ShowError(Ex, Title); }
@@ -508,7 +508,7 @@ namespace Dorleno.TaxationClasses
             // The row is removed from the grid only when the result is still NoError.
             if (Result == ErrorReturnResult.NoError)
             {
-                RelationGrid.RepostionDelete();
+                RelationGrid.RepositionDelete();
             }
         }
 
@@ -571,7 +571,7 @@ namespace Dorleno.TaxationClasses
                     mWindow.ShowDialog();
                     if (Params.Done)
                     {
-                        MainTaxGrid.RepostionRefresh();
+                        MainTaxGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception Ex) { ExceptionMessage.ShowError(Ex, Title); }
@@ -623,7 +623,7 @@ namespace Dorleno.TaxationClasses
             // The row is removed from the grid only when the result is still NoError.
             if (Result == ErrorReturnResult.NoError)
             {
-                MainTaxGrid.RepostionDelete();
+                MainTaxGrid.RepositionDelete();
             }
         }
 
@@ -693,7 +693,7 @@ namespace Dorleno.TaxationClasses
                     mWindow.ShowDialog();
                     if (Params.Done)
                     {
-                        RuleGrid.RepostionRefresh();
+                        RuleGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception Ex) { ExceptionMessage.ShowError(Ex, Title); }
@@ -746,7 +746,7 @@ namespace Dorleno.TaxationClasses
             // The row is removed from the grid only when the result is still NoError.
             if (Result == ErrorReturnResult.NoError)
             {
-                RuleGrid.RepostionDelete();
+                RuleGrid.RepositionDelete();
             }
         }
 
@@ -827,7 +827,7 @@ namespace Dorleno.TaxationClasses
                     mWindow.ShowDialog();
                     if (Params.Done)
                     {
-                        AdjustGrid.RepostionRefresh();
+                        AdjustGrid.RepositionRefresh();
                     }
                 }
                 catch (Exception Ex) { ExceptionMessage.ShowError(Ex, Title); }
@@ -878,7 +878,7 @@ namespace Dorleno.TaxationClasses
             // The row is removed from the grid only when the result is still NoError.
             if (Result == ErrorReturnResult.NoError)
             {
-                AdjustGrid.RepostionDelete();
+                AdjustGrid.RepositionDelete();
             }
         }
     }

@@ -97,7 +97,7 @@ namespace Dorleno.Transporter
                         };
                         NewForm.ShowDialog();
                         if (Params.Done)
-                            ShippingMethodGrid.RepostionRefresh();
+                            ShippingMethodGrid.RepositionRefresh();
                     }
                     else
                         throw new DorlenoException(ErrorStrings.DataReadError);

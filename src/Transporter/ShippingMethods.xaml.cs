@@ -107,7 +107,7 @@ namespace Dorleno.Transporter
                         {
                             // Refresh keeps the current position rather than moving to a new key,
                             // because the edited row already exists.
-                            ShippingMethodGrid.RepostionRefresh();
+                            ShippingMethodGrid.RepositionRefresh();
                         }
                     }
                     catch (Exception ex)

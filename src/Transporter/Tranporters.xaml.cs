@@ -134,7 +134,7 @@ namespace Dorleno.Transporter
                         };
                         NewForm.ShowDialog();
                         if (Params.Done)
-                            TransporterGrid.RepostionRefresh();
+                            TransporterGrid.RepositionRefresh();
                     }
                     else
                         throw new DorlenoException(ErrorStrings.DataReadError);
@@ -195,7 +195,7 @@ namespace Dorleno.Transporter
                             ConnectionString.CloseConnection(SQLConn);
                         }
                         if (Result == ErrorReturnResult.NoError)
-                            TransporterGrid.RepostionDelete();
+                            TransporterGrid.RepositionDelete();
                     }
                 }
             }

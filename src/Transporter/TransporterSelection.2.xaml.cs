@@ -172,7 +172,7 @@ namespace Dorleno.Transporter
                 if (NewForm.LastID > 0)
                     TransporterGrid.RepositionNew(NewForm.LastID.ToString());
                 else
-                    TransporterGrid.RepostionRefresh();
+                    TransporterGrid.RepositionRefresh();
             }
             catch (Exception ex)
             {

@@ -199,7 +199,7 @@ namespace Dorleno.Transporter
                 }
                 else
                 {
-                    TransporterGrid.RepostionRefresh();
+                    TransporterGrid.RepositionRefresh();
                 }
             }
             catch (Exception ex)

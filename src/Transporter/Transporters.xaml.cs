@@ -140,7 +140,7 @@ namespace Dorleno.Transporter
                         // does not change.
                         if (Param.Done)
                         {
-                            TransporterGrid.RepostionRefresh();
+                            TransporterGrid.RepositionRefresh();
                         }
                     }
                     catch (Exception ex)
@@ -207,7 +207,7 @@ namespace Dorleno.Transporter
                             // throwing, or when ShowError itself reports NoError.
                             if (Error == ErrorReturnResult.NoError)
                             {
-                                TransporterGrid.RepostionDelete();
+                                TransporterGrid.RepositionDelete();
                             }
                         }
                     }

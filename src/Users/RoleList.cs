@@ -136,7 +136,7 @@ namespace Dorleno.Users
                         {
                             // An edited role keeps its place, so the grid is refreshed in position
                             // instead.
-                            RolesGrid.RepostionRefresh();
+                            RolesGrid.RepositionRefresh();
                         }
                     }
                     else

@@ -134,7 +134,7 @@ namespace Dorleno.Users
                             {
                                 // After an edit the grid is refreshed in place so the changed name
                                 // and sort order show.
-                                RolesGrid.RepostionRefresh();
+                                RolesGrid.RepositionRefresh();
                             }
                         }
                         else

@@ -193,7 +193,7 @@ namespace Dorleno.Users
                         {
                             // Refreshes while keeping the current position, so the edited row
                             // stays selected.
-                            UsersGrid.RepostionRefresh();
+                            UsersGrid.RepositionRefresh();
                         }
                     }
                     else

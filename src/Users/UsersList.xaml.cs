@@ -184,7 +184,7 @@ namespace Dorleno.Users
 
                         if (Params.Done)
                         {
-                            UsersGrid.RepostionRefresh();
+                            UsersGrid.RepositionRefresh();
                         }
                     }
                     else

@@ -449,7 +449,7 @@ namespace Dorleno.Communication
         /// This returns the current row's transaction ID, or 0 when there are no rows or a read
         /// fails. It also sets DocNumber, which the JSON path helpers use afterwards.
         /// </summary>
-        public int GetTrans(bool IsVewMode = false)
+        public int GetTrans(bool IsViewMode = false)
         {
             int ID = 0;
             if (TransCommGrid.HasRows())
@@ -468,9 +468,9 @@ namespace Dorleno.Communication
                     else
                         throw new DorlenoException(ErrorStrings.DataReadError);
 
-                    // Only actions that change the portal data pass IsVewMode as false. For those,
+                    // Only actions that change the portal data pass IsViewMode as false. For those,
                     // a locked document is refused and 0 is returned.
-                    if (!IsVewMode)
+                    if (!IsViewMode)
                         if (DocumentUtility.IsLocked(ID))
                             throw new DorlenoException(ExceptionMessage.ReEnterString);
                 }

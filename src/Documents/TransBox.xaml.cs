@@ -1332,7 +1332,7 @@ namespace Dorleno.Documents
         /// View-only callers skip the lock check. Derive asks IsLocked whether the row may be used
         /// as a source.
         /// </summary>
-        public int GetTrans(bool IsVewMode = false, bool Derive = false)
+        public int GetTrans(bool IsViewMode = false, bool Derive = false)
         {
             int ID = 0;
             if (TransGrid.HasRows())
@@ -1348,7 +1348,7 @@ namespace Dorleno.Documents
                     {
                         throw new DorlenoException(ErrorStrings.DataReadError);
                     }
-                    if (!IsVewMode)
+                    if (!IsViewMode)
                     {
                         if (DocumentUtility.IsLocked(ID, Derive))
                         {

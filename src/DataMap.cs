@@ -871,7 +871,7 @@ public class BillParams
     
     public string Party = "";
     public DateTime Date = DateTime.Now;
-    public int CreditPerid;
+    public int CreditPeriod;
     public decimal Amount;
     public decimal PriorPeriod;
     public bool Skip;
@@ -895,7 +895,7 @@ public class BillParams
 
         Party = G.Account.EntityName;
         Date = G.DocDate.Date.Value;
-        CreditPerid = G.EntityObjects.Account.CreditPeriod;
+        CreditPeriod = G.EntityObjects.Account.CreditPeriod;
         Amount = G.Net;
         PriorPeriod = G.EntityObjects.Account.PriorPeriod;
         // Skip is true when the party's account does not allocate bills.
@@ -916,7 +916,7 @@ public class BillParams
 
         Party = F.PartyAccount.EntityName;
         Date = F.DocDate.Date.Value;
-        CreditPerid = F.CreditPeriod;
+        CreditPeriod = F.CreditPeriod;
         Amount = F.Net;
         PriorPeriod = F.PriorPeriod;
         Skip = !F.BillAllocated;

@@ -43,7 +43,7 @@ namespace Dorleno.Documents
 
                 Party.Text = Params.Party;
                 DocDate.Date = Params.Date;
-                CreditPeriod.OriginalAmount = (decimal)Params.CreditPerid;
+                CreditPeriod.OriginalAmount = (decimal)Params.CreditPeriod;
                 GetDueDate();
                 SkipBill.IsChecked = Params.Skip;
                 Amount.OriginalAmount = Params.Amount;

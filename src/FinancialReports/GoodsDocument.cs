@@ -380,7 +380,7 @@ namespace Dorleno.FinancialReports
 
         //---------------------------------------- END OF CONTROL EVENTS ----------------------------------------
 
-        public async Task<bool> GetTansactionsAsync()
+        public async Task<bool> GetTransactionsAsync()
         {
             bool Success = false;
 
@@ -529,9 +529,9 @@ namespace Dorleno.FinancialReports
 
         private void Refresh_Click(object sender, RoutedEventArgs e)
         {
-            // The task is discarded; errors are shown inside GetTansactionsAsync, so nothing is
+            // The task is discarded; errors are shown inside GetTransactionsAsync, so nothing is
             // lost by not awaiting it.
-            _ = GetTansactionsAsync();
+            _ = GetTransactionsAsync();
         }
 
         public GDRParams GetGDRParams()

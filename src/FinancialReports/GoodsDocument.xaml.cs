@@ -3,7 +3,7 @@
  * then shows it in a browsable grid whose column footers hold the totals. On load the window keeps
  * the document types with ID 4 through 11, sets the default dates, location menu and GSA choice,
  * and creates the report table through the shared SQL object before StartGrid binds the grid to
- * ONEX plus SQL.Report. Refresh runs GetTansactionsAsync, which fills that table and then runs a
+ * ONEX plus SQL.Report. Refresh runs GetTransactionsAsync, which fills that table and then runs a
  * SUM query over it for the footers. The item property filter only adds or removes a grid WHERE
  * clause, while the document property filter is passed to the next fill. The Entity and
  * Transactions buttons hand a GDRParams snapshot, including the same SQL object, to child dialogs.
@@ -322,7 +322,7 @@ namespace Dorleno.FinancialReports
             GDGrid.Columns.Add(GC);
 
             // Adds one amount column per tax type, named "T" plus the type ID, so tax type 3
-            // becomes T3. GetTansactionsAsync builds the same names for its SUM query and footers,
+            // becomes T3. GetTransactionsAsync builds the same names for its SUM query and footers,
             // so both loops must use the same naming.
             foreach (TaxType TT in Settings.TaxSystem.TaxTypes)
             {
@@ -397,7 +397,7 @@ namespace Dorleno.FinancialReports
             GDGrid.Start();
         }
 
-        public async Task<bool> GetTansactionsAsync()
+        public async Task<bool> GetTransactionsAsync()
         {
             bool Return = false;
             // Both panels are disabled while the fill runs so no second refresh or child window
@@ -530,9 +530,9 @@ namespace Dorleno.FinancialReports
 
         private void Refresh_Click(object sender, RoutedEventArgs e)
         {
-            // The task is discarded because GetTansactionsAsync shows its own errors and restores
+            // The task is discarded because GetTransactionsAsync shows its own errors and restores
             // the UI itself.
-            _ = GetTansactionsAsync();
+            _ = GetTransactionsAsync();
         }
 
         #region Entity Buttons

@@ -498,7 +498,7 @@ public partial class GoodsTransactions : Window
         PushFocus();
     }
 
-    public async Task<bool> GetTansactionsAsync()
+    public async Task<bool> GetTransactionsAsync()
     {
         bool WentWell = false;
         FirstPanel.IsEnabled = false;
@@ -670,7 +670,7 @@ public partial class GoodsTransactions : Window
     {
         // The task is not awaited. Errors are shown inside the method, and the panels stay
         // disabled while it runs.
-        _ = GetTansactionsAsync();
+        _ = GetTransactionsAsync();
     }
 
     private void View_Click(object sender, RoutedEventArgs e)

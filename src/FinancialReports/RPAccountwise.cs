@@ -43,7 +43,7 @@ namespace Dorleno.FinancialReports
 		public RPParams Params;
 
 		/// <summary>
-		/// Created by BuildTable and bound to the grid by StartGrid. GetTansactionsAsync clears and
+		/// Created by BuildTable and bound to the grid by StartGrid. GetTransactionsAsync clears and
 		/// refills this same instance, so the grid binding stays valid across refreshes.
 		/// </summary>
 		DataTable T;
@@ -167,7 +167,7 @@ namespace Dorleno.FinancialReports
 		/// Returns true only when every step succeeds. The panels and the wait indicator are
 		/// restored in finally, and the Bills button is re-enabled there as well.
 		/// </summary>
-		public async Task<bool> GetTansactionsAsync()
+		public async Task<bool> GetTransactionsAsync()
 		{
 			bool Result = false;
 
@@ -422,7 +422,7 @@ namespace Dorleno.FinancialReports
 		{
 			// The task is started without being awaited and its result is ignored; the method
 			// itself disables the controls until the load finishes.
-			GetTansactionsAsync();
+			GetTransactionsAsync();
 		}
 
 		/// <summary>

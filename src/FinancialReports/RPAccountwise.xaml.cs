@@ -146,7 +146,7 @@ namespace Dorleno.FinancialReports
 
         //--------------------------------------------------------------------------------
 
-        public async Task<bool> GetTansactionsAsync()
+        public async Task<bool> GetTransactionsAsync()
         {
             bool R = false;
             TopPanel.IsEnabled = false;
@@ -394,9 +394,9 @@ namespace Dorleno.FinancialReports
 
         private void Refresh_Click(object sender, RoutedEventArgs e)
         {
-            // The task is not awaited. Errors are shown inside GetTansactionsAsync, and the panels
+            // The task is not awaited. Errors are shown inside GetTransactionsAsync, and the panels
             // are disabled while it runs so that a second refresh cannot overlap it.
-            GetTansactionsAsync();
+            GetTransactionsAsync();
         }
 
         private void Trans_Click(object sender, RoutedEventArgs e)

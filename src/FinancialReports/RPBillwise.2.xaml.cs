@@ -192,7 +192,7 @@ public partial class RPBillwise : Window
     #region Start
 
     /* FILL THE TABLE */
-    public async Task<bool> GetTansactionsAsync()
+    public async Task<bool> GetTransactionsAsync()
     {
         bool F = false;
 
@@ -523,7 +523,7 @@ public partial class RPBillwise : Window
         #pragma warning disable CS4014
         // Not awaited on purpose, since the method reports its own errors and disables the panels
         // while it runs.
-        GetTansactionsAsync();
+        GetTransactionsAsync();
         #pragma warning restore CS4014
     }
 

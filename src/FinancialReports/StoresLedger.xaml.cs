@@ -47,7 +47,7 @@ namespace Dorleno.FinancialReports
             {
                 // Started without awaiting; errors are shown inside the method, so this catch sees
                 // only synchronous failures.
-                _ = GetTansactionsAsync();
+                _ = GetTransactionsAsync();
             }
             catch (Exception Ex)
             {
@@ -208,7 +208,7 @@ namespace Dorleno.FinancialReports
             return false;
 
         }
-        public async Task<Boolean> GetTansactionsAsync()
+        public async Task<Boolean> GetTransactionsAsync()
         {
             Boolean Valid = false;
 
@@ -297,7 +297,7 @@ namespace Dorleno.FinancialReports
 
         private void Refresh_Click(object sender, RoutedEventArgs e)
         {
-            _ = GetTansactionsAsync();
+            _ = GetTransactionsAsync();
         }
 
         private void ViewDocument()

@@ -663,9 +663,9 @@ public partial class VolumeSummary : Window
         NewRow["INNERGROUP"]      = Level > 0 ? "Y" : "N";
 
 
-        var GoodsExpaned          = ListGoods(GroupID, Level + 1, IsGoods);
-        Count                    += GoodsExpaned.Item1;
-        Amount                   += GoodsExpaned.Item2;
+        var GoodsExpanded          = ListGoods(GroupID, Level + 1, IsGoods);
+        Count                    += GoodsExpanded.Item1;
+        Amount                   += GoodsExpanded.Item2;
 
         if (IsExpand)
         {

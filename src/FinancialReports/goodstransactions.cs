@@ -2,7 +2,7 @@
  * Lists goods and service movements by building a scratch table on the database, filling it from a
  * server-side table function and browsing it through a grid with footer totals. Window_Loaded
  * fills the filter lists, drops and recreates the table from BuildTable, then StartGrid binds the
- * grid to it, so the table must exist before the grid starts. GetTansactionsAsync empties and
+ * grid to it, so the table must exist before the grid starts. GetTransactionsAsync empties and
  * refills that same table from the current filter controls, fills the per-tax columns and footer
  * sums, and then resets the grid and applies the goods-group filter through SetFilter. View_Click
  * reads the hidden TRANS and DOCUMENT columns of the current row to open its source document.
@@ -247,7 +247,7 @@ namespace Dorleno.FinancialReports {
            Batches.SelectedIndex = BatchList.Count - 1;
        }
        public string BuildTable() {
-           // The column names must match the INSERT column list in GetTansactionsAsync and the
+           // The column names must match the INSERT column list in GetTransactionsAsync and the
            // grid FieldNames. GSTFieldsSql supplies the per-tax columns, which must be named T
            // followed by each tax type ID because the grid and the footer sums read those names.
            // Columns the INSERT leaves out take the defaults given here.
@@ -463,7 +463,7 @@ namespace Dorleno.FinancialReports {
 
        /// <summary>
        /// The goods-group filter is applied as a grid where clause under the key "GG", not in the
-       /// insert, and only runs from GetTansactionsAsync. For Groups.ID 7 it keeps rows whose
+       /// insert, and only runs from GetTransactionsAsync. For Groups.ID 7 it keeps rows whose
        /// GETCATEGORY(GOODS) is 7 or is an ID returned by ONEX.GOODSGROUPCHILDREN(7). An ID of 0
        /// removes the clause.
        /// </summary>
@@ -483,7 +483,7 @@ namespace Dorleno.FinancialReports {
        /// All input panels are disabled while the query runs and re-enabled in finally, whatever
        /// the outcome, so filters cannot change halfway through a load.
        /// </summary>
-       public async Task<bool> GetTansactionsAsync() {
+       public async Task<bool> GetTransactionsAsync() {
             bool Success = false;
             FirstPanel.IsEnabled = false;
             SecondPanel.IsEnabled = false;
@@ -625,11 +625,11 @@ namespace Dorleno.FinancialReports {
        }
 
        /// <summary>
-       /// The returned task is discarded. GetTansactionsAsync shows its own errors and restores the
+       /// The returned task is discarded. GetTransactionsAsync shows its own errors and restores the
        /// panels itself.
        /// </summary>
        private void Refresh_Click(object sender, RoutedEventArgs e) {
-            GetTansactionsAsync();
+            GetTransactionsAsync();
        }
 
        /// <summary>

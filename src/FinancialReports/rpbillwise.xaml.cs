@@ -2,7 +2,7 @@
  * Builds an aging report of open bills, for either receivables or payables, as of a chosen date,
  * using three server work tables created when the window loads. On load the work tables are
  * dropped and recreated, and the grid is bound to an in-memory summary table; nothing is queried
- * until Refresh runs GetTansactionsAsync. That method refills the main work table with open bills
+ * until Refresh runs GetTransactionsAsync. That method refills the main work table with open bills
  * and prior-period rows, then groups it per account into age buckets, footers and percentages. The
  * two detail buttons copy rows from the main work table into the detail table, using the same
  * condition from GetFilter, and pass that table's name to a modal bills window, so they depend on
@@ -24,7 +24,7 @@ namespace Dorleno.FinancialReports
         /// <summary>
         /// Must be set by the caller before the window loads, because Window_Loaded reads its Type
         /// and Date. Type "R" selects receivables and any other value selects payables, while
-        /// GetTansactionsAsync reverses the sign of prior-period balances only when Type is "P".
+        /// GetTransactionsAsync reverses the sign of prior-period balances only when Type is "P".
         /// </summary>
         public RPParams Params;
         /// <summary>
@@ -149,7 +149,7 @@ namespace Dorleno.FinancialReports
 
         #region Start Grid - Delete SQL Tables - Create SQL Table - BuildTable
         /// <summary>
-        /// Column names must match the aliases of the summary SELECT in GetTansactionsAsync and the
+        /// Column names must match the aliases of the summary SELECT in GetTransactionsAsync and the
         /// FieldName values set in StartGrid. ACCOUNT has no visible column, but Trans_Click reads
         /// it from the current row. PERCENT is not returned by the query and is computed
         /// afterwards.
@@ -218,7 +218,7 @@ namespace Dorleno.FinancialReports
         /// and give false. The panels are disabled for the duration and re-enabled in finally,
         /// whatever the outcome.
         /// </summary>
-        public async Task<bool> GetTansactionsAsync()
+        public async Task<bool> GetTransactionsAsync()
         {
             bool Result = false;
             TopPanel.IsEnabled = false;
@@ -536,7 +536,7 @@ namespace Dorleno.FinancialReports
         {
             // The returned task is not awaited. The method itself disables the top and bottom
             // panels while it runs, so Refresh cannot be clicked again meanwhile.
-            GetTansactionsAsync();
+            GetTransactionsAsync();
         }
         #endregion
 

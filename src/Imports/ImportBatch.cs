@@ -44,10 +44,10 @@ public partial class ImportBatch : Window, IComponentConnector
 	{
 		Batches = new List<ImportBatchItem>();
 		LocationName.Text = Settings.Global.LocationName;
-		HelpBox.ToolTip = GetValidColums();
+		HelpBox.ToolTip = GetValidColumns();
 	}
 
-	private string GetValidColums()
+	private string GetValidColumns()
 	{
 		return "\nFormat of CSV Import File\n\nCODE : Item Code\nNAME : Batch Name\nEXPIRY : Expiry Date in System Format\nMRP : Maximum Retail Price\nPURCHASE : Purchase Price\nSALE : Sale Price\nCOST : Cost Price (Standard Price)\nWHOLE : Wholesale Price\nCARD : Card Price\nQUANTITY : Quantity\nAMOUNT : Amount\n\n" + ((Settings.Global.BatchName != BatchName.Automatic) ? (((Settings.Global.BatchName == BatchName.Manual) ? "NAME" : ((Settings.Global.BatchName == BatchName.MRP) ? "MRP" : "SALE")) + " column with value is Mandatory\n") : "") + "Missing batches will be added automatically.\n";
 	}
@@ -178,19 +178,19 @@ public partial class ImportBatch : Window, IComponentConnector
 			}
 			if (!Columns.Contains("CODE"))
 			{
-				throw new DorlenoException("CODE column is missing !" + GetValidColums());
+				throw new DorlenoException("CODE column is missing !" + GetValidColumns());
 			}
 			if (Settings.Global.BatchName == BatchName.Manual && !Columns.Contains("NAME"))
 			{
-				throw new DorlenoException("NAME column is missing !" + GetValidColums());
+				throw new DorlenoException("NAME column is missing !" + GetValidColumns());
 			}
 			if (Settings.Global.BatchName == BatchName.MRP && !Columns.Contains("MRP"))
 			{
-				throw new DorlenoException("MRP column is missing !" + GetValidColums());
+				throw new DorlenoException("MRP column is missing !" + GetValidColumns());
 			}
 			if (Settings.Global.BatchName == BatchName.Sale && !Columns.Contains("SALE"))
 			{
-				throw new DorlenoException("SALE column is missing !" + GetValidColums());
+				throw new DorlenoException("SALE column is missing !" + GetValidColumns());
 			}
 			SqlCommand Command = new SqlCommand("SELECT * FROM ONEX.UNIT;", Connection);
 			Command.CommandTimeout = 0;

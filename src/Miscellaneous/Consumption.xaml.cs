@@ -797,7 +797,7 @@ namespace Dorleno.Miscellaneous
         /// Checks the grid and fills the inward and outward tables. Other recipe types post
         /// straight away, and packets open the component panel first.
         /// </summary>
-        public async Task<bool> BuldPayloadAsync()
+        public async Task<bool> BuildPayloadAsync()
         {
             string BT = "X";
             IT.Rows.Clear();
@@ -849,7 +849,7 @@ namespace Dorleno.Miscellaneous
 
                         // For packets the picked rows are the produced goods and go inward. For
                         // other recipe types they are the consumed components and go outward.
-                        // BuldIssuePayloadAsync fills the outward side for packets later, from PT.
+                        // BuildIssuePayloadAsync fills the outward side for packets later, from PT.
                         DataRow TO = (BT == "P" ? IT.NewRow() : OT.NewRow());
                         TO["SNO"] = ++SlNo;
                         TO["GOODS"] = S["GOODS"];
@@ -1102,7 +1102,7 @@ namespace Dorleno.Miscellaneous
                 "transactions ?" + "\n\n" +
                 "Date of Transactions : " + Date.Date.Value.ToString(Settings.Global.DateFormatString), "Post Transactions", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                _ = BuldPayloadAsync();
+                _ = BuildPayloadAsync();
             }
             else
             {
@@ -1391,9 +1391,9 @@ namespace Dorleno.Miscellaneous
         /// <summary>
         /// Builds the outward movements from the confirmed components and posts both tables.
         /// </summary>
-        public async Task<bool> BuldIssuePayloadAsync()
+        public async Task<bool> BuildIssuePayloadAsync()
         {
-            // Only the outward table is rebuilt. The inward rows from BuldPayloadAsync are kept
+            // Only the outward table is rebuilt. The inward rows from BuildPayloadAsync are kept
             // and sent together with it in one journal.
             OT.Rows.Clear();
             int SlNo = 0;
@@ -1456,7 +1456,7 @@ namespace Dorleno.Miscellaneous
 
         private void Continue_Save(object sender, RoutedEventArgs e)
         {
-            _ = BuldIssuePayloadAsync();
+            _ = BuildIssuePayloadAsync();
         }
     }
 }

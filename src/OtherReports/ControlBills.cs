@@ -154,7 +154,7 @@ namespace Dorleno.OtherReports
         /// <param name="TName">Table name</param>
         public String BuildSQLTable(String TName)
         {
-            // Column names here must match the INSERT lists in GetTansactionsAsync and
+            // Column names here must match the INSERT lists in GetTransactionsAsync and
             // Trans_Click. SORTCOL receives T.TRANSORT and is capped at 30 characters.
             return "CREATE TABLE ONEX." + TName + " (ID INT IDENTITY PRIMARY KEY CLUSTERED, TRANS INT DEFAULT 0, " +
                 "DOCUMENT INT DEFAULT 0, DATE DATETIME, DTYPE CHAR(3) DEFAULT '', NUMBER VARCHAR(20) DEFAULT '', PEOPLE INT DEFAULT 0, " +
@@ -309,13 +309,13 @@ namespace Dorleno.OtherReports
         {
             // The task is not awaited; the method reports its own errors and restores the window
             // state in its finally block.
-            GetTansactionsAsync();
+            GetTransactionsAsync();
         }
 
         /// <summary>
         /// Build a temporary table filled with transactions
         /// </summary>
-        public async Task<Boolean> GetTansactionsAsync()
+        public async Task<Boolean> GetTransactionsAsync()
         {
             Boolean Done = false;
 

@@ -21,7 +21,7 @@ namespace Dorleno.OtherReports
     {
         /// <summary>
         /// One row per party with bucket sums, total and percent. Its columns come from BuildTable
-        /// and match the aliases of the grouped query in GetTansactionsAsync, whose result is
+        /// and match the aliases of the grouped query in GetTransactionsAsync, whose result is
         /// copied into it.
         /// </summary>
         DataTable T;
@@ -285,7 +285,7 @@ namespace Dorleno.OtherReports
             Column.HorizontalContentAlignment = HorizontalAlignment.Right;
             RPCBGrid.Columns.Add(Column);
 
-            // The grid browses T in memory; GetTansactionsAsync calls RPCBGrid.Reset after
+            // The grid browses T in memory; GetTransactionsAsync calls RPCBGrid.Reset after
             // refilling it.
             RPCBGrid.BrowseData = new BrowseTable(RPCBGrid, T);
             RPCBGrid.Start();
@@ -312,11 +312,11 @@ namespace Dorleno.OtherReports
 
         private void Refresh_Click(object sender, RoutedEventArgs e)
         {
-            // The task is discarded because GetTansactionsAsync catches and shows its own errors.
-            _ = GetTansactionsAsync();
+            // The task is discarded because GetTransactionsAsync catches and shows its own errors.
+            _ = GetTransactionsAsync();
         }
 
-        public async Task<bool> GetTansactionsAsync()
+        public async Task<bool> GetTransactionsAsync()
         {
             bool RetVal = false;
             // The whole window is disabled while the queries run. T is emptied first, so a failed

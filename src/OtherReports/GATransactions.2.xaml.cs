@@ -115,7 +115,7 @@ using System.Threading.Tasks;
 				Account.ID = Params.Account;
 				Account.EntityName = Params.AccountName;
 				
-				GetTansactionsAsync();
+				GetTransactionsAsync();
 			}
 
 			// Started is set even when setup failed.
@@ -605,14 +605,14 @@ S = S + @"WHERE T.TYPE = 'R' AND T.BALANCE = 'Y' AND T.DATE >= @BEGIN AND T.DATE
 			GAGrid.Columns.Add(C);
 		
 			// The grid reads rows from the work table, not from the source tables, so it shows
-			// data only after GetTansactionsAsync has filled it.
+			// data only after GetTransactionsAsync has filled it.
 			GAGrid.BrowseData = new SQLBrowse(GAGrid, ConnectionString.Database, "ONEX." + TableName);
 
 			GAGrid.Start();
 
 		}
 		
-		public async Task<bool> GetTansactionsAsync()
+		public async Task<bool> GetTransactionsAsync()
 		{
 		
 			bool OK = false;
@@ -727,7 +727,7 @@ S = S + @"WHERE T.TYPE = 'R' AND T.BALANCE = 'Y' AND T.DATE >= @BEGIN AND T.DATE
 		private void Refresh_Click(object sender, RoutedEventArgs e)
 		{
 		
-			GetTansactionsAsync();
+			GetTransactionsAsync();
 		}
 		
 		private void View_Click(object sender, RoutedEventArgs e)

@@ -3,7 +3,7 @@
  * lines of one document type within a date range, and shows it in a grid. Window_Loaded drops and
  * recreates the table from TableSql, then StartGrid binds the grid columns to it. If the caller
  * marked Params as ready, the filters are copied in and the query runs at once.
- * GetTansactionsAsync empties the table and refills it with the INSERT from GetSql, whose filters
+ * GetTransactionsAsync empties the table and refills it with the INSERT from GetSql, whose filters
  * come from the checked radio button, the Location field and the Goods and Account boxes. View and
  * Margin read hidden fields of the current grid row to open the document or load its margin table.
  */
@@ -93,7 +93,7 @@ namespace Dorleno.OtherReports
                 // threw.
                 ConnectionString.CloseConnection(Connection);
             }
-            // Filters are copied before GetTansactionsAsync because GetSql reads the radio
+            // Filters are copied before GetTransactionsAsync because GetSql reads the radio
             // buttons, Location, Goods and Account when it builds the query.
             if (this.IsValid() && Params.IsReady)
             {
@@ -108,7 +108,7 @@ namespace Dorleno.OtherReports
                 Account.EntityName = Params.AccountName;
                 // Not awaited, so Started is set while the query may still be running; errors are
                 // shown inside the method.
-                GetTansactionsAsync();
+                GetTransactionsAsync();
             }
             Started = true;
         }
@@ -478,7 +478,7 @@ namespace Dorleno.OtherReports
                 HorizontalContentAlignment = HorizontalAlignment.Right
             };
             GAGrid.Columns.Add(Column);
-            // Binds the grid to the working table; GetTansactionsAsync later refills that table
+            // Binds the grid to the working table; GetTransactionsAsync later refills that table
             // and resets the grid.
             GAGrid.BrowseData = new SQLBrowse(GAGrid, ConnectionString.Database, "ONEX." + TableName, null, null);
             GAGrid.Start();
@@ -488,7 +488,7 @@ namespace Dorleno.OtherReports
         /// only if both statements ran. Panels, the wait icon and the message are restored in
         /// finally, whatever happened.
         /// </summary>
-        public async Task<bool> GetTansactionsAsync()
+        public async Task<bool> GetTransactionsAsync()
         {
             bool Success = false;
             // Disable button
@@ -563,8 +563,8 @@ namespace Dorleno.OtherReports
         }
         private void Refresh_Click(object sender, RoutedEventArgs e)
         {
-            // Not awaited; errors are shown and the panels restored inside GetTansactionsAsync.
-            GetTansactionsAsync();
+            // Not awaited; errors are shown and the panels restored inside GetTransactionsAsync.
+            GetTransactionsAsync();
         }
         /// <summary>
         /// Opens the document of the current row from its hidden TRANS and DOCUMENT values. A

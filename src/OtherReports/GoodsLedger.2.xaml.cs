@@ -88,7 +88,7 @@ namespace Dorleno.OtherReports
                         Name = Params.LocationName
                     };
                     SetLocation(R);
-                    _ = GetTansactionsAsync();
+                    _ = GetTransactionsAsync();
                 }
             }
             catch (Exception Ex)
@@ -306,7 +306,7 @@ namespace Dorleno.OtherReports
         /// and closing stock. It returns false, and leaves the grid as it was, if the period is
         /// reversed, no item is chosen, or a query fails.
         /// </summary>
-        public async Task<bool> GetTansactionsAsync()
+        public async Task<bool> GetTransactionsAsync()
         {
             bool Result = false;
             StartWait();
@@ -680,7 +680,7 @@ namespace Dorleno.OtherReports
             GLGrid.BrowseData = new SQLBrowse(GLGrid, ConnectionString.Database, "ONEX." + GoodsTable, null, null);
             GLGrid.Start();
         }
-        private void Refresh_Click(object sender, RoutedEventArgs e) => _ = GetTansactionsAsync();
+        private void Refresh_Click(object sender, RoutedEventArgs e) => _ = GetTransactionsAsync();
         private void View_Click(object sender, RoutedEventArgs e)
         {
             if (GLGrid.HasRows())
@@ -753,13 +753,13 @@ namespace Dorleno.OtherReports
 
             return Sql;
         }
-        private void Account_Click(object sender, RoutedEventArgs e) => _ = GetAccountTansactionsAsync();
+        private void Account_Click(object sender, RoutedEventArgs e) => _ = GetAccountTransactionsAsync();
         /// <summary>
         /// This fills AccountTable and opens AccountGoodsLedger on it. At least one account or
         /// party must be chosen. The dialog opens only after the connection is closed and the wait
         /// screen is removed.
         /// </summary>
-        public async Task<bool> GetAccountTansactionsAsync()
+        public async Task<bool> GetAccountTransactionsAsync()
         {
             bool Result = false;
             decimal Amount = decimal.Zero;

@@ -143,7 +143,7 @@ namespace Dorleno.OtherReports
                     SetLocation(val);
                     // Started is still false here, so BatchId and DocumentId keep their default of
                     // 0 for this first run.
-                    _ = GetTansactionsAsync();
+                    _ = GetTransactionsAsync();
                 }
             }
             catch (Exception ex)
@@ -456,7 +456,7 @@ namespace Dorleno.OtherReports
         /// stock panels from the current filters. It returns true only if every step succeeded, and
         /// reloads the grid only in that case.
         /// </summary>
-        public async Task<bool> GetTansactionsAsync()
+        public async Task<bool> GetTransactionsAsync()
         {
             bool Result = false;
             StartWait();
@@ -894,7 +894,7 @@ namespace Dorleno.OtherReports
 
         private void Refresh_Click(object sender, RoutedEventArgs e)
         {
-            _ = GetTansactionsAsync();
+            _ = GetTransactionsAsync();
         }
 
         /// <summary>
@@ -1000,7 +1000,7 @@ namespace Dorleno.OtherReports
 
         private void Account_Click(object sender, RoutedEventArgs e)
         {
-            _ = GetAccountTansactionsAsync();
+            _ = GetAccountTransactionsAsync();
         }
 
         /// <summary>
@@ -1008,7 +1008,7 @@ namespace Dorleno.OtherReports
         /// totals it when one document type is selected. On success it opens a modal window that
         /// reads AccountTable.
         /// </summary>
-        public async Task<bool> GetAccountTansactionsAsync()
+        public async Task<bool> GetAccountTransactionsAsync()
         {
             bool Result = false;
             decimal Amount = 0;

@@ -671,7 +671,7 @@ namespace Dorleno.OtherReports
                     await Task.Delay(1000);
                     // Called after the measuring context is disposed; the paginator calls GetPage
                     // once per page, which advances PageNumber.
-                    Done = PrintReceipsPayments(printDialog);
+                    Done = PrintReceiptsPayments(printDialog);
                 }
             }
             catch (Exception Ex)
@@ -688,7 +688,7 @@ namespace Dorleno.OtherReports
             return Done;
         }
 
-        public bool PrintReceipsPayments(PrintDialog printDialog)
+        public bool PrintReceiptsPayments(PrintDialog printDialog)
         {
             bool Done = false;
             try
@@ -856,7 +856,7 @@ namespace Dorleno.OtherReports
         public void GetPage(RecPayPrinter RPP, int PageNumber, DrawingContext dc)
         {
             // PageNumber is kept as a running counter from 0, set in PrintAsync and
-            // PrintReceipsPayments; the page number argument is not used, so pages must be
+            // PrintReceiptsPayments; the page number argument is not used, so pages must be
             // requested in order from the first.
             this.PageNumber++;
             this.DC = dc;

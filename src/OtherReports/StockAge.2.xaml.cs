@@ -439,7 +439,7 @@ namespace Dorleno.OtherReports
       decimal quantity = 0, amount = 0;
 
       bool Done = false;
-      string subcapion = "";
+      string subcaption = "";
 
       DateTime RDate = ReportDate;
       StringBuilder SB = new StringBuilder();
@@ -466,7 +466,7 @@ namespace Dorleno.OtherReports
           F = AgeGrid.GetCurrentFieldValue("NAME");
           if (F.Present)
           {
-            subcapion = "Item : " + (string)F.Value;
+            subcaption = "Item : " + (string)F.Value;
           }
           else
           {
@@ -493,8 +493,8 @@ namespace Dorleno.OtherReports
             throw new DorlenoException(ErrorStrings.DataReadError);
           }
 
-          subcapion = subcapion + "\nPeriod : " + Settings.StartAllDate.Value.GetJustDate().ToString(Settings.Global.DateFormatString) + " To " + RDate.ToString(Settings.Global.DateFormatString);
-          subcapion = subcapion + "\nLocation : " + LocationName.Text;
+          subcaption = subcaption + "\nPeriod : " + Settings.StartAllDate.Value.GetJustDate().ToString(Settings.Global.DateFormatString) + " To " + RDate.ToString(Settings.Global.DateFormatString);
+          subcaption = subcaption + "\nLocation : " + LocationName.Text;
 
           Connection = await ConnectionString.GetConnectionAsync();
           SqlCommand Command = new SqlCommand("SELECT * FROM ONEX." + MainTable + " WHERE GOODS = " + Goods.ToString(), Connection);
@@ -563,7 +563,7 @@ namespace Dorleno.OtherReports
           if (Done)
           {
             Bill.SetCaption(Title);
-            Bill.SetSubCaption(subcapion);
+            Bill.SetSubCaption(subcaption);
             Bill.SetText(SB.ToString());
             Bill.Visibility = Visibility.Visible;
           }

@@ -557,7 +557,7 @@ namespace Dorleno.OtherReports
             int rpad = 30, lpad = 15;
             decimal Quantity = 0, Amount = 0;
             bool Done = false;
-            string subcapion = "";
+            string subcaption = "";
             DateTime RDate = ReportDate;
             StringBuilder Text = new();
             SqlConnection Connection = null;
@@ -581,7 +581,7 @@ namespace Dorleno.OtherReports
                     F = AgeGrid.GetCurrentFieldValue("NAME");
                     if (F.Present)
                     {
-                        subcapion = "Item : " + (string)F.Value;
+                        subcaption = "Item : " + (string)F.Value;
                     }
                     else
                     {
@@ -607,8 +607,8 @@ namespace Dorleno.OtherReports
                     {
                         throw new DorlenoException(ErrorStrings.DataReadError);
                     }
-                    subcapion += "\nPeriod : " + Settings.StartAllDate.Value.GetJustDate().ToString(Settings.Global.DateFormatString) + " To " + RDate.ToString(Settings.Global.DateFormatString);
-                    subcapion += "\nLocation : " + LocationName.Text;
+                    subcaption += "\nPeriod : " + Settings.StartAllDate.Value.GetJustDate().ToString(Settings.Global.DateFormatString) + " To " + RDate.ToString(Settings.Global.DateFormatString);
+                    subcaption += "\nLocation : " + LocationName.Text;
                     Connection = await ConnectionString.GetConnectionAsync();
                     // All of the item's rows are loaded, including any dated after the report
                     // date; the band loop below filters them by date.
@@ -677,7 +677,7 @@ namespace Dorleno.OtherReports
                     if (Done)
                     {
                         Bill.SetCaption(this.Title);
-                        Bill.SetSubCaption(subcapion);
+                        Bill.SetSubCaption(subcaption);
                         Bill.SetText(Text.ToString());
                         Bill.Visibility = Visibility.Visible;
                     }

@@ -2903,7 +2903,7 @@ namespace Dorleno.SalesTeam
         /// A group header node with no data row behind it, used by ODrillDown for the
         /// "Salespersons", "Routes" and "Customers" groups.
         /// </summary>
-        private TreeViewItem GetPlaceholferTreeViewItem(string header)
+        private TreeViewItem GetPlaceholderTreeViewItem(string header)
         {
             TreeViewItem tv = new();
 
@@ -2977,7 +2977,7 @@ namespace Dorleno.SalesTeam
                 {
                     if (!First)
                     {
-                        t1 = GetPlaceholferTreeViewItem("Salespersons");
+                        t1 = GetPlaceholderTreeViewItem("Salespersons");
                         tv.Items.Add(t1);
                         First = true;
                     }
@@ -2994,7 +2994,7 @@ namespace Dorleno.SalesTeam
                 {
                     if (!First)
                     {
-                        t1 = GetPlaceholferTreeViewItem("Routes");
+                        t1 = GetPlaceholderTreeViewItem("Routes");
                         tv.Items.Add(t1);
                         First = true;
                     }
@@ -3008,7 +3008,7 @@ namespace Dorleno.SalesTeam
                         {
                             if (!First1)
                             {
-                                pt = GetPlaceholferTreeViewItem("Customers");
+                                pt = GetPlaceholderTreeViewItem("Customers");
                                 t2.Items.Add(pt);
                                 First1 = true;
                             }

@@ -106,7 +106,7 @@ namespace Dorleno.SalesTeam
             MailBoxGrid.Focus();
         }
 
-        private void CategotyPushFocus()
+        private void CategoryPushFocus()
         {
             MCatGrid.Focus();
         }
@@ -522,7 +522,7 @@ namespace Dorleno.SalesTeam
 
             MCatGrid.Reset();
             
-            CategotyPushFocus();
+            CategoryPushFocus();
         }
 
         private void Category_Exit(object sender, RoutedEventArgs e)
@@ -581,7 +581,7 @@ namespace Dorleno.SalesTeam
                 }
             }
 
-            CategotyPushFocus();
+            CategoryPushFocus();
         }
 
         private void EditCategory_Click(object sender, RoutedEventArgs e)
@@ -659,7 +659,7 @@ namespace Dorleno.SalesTeam
                 }
             }
 
-            CategotyPushFocus();
+            CategoryPushFocus();
         }
 
         private void NECategoryDismiss()
@@ -667,7 +667,7 @@ namespace Dorleno.SalesTeam
             NECategoryBorder.Visibility = Visibility.Collapsed;
             CategoryBorder.IsEnabled = true;
 
-            CategotyPushFocus();
+            CategoryPushFocus();
         }
 
         private void NECategory_Cancel(object sender, RoutedEventArgs e)

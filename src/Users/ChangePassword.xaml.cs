@@ -44,7 +44,7 @@ namespace Dorleno.Users
         /// of the characters ! @ # $. For example "abcdefg!" passes and "abc def!" fails on the
         /// space.
         /// </summary>
-        private void CheckPassswordStrength(string pwd)
+        private void CheckPasswordStrength(string pwd)
         {
             var specialChars = new[] { '!', '@', '#', '$' };
             // Length is checked on the trimmed text, so leading or trailing spaces neither count
@@ -122,7 +122,7 @@ namespace Dorleno.Users
                     // even when the confirmation differs.
                     if (Settings.IsSubscription)
                     {
-                        CheckPassswordStrength(pwd);
+                        CheckPasswordStrength(pwd);
                     }
 
                     if (pwd != ConfirmPassword.Password.Trim())

@@ -241,7 +241,7 @@ namespace Dorleno.Users
                         // The strength rules apply only under a subscription and are checked
                         // before the confirmation match, so a weak password is reported first even
                         // if the two boxes differ.
-                        if (Settings.IsSubscription) CheckPassswordStrength(Pwd);
+                        if (Settings.IsSubscription) CheckPasswordStrength(Pwd);
                         if (Pwd != ConfirmPassword.Password.Trim()) throw new DorlenoException("Passwords do not match !");
                     }
                     if (Role.ID == 0)
@@ -349,7 +349,7 @@ namespace Dorleno.Users
         /// For example "secret12" fails for lacking a special character, "secret1!" passes, and
         /// "secret 1!" fails on the space even though it has one.
         /// </summary>
-        void CheckPassswordStrength(string pwd)
+        void CheckPasswordStrength(string pwd)
         {
             char[] Specials = new char[] { '!', '@', '#', '$' };
             if (pwd.Length < 8) throw new DorlenoException("Password must be\nat least 8 characters wide !");

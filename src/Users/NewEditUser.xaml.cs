@@ -263,7 +263,7 @@ namespace Dorleno.Users
 
                         if (Settings.IsSubscription == true)
                         {
-                            CheckPassswordStrength(password);
+                            CheckPasswordStrength(password);
                         }
 
                         if (password != ConfirmPassword.Password.Trim())
@@ -391,7 +391,7 @@ namespace Dorleno.Users
         /// space, and at least one of ! @ # $. For example "abcdefg!" passes and "abc def!1" is
         /// rejected for the space.
         /// </summary>
-        private void CheckPassswordStrength(string pwd)
+        private void CheckPasswordStrength(string pwd)
         {
             char[] SpecialCharacters = new char[] { '!', '@', '#', '$' };
 

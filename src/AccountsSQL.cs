@@ -275,7 +275,7 @@ public static class AccountsSQL
 
     public static string NewAccountGroup()
     {
-        var sqlText = "CREATE PROCEDURE ONEX.NEWACCOUNTGROUP (@OPERATOR INT, @SESSION INT," +
+        return "CREATE PROCEDURE ONEX.NEWACCOUNTGROUP (@OPERATOR INT, @SESSION INT," +
             " @GROUPNAME VARCHAR(100), @PARENT INT, @ID INT OUTPUT)" +
             " AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; " +
             " DECLARE @ERROR VARCHAR(200); DECLARE @ADDGROUP CHAR(1); DECLARE @NAME VARCHAR(100); SET TRANSACTION ISOLATION LEVEL SERIALIZABLE;" +
@@ -288,7 +288,6 @@ public static class AccountsSQL
             " SELECT @ID = ID FROM @T; EXEC ONEX.SETAGREPORT; EXEC ONEX.SETASGREPORT; " +
             " COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END;" +
             " THROW; END CATCH; RETURN; ";
-        return sqlText;
     }
 
     /// <summary>
@@ -297,7 +296,7 @@ public static class AccountsSQL
     /// </summary>
     public static string NewAccountSGroup()
     {
-        var sqlText = "CREATE PROCEDURE ONEX.NEWACCOUNTSGROUP (@OPERATOR INT, @SESSION INT," +
+        return "CREATE PROCEDURE ONEX.NEWACCOUNTSGROUP (@OPERATOR INT, @SESSION INT," +
             " @GROUPNAME VARCHAR(100), @PARENT INT, @ID INT OUTPUT)" +
             " AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); DECLARE @ENO INT = 99999; " +
             " DECLARE @ERROR VARCHAR(200); DECLARE @ADDGROUP CHAR(1); DECLARE @NAME VARCHAR(100); SET TRANSACTION ISOLATION LEVEL SERIALIZABLE;" +
@@ -310,7 +309,6 @@ public static class AccountsSQL
             " SELECT @ID = ID FROM @T; EXEC ONEX.SETAGREPORT; EXEC ONEX.SETASGREPORT; " +
             " COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END;" +
             " THROW; END CATCH; RETURN; ";
-        return sqlText;
     }
 
 
@@ -321,7 +319,7 @@ public static class AccountsSQL
     /// </summary>
     public static string EditAccountGroup()
     {
-        var sqlText = "CREATE PROCEDURE ONEX.EDITACCOUNTGROUP (@OPERATOR INT, @SESSION INT, @ID INT," +
+        return "CREATE PROCEDURE ONEX.EDITACCOUNTGROUP (@OPERATOR INT, @SESSION INT, @ID INT," +
             " @GROUPNAME VARCHAR(100), @PARENT INT, @ORDER INT, @SCHEDULE CHAR(2), @TOTAL CHAR(1), @TRADING CHAR(1), @TYPE CHAR(1))" +
             " AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @CHILDREN INT; " +
             " DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @NAME VARCHAR(100); DECLARE @TOPMOST CHAR(1);" +
@@ -344,14 +342,13 @@ public static class AccountsSQL
             " EXEC ONEX.SETAGREPORT;" +
             " EXEC ONEX.SETASGREPORT; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END;" +
             " THROW; END CATCH; RETURN; ";
-        return sqlText;
     }
 
     public static string EditAccountSGroup()
     {
         // Same as EDITACCOUNTGROUP over the second group table. @SCHEDULE here is CHAR(1), where
         // the first tree takes CHAR(2).
-        var sqlText = "CREATE PROCEDURE ONEX.EDITACCOUNTSGROUP (@OPERATOR INT, @SESSION INT, @ID INT," +
+        return "CREATE PROCEDURE ONEX.EDITACCOUNTSGROUP (@OPERATOR INT, @SESSION INT, @ID INT," +
             " @GROUPNAME VARCHAR(100), @PARENT INT, @ORDER INT, @SCHEDULE CHAR(1), @TOTAL CHAR(1), @TRADING CHAR(1), @TYPE CHAR(1))" +
             " AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @CHILDREN INT; " +
             " DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); DECLARE @NAME VARCHAR(100); DECLARE @TOPMOST CHAR(1);" +
@@ -374,7 +371,6 @@ public static class AccountsSQL
             " EXEC ONEX.SETAGREPORT;" +
             " EXEC ONEX.SETASGREPORT; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END;" +
             " THROW; END CATCH; RETURN; ";
-        return sqlText;
     }
 
 
@@ -449,10 +445,9 @@ public static class AccountsSQL
     /// </summary>
     public static string GetAccountCountry()
     {
-        var sqlText = "CREATE FUNCTION ONEX.GETACCOUNTCOUNTRY (@ID INT) RETURNS INT AS BEGIN" +
+        return "CREATE FUNCTION ONEX.GETACCOUNTCOUNTRY (@ID INT) RETURNS INT AS BEGIN" +
             " DECLARE @COUNTRYID INT; SELECT @COUNTRYID = COUNTRY FROM ONEX.ACCOUNTINFO WHERE ACCOUNT = @ID;" +
             " SET @COUNTRYID = COALESCE(@COUNTRYID, 0); RETURN @COUNTRYID; END; ";
-        return sqlText;
 
     }
 
@@ -462,10 +457,9 @@ public static class AccountsSQL
     /// </summary>
     public static string HasSubAccount()
     {
-        var sqlText = "CREATE FUNCTION ONEX.HASSUBACCOUNT (@ID INT) RETURNS CHAR(1) AS BEGIN" +
+        return "CREATE FUNCTION ONEX.HASSUBACCOUNT (@ID INT) RETURNS CHAR(1) AS BEGIN" +
             " DECLARE @SUBACCOUNT CHAR(1); SELECT @SUBACCOUNT = SUBACCOUNT FROM ONEX.ACCOUNTINFO WHERE ACCOUNT = @ID;" +
             " SET @SUBACCOUNT = COALESCE(@SUBACCOUNT, 'N'); RETURN @SUBACCOUNT; END; ";
-        return sqlText;
     }
 
     public static string NewAccount()

@@ -1529,7 +1529,7 @@ namespace Dorleno
         {
             // @ID 0 inserts a new code and any other value updates the existing one. The name must
             // be unique among other codes, and updating an id that does not exist raises an error.
-            string SQL = "CREATE PROCEDURE ONEX.NEWEDITPRINTERCODE (@OPERATOR INT, @SESSION INT, @ID INT, @NAME VARCHAR(30), " +
+            return "CREATE PROCEDURE ONEX.NEWEDITPRINTERCODE (@OPERATOR INT, @SESSION INT, @ID INT, @NAME VARCHAR(30), " +
                    "@CONTROLCODE VARCHAR(100), @DESCRIPTION VARCHAR(50), @NID INT OUTPUT) " +
                    "AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); " +
                    "DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @NID = 0; " +
@@ -1546,13 +1546,12 @@ namespace Dorleno
                    "THROW @ENO, @ERROR, 51; END; END; " +
                    "COMMIT TRANSACTION; END TRY " +
                    "BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN; ";
-            return SQL;
         }
 
         public static string NewPrintForm()
         {
             // Names are not checked for uniqueness here, unlike SAVEPRINTFORMTEXT.
-            string SQL = "CREATE PROCEDURE ONEX.NEWPRINTFORM (@OPERATOR INT, @SESSION INT, @NAME VARCHAR(100), @REPORT CHAR(1), @DOCUMENT INT, @TYPE CHAR(1), @NID INT OUTPUT) " +
+            return "CREATE PROCEDURE ONEX.NEWPRINTFORM (@OPERATOR INT, @SESSION INT, @NAME VARCHAR(100), @REPORT CHAR(1), @DOCUMENT INT, @TYPE CHAR(1), @NID INT OUTPUT) " +
                    "AS SET NOCOUNT ON; SET XACT_ABORT ON; DECLARE @T TABLE (ID INT); " +
                    "DECLARE @ENO INT = 99999; DECLARE @ERROR VARCHAR(200); SET @NID = 0; " +
                    "SET TRANSACTION ISOLATION LEVEL SERIALIZABLE; BEGIN TRY " +
@@ -1561,7 +1560,6 @@ namespace Dorleno
                    "VALUES (@NAME, @REPORT, @DOCUMENT, @TYPE); " +
                    "SELECT @NID = ID FROM @T; COMMIT TRANSACTION; END TRY " +
                    "BEGIN CATCH IF @@TRANCOUNT > 0 BEGIN ROLLBACK TRANSACTION; END; THROW; END CATCH; RETURN; ";
-            return SQL;
         }
 
         public static string DeletePrintForm()

@@ -187,7 +187,7 @@ namespace Dorleno.FinancialReports
         /// </summary>
         public string BuildSQLTable(string TName)
         {
-            string S = "CREATE TABLE ONEX." + TName + " " +
+            return "CREATE TABLE ONEX." + TName + " " +
                 "(ID INT IDENTITY PRIMARY KEY CLUSTERED, TYPE CHAR(1) DEFAULT 'B', " +
                 "TRANS INT DEFAULT 0, DOCUMENT INT DEFAULT 0, DATE DATETIME, " +
                 "DTYPE CHAR(3) DEFAULT '', NUMBER VARCHAR(20) DEFAULT '', " +
@@ -195,7 +195,6 @@ namespace Dorleno.FinancialReports
                 "ACCOUNT INT DEFAULT 0, SALESMAN INT DEFAULT 0, CONSULTANT INT DEFAULT 0, PEOPLE INT DEFAULT 0, AMOUNT DECIMAL(18,4) DEFAULT 0, " +
                 "CREDITPERIOD INT DEFAULT 0, BALANCE DECIMAL(18,4) DEFAULT 0, TOTAL DECIMAL(18,4) DEFAULT 0, " +
                 "DUEDATE DATETIME, DAYS INT DEFAULT 0, TODAY DATETIME, SORTCOL VARCHAR(30) DEFAULT '')";
-            return S;
         }
 
         /// <summary>
@@ -204,10 +203,9 @@ namespace Dorleno.FinancialReports
         /// </summary>
         public string BuildPriorTable()
         {
-            string S = "CREATE TABLE ONEX." + PriorTableName + " " +
+            return "CREATE TABLE ONEX." + PriorTableName + " " +
                 "(ID INT IDENTITY PRIMARY KEY CLUSTERED, " +
                 "ACCOUNT INT DEFAULT 0, SALESMAN INT DEFAULT 0, PRIORPERIOD DECIMAL(18,4) DEFAULT 0)";
-            return S;
         }
         #endregion
 

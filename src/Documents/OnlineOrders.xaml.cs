@@ -363,7 +363,7 @@ namespace Dorleno.Documents
                 {
                     int Id = 0;
                     
-                    SqlConnection? oc = null;
+                    SqlConnection? Connection = null;
 
                     try
                     {
@@ -378,17 +378,17 @@ namespace Dorleno.Documents
                         // showing any message.
                         if (Id > 0)
                         {
-                            oc = ConnectionString.GetConnection();
+                            Connection = ConnectionString.GetConnection();
 
                             string Sql = "SELECT H.*, ONEX.GETONLINENAME (USERTYPE, USERID, ACCOUNT) AS NAME " +
                                         "FROM ONEX.OHEAD AS H WHERE ID = " + Id;
 
-                            SqlCommand Command = new(Sql, oc);
+                            SqlCommand Command = new(Sql, Connection);
 
                             DataSet DS = new();
 
-                            SqlDataAdapter rss = new(Command);
-                            rss.Fill(DS, "T");
+                            SqlDataAdapter HeadAdapter = new(Command);
+                            HeadAdapter.Fill(DS, "T");
                             
                             DataTable h = DS.Tables["T"];
 
@@ -420,8 +420,8 @@ namespace Dorleno.Documents
                                 Command.CommandText = Sql;
 
                                 DS = new();
-                                SqlDataAdapter dss = new(Command);
-                                dss.Fill(DS, "T");
+                                SqlDataAdapter DetailAdapter = new(Command);
+                                DetailAdapter.Fill(DS, "T");
                                 Order.T = DS.Tables["T"];
 
                                 // An order with no detail rows is rejected, so it is never valid.
@@ -429,14 +429,14 @@ namespace Dorleno.Documents
                                     throw new DorlenoException("No item(s) in this Purchase Order !");
 
                                 // Check Batch
-                                foreach (DataRow r1 in Order.T.Rows)
-                                    if ((string)r1["ISBATCH"] == "Y")
+                                foreach (DataRow DetailRow in Order.T.Rows)
+                                    if ((string)DetailRow["ISBATCH"] == "Y")
                                     {
                                         // For goods tracked by batch, the default batch is cleared
                                         // so a batch has to be chosen. This also marks the order
                                         // as needing the view window before it can be exported.
-                                        r1["BATCHNO"] = 0;
-                                        r1["BATCHNAME"] = "";
+                                        DetailRow["BATCHNO"] = 0;
+                                        DetailRow["BATCHNAME"] = "";
                                         Order.IsBatch = true;
                                     }
 
@@ -452,7 +452,7 @@ namespace Dorleno.Documents
                     }
                     finally
                     {
-                        ConnectionString.CloseConnection(oc);
+                        ConnectionString.CloseConnection(Connection);
                     }
                 }
             }
@@ -571,7 +571,7 @@ namespace Dorleno.Documents
                 "Revert", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes
             )
             {
-                SqlConnection? oc = null;
+                SqlConnection? Connection = null;
 
                 try
                 {
@@ -582,9 +582,9 @@ namespace Dorleno.Documents
                     else
                         throw new DorlenoException(ErrorStrings.DataReadError); ;
                     
-                    oc = ConnectionString.GetConnection();
+                    Connection = ConnectionString.GetConnection();
 
-                    SqlCommand Delete = new("EXEC ONEX.OLPOREVERSE @OPERATOR, @SESSION, @OHEAD; ", oc);
+                    SqlCommand Delete = new("EXEC ONEX.OLPOREVERSE @OPERATOR, @SESSION, @OHEAD; ", Connection);
 
                     Delete.Parameters.AddWithValue("@OPERATOR", Settings.Operator);
                     Delete.Parameters.AddWithValue("@SESSION", Settings.Session);
@@ -602,7 +602,7 @@ namespace Dorleno.Documents
                 }
                 finally
                 {
-                    ConnectionString.CloseConnection(oc);
+                    ConnectionString.CloseConnection(Connection);
                 }
             }
 

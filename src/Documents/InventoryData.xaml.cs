@@ -220,13 +220,13 @@ namespace Dorleno.Documents
         /// </summary>
         public bool ProcessKey(DGrid Grid, Key Key)
         {
-            bool flag = false;
+            bool Handled = false;
             if (Key == Key.Escape)
             {
                 this.Close();
-                flag = true;
+                Handled = true;
             }
-            return flag;
+            return Handled;
         }
 
         /// <summary>
@@ -259,12 +259,12 @@ namespace Dorleno.Documents
                 // null in either column makes the cast throw, and that lands in the catch.
                 foreach (DataRow dataRow in this.T.Rows)
                 {
-                    decimal newValue = 0M;
-                    Decimal num1 = (Decimal)dataRow["QUANTITY"];
-                    Decimal num2 = (Decimal)dataRow["AMOUNT"];
-                    if (num1 > 0M && num2 > 0M)
-                        newValue = Rounding.GetRounded(num2 / num1, Settings.Global.RateRoundOff);
-                    dataRow["RATE"] = newValue;
+                    decimal Rate = 0M;
+                    Decimal Quantity = (Decimal)dataRow["QUANTITY"];
+                    Decimal Amount = (Decimal)dataRow["AMOUNT"];
+                    if (Quantity > 0M && Amount > 0M)
+                        Rate = Rounding.GetRounded(Amount / Quantity, Settings.Global.RateRoundOff);
+                    dataRow["RATE"] = Rate;
                 }
                 R = true;
             }

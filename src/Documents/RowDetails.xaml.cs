@@ -20,21 +20,21 @@ namespace Dorleno.Documents
             foreach (LineObject L in I.GetLineDetail())
             {
                 Datagrid.RowDefinitions.Add(new RowDefinition());
-                TextBlock K1 = new()
+                TextBlock KeyText = new()
                 { VerticalAlignment = VerticalAlignment.Center, Text = L.Key };
-                Grid.SetRow(K1, i);
-                Grid.SetColumn(K1, 0);
-                Datagrid.Children.Add(K1);
+                Grid.SetRow(KeyText, i);
+                Grid.SetColumn(KeyText, 0);
+                Datagrid.Children.Add(KeyText);
 
-                TextBlock K2 = new()
+                TextBlock ValueText = new()
                 { VerticalAlignment = VerticalAlignment.Center, Text = L.Value, Margin = new(12, 0, 0, 0) };
-                Grid.SetRow(K2, i);
-                Grid.SetColumn(K2, 1);
-                Datagrid.Children.Add(K2);
+                Grid.SetRow(ValueText, i);
+                Grid.SetColumn(ValueText, 1);
+                Datagrid.Children.Add(ValueText);
 
                 // Highlighting and right alignment apply only to the value column, never the key.
-                if (L.IsHighLighted) K2.Foreground = Settings.Global.GeneralHighlight;
-                if (L.IsRightAligned) K2.HorizontalAlignment= HorizontalAlignment.Right;
+                if (L.IsHighLighted) ValueText.Foreground = Settings.Global.GeneralHighlight;
+                if (L.IsRightAligned) ValueText.HorizontalAlignment= HorizontalAlignment.Right;
                 i++;
             }
         }

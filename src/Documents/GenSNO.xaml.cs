@@ -73,11 +73,11 @@ namespace Dorleno.Documents {
 
 						this.I.Goods.Items.Clear();
 						foreach (DataRow row in tempTable.Rows) {
-							ItemObject ffgoods = new ItemObject();
-							ffgoods.ID = (int)row["ID"];
-							ffgoods.Name = (string)row["NAME"];
-							ffgoods.Code = (string)row["CODE"];
-							this.I.Goods.Items.Add(ffgoods);
+							ItemObject Item = new ItemObject();
+							Item.ID = (int)row["ID"];
+							Item.Name = (string)row["NAME"];
+							Item.Code = (string)row["CODE"];
+							this.I.Goods.Items.Add(Item);
 						}
 
 						proceed = true;

@@ -1789,8 +1789,8 @@ namespace Dorleno.Documents
                 if (string.IsNullOrEmpty(XMLProperties) == false)
                 {
                     MemoryStream = new MemoryStream(Encoding.Unicode.GetBytes(XMLProperties));
-                    System.Data.SqlTypes.SqlXml XML1 = new(MemoryStream);
-                    Write.Parameters.AddWithValue("@PROPERTIES", XML1);
+                    System.Data.SqlTypes.SqlXml XML = new(MemoryStream);
+                    Write.Parameters.AddWithValue("@PROPERTIES", XML);
                 }
                 else
                     Write.Parameters.AddWithValue("@PROPERTIES", System.DBNull.Value);

@@ -633,9 +633,9 @@ namespace Dorleno.Documents
             string Filter = await GetFilterAsync();
             if (!string.IsNullOrEmpty(Filter))
             {
-                Dictionary<string, string> WFS = new Dictionary<string, string>();
-                WFS.Add(FilterName, Filter);
-                TransGrid.BrowseData = new SQLBrowse(TransGrid, ConnectionString.Database, "ONEX.TRANS", Connection, WFS);
+                Dictionary<string, string> Wheres = new Dictionary<string, string>();
+                Wheres.Add(FilterName, Filter);
+                TransGrid.BrowseData = new SQLBrowse(TransGrid, ConnectionString.Database, "ONEX.TRANS", Connection, Wheres);
             }
             else
             {

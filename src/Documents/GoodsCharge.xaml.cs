@@ -173,7 +173,7 @@ namespace Dorleno.Documents
             {
                 bool EK = DGrid.IsEditKey(key);
 
-                // CTP000173- Shotcut Conflicts
+                // Shortcut conflicts: with Alt held, the key is a shortcut and not an edit key.
                 if (Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt))
                 {
                     EK = false;

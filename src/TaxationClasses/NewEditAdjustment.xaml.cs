@@ -81,14 +81,14 @@ namespace Dorleno.TaxationClasses
                 DataSet dbDataSet = new DataSet();
                 SqlDataAdapter dbAdapter = new SqlDataAdapter(cmd);
                 dbAdapter.Fill(dbDataSet, "T");
-                DataTable dtSTax = dbDataSet.Tables["T"];
-                if (dtSTax.Rows.Count == 1)
+                DataTable dtAdjustment = dbDataSet.Tables["T"];
+                if (dtAdjustment.Rows.Count == 1)
                 {
-                    Adjustment.Text = (string)dtSTax.Rows[0]["NAME"];
+                    Adjustment.Text = (string)dtAdjustment.Rows[0]["NAME"];
                     // Only "I" checks In, and any other value, such as "O", checks Out. Checking
                     // one radio button clears the other in its group, which replaces the default
                     // In choice.
-                    if((string)dtSTax.Rows[0]["INOUT"]=="I")
+                    if((string)dtAdjustment.Rows[0]["INOUT"]=="I")
                     {
                         IN.IsChecked = true;
                     }
@@ -98,7 +98,7 @@ namespace Dorleno.TaxationClasses
                     }
                     // CHANGE follows the same rule: "I" checks Increase and anything else checks
                     // Decrease. These are the codes Save_Click writes back.
-                    if ((string)dtSTax.Rows[0]["CHANGE"] == "I")
+                    if ((string)dtAdjustment.Rows[0]["CHANGE"] == "I")
                     {
                         INC.IsChecked = true;
                     }

@@ -33,15 +33,15 @@ namespace Dorleno.Documents
                     DateTime AP = To.Date.Value.GetJustDate();
                     if (AN > AP) throw new DorlenoException("Invalid Period !");
                     // Not awaited, so the click returns while the removal runs;
-                    // RemoveTansactionsAsync shows its own errors and result.
-                    _ = RemoveTansactionsAsync(AN, AP);
+                    // RemoveTransactionsAsync shows its own errors and result.
+                    _ = RemoveTransactionsAsync(AN, AP);
                 }
                 catch (Exception ex)
                 {
                     ExceptionMessage.ShowError(ex, Caption.Text);
                 }
         }
-        public async Task<bool> RemoveTansactionsAsync(DateTime FromDate, DateTime ToDate)
+        public async Task<bool> RemoveTransactionsAsync(DateTime FromDate, DateTime ToDate)
         {
             bool R;
             // Both panels stay disabled until the command finishes, which keeps a second removal

@@ -2214,7 +2214,7 @@ namespace Dorleno.Documents
         /// on the selected one. CommandTimeout 0 disables the timeout, because the query calls
         /// per-row functions.
         /// </summary>
-        public async Task<bool> GetAuditTrialAsync()
+        public async Task<bool> GetAuditTrailAsync()
         {
             bool Done = false;
 
@@ -2305,12 +2305,12 @@ namespace Dorleno.Documents
             return Done;
         }
         /// <summary>
-        /// This is fire-and-forget. Errors are handled inside GetAuditTrialAsync, so the ignored
+        /// This is fire-and-forget. Errors are handled inside GetAuditTrailAsync, so the ignored
         /// task never faults.
         /// </summary>
         private void Audit_Trail(object sender, RoutedEventArgs e)
         {
-            GetAuditTrialAsync();
+            GetAuditTrailAsync();
         }
         private void Processed_Click(object sender, RoutedEventArgs e)
         {

@@ -664,7 +664,7 @@ namespace Dorleno.Goods
                     string Trans = Utility.GetValidatedSQLText(ROBox.GetTransactions()).Trim();
                     // The local Batch is a "Y"/"N" flag for @BREORDER. It hides the Batch field,
                     // which holds an ID.
-                    string Batch = (bool)ROBox.IsBatch() ? "Y" : "N";
+                    string Batch = ROBox.IsBatch() ? "Y" : "N";
                     if ((Formula.Length > 0 && Trans.Length == 0) || (Formula.Length == 0 && Trans.Length > 0))
                     {
                         throw new DorlenoException("Invalid formula\nor list of transactions !");

@@ -399,7 +399,7 @@ namespace Dorleno.Miscellaneous
                 {
                     case "QUANTITY":
                         decimal Quantity = grid.NumberBox.Amount;
-                        if (((ComboBox)BoMType).SelectedIndex == 1)
+                        if (BoMType.SelectedIndex == 1)
                         {
                             // Packet rows must be whole multiples of their Planned quantity. Zero
                             // is accepted, and a rejected value leaves the row unchanged.

@@ -170,7 +170,7 @@ namespace Dorleno.Miscellaneous
             ColumnObj.FillGrid = true;
             this.MUseGrid.Columns.Add(ColumnObj);
 
-            MUseGrid.BrowseData = new BrowseList(this.MUseGrid, (List<Object>)Usage);
+            MUseGrid.BrowseData = new BrowseList(this.MUseGrid, Usage);
             MUseGrid.Start();
         }
         private void Machine_Changed(object sender, RoutedEventArgs e)

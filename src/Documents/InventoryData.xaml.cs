@@ -100,114 +100,114 @@ namespace Dorleno.Documents
         /// </summary>
         public void StartGrid()
         {
-            DGridColumn column1 = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
-            column1.DataType = DGridDataType.String;
-            column1.Header = "Item";
-            column1.Footer = "";
-            column1.FieldName = "GOODS";
-            column1.FillGrid = true;
-            this.InvDataGrid.Columns.Add(column1);
+            DGridColumn ItemColumn = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
+            ItemColumn.DataType = DGridDataType.String;
+            ItemColumn.Header = "Item";
+            ItemColumn.Footer = "";
+            ItemColumn.FieldName = "GOODS";
+            ItemColumn.FillGrid = true;
+            this.InvDataGrid.Columns.Add(ItemColumn);
           
-            DGridColumn column2 = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
-            column2.DataType = DGridDataType.String;
-            column2.Header = "Batch";
-            column2.Footer = "";
-            column2.FieldName = "BATCH";
-            this.InvDataGrid.Columns.Add(column2);
+            DGridColumn BatchColumn = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
+            BatchColumn.DataType = DGridDataType.String;
+            BatchColumn.Header = "Batch";
+            BatchColumn.Footer = "";
+            BatchColumn.FieldName = "BATCH";
+            this.InvDataGrid.Columns.Add(BatchColumn);
            
-            DGridColumn column3 = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
-            column3.DataType = DGridDataType.DateTime;
-            column3.Header = "Expiry";
-            column3.ToolTip = "Date of Expiry";
-            column3.Footer = "";
-            column3.FieldName = "EXPIRY";
+            DGridColumn ExpiryColumn = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
+            ExpiryColumn.DataType = DGridDataType.DateTime;
+            ExpiryColumn.Header = "Expiry";
+            ExpiryColumn.ToolTip = "Date of Expiry";
+            ExpiryColumn.Footer = "";
+            ExpiryColumn.FieldName = "EXPIRY";
             // The expiry display follows the global date setting. The two month-and-year modes get
             // fixed patterns, and every other setting falls back to the country date format.
             switch (Settings.Global.DateFormat)
             {
                 case DateFormat.MonthYear:
-                    column3.FormatString = "MM-yyyy";
+                    ExpiryColumn.FormatString = "MM-yyyy";
                     break;
                 case DateFormat.YearMonth:
-                    column3.FormatString = "yyyy-MM";
+                    ExpiryColumn.FormatString = "yyyy-MM";
                     break;
                 default:
-                    column3.FormatString = Settings.Country.DateFormat;
+                    ExpiryColumn.FormatString = Settings.Country.DateFormat;
                     break;
             }
-            this.InvDataGrid.Columns.Add(column3);
+            this.InvDataGrid.Columns.Add(ExpiryColumn);
 
-            DGridColumn column4 = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
-            column4.DataType = DGridDataType.String;
-            column4.Header = "Unit";
-            column4.Footer = "";
-            column4.FieldName = "UNIT";
-            this.InvDataGrid.Columns.Add(column4);
+            DGridColumn UnitColumn = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
+            UnitColumn.DataType = DGridDataType.String;
+            UnitColumn.Header = "Unit";
+            UnitColumn.Footer = "";
+            UnitColumn.FieldName = "UNIT";
+            this.InvDataGrid.Columns.Add(UnitColumn);
             
-            DGridColumn column5 = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
-            column5.DataType = DGridDataType.Decimal;
-            column5.Header = "Quantity";
-            column5.FieldName = "QUANTITY";
-            column5.Decimals = Settings.Global.QuantityDecimals;
-            column5.FormatString = Settings.Global.QuantityFormat;
-            column5.HorizontalContentAlignment = HorizontalAlignment.Right;
-            this.InvDataGrid.Columns.Add(column5);
+            DGridColumn QuantityColumn = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
+            QuantityColumn.DataType = DGridDataType.Decimal;
+            QuantityColumn.Header = "Quantity";
+            QuantityColumn.FieldName = "QUANTITY";
+            QuantityColumn.Decimals = Settings.Global.QuantityDecimals;
+            QuantityColumn.FormatString = Settings.Global.QuantityFormat;
+            QuantityColumn.HorizontalContentAlignment = HorizontalAlignment.Right;
+            this.InvDataGrid.Columns.Add(QuantityColumn);
             
             // FREE is stored as text. GetBool ticks the box only for exactly "Y", so "N", a
             // lowercase "y" or a null value all show unticked. Turning off mouse clicks keeps the
             // box display-only.
-            DGridColumn column6 = new DGridColumn(DGridColumnType.CheckBox, this.InvDataGrid);
-            column6.DataType = DGridDataType.String;
-            column6.Header = "F";
-            column6.ToolTip = "Free of Cost";
-            column6.FieldName = "FREE";
-            column6.GetBool = g => g == "Y";
-            column6.AllowMouseClick = false;
-            column6.VerticalContentAlignment = VerticalAlignment.Center;
-            column6.HorizontalContentAlignment = HorizontalAlignment.Center;
-            this.InvDataGrid.Columns.Add(column6);
+            DGridColumn FreeColumn = new DGridColumn(DGridColumnType.CheckBox, this.InvDataGrid);
+            FreeColumn.DataType = DGridDataType.String;
+            FreeColumn.Header = "F";
+            FreeColumn.ToolTip = "Free of Cost";
+            FreeColumn.FieldName = "FREE";
+            FreeColumn.GetBool = g => g == "Y";
+            FreeColumn.AllowMouseClick = false;
+            FreeColumn.VerticalContentAlignment = VerticalAlignment.Center;
+            FreeColumn.HorizontalContentAlignment = HorizontalAlignment.Center;
+            this.InvDataGrid.Columns.Add(FreeColumn);
            
             // The query always returns 0 here; the real rate is filled in later by the loop in
             // GetInventoryData.
-            DGridColumn column7 = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
-            column7.DataType = DGridDataType.Decimal;
-            column7.Header = "Rate";
-            column7.Footer = "";
-            column7.FieldName = "RATE";
-            column7.FormatString = Settings.Global.NumberFormat;
-            column7.CoerceDecimal = Utility.CoerceDecimal;
-            column7.HorizontalContentAlignment = HorizontalAlignment.Right;
-            this.InvDataGrid.Columns.Add(column7);
+            DGridColumn RateColumn = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
+            RateColumn.DataType = DGridDataType.Decimal;
+            RateColumn.Header = "Rate";
+            RateColumn.Footer = "";
+            RateColumn.FieldName = "RATE";
+            RateColumn.FormatString = Settings.Global.NumberFormat;
+            RateColumn.CoerceDecimal = Utility.CoerceDecimal;
+            RateColumn.HorizontalContentAlignment = HorizontalAlignment.Right;
+            this.InvDataGrid.Columns.Add(RateColumn);
             
-            DGridColumn column8 = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
-            column8.DataType = DGridDataType.Decimal;
-            column8.Header = "Amount";
-            column8.Footer = "";
-            column8.FieldName = "AMOUNT";
-            column8.FormatString = Settings.Global.NumberFormat;
-            column8.CoerceDecimal = Utility.CoerceDecimal;
-            column8.HorizontalContentAlignment = HorizontalAlignment.Right;
-            this.InvDataGrid.Columns.Add(column8);
+            DGridColumn AmountColumn = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
+            AmountColumn.DataType = DGridDataType.Decimal;
+            AmountColumn.Header = "Amount";
+            AmountColumn.Footer = "";
+            AmountColumn.FieldName = "AMOUNT";
+            AmountColumn.FormatString = Settings.Global.NumberFormat;
+            AmountColumn.CoerceDecimal = Utility.CoerceDecimal;
+            AmountColumn.HorizontalContentAlignment = HorizontalAlignment.Right;
+            this.InvDataGrid.Columns.Add(AmountColumn);
            
-            DGridColumn column9 = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
-            column9.DataType = DGridDataType.Decimal;
-            column9.Header = "Discount";
-            column9.Footer = "";
-            column9.FieldName = "DISCOUNT";
-            column9.FormatString = Settings.Global.NumberFormat;
-            column9.CoerceDecimal = Utility.CoerceDecimal;
-            column9.HorizontalContentAlignment = HorizontalAlignment.Right;
-            this.InvDataGrid.Columns.Add(column9);
+            DGridColumn DiscountColumn = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
+            DiscountColumn.DataType = DGridDataType.Decimal;
+            DiscountColumn.Header = "Discount";
+            DiscountColumn.Footer = "";
+            DiscountColumn.FieldName = "DISCOUNT";
+            DiscountColumn.FormatString = Settings.Global.NumberFormat;
+            DiscountColumn.CoerceDecimal = Utility.CoerceDecimal;
+            DiscountColumn.HorizontalContentAlignment = HorizontalAlignment.Right;
+            this.InvDataGrid.Columns.Add(DiscountColumn);
            
-            DGridColumn column10 = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
-            column10.DataType = DGridDataType.Decimal;
-            column10.Header = "Net";
-            column10.Footer = "";
-            column10.FieldName = "NET";
-            column10.FormatString = Settings.Global.NumberFormat;
-            column10.CoerceDecimal = Utility.CoerceDecimal;
-            column10.HorizontalContentAlignment = HorizontalAlignment.Right;
-            this.InvDataGrid.Columns.Add(column10);
+            DGridColumn NetColumn = new DGridColumn(DGridColumnType.TextBox, this.InvDataGrid);
+            NetColumn.DataType = DGridDataType.Decimal;
+            NetColumn.Header = "Net";
+            NetColumn.Footer = "";
+            NetColumn.FieldName = "NET";
+            NetColumn.FormatString = Settings.Global.NumberFormat;
+            NetColumn.CoerceDecimal = Utility.CoerceDecimal;
+            NetColumn.HorizontalContentAlignment = HorizontalAlignment.Right;
+            this.InvDataGrid.Columns.Add(NetColumn);
             
             this.InvDataGrid.BrowseData = new BrowseTable(this.InvDataGrid, this.T);
             this.InvDataGrid.ProcessKey = new DGridProcessKey(this.ProcessKey);

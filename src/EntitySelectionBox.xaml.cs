@@ -522,10 +522,10 @@ namespace Dorleno {
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; Rate = retParams.Rate; AccountSet = retParams.AccountSet; SessionData.MainTax = retParams.ID; }
             break;
             case EntitySelectionBoxType.HSN:
-               var hSNSelection = new Goods.HSNSelection { RetParams = retParams };
+               var hsnSelection = new Goods.HSNSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.HSN;
-               if(ParentWindow != null) hSNSelection.Owner = ParentWindow;
-               hSNSelection.ShowDialog();
+               if(ParentWindow != null) hsnSelection.Owner = ParentWindow;
+               hsnSelection.ShowDialog();
                if(!retParams.Cancelled) { MainTax = retParams.MainTax; ID = retParams.ID; EntityName = retParams.Name; SessionData.HSN = retParams.ID; }
             break;
             case EntitySelectionBoxType.Country:
@@ -550,10 +550,10 @@ namespace Dorleno {
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.GoodsCompany = retParams.ID; }
             break;
             case EntitySelectionBoxType.UQC:
-               var uQCSelection = new Goods.UQCSelection { RetParams = retParams };
+               var uqcSelection = new Goods.UQCSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.UQC;
-               if(ParentWindow != null) uQCSelection.Owner = ParentWindow;
-               uQCSelection.ShowDialog();
+               if(ParentWindow != null) uqcSelection.Owner = ParentWindow;
+               uqcSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.UQC = retParams.ID; }
             break;
             case EntitySelectionBoxType.Unit:
@@ -564,10 +564,10 @@ namespace Dorleno {
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.Unit = retParams.ID; }
             break;
             case EntitySelectionBoxType.PCT:
-               var pCTSelection = new Goods.PCTSelection { RetParams = retParams };
+               var pctSelection = new Goods.PCTSelection { RetParams = retParams };
                retParams.ID = ID > 0 ? ID : SessionData.PCT;
-               if(ParentWindow != null) pCTSelection.Owner = ParentWindow;
-               pCTSelection.ShowDialog();
+               if(ParentWindow != null) pctSelection.Owner = ParentWindow;
+               pctSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; SessionData.PCT = retParams.ID; }
             break;
             case EntitySelectionBoxType.AccountSet:
@@ -752,11 +752,11 @@ namespace Dorleno {
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.JWPBNList:
-               var jWPBSelection = new Miscellaneous.JWPBSelection { RetParams = retParams };
+               var jwpbSelection = new Miscellaneous.JWPBSelection { RetParams = retParams };
                retParams.ID = ID;
                retParams.JWPBNType = JWPBNType;
-               if(ParentWindow != null) jWPBSelection.Owner = ParentWindow;
-               jWPBSelection.ShowDialog();
+               if(ParentWindow != null) jwpbSelection.Owner = ParentWindow;
+               jwpbSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.WorkOrder:
@@ -767,11 +767,11 @@ namespace Dorleno {
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; People = retParams.People; }
             break;
             case EntitySelectionBoxType.EWAYIOVCList:
-               var eWAYIOVCSelection = new Miscellaneous.EWAYIOVCSelection { RetParams = retParams };
+               var ewayIOVCSelection = new Miscellaneous.EWAYIOVCSelection { RetParams = retParams };
                retParams.ID = ID;
                retParams.EWAYIOVCType = EWAYIOVCType;
-               if(ParentWindow != null) eWAYIOVCSelection.Owner = ParentWindow;
-               eWAYIOVCSelection.ShowDialog();
+               if(ParentWindow != null) ewayIOVCSelection.Owner = ParentWindow;
+               ewayIOVCSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.InvoiceType:
@@ -885,10 +885,10 @@ namespace Dorleno {
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; Goods = retParams.Goods; Batch = retParams.Batch; }
             break;
             case EntitySelectionBoxType.SMSalesman:
-               var sMSalesmanSelection = new SalesTeam.SMSalesmanSelection { RetParams = retParams };
+               var smSalesmanSelection = new SalesTeam.SMSalesmanSelection { RetParams = retParams };
                retParams.ID = ID;
-               if(ParentWindow != null) sMSalesmanSelection.Owner = ParentWindow;
-               sMSalesmanSelection.ShowDialog();
+               if(ParentWindow != null) smSalesmanSelection.Owner = ParentWindow;
+               smSalesmanSelection.ShowDialog();
                if(!retParams.Cancelled) { ID = retParams.ID; EntityName = retParams.Name; }
             break;
             case EntitySelectionBoxType.SMRegion:

@@ -508,7 +508,7 @@ namespace Dorleno
         {
             foreach (string item in InvalidStrings)
             {
-                int Location = SqlString.IndexOf(item);
+                int Location = SqlString.IndexOf(item, StringComparison.OrdinalIgnoreCase);
                 if (Location >= 0)
                     throw new DorlenoException(GetSQLStringError(SqlString, item));
             }
@@ -519,7 +519,7 @@ namespace Dorleno
         {
             foreach (string item in InvalidStrings)
             {
-                int Location = SqlString.IndexOf(item);
+                int Location = SqlString.IndexOf(item, StringComparison.OrdinalIgnoreCase);
                 if (Location >= 0)
                 {
                     MessageBox.Show(GetSQLStringError(SqlString, item), "Disallowed Letters", MessageBoxButton.OK, MessageBoxImage.Information);

@@ -248,8 +248,8 @@ namespace Dorleno.Configuration
                     throw new DorlenoException("Entity not selected !");
 
                 Password = Utility.GetValidatedSQLText(Password).Trim();
-                if (Password.Length < 8)
-                    throw new DorlenoException("Password must be 8 or more characters long !");
+                if (Password.Length < 8 || Password.Length > 10)
+                    throw new DorlenoException("Password must be 8 to 10 characters long !");
 
                 for (int i = 0; i < Password.Length; i++)
                 {

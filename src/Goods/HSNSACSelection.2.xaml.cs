@@ -30,17 +30,17 @@ namespace Dorleno.Goods
             try
             {
                 StartGrid();
+
+                // Set only once the grid is built, so a failed setup leaves the type filter
+                // unapplied and an invalid window still ignores Select.
+                Started = true;
+                SetType();
             }
             catch (Exception ex)
             {
                 this.Invalidate();
                 ExceptionMessage.ShowError(ex, this.Title);
             }
-
-            // Set even if grid setup failed, so the type filter is still applied; an invalid
-            // window still ignores Select.
-            Started = true;
-            SetType();
         }
 
         public void StartGrid()

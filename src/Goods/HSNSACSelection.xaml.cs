@@ -35,14 +35,14 @@ namespace Dorleno.Goods
 			try
 			{
 				StartGrid();
+				Started = true;
+				SetType();
 			}
 			catch (Exception Exc)
 			{
 				this.Invalidate();
 				ExceptionMessage.ShowError(Exc, Title);
 			}
-			Started = true;
-			SetType();
 		}
 
 		public void StartGrid()

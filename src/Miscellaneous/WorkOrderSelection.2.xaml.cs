@@ -32,9 +32,13 @@ namespace Dorleno.Miscellaneous {
         // Event Handlers ...
         private void Window_Loaded(Object sender, RoutedEventArgs e) {
             try {
-                // Columns have to exist before RepositionNew can find a row by its primary key
-                // text.
+                // Columns and the filtered rows have to exist before RepositionNew can find a row
+                // by its primary key text, and SetFilter's Reset would undo the move.
                 StartGrid();
+                // Set only once the grid is built, so filter changes after a failed setup do
+                // nothing.
+                Started = true;
+                SetFilter();
                 if (RetParams.ID > 0) {
                     WOSGrid.RepositionNew(RetParams.ID.ToString());
                 }
@@ -43,10 +47,6 @@ namespace Dorleno.Miscellaneous {
                 this.Invalidate();
                 ExceptionMessage.ShowError(ex, this.Title);
             }
-
-            // Set even when StartGrid failed, so later filter changes still reach the grid.
-            Started = true;
-            SetFilter();
 
             PushFocus();
         }

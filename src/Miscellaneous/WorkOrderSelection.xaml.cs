@@ -1,8 +1,8 @@
 /*
  * Lets staff browse work orders for the current location, narrow them by client ID or mobile text,
  * finished state and customer, and return the chosen order to the caller. Window_Loaded builds the
- * grid, moves to any order the caller already named in RetParams, then sets Started and applies
- * the first filter. Every filter control funnels into SetFilter, which rebuilds one WHERE clause
+ * grid, sets Started and applies the first filter, then moves to any order the caller already
+ * named in RetParams. Every filter control funnels into SetFilter, which rebuilds one WHERE clause
  * and resets the grid. Select copies the current row's ID, NAME and PEOPLE into RetParams and
  * closes, while New, Address, Properties and Report open other windows for the current row.
  */
@@ -46,6 +46,10 @@ public partial class WorkOrderSelection : Window
         try
         {
             StartGrid();
+            Started = true;
+            // The first filter is applied here, after Started is true, because SetFilter does
+            // nothing before then. It comes before the move, since its Reset would undo it.
+            SetFilter();
             if (RetParams.ID > 0)
             {
                 WOSGrid.RepositionNew(RetParams.ID.ToString());
@@ -54,16 +58,12 @@ public partial class WorkOrderSelection : Window
         catch (Exception ex)
         {
             // Invalidate is called before reporting, and the action handlers all check IsValid
-            // before they read the grid. Started is still set afterwards and the filter still
-            // applied.
+            // before they read the grid. If StartGrid failed, Started stays false, so the filter
+            // handlers leave the grid alone.
             this.Invalidate();
             ExceptionMessage.ShowError(ex, Title);
         }
 
-        Started = true;
-        // The first filter is applied here, after Started is true, because SetFilter does nothing
-        // before then.
-        SetFilter();
         PushFocus();
     }
 

@@ -30,9 +30,9 @@ namespace Dorleno.Miscellaneous
         /// </summary>
         public bool IsReport;
         /// <summary>
-        /// Stays false until Window_Loaded has run. It keeps the filter handlers from querying
-        /// while InitializeComponent is still raising events, for example SelectionChanged from
-        /// SearchOption's SelectedIndex="0".
+        /// Stays false until Window_Loaded has built the grid. It keeps the filter handlers from
+        /// querying while InitializeComponent is still raising events, for example SelectionChanged
+        /// from SearchOption's SelectedIndex="0".
         /// </summary>
         public bool Started;
 
@@ -53,6 +53,9 @@ namespace Dorleno.Miscellaneous
                 ReportButton.Visibility = IsReport ? Visibility.Visible : Visibility.Collapsed;
 
                 StartGrid();
+                // Set only once the grid is built, so the filter is not applied if StartGrid threw.
+                Started = true;
+                SetFilter();
             }
             catch (Exception ex)
             {
@@ -61,9 +64,6 @@ namespace Dorleno.Miscellaneous
                 this.Invalidate();
                 ExceptionMessage.ShowError(ex, this.Title);
             }
-            // This is set outside the try, so the filter is still applied even if StartGrid threw.
-            Started = true;
-            SetFilter();
             PushFocus();
         }
         public void StartGrid()

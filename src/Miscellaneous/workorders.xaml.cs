@@ -62,6 +62,11 @@ namespace Dorleno.Miscellaneous
                 ReportButton.Visibility = IsReport ? Visibility.Visible : Visibility.Collapsed;
 
                 StartGrid();
+
+                // Started is set only after the grid exists, so SetFilter below is the first call
+                // that actually applies a where clause.
+                Started = true;
+                SetFilter();
             }
             catch (Exception exception)
             {
@@ -71,10 +76,6 @@ namespace Dorleno.Miscellaneous
                 ExceptionMessage.ShowError(exception, Title);
             }
 
-            // Started is set only after the grid exists, so SetFilter below is the first call that
-            // actually applies a where clause.
-            Started = true;
-            SetFilter();
             PushFocus();
         }
 

@@ -30,13 +30,13 @@ namespace Dorleno.People
             try
             {
                 StartGrid();
+                this.Started = true;
             }
             catch (Exception ex)
             {
                 this.Invalidate();
                 ExceptionMessage.ShowError(ex, this.Title);
             }
-            this.Started = true;
             this.PushFocus();
         }
 

@@ -53,13 +53,13 @@ namespace Dorleno.People
             try
             {
                 StartGrid();
+                Started = true;
             }
             catch (Exception ex)
             {
                 WinExtension.Invalidate(this);
                 ExceptionMessage.ShowError(ex, this.Title);
             }
-            Started = true;
             PushFocus();
         }
 

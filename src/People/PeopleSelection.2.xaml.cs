@@ -14,7 +14,7 @@ namespace Dorleno.People
     public partial class PeopleSelection : Window
     {
         /// <summary>
-        /// Set true only once loading ends, so Account_Changed ignores changes made while the
+        /// Set true only once loading succeeds, so Account_Changed ignores changes made while the
         /// window is being set up, including the Account values assigned in Window_Loaded.
         /// </summary>
         private bool Started = false;
@@ -49,15 +49,14 @@ namespace Dorleno.People
                 // been applied.
                 if(RetParams.ID > 0)
                     PeopleGrid.RepositionNew(RetParams.ID.ToString());
+                // Set only once loading worked, so later account changes leave a failed grid alone.
+                this.Started = true;
             }
             catch (Exception Ex)
             {
                 this.Invalidate();
                 ExceptionMessage.ShowError(Ex, this.Title);
             }
-            // This is set even when loading failed, so later account changes still refresh the
-            // grid.
-            this.Started = true;
             this.PushFocus();
         }
 

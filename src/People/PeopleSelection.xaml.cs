@@ -21,9 +21,9 @@ namespace Dorleno.People
 	public partial class PeopleSelection : Window
 	{
 		/// <summary>
-		/// Stays false until Window_Loaded has finished, so Account_Changed cannot refilter the
-		/// grid while the form is still being set up, including while the account is filled from
-		/// RetParams.
+		/// Stays false until Window_Loaded has loaded the grid, so Account_Changed cannot refilter
+		/// the grid while the form is still being set up, including while the account is filled
+		/// from RetParams, or after loading failed.
 		/// </summary>
 		private bool Started = false;
 
@@ -64,6 +64,8 @@ namespace Dorleno.People
 				{
 					PeopleGrid.RepositionNew (RetParams.ID.ToString());
 				}
+
+				Started = true;
 			}
 			catch (Exception ex)
 			{
@@ -73,7 +75,7 @@ namespace Dorleno.People
 				ExceptionMessage.ShowError (ex, Title);
 			}
 
-			Started = true; PushFocus ();
+			PushFocus ();
 		}
 
 		public void SetFilter ()

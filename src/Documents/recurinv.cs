@@ -395,14 +395,15 @@ namespace Dorleno.Documents
                         ImportObj.AddItem((int)CurrentRow["GOODS"], (int)CurrentRow["BATCH"], (decimal)CurrentRow["QUANTITY"], 0, (string)CurrentRow["FREE"], (string)CurrentRow["TAXINCLUDED"], 0, 0, 0, "");
                 }
 
-                await ImportObj.ImportAsync(false, 0, false, false);
-
-                // The row is marked pasted only after ImportAsync completes, so a failed import
+                // The row is marked pasted only after ImportAsync succeeds, so a failed import
                 // leaves it as "N" and it can be pasted again.
-                CR["PASTE"] = "Y";
-                WriteTable();
+                if (await ImportObj.ImportAsync(false, 0, false, false))
+                {
+                    CR["PASTE"] = "Y";
+                    WriteTable();
 
-                Result = true;
+                    Result = true;
+                }
             }
             catch (Exception Ex)
             {

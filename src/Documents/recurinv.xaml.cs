@@ -314,13 +314,14 @@ namespace Dorleno.Documents
                         Ig.AddItem((int)iCR["GOODS"], (int)iCR["BATCH"], (decimal)iCR["QUANTITY"], 0, (string)iCR["FREE"], (string)iCR["TAXINCLUDED"], 0, 0, 0, "");
                     }
                 }
-                await Ig.ImportAsync(false, 0, false, false);
-
-                // Marked as pasted and saved only after the import completes; a failure leaves the
+                // Marked as pasted and saved only after the import succeeds; a failure leaves the
                 // row unpasted so it can be retried.
-                CR["PASTE"] = "Y";
-                WriteTable();
-                Result = true;
+                if (await Ig.ImportAsync(false, 0, false, false))
+                {
+                    CR["PASTE"] = "Y";
+                    WriteTable();
+                    Result = true;
+                }
             }
             catch (Exception E)
             {

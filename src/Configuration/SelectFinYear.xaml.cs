@@ -54,7 +54,7 @@ namespace Dorleno.Configuration
 
         /// <summary>
         /// Sends the opposite of the current Locked flag ("Y" or "N") to the server, then flips the
-        /// local flag to match.
+        /// local flag to match once the call succeeds.
         /// </summary>
         private void LockFinYear(FinancialYear FinYear)
         {
@@ -68,6 +68,7 @@ namespace Dorleno.Configuration
                 Command.Parameters.AddWithValue("@ID", FinYear.ID);
                 Command.Parameters.AddWithValue("@LOCKED", FinYear.Locked == "Y" ? "N" : "Y");
                 Command.ExecuteNonQuery();
+                FinYear.Locked = FinYear.Locked == "Y" ? "N" : "Y";
             }
             catch (Exception ex)
             {
@@ -76,9 +77,6 @@ namespace Dorleno.Configuration
             finally
             {
                 ConnectionString.CloseConnection(Connection);
-                // This runs in finally, so the local flag is flipped even when the procedure call
-                // threw and the server kept its old value.
-                FinYear.Locked = FinYear.Locked == "Y" ? "N" : "Y";
                 int Index = Years.SelectedIndex;
                 // Clearing and resetting ItemsSource makes the combo box rebuild its items so the
                 // new lock state shows; the index is saved first because the reset clears the

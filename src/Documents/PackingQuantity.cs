@@ -7,6 +7,8 @@ namespace Dorleno.Documents
     public partial class PackingQuantity : Window
     {
         public DualQuantity? DualQuantity;
+        // Packs and loose units as first shown, so Accept can tell when nothing was changed.
+        private decimal ShownPacking, ShownUnit;
 
         public PackingQuantity()
         {
@@ -54,11 +56,13 @@ namespace Dorleno.Documents
             if (Unit.Decimals == 0)
             {
                 // Example: a remainder of 2.4 becomes 3 units, so the displayed split can exceed
-                // the original quantity.
+                // the original quantity; Accept keeps the original while the split is unchanged.
                 PackingAmt = Math.Ceiling(PackingAmt);
             }
 
             Unit.OriginalAmount = PackingAmt;
+            ShownPacking = Packing.Amount;
+            ShownUnit = Unit.Amount;
             if (!Settings.IsPOS)
             {
                 Packing.Focus();
@@ -67,6 +71,12 @@ namespace Dorleno.Documents
 
         private void Accept_Click(object sender, RoutedEventArgs e)
         {
+            // An unchanged split keeps the quantity, since its loose units may have been rounded up.
+            if (this.Packing.Amount == ShownPacking && this.Unit.Amount == ShownUnit)
+            {
+                this.Close();
+                return;
+            }
             // Reverse of the split: 2 packs × 12 + 6 units = 30, then multiplied by the
             // conversion. The int cast truncates, so 30.9 becomes 30.
             decimal PackingQuantity = (this.Packing.Amount * this.DualQuantity!.Goods!.OFactor) + 
@@ -79,7 +89,7 @@ namespace Dorleno.Documents
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             // Only Cancel sets this flag. Accept leaves it unchanged and overwrites Quantity
-            // instead.
+            // instead, unless the split was left as shown.
             this.DualQuantity!.Cancelled = true;
             this.Close();
         }

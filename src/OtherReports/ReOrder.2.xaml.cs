@@ -504,13 +504,13 @@ namespace Dorleno.OtherReports
 
         if ( Done )
         {
-          TopPanel.IsEnabled = true;
           StatusBox.Text = Utility.GetUpdatedTime();
           // The grid is reloaded only after a successful run. After a failure, the previous rows
           // stay on screen.
           ReOrderGrid.Reset();
         }
 
+        TopPanel.IsEnabled = true;
         BottomPanel.IsEnabled = true;
       }
 

@@ -469,10 +469,10 @@ namespace Dorleno.OtherReports {
 				Message.Visibility = Visibility.Hidden;
 				// Only a complete run stamps the update time and reloads the grid from the table.
 				if(Done) {
-					TopPanel.IsEnabled = true;
 					StatusBox.Text = Utility.GetUpdatedTime();
 					ReOrderGrid.Reset();
 				}
+				TopPanel.IsEnabled = true;
 				BottomPanel.IsEnabled = true;
 			}
 			PushFocus();

@@ -880,11 +880,11 @@ namespace Dorleno.OtherReports
 
                 if (Done)
                 {
-                    TopPanel.IsEnabled = true;
                     LocGMGrid.Reset();
                     StatusBox.Text = Utility.GetUpdatedTime();
                 }
 
+                TopPanel.IsEnabled = true;
                 BottomPanel.IsEnabled = true;
             }
 

@@ -474,14 +474,14 @@ namespace Dorleno.OtherReports
                 Wait.Visibility = Visibility.Hidden;
                 Message.Visibility = Visibility.Hidden;
 
-                // After a failure the date panel stays disabled, while the bottom panel is enabled
-                // again so the window can still be closed.
+                // Both panels are enabled again after a failure too, so the period can be
+                // corrected and the report run again, or the window closed.
                 if (Done)
                 {
-                    TopPanel.IsEnabled = true;
                     LocIEGrid.Reset();
                     StatusBox.Text = Utility.GetUpdatedTime();
                 }
+                TopPanel.IsEnabled = true;
                 BottomPanel.IsEnabled = true;
             }
             PushFocus();

@@ -497,10 +497,10 @@ namespace Dorleno.OtherReports
                 Message.Visibility = Visibility.Collapsed;
                 if (Done)
                 {
-                    TopPanel.IsEnabled = true;
                     MarginsGrid.Reset();
                     StatusBox.Text = Utility.GetUpdatedTime();
                 }
+                TopPanel.IsEnabled = true;
                 BottomPanel.IsEnabled = true;
             }
             PushFocus();
@@ -928,8 +928,8 @@ namespace Dorleno.OtherReports
                 Wait.StopWait();
                 Wait.Visibility = Visibility.Collapsed;
                 Message.Visibility = Visibility.Collapsed;
-                // Unlike the other loaders, both panels are re-enabled even on failure, and the
-                // dialog opens only on success.
+                // Unlike InitAsync, both panels are re-enabled even on failure, and the dialog
+                // opens only on success.
                 TopPanel.IsEnabled = true;
                 BottomPanel.IsEnabled = true;
             }

@@ -335,9 +335,9 @@ namespace Dorleno.FinancialReports
                 Message.Visibility = Visibility.Collapsed;
                 if (Done)
                 {
-                    TopPanel.IsEnabled = true;
                     FSCGrid.RefreshGrid();
                 }
+                TopPanel.IsEnabled = true;
                 BottomPanel.IsEnabled = true;
             }
             PushFocus();
@@ -604,9 +604,9 @@ namespace Dorleno.FinancialReports
                 FSWait.Visibility = Visibility.Hidden; FSMessage.Visibility = Visibility.Hidden;
                 if (Done)
                 {
-                    TopPanel.IsEnabled = true;
                     FSCGrid.RefreshGrid();
                 }
+                TopPanel.IsEnabled = true;
                 BottomPanel.IsEnabled = true;
             }
             PushFocus();

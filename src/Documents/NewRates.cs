@@ -214,6 +214,9 @@ namespace Dorleno.Documents
 
                 foreach (InvetoryObject IO in list)
                 {
+                    if (IO.NewPrice != "Y")
+                        continue;
+
                     decimal Price = IO.AppliedRate;
                     try
                     {

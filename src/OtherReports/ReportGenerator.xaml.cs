@@ -313,7 +313,7 @@ namespace Dorleno.OtherReports
             // COST and MARGIN are only computed for document 7; every other document writes zero
             // to both, so MPERCENT stays zero and the margin totals stay zero. Amount, discount
             // and cost only count lines whose AMDPOSTED is 'Y'.
-            Sql = IVQuantity + ", " + "SUM(IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0)) AS AMOUNT, " + "SUM(IIF(I.AMDPOSTED = 'Y', I.DPOSTED, 0)) AS DISCOUNT, " + (DId == 7 ? "SUM(IIF(I.AMDPOSTED = 'Y', (IIF(IV.CONVERSION > 0, I.QUANTITY / IV.CONVERSION, I.QUANTITY) * I.COSTRATE), 0)) AS COST" : "0 AS COST") + ", " + (DId == 7 ? "SUM(IIF(I.AMDPOSTED = 'Y', (I.AMOUNT - I.DPOSTED) - " + ReportsSQL.LineCost() + ", 0)) AS MARGIN" : "0 AS MARGIN") + InvTable;
+            Sql = IVQuantity + ", " + "SUM(IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0)) AS AMOUNT, " + "SUM(IIF(I.AMDPOSTED = 'Y', I.DPOSTED, 0)) AS DISCOUNT, " + (DId == 7 ? "SUM(" + ReportsSQL.LineCost() + ") AS COST" : "0 AS COST") + ", " + (DId == 7 ? "SUM(IIF(I.AMDPOSTED = 'Y', (I.AMOUNT - I.DPOSTED) - " + ReportsSQL.LineCost() + ", 0)) AS MARGIN" : "0 AS MARGIN") + InvTable;
 
             Sql = AddFilters(Sql);
 

@@ -875,10 +875,9 @@ namespace Dorleno.OtherReports
         {
             // Each row keeps its quantity in the unit it was entered in when DIVISION is 'Y', and
             // is otherwise converted. QINP is always converted so that the total quantity adds up
-            // in one unit. For the margin, the cost rate falls back from the line's cost rate, to
-            // its old cost rate, then to the batch cost rate, and finally to the batch purchase
-            // rate.
-            string Sql = "IV.GOODS, I.DIVISION, IIF(I.DIVISION = 'Y', I.QUANTITY, I.QUANTITY / IIF(IV.CONVERSION > 0, IV.CONVERSION, 1)) AS QUANTITY, " + "IIF(IV.CONVERSION > 0, I.QUANTITY / IV.CONVERSION, I.QUANTITY) AS QINP, " + "IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0) AS AMOUNT, " + "IIF(I.AMDPOSTED = 'Y', I.DPOSTED, 0) AS DISCOUNT, " + (DId == 7 ? ReportsSQL.LineCost() + " AS COST" : "0 AS COST") + ", " + (DId == 7 ? "IIF(I.AMDPOSTED = 'Y', (I.AMOUNT - I.DPOSTED) - (IIF(IV.CONVERSION > 0, I.QUANTITY / IV.CONVERSION, I.QUANTITY) * " + "IIF(IIF(I.COSTRATE > 0, I.COSTRATE, I.OLDCOSTRATE) > 0, IIF(I.COSTRATE > 0, I.COSTRATE, I.OLDCOSTRATE), IIF(B.COSTRATE > 0, B.COSTRATE, B.PRATE))), 0) AS MARGIN" : "0 AS MARGIN") + " FROM ONEX.INVTRANS AS I INNER JOIN ONEX.TRANS AS T ON I.TRANS = T.ID " + "INNER JOIN ONEX.INVENTORY AS IV ON I.INVENTORY = IV.ID " + GoodsFilter() + " INNER JOIN ONEX.BATCH AS B ON IV.BATCH = B.ID " + "WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + (Location > 0 ? " AND T.LOCATION = " + Location.ToString() : "");
+            // in one unit. The margin subtracts the same line cost that COST holds, as in the
+            // summary.
+            string Sql = "IV.GOODS, I.DIVISION, IIF(I.DIVISION = 'Y', I.QUANTITY, I.QUANTITY / IIF(IV.CONVERSION > 0, IV.CONVERSION, 1)) AS QUANTITY, " + "IIF(IV.CONVERSION > 0, I.QUANTITY / IV.CONVERSION, I.QUANTITY) AS QINP, " + "IIF(I.AMDPOSTED = 'Y', I.AMOUNT, 0) AS AMOUNT, " + "IIF(I.AMDPOSTED = 'Y', I.DPOSTED, 0) AS DISCOUNT, " + (DId == 7 ? ReportsSQL.LineCost() + " AS COST" : "0 AS COST") + ", " + (DId == 7 ? "IIF(I.AMDPOSTED = 'Y', (I.AMOUNT - I.DPOSTED) - " + ReportsSQL.LineCost() + ", 0) AS MARGIN" : "0 AS MARGIN") + " FROM ONEX.INVTRANS AS I INNER JOIN ONEX.TRANS AS T ON I.TRANS = T.ID " + "INNER JOIN ONEX.INVENTORY AS IV ON I.INVENTORY = IV.ID " + GoodsFilter() + " INNER JOIN ONEX.BATCH AS B ON IV.BATCH = B.ID " + "WHERE T.DATE >= @FROM AND T.DATE <= @TO AND T.TYPE = 'R' AND T.DOCUMENT = " + DId.ToString() + (Location > 0 ? " AND T.LOCATION = " + Location.ToString() : "");
 
             Sql = AddFilters(Sql);
 

@@ -860,7 +860,10 @@ namespace Dorleno
                                                     Result *= values[k + 1];
                                                     break;
                                                 case '/':
-                                                    Result /= values[k + 1];
+                                                    if (values[k + 1] == 0)
+                                                        Invalid = true;
+                                                    else
+                                                        Result /= values[k + 1];
                                                     break;
                                                 case '%':
                                                     Result = (Result * values[k + 1]) / 100;
@@ -869,7 +872,7 @@ namespace Dorleno
                                                     break;
                                             }
                                         }
-                                        IsValid = true;
+                                        IsValid = !Invalid;
                                     }
                                 }
                             }

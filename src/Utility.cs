@@ -48,9 +48,9 @@ namespace Dorleno
         {
             var Mult = (int)Math.Pow(10, (double)Settings.Global.Decimals);
             decimal d = Amount * (decimal)Mult;
-            string ds = d.ToString("F6").Trim();
+            string ds = d.ToString("F6", CultureInfo.InvariantCulture).Trim();
             int Loc = ds.IndexOf(".");
-            return decimal.Parse(ds[..Loc]) / Mult;
+            return decimal.Parse(ds[..Loc], CultureInfo.InvariantCulture) / Mult;
         }
 
         public static string GetDateFormatString()

@@ -297,7 +297,7 @@ namespace Dorleno
             // LOCATION comes from the goods list; every other column is read from ONEX.GOODS.
             string TableName = Column == "LOCATION" ? "GL." : "G.";
             Column = TableName + Column;
-            string Source = "(SELECT GOODS, LOCATION, OVALUE, CVALUE FROM #GOODSLIST" + (Location > 0 ? " WHERE LOCATION = " + Location.ToString() : "") + ")";
+            string Source = "(SELECT GOODS, LOCATION, OVALUE, CSTOCK, CVALUE FROM #GOODSLIST" + (Location > 0 ? " WHERE LOCATION = " + Location.ToString() : "") + ")";
             string CommandText = "SELECT " + Column + ", SUM(GL.OVALUE) AS OVALUE, SUM(GL.CVALUE) AS CVALUE FROM " + Source + " AS GL INNER JOIN ONEX.GOODS AS G ON GL.GOODS = G.ID";
             CommandText += GetFilter(GoodsType, GoodsGroup, GoodsCompany, MainTax, Positive, Filter) + " GROUP BY " + Column + ";";
             return CommandText;

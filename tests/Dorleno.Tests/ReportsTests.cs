@@ -224,5 +224,18 @@ namespace Dorleno.Tests
         {
             Assert.Equal("05Mar2024", TaxReturns.GetDateString(new DateTime(2024, 3, 5)));
         }
+
+        // ---------- Stock value pivot ----------
+
+        // The positive-stock filter reads GL.CSTOCK, so the goods list subquery must select it.
+        [Fact]
+        public void PivotInventoryValue_PositiveFilter_SubquerySelectsClosingStock()
+        {
+            string q = ValuationSQL.PivotInventoryValue("LOCATION", 0, "", 0, 0, 0, true, "");
+            string columns = q.Substring(q.IndexOf("(SELECT ") + 8, q.IndexOf(" FROM #GOODSLIST") - q.IndexOf("(SELECT ") - 8);
+
+            Assert.Contains("GL.CSTOCK != 0", q);
+            Assert.Contains("CSTOCK", columns.Split(", "));
+        }
     }
 }

@@ -129,7 +129,8 @@ namespace Dorleno.Miscellaneous
         {
             Message.Visibility = Visibility.Hidden;
             Wait.StopWait();
-            MainGrid.IsEnabled = true;
+            // The main grid stays disabled while the component panel is open.
+            MainGrid.IsEnabled = BatchBorder.Visibility != Visibility.Visible;
             this.Cursor = Cursors.Arrow;
         }
 
@@ -1442,8 +1443,6 @@ namespace Dorleno.Miscellaneous
             finally
             {
                 StopWait();
-                // The component panel is still open, so the main grid stays disabled.
-                MainGrid.IsEnabled = false;
             }
 
             if (Done)

@@ -41,11 +41,11 @@ namespace Dorleno.Miscellaneous
 
         public void GetFolder()
         {
-            string fileExporer = Utility.FileExplorer((Window)this, false);
+            string path = Utility.FileExplorer((Window)this, false);
             // An empty result, such as a cancelled browse, keeps the current folder text.
-            if (string.IsNullOrEmpty(fileExporer))
+            if (string.IsNullOrEmpty(path))
                 return;
-            this.Folder.Text = (fileExporer);
+            this.Folder.Text = (path);
         }
 
         private void Folder_Click(object sender, RoutedEventArgs e) => GetFolder();

@@ -330,7 +330,7 @@ namespace Dorleno.Miscellaneous
                 IOParams Params = new IOParams();
                 Params.IsReadOnly = true;
 
-                // Only BOM grids have a SHORTADDRESS column. For other types the field is absent
+                // Only job work grids have a SHORTADDRESS column. For other types the field is absent
                 // and an error is shown.
                 FieldValue FValue = this.JWPBGrid.GetCurrentFieldValue("SHORTADDRESS");
                 if (FValue.Present == true)

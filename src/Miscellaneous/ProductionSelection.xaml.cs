@@ -372,14 +372,7 @@ namespace Dorleno.Miscellaneous
                     if (FV.Present)
                     {
                         // IsApproved is true only when the row holds "Y", and false otherwise.
-                        if ((string)FV.Value == "Y")
-                        {
-                            this.RetParams.IsApproved = true;
-                        }
-                        else
-                        {
-                            this.RetParams.IsApproved = false;
-                        }
+                        this.RetParams.IsApproved = (string)FV.Value == "Y";
                     }
                     else
                     {

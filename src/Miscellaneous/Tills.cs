@@ -625,7 +625,7 @@ namespace Dorleno.Miscellaneous
             {
                 StartWait();
 
-                decimal Amt = (decimal)Amount.Amount;
+                decimal Amt = Amount.Amount;
 
                 // A reset may set the balance to zero, so zero is rejected only for deposits and
                 // withdrawals, where a zero delta would change nothing.

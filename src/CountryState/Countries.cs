@@ -313,10 +313,11 @@ namespace Dorleno.CountryState
                             select new { Currency = item.Attribute("currency").Value, Rate = double.Parse(item.Attribute("rate").Value, CultureInfo.InvariantCulture) };
 
                 bool Validated = false;
-                decimal LocalRate = decimal.Zero;
 
                 string eur = "EUR";
-                bool IsEur = Settings.Country.ISOCurrencySymbol == eur;
+                // The feed is based on the euro and has no euro entry, so when the local currency
+                // is the euro LocalRate is 1 from the start.
+                decimal LocalRate = Settings.Country.ISOCurrencySymbol == eur ? decimal.One : decimal.Zero;
 
                 DataTable RatesIn = CommonSQL.GetParamsTable();
                 foreach (var item in data)
@@ -352,26 +353,12 @@ namespace Dorleno.CountryState
                 // Validated stays false, and the method returns false without a message.
                 if (RatesIn.Rows.Count > 0)
                 {
-                    // When the local currency is the euro, each feed value is inverted into euros
-                    // per one foreign unit and the euro itself is added at 1.
-                    if (IsEur)
-                    {
-                        foreach (DataRow RateRow in RatesIn.Rows)
-                        {
-                            RateRow["RATE"] = 1m / (decimal)RateRow["RATE"];
-                        }
-
-                        DataRow Row = RatesIn.NewRow();
-                        Row["CODE"] = eur;
-                        Row["RATE"] = 1m;
-                        RatesIn.Rows.Add(Row);
-                        Validated = true;
-                    }
-                    else if (LocalRate > decimal.Zero)
+                    if (LocalRate > decimal.Zero)
                     {
                         // Converts each rate from units per euro into local units per one foreign
                         // unit. With LocalRate 90 and a feed value of 1.08, the stored rate is 90
-                        // / 1.08 = 83.333…
+                        // / 1.08 = 83.333… When the local currency is the euro, LocalRate is 1 and
+                        // each feed value is inverted.
                         foreach (DataRow Row in RatesIn.Rows)
                         {
                             if ((string)Row["CODE"] != Settings.Country.ISOCurrencySymbol && (decimal)Row["RATE"] != decimal.Zero)
@@ -381,7 +368,7 @@ namespace Dorleno.CountryState
                         }
 
                         // The euro row gets LocalRate itself, which is the local units per euro,
-                        // for example 90.
+                        // for example 90 (1 when the local currency is the euro).
                         DataRow NewRow = RatesIn.NewRow();
                         NewRow["CODE"] = eur;
                         NewRow["RATE"] = LocalRate;

@@ -276,9 +276,10 @@ namespace Dorleno.CountryState
                             };
 
                 bool Changed = false;
-                decimal EURRate = decimal.Zero;
                 string EURCode = "EUR";
-                bool Euro = Settings.Country.ISOCurrencySymbol == EURCode;
+                // The feed is based on the euro and has no EUR entry, so for a euro home currency
+                // the home rate is 1 from the start.
+                decimal EURRate = Settings.Country.ISOCurrencySymbol == EURCode ? decimal.One : decimal.Zero;
 
                 DataTable RateTable = CommonSQL.GetParamsTable();
                 foreach (var rate in rates)
@@ -292,8 +293,8 @@ namespace Dorleno.CountryState
                         if (decimal.TryParse(rate.Rate.ToString(), out R) && (R > decimal.Zero))
                         {
                             // The home currency's own rate is kept apart as EURRate and is not
-                            // added to the table. If the feed has no entry for it, EURRate stays
-                            // zero.
+                            // added to the table. If the feed has no entry for a non-euro home
+                            // currency, EURRate stays zero.
                             if (Settings.Country.ISOCurrencySymbol == rate.Currency)
                             {
                                 EURRate = R;
@@ -312,44 +313,28 @@ namespace Dorleno.CountryState
                 // An empty table means nothing usable was downloaded, so no update is sent.
                 if (RateTable.Rows.Count > 0)
                 {
-                    // For a euro home currency the feed values are foreign units per home unit, so
-                    // each is inverted to home units per foreign unit. EUR itself is added at 1.
-                    if (Euro)
+                    // If a non-euro home currency was missing from the feed, nothing is written
+                    // and the method returns false without a message.
+                    if (EURRate > decimal.Zero)
                     {
                         foreach (DataRow dra in RateTable.Rows)
                         {
-                            dra["RATE"] = decimal.One / (decimal)dra["RATE"];
-                        }
-                        DataRow dr = RateTable.NewRow();
-                        dr["CODE"] = EURCode;
-                        dr["RATE"] = decimal.One;
-                        RateTable.Rows.Add(dr);
-                        Changed = true;
-                    }
-                    else
-                    {
-                        // If the home currency was missing from the feed, nothing is written and
-                        // the method returns false without a message.
-                        if (EURRate > decimal.Zero)
-                        {
-                            foreach (DataRow dra in RateTable.Rows)
+                            if (((string)dra["CODE"] != Settings.Country.ISOCurrencySymbol) && ((decimal)dra["RATE"] != decimal.Zero))
                             {
-                                if (((string)dra["CODE"] != Settings.Country.ISOCurrencySymbol) && ((decimal)dra["RATE"] != decimal.Zero))
-                                {
-                                    // Converts each rate to home units per foreign unit. Example:
-                                    // home 2.0 per EUR and foreign 4.0 per EUR gives 2.0 / 4.0 =
-                                    // 0.5 home units per foreign unit.
-                                    dra["RATE"] = EURRate / (decimal)dra["RATE"];
-                                }
+                                // Converts each rate to home units per foreign unit. Example:
+                                // home 2.0 per EUR and foreign 4.0 per EUR gives 2.0 / 4.0 =
+                                // 0.5 home units per foreign unit. For a euro home currency
+                                // EURRate is 1, so each feed value is inverted.
+                                dra["RATE"] = EURRate / (decimal)dra["RATE"];
                             }
-                            DataRow Row = RateTable.NewRow();
-                            Row["CODE"] = EURCode;
-                            // One EUR costs EURRate home units, so EUR gets the home currency's
-                            // raw feed rate.
-                            Row["RATE"] = EURRate;
-                            RateTable.Rows.Add(Row);
-                            Changed = true;
                         }
+                        DataRow Row = RateTable.NewRow();
+                        Row["CODE"] = EURCode;
+                        // One EUR costs EURRate home units, so EUR gets the home currency's
+                        // raw feed rate (1 for a euro home currency).
+                        Row["RATE"] = EURRate;
+                        RateTable.Rows.Add(Row);
+                        Changed = true;
                     }
                 }
 

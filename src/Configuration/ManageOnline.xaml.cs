@@ -9,7 +9,6 @@ namespace Dorleno.Configuration
     public partial class ManageOnline : Window
     {
         private int Id;
-        private string Table = "";
         private int BaseNumber = 1962;
 
         public ManageOnline()
@@ -104,7 +103,7 @@ namespace Dorleno.Configuration
 
         public void EntityChanged(string Type)
         {
-            Table = ""; Id = 0;
+            Id = 0;
 
             switch (Type)
             {
@@ -114,7 +113,7 @@ namespace Dorleno.Configuration
                         UID.Text = Type + (BaseNumber + User.ID);
                         UPass.IsReadOnly = false;
                         USave.IsEnabled = true;
-                        Table = "OPERATOR"; Id = User.ID;
+                        Id = User.ID;
                         UPass.Text = "";
                         return;
                     }
@@ -129,7 +128,7 @@ namespace Dorleno.Configuration
                         AID.Text = Type + (BaseNumber + Account.ID);
                         APass.IsReadOnly = false;
                         ASave.IsEnabled = true;
-                        Table = "ACCOUNT"; Id = Account.ID;
+                        Id = Account.ID;
                         APass.Text = "";
                         return;
                     }
@@ -144,7 +143,7 @@ namespace Dorleno.Configuration
                         CID.Text = Type + (BaseNumber + Card.ID);
                         CPass.IsReadOnly = false;
                         CSave.IsEnabled = true;
-                        Table = "CARDHOLDER"; Id = Card.ID;
+                        Id = Card.ID;
                         CPass.Text = "";
                         return;
                     }
@@ -159,7 +158,7 @@ namespace Dorleno.Configuration
                         PID.Text = Type + (BaseNumber + People.ID);
                         PPass.IsReadOnly = false;
                         PSave.IsEnabled = true;
-                        Table = "PEOPLE"; Id = People.ID;
+                        Id = People.ID;
                         PPass.Text = "";
                         return;
                     }
@@ -174,7 +173,7 @@ namespace Dorleno.Configuration
                         SID.Text = Type + (BaseNumber + Salesman.ID);
                         SPass.IsReadOnly = false;
                         SSave.IsEnabled = true;
-                        Table = "SALESMAN"; Id = Salesman.ID;
+                        Id = Salesman.ID;
                         SPass.Text = "";
                         return;
                     }
@@ -186,28 +185,6 @@ namespace Dorleno.Configuration
                 default:
                     break;
             }
-        }
-
-        private string GetPassword()
-        {
-            string Password = "";
-            SqlConnection cn = null;
-            try
-            {
-                cn = ConnectionString.GetConnection();
-                SqlCommand cmd = new($"SELECT OLPASSWORD FROM ONEX.{Table} WHERE ID = " + Id, cn);
-                Password = (string)cmd.ExecuteScalar();
-            }
-            catch (Exception ex)
-            {
-                Password = "";
-                ExceptionMessage.ShowError(ex, Title);
-            }
-            finally
-            {
-                ConnectionString.CloseConnection(cn);
-            }
-            return Password;
         }
 
         private void Save_Click(object sender, RoutedEventArgs e)

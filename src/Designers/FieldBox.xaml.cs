@@ -264,20 +264,12 @@ namespace Dorleno.Designers
 
         public void Image_Selected()
         {
-            if (PictureField.SelectedIndex >= 0)
+            // Only the QR code and barcode entries show the property box, filled from the stored
+            // PropertyName; other entries, or no selection, hide it and clear its text.
+            if (PictureField.SelectedIndex >= 0 && ((string)PictureField.SelectedItem == PrintHelper.QRCode || (string)PictureField.SelectedItem == PrintHelper.Barcode))
             {
-                // Only the QR code and barcode entries show the property box, filled from the
-                // stored PropertyName; other entries hide it and clear its text.
-                if ((string)PictureField.SelectedItem == PrintHelper.QRCode || (string)PictureField.SelectedItem == PrintHelper.Barcode)
-                {
-                    PropertyGrid.Visibility = Visibility.Visible;
-                    Property.Text = GraphicalField.PropertyName;
-                }
-                else
-                {
-                    PropertyGrid.Visibility = Visibility.Collapsed;
-                    Property.Text = "";
-                }
+                PropertyGrid.Visibility = Visibility.Visible;
+                Property.Text = GraphicalField.PropertyName;
             }
             else
             {

@@ -62,13 +62,14 @@ namespace Dorleno.Configuration
             try
             {
                 Connection = ConnectionString.GetConnection();                
+                string NewLocked = FinYear.Locked == "Y" ? "N" : "Y";
                 SqlCommand Command = new SqlCommand("EXEC ONEX.LOCKFINYEAR @OPERATOR, @SESSION, @ID, @LOCKED; ", Connection);
                 Command.Parameters.AddWithValue("@OPERATOR", Settings.Operator);
                 Command.Parameters.AddWithValue("@SESSION", Settings.Session);
                 Command.Parameters.AddWithValue("@ID", FinYear.ID);
-                Command.Parameters.AddWithValue("@LOCKED", FinYear.Locked == "Y" ? "N" : "Y");
+                Command.Parameters.AddWithValue("@LOCKED", NewLocked);
                 Command.ExecuteNonQuery();
-                FinYear.Locked = FinYear.Locked == "Y" ? "N" : "Y";
+                FinYear.Locked = NewLocked;
             }
             catch (Exception ex)
             {

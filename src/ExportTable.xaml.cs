@@ -400,9 +400,7 @@ namespace Dorleno
                             switch (V.DataType)
                             {
                                 case DGridDataType.String:
-                                    S = (string)R[V.FieldName];
-                                    if (S.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
-                                        S = "\"" + S.Replace("\"", "\"\"") + "\"";
+                                    S = QuickGrid.CsvField((string)R[V.FieldName]);
                                     break;
                                 case DGridDataType.Integer:
                                     S = R[V.FieldName].ToString();

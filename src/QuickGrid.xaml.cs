@@ -630,7 +630,7 @@ namespace Dorleno
         /// <summary>
         /// Quotes a CSV field when it contains a comma, quote or line break, doubling inner quotes.
         /// </summary>
-        private static string CsvField(string s)
+        internal static string CsvField(string s)
         {
             if (s.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
             {

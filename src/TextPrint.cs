@@ -154,10 +154,6 @@ namespace Dorleno
             // in the document.
             pageCount = EndPage - StartPage + 1;
             CurrentPage = StartPage;
-            if (StartPage != 1)
-            {
-                PrintHelper.GetDocumentFieldValues(PrintData, StartPage, RowsPerPage);
-            }
         }
         public bool Print()
         {

@@ -49,9 +49,10 @@ namespace Dorleno
                     // case-sensitive. For example, C:\Backup\COREBA01.BAK gives FileName
                     // COREBA01.BAK and database COREBA01.
                     string BakName = Path.GetFileName(FName);
-                    if (BakName.IndexOf("COREBA") >= 0)
+                    int BakPos = BakName.IndexOf("COREBA");
+                    if (BakPos >= 0)
                     {
-                        FileName = BakName.Substring(BakName.IndexOf("COREBA"));
+                        FileName = BakName.Substring(BakPos);
                     }
                     else
                     {

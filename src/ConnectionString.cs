@@ -35,6 +35,24 @@ namespace Dorleno
         }
 
         /// <summary>
+        /// Switches the opened connection to the named database; if that fails, the connection is
+        /// disposed and the error is rethrown.
+        /// </summary>
+        private static void UseDatabase(SqlConnection Connection, string Name)
+        {
+            SqlCommand Command = new SqlCommand("USE " + QuoteName(Name), Connection);
+            try
+            {
+                Command.ExecuteNonQuery();
+            }
+            catch
+            {
+                Connection.Dispose();
+                throw;
+            }
+        }
+
+        /// <summary>
         /// Returns an opened connection the caller owns and must close; with a database set, it is
         /// switched to it first.
         /// </summary>
@@ -45,16 +63,7 @@ namespace Dorleno
 
             if (!string.IsNullOrEmpty(Database))
             {
-                SqlCommand Command = new SqlCommand("USE " + QuoteName(Database), Connection);
-                try
-                {
-                    Command.ExecuteNonQuery();
-                }
-                catch
-                {
-                    Connection.Dispose();
-                    throw;
-                }
+                UseDatabase(Connection, Database);
             }
 
             return Connection;
@@ -117,16 +126,7 @@ namespace Dorleno
             {
                 if (WithCatalog)
                 {
-                    SqlCommand Command = new SqlCommand("USE " + QuoteName(GetDocDatabase()), Connection);
-                    try
-                    {
-                        Command.ExecuteNonQuery();
-                    }
-                    catch
-                    {
-                        Connection.Dispose();
-                        throw;
-                    }
+                    UseDatabase(Connection, GetDocDatabase());
                 }
             }
 
@@ -142,18 +142,9 @@ namespace Dorleno
             {
                 if (WithCatalog)
                 {
-                    SqlCommand Command = new SqlCommand("USE " + QuoteName(GetDocDatabase()), Connection);
                     // Runs synchronously, so this part blocks the calling thread despite the async
                     // method.
-                    try
-                    {
-                        Command.ExecuteNonQuery();
-                    }
-                    catch
-                    {
-                        Connection.Dispose();
-                        throw;
-                    }
+                    UseDatabase(Connection, GetDocDatabase());
                 }
             }
 

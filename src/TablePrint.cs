@@ -157,7 +157,7 @@ namespace Dorleno
                     {
                         // Numeric values that are too long print as a run of '#' filling the
                         // column, so no digits are shown that would misstate the value.
-                        tmpStr = tmpStr.Length > Column.Width ? new string('#', Column.Width) : tmpStr.Substring(tmpStr.Length - Column.Width, Column.Width);
+                        if (tmpStr.Length > Column.Width) tmpStr = new string('#', Column.Width);
                     }
                     else
                     {

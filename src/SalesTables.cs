@@ -30,7 +30,7 @@ namespace Dorleno
                 Sales = (string)Record;
             }
 
-            // Any result other than "Y" leads to creating every table.
+            // Any result other than "Y" leads to creating every table still absent, S_SNO last.
             if (Sales != "Y")
             {
                 Command.CommandText = Guard(Setting());

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Dorleno
 {
@@ -63,10 +64,10 @@ namespace Dorleno
         public static decimal GetNormal(decimal Number, decimal Mul)
         {
             decimal Num = Number * Mul;
-            // F6 always contains a point, so IndexOf never returns -1 here. F6 is
-            // culture-formatted, however, and a comma separator would make IndexOf return -1.
-            string S = Num.ToString("F6");
-            decimal D = decimal.Parse(S.Substring(0, S.IndexOf('.')));
+            // F6 in the invariant culture always contains a point, whatever the current culture,
+            // so IndexOf never returns -1 here.
+            string S = Num.ToString("F6", CultureInfo.InvariantCulture);
+            decimal D = decimal.Parse(S.Substring(0, S.IndexOf('.')), CultureInfo.InvariantCulture);
             if ((Num - D) >= 0.5M) { D++; }
             else if ((D - Num) >= 0.5M) { D--; }
             return D / Mul;

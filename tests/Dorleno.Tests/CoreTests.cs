@@ -75,6 +75,20 @@ namespace Dorleno.Tests
             Assert.Equal(D("-1.234"), Rounding.GetNormal(D("-1.2344"), 1000));
         }
 
+        // A comma decimal separator in the current culture does not change the rounding.
+        [Fact]
+        public void NormalRoundingInCommaDecimalCulture()
+        {
+            Settings.GoodsSetting ??= new GoodsSetting { Decimals = 3 };
+            var saved = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(D("1.235"), Rounding.GetNormal(D("1.2345"), 1000));
+            }
+            finally { CultureInfo.CurrentCulture = saved; }
+        }
+
         [Fact]
         public void DateNumbersAndPeriods()
         {

@@ -83,7 +83,7 @@ namespace Dorleno.FinancialReports
 
                 RestoreDate.ToolTip = "Show Transactions" + "\nFrom " + Params.Start.ToLongDateString() + " To " + Params.End.ToLongDateString();
                 // This connection stays open for the window's lifetime. The grid browse,
-                // GetDateSort and GetFinID use it, and CloseWindow releases it.
+                // GetDateSort and GetFinID use it, and OnClosed releases it.
                 Connection = ConnectionString.GetConnection();
 
                 // StartGrid calls GetFilter, which reads Connection, so the connection must be
@@ -304,13 +304,11 @@ namespace Dorleno.FinancialReports
 
         public void CloseWindow()
         {
-            // The shared connection is closed before the window closes. Closing through the title
-            // bar skips this method.
-            ConnectionString.CloseConnection(this.Connection);
-
             this.Close();
         }
 
+        // The shared connection is released here however the window closes, through
+        // CloseWindow or the title bar.
         protected override void OnClosed(EventArgs e)
         {
             WindowClosed = true;

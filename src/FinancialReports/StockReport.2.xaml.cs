@@ -97,17 +97,13 @@ namespace Dorleno.FinancialReports
 
         protected override void OnClosed(EventArgs e)
         {
-            if (Connection != null && Connection.State != ConnectionState.Closed)
-            {
-                CloseConnection();
-            }
+            CloseConnection();
             base.OnClosed(e);
         }
 
         //Function for Close Button's Click Event
         private void Exit_Click(object sender, RoutedEventArgs e)
         {
-            CloseConnection();
             Close();
         }
 
@@ -120,7 +116,6 @@ namespace Dorleno.FinancialReports
             }
             else
             {
-                CloseConnection();
                 Close();
             }
         }

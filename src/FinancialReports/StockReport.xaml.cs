@@ -1,11 +1,11 @@
 /*
  * Acts as the hub that values stock at a date and opens the detail stock reports. On load it sets
- * the StockValuation control's date and hands it one connection, which stays open until Exit, a
- * cancelled valuation or the window closing. When Settings.ClosingStock is "A", it asks the control to compute values
- * and then stock. When the control reports it is done (Inventory_Exit), IVListAsync creates the
- * goods-list tables once per window, refills them, and then enables the report buttons. Each
- * button opens a modal report window, passing the control's date, its stock-list table name and,
- * for some windows, the shared connection.
+ * the StockValuation control's date and hands it one connection, which stays open until the window
+ * closes (on Exit, a cancelled valuation or the title bar). When Settings.ClosingStock is "A", it
+ * asks the control to compute values and then stock. When the control reports it is done
+ * (Inventory_Exit), IVListAsync creates the goods-list tables once per window, refills them, and
+ * then enables the report buttons. Each button opens a modal report window, passing the control's
+ * date, its stock-list table name and, for some windows, the shared connection.
  */
 using System;
 using System.Data;
@@ -34,7 +34,7 @@ namespace Dorleno.FinancialReports
         public DataTable GoodsList;
         /// <summary>
         /// Opened in Window_Loaded and shared with the Stock control and some child windows. Only
-        /// CloseConnection closes it, on Exit, on a cancelled valuation or when the window closes.
+        /// CloseConnection closes it, called from OnClosed however the window closes.
         /// </summary>
         public SqlConnection Connection;
 
@@ -107,22 +107,18 @@ namespace Dorleno.FinancialReports
 
         protected override void OnClosed(EventArgs e)
         {
-            if (Connection != null && Connection.State != ConnectionState.Closed)
-            {
-                CloseConnection();
-            }
+            CloseConnection();
             base.OnClosed(e);
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)
         {
-            CloseConnection();
             Close();
         }
 
         /// <summary>
         /// Called when the valuation control finishes. If it was not cancelled, the goods lists are
-        /// built. If it was cancelled, the shared connection is closed and the window shuts.
+        /// built. If it was cancelled, the window shuts, which closes the shared connection.
         /// </summary>
         private void Inventory_Exit(object sender, RoutedEventArgs e)
         {
@@ -132,7 +128,6 @@ namespace Dorleno.FinancialReports
             }
             else
             {
-                CloseConnection();
                 Close();
             }
         }

@@ -318,8 +318,7 @@ namespace Dorleno.FinancialReports
                 // option.
                 if (!Initialised)
                 {
-                    if (Connection != null)
-                        ConnectionString.CloseConnection(Connection);
+                    ConnectionString.CloseConnection(Connection);
                     Connection = await ConnectionString.GetConnectionAsync();
                     FromDate = From.Date!.Value.GetJustDate();
                     ToDate = To.Date!.Value.GetJustDate();

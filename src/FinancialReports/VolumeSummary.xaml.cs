@@ -444,8 +444,7 @@ public partial class VolumeSummary : Window
             // rows already built.
             if (!Initialised)
             {
-                if (Connection != null)
-                    ConnectionString.CloseConnection(Connection);
+                ConnectionString.CloseConnection(Connection);
                 Connection      = await ConnectionString.GetConnectionAsync();
                 FromDate        = From.Date.Value.GetJustDate();
                 ToDate          = To.Date.Value.GetJustDate();

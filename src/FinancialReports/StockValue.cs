@@ -73,7 +73,7 @@ namespace Dorleno.FinancialReports
             {
                 // StockValueAsync catches and reports its own errors. This try only sees anything
                 // thrown before its first await.
-                StockValueAsync(true);
+                StockValueAsync();
             }
             catch (Exception ex)
             {
@@ -257,11 +257,11 @@ namespace Dorleno.FinancialReports
                 SetLocation(Params);
             }
         }
-        public async Task<bool> StockValueAsync(bool Starting = false)
+        public async Task<bool> StockValueAsync()
         {
             bool Done = false;
             decimal Opening = 0, Closing = 0;
-            Starting = Starting || !Started;
+            bool Starting = !Started;
 
             ButtonsPanel.IsEnabled = false;
             ExitPanel.IsEnabled = false;
@@ -355,7 +355,7 @@ namespace Dorleno.FinancialReports
         }
         private void Refresh_Click(object sender, RoutedEventArgs e)
         {
-          StockValueAsync(false);
+          StockValueAsync();
         }
 
         private void Entity_Changed(object sender, RoutedEventArgs e)

@@ -73,7 +73,7 @@ namespace Dorleno.OtherReports
                 // On the first load Accounts is still null, so DrawReport draws only the group
                 // outline with zero amounts until Refresh loads the figures.
                 Done = await Finalisation.InitAsync();
-                if (Done) { Done = await DrawReportAsync(); }
+                if (Done) { Done = DrawReport(); }
             }
             catch (Exception ex)
             {
@@ -307,10 +307,6 @@ namespace Dorleno.OtherReports
                 Graph.PaintGraph();
             }
         }
-        public Task<bool> DrawReportAsync()
-        {
-            return Task.FromResult(DrawReport());
-        }
         public bool DrawReport()
         {
             // The table is rebuilt from scratch, so the expand state is kept only in the EXPAND
@@ -457,7 +453,7 @@ namespace Dorleno.OtherReports
                 Command.CommandText = "SELECT * FROM #ACCOUNTS ORDER BY NAME;";
                 Accounts = await AsyncSQL.GetTable(new SqlDataAdapter(Command));
 
-                Done = await DrawReportAsync();
+                Done = DrawReport();
             }
             catch (Exception ex)
             {

@@ -191,25 +191,13 @@ namespace Dorleno.OtherReports
             };
             DAMGrid.Columns.Add(DGC);
 
-            // An empty filter means GetFilter failed, for example on an invalid period, and the
-            // grid then opens with only the location condition.
-            string LocFilter = GetFilter();
-            if (!string.IsNullOrEmpty(LocFilter))
+            // When GetFilter fails, for example on an invalid period, it gives only the location
+            // condition, and the grid then opens with that condition alone.
+            Dictionary<string, string> Filters = new Dictionary<string, string>
             {
-                Dictionary<string, string> Filters = new Dictionary<string, string>
-                {
-                    { FilterName, LocFilter }
-                };
-                DAMGrid.BrowseData = new SQLBrowse(DAMGrid, ConnectionString.Database, "ONEX.DAMHEAD", null, Filters);
-            }
-            else
-            {
-                Dictionary<string, string> Filters = new Dictionary<string, string>
-                {
-                    { FilterName, "LOCATION = " + Settings.Location.ToString() }
-                };
-                DAMGrid.BrowseData = new SQLBrowse(DAMGrid, ConnectionString.Database, "ONEX.DAMHEAD", null, Filters);
-            }
+                { FilterName, GetFilter() }
+            };
+            DAMGrid.BrowseData = new SQLBrowse(DAMGrid, ConnectionString.Database, "ONEX.DAMHEAD", null, Filters);
 
             DAMGrid.Start();
         }
@@ -221,19 +209,10 @@ namespace Dorleno.OtherReports
 
         public void RefreshGrid()
         {
-            string LocFilter = GetFilter();
-            if (!string.IsNullOrEmpty(LocFilter))
-            {
-                // The filter under FilterName is replaced on each refresh, so filters never pile
-                // up.
-                DAMGrid.AddWhere(FilterName, LocFilter);
-            }
-            else
-            {
-                // When the filter cannot be built, only the location condition is kept, so the
-                // grid never shows other locations.
-                DAMGrid.AddWhere(FilterName, "LOCATION = " + Settings.Location.ToString());
-            }
+            // The filter under FilterName is replaced on each refresh, so filters never pile up.
+            // When the filter cannot be built, GetFilter gives only the location condition, so the
+            // grid never shows other locations.
+            DAMGrid.AddWhere(FilterName, GetFilter());
 
             // Reset reloads the rows so the changed where clause takes effect.
             DAMGrid.Reset();
@@ -243,20 +222,19 @@ namespace Dorleno.OtherReports
 
         /// <summary>
         /// Builds the SQL where clause from the selected location, period and entities, and returns
-        /// "" if the period is invalid or the date lookup fails.
+        /// the location condition alone if the period is invalid or the date lookup fails.
         /// </summary>
         public string GetFilter()
         {
             bool Done = false;
             string Begin = "";
             string End = "";
-            string Filter = "";
 
             SqlConnection Connection = null;
             try
             {
                 // From must not be after To. For example, From 10th and To 9th raises "Invalid
-                // Period !" and no filter is built.
+                // Period !" and only the location condition is returned.
                 if (From.Date.Value.GetJustDate() > To.Date.Value.Date.GetJustDate())
                 {
                     throw new DorlenoException("Invalid Period !");
@@ -286,11 +264,13 @@ namespace Dorleno.OtherReports
                 ConnectionString.CloseConnection(Connection);
             }
 
+            // The location condition is always present, so no filter crosses locations.
+            string Filter = "LOCATION = " + Settings.Location.ToString();
             if (Done)
             {
                 // Both period bounds are inclusive. The entity IDs are ints and are added straight
                 // into the text.
-                Filter = "LOCATION = " + Settings.Location.ToString() + " AND DATESORT >= '" + Begin + "' AND DATESORT <= '" + End + "'";
+                Filter += " AND DATESORT >= '" + Begin + "' AND DATESORT <= '" + End + "'";
 
                 // An ID of 0 or less means no selection, so that entity is left unfiltered.
                 if (Account.ID > 0)

@@ -175,21 +175,11 @@ namespace Dorleno.OtherReports
             column.Hidden = true;
             column.HorizontalContentAlignment = HorizontalAlignment.Right;
             DAMGrid.Columns.Add(column);
-            // GetFilter returns an empty string when the period is invalid or the sort-key lookup
-            // fails. In that case the grid starts with only the location condition.
-            string Filter = GetFilter();
-            if (!string.IsNullOrEmpty(Filter))
-            {
-                Dictionary<string, string> wheres = new Dictionary<string, string>();
-                wheres.Add(FilterName, Filter);
-                DAMGrid.BrowseData = new SQLBrowse(DAMGrid, ConnectionString.Database, "ONEX.DAMHEAD", null, wheres);
-            }
-            else
-            {
-                Dictionary<string, string> wheres = new Dictionary<string, string>();
-                wheres.Add(FilterName, "LOCATION = " + Settings.Location.ToString());
-                DAMGrid.BrowseData = new SQLBrowse(DAMGrid, ConnectionString.Database, "ONEX.DAMHEAD", null, wheres);
-            }
+            // GetFilter gives only the location condition when the period is invalid or the
+            // sort-key lookup fails, so the grid then starts with that condition alone.
+            Dictionary<string, string> wheres = new Dictionary<string, string>();
+            wheres.Add(FilterName, GetFilter());
+            DAMGrid.BrowseData = new SQLBrowse(DAMGrid, ConnectionString.Database, "ONEX.DAMHEAD", null, wheres);
             DAMGrid.Start();
         }
 
@@ -199,28 +189,21 @@ namespace Dorleno.OtherReports
         }
 
         /// <summary>
-        /// Replaces the FilterName clause with the current selector values, or with the location
-        /// condition alone when GetFilter returned empty, then reloads through Reset.
+        /// Replaces the FilterName clause with GetFilter's text (the location condition alone when
+        /// the period cannot be read), then reloads through Reset.
         /// </summary>
         public void RefreshGrid()
         {
-            string Filter = GetFilter();
-            if (!string.IsNullOrEmpty(Filter))
-            {
-                DAMGrid.AddWhere(FilterName, Filter);
-            }
-            else
-            {
-                DAMGrid.AddWhere(FilterName, "LOCATION = " + Settings.Location.ToString());
-            }
+            DAMGrid.AddWhere(FilterName, GetFilter());
             DAMGrid.Reset();
             PushFocus();
         }
 
         /// <summary>
-        /// Builds the SQL where text for the grid. It returns an empty string if the period is
-        /// reversed or the database call fails, and the error has already been shown by then.
-        /// Example: location 3 and account 57, with the others unselected, gives "LOCATION = 3 AND
+        /// Builds the SQL where text for the grid, always starting with the location condition. If
+        /// the period is reversed or the database call fails, the error has already been shown by
+        /// then and that condition alone is returned, for example "LOCATION = 3". Otherwise,
+        /// location 3 and account 57, with the others unselected, gives "LOCATION = 3 AND
         /// DATESORT &gt;= 'a' AND DATESORT &lt;= 'b' AND ACCOUNT = 57", where a and b are the
         /// strings returned by ONEX.GETDATESORT. A selector whose ID is 0 or less adds nothing.
         /// </summary>
@@ -229,7 +212,6 @@ namespace Dorleno.OtherReports
             bool valid = false;
             string start = "";
             string stop = "";
-            string Filter = "";
             SqlConnection Connection = null;
             try
             {
@@ -261,11 +243,11 @@ namespace Dorleno.OtherReports
                 // before GetConnection was called.
                 ConnectionString.CloseConnection(Connection);
             }
+            // The location condition is always present, so no filter crosses locations.
+            string Filter = "LOCATION = " + Settings.Location.ToString();
             if (valid)
             {
-                // The location condition is always present, so a valid filter never crosses
-                // locations.
-                Filter = "LOCATION = " + Settings.Location.ToString() + " AND DATESORT >= '" + start + "' AND DATESORT <= '" + stop + "'";
+                Filter += " AND DATESORT >= '" + start + "' AND DATESORT <= '" + stop + "'";
                 if (Account.ID > 0)
                 {
                     Filter += " AND ACCOUNT = " + Account.ID.ToString();

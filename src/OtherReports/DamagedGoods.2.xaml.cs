@@ -344,7 +344,6 @@ namespace Dorleno.OtherReports
                 SqlConnection Connection = null;
                 // The grid drops the current row only when the delete ran and raised no error. If
                 // the operator answers No, Deleted stays false and the row is kept.
-                ErrorReturnResult DeleteError = ErrorReturnResult.NoError;
                 bool Deleted = false;
 
                 try
@@ -408,14 +407,14 @@ namespace Dorleno.OtherReports
                 }
                 catch (Exception ex)
                 {
-                    DeleteError = ExceptionMessage.ShowError(ex, "Delete");
+                    ExceptionMessage.ShowError(ex, "Delete");
                 }
                 finally
                 {
                     ConnectionString.CloseConnection(Connection);
                 }
 
-                if (Deleted && DeleteError == ErrorReturnResult.NoError)
+                if (Deleted)
                 {
                     DAMGrid.RepositionDelete();
                 }

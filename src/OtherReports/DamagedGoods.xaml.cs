@@ -309,7 +309,6 @@ namespace Dorleno.OtherReports
             if (this.IsValid() && DAMGrid.HasRows())
             {
                 SqlConnection Connection = null;
-                ErrorReturnResult result = ErrorReturnResult.NoError;
                 bool Deleted = false;
                 try
                 {
@@ -358,15 +357,15 @@ namespace Dorleno.OtherReports
                 }
                 catch (Exception ex)
                 {
-                    result = ExceptionMessage.ShowError(ex, "Delete");
+                    ExceptionMessage.ShowError(ex, "Delete");
                 }
                 finally
                 {
                     ConnectionString.CloseConnection(Connection);
                 }
-                // result holds what ShowError returned, so the grid is repositioned only when the
-                // delete ran and no exception reached the catch.
-                if (Deleted && result == ErrorReturnResult.NoError)
+                // Deleted is set only after the procedure ran with no exception, so the grid is
+                // repositioned only then.
+                if (Deleted)
                 {
                     DAMGrid.RepositionDelete();
                 }

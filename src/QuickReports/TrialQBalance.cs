@@ -294,9 +294,11 @@ namespace Dorleno.QuickReports
                 StopWait();
 
                 // Options, Ledger and Print stay disabled until a load succeeds; Option_Selected
-                // checks this to avoid drawing before Years holds data.
+                // checks this to avoid drawing before Years holds data. After a successful load
+                // DrawReport has already set Ledger by the chosen option.
                 Options.IsEnabled = Done;
-                LedgerButton.IsEnabled = Done && LG.IsChecked != true;
+                if (!Done)
+                    LedgerButton.IsEnabled = false;
                 PrintButton.IsEnabled = Done;
             }
 

@@ -135,14 +135,14 @@ namespace Dorleno.QuickReports
 
         public void StartGrid()
         {
-            DGridColumn column1 = new DGridColumn(DGridColumnType.TextBox, QBGrid) { DataType = DGridDataType.String, Header = "Particulars", FieldName = "NAME", FillGrid = true};
-            QBGrid.Columns.Add(column1);
-            column1 = new DGridColumn(DGridColumnType.TextBox, QBGrid) { DataType = DGridDataType.String, Header = "S", ToolTip = "Schedule", FieldName = "SCH", HorizontalContentAlignment = HorizontalAlignment.Center };
-            QBGrid.Columns.Add(column1);
-            column1 = new DGridColumn(DGridColumnType.TextBox, QBGrid) { DataType = DGridDataType.Decimal, Header = "Previous", ToolTip = "Previous Period", Footer = "", FieldName = "PYEAR", Width = 108, FormatString = Settings.Global.NumberFormat, HorizontalContentAlignment = HorizontalAlignment.Right};
-            QBGrid.Columns.Add(column1);
-            column1 = new DGridColumn(DGridColumnType.TextBox, QBGrid) { DataType = DGridDataType.Decimal, Header = "Current", ToolTip = "Current Period", Footer = "", FieldName = "CYEAR", Width=108, FormatString = Settings.Global.NumberFormat, HorizontalContentAlignment = HorizontalAlignment.Right};
-            QBGrid.Columns.Add(column1);
+            DGridColumn Column = new DGridColumn(DGridColumnType.TextBox, QBGrid) { DataType = DGridDataType.String, Header = "Particulars", FieldName = "NAME", FillGrid = true};
+            QBGrid.Columns.Add(Column);
+            Column = new DGridColumn(DGridColumnType.TextBox, QBGrid) { DataType = DGridDataType.String, Header = "S", ToolTip = "Schedule", FieldName = "SCH", HorizontalContentAlignment = HorizontalAlignment.Center };
+            QBGrid.Columns.Add(Column);
+            Column = new DGridColumn(DGridColumnType.TextBox, QBGrid) { DataType = DGridDataType.Decimal, Header = "Previous", ToolTip = "Previous Period", Footer = "", FieldName = "PYEAR", Width = 108, FormatString = Settings.Global.NumberFormat, HorizontalContentAlignment = HorizontalAlignment.Right};
+            QBGrid.Columns.Add(Column);
+            Column = new DGridColumn(DGridColumnType.TextBox, QBGrid) { DataType = DGridDataType.Decimal, Header = "Current", ToolTip = "Current Period", Footer = "", FieldName = "CYEAR", Width=108, FormatString = Settings.Global.NumberFormat, HorizontalContentAlignment = HorizontalAlignment.Right};
+            QBGrid.Columns.Add(Column);
             QBGrid.BrowseData = new BrowseTable(QBGrid, T);
             QBGrid.GetRowColor = RowColor;
             QBGrid.Start();

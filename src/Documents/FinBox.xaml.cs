@@ -128,9 +128,9 @@ namespace Dorleno.Documents
             }
             catch (Exception ee)
             {
+                // Any failure while starting is shown to the user and the document is closed;
+                // finally still closes the connection and ends the wait.
                 ExceptionMessage.ShowError(ee, "Transaction");
-                ConnectionString.CloseConnection(Connection);
-                StopWait();
                 DashBoard.RemoveDocument(DocumentObject);
                 return;
             }

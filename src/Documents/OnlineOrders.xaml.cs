@@ -57,8 +57,7 @@ namespace Dorleno.Documents
 
         private void CloseWindow()
         {
-            ConnectionString.CloseConnection(Connection);
-            
+            // The Closed handler set in the constructor closes the connection.
             Close();
         }
 

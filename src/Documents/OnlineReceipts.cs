@@ -70,7 +70,7 @@ namespace Dorleno.Documents
 
         private void CloseWindow()
         {
-            ConnectionString.CloseConnection(Connection);
+            // OnClosed closes the connection.
             this.Close();
         }
 

@@ -112,7 +112,7 @@ namespace Dorleno.Accounts
                 Header = "Code",
                 Footer = "",
                 FieldName = "CODE",
-                IsSortColumn = (Settings.AccountSort != "N" ? true : false)
+                IsSortColumn = Settings.AccountSort != "N"
             };
             AccountGrid.Columns.Add(_Code);
 

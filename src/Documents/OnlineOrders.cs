@@ -427,7 +427,7 @@ namespace Dorleno.Documents
                                 Order.Account = (int)dr["ACCOUNT"];
                                 Order.Status = (string)dr["STATUS"];
                                 Order.Name = (string)dr["NAME"];
-                                Order.Urgent = (dr["URGENT"] as string) == "Y" ? true : false;
+                                Order.Urgent = (dr["URGENT"] as string) == "Y";
                                 Order.Date = (DateTime)dr["DATE"];
                                 Order.Number = (string)dr["NUMBER"];
                                 Order.Message = (string)dr["MESSAGE"];

@@ -404,7 +404,7 @@ namespace Dorleno.Documents
                                 Order.Account = (int)r["ACCOUNT"];
                                 Order.Status = (string)r["STATUS"];  
                                 Order.Name = (string)r["NAME"];
-                                Order.Urgent = (r["URGENT"] as string) == "Y" ? true : false;
+                                Order.Urgent = (r["URGENT"] as string) == "Y";
                                 Order.Date = (DateTime)r["DATE"];
                                 Order.Number = (string)r["NUMBER"];
                                 Order.Message = (string)r["MESSAGE"];

@@ -279,8 +279,7 @@ namespace Dorleno.Documents
             if (Continue)
             {
                 Params.Bills.Clear();
-                foreach (object s in Selected)
-                    Params.Bills.Add(s);
+                Params.Bills.AddRange(Selected);
                 Close();
             }
             else
@@ -606,10 +605,7 @@ namespace Dorleno.Documents
 
             List<object> Saved = new List<object>();
             if (Bills.Count == 0)
-            {
-                foreach (object o in Params.Bills)
-                    Saved.Add(o);
-            }
+                Saved.AddRange(Params.Bills);
             else
             {
                 foreach (object o in Bills)

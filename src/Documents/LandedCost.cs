@@ -224,7 +224,10 @@ namespace Dorleno.Documents
                 if (x.HasGoods == true && x.Free == "N" && x.Goods.IsLandExpense == true)
                     ExpenseBase += (GSTCheck.IsChecked ?? false) ? x.Net : x.Taxable;
 
-            if (ExpenseBase != 0)
+            // This item takes a share only when it belongs to the pool itself: not excluded, not an
+            // expense item, and of type "G".
+            if (ExpenseBase != 0 && this.I.Goods.IsLandExcluded == false
+                && this.I.Goods.IsLandExpense == false && this.I.Goods.Type == "G")
             {
                 decimal TotalNet = 0;
 
@@ -236,8 +239,7 @@ namespace Dorleno.Documents
                         && x.Goods.IsLandExpense == false && x.Goods.Type == "G")
                         TotalNet += ((GSTCheck.IsChecked ?? false) ? x.Net : x.Taxable);
 
-                if (TotalNet > 0 && this.I.Goods.IsLandExcluded == false
-                    && this.I.Goods.IsLandExpense == false && this.I.Goods.Type == "G")
+                if (TotalNet > 0)
                 {
                     // The sign is held apart so rounding works on the magnitude, and a net credit
                     // of expenses lowers cost by the same rounded share it would add as a debit.

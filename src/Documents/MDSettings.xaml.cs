@@ -64,6 +64,9 @@ namespace Dorleno.Documents
         private void Save_Click(object sender, RoutedEventArgs e)
         {
             Done = false;
+            // SelectedItem is null when no font is chosen; the stored font is then sent and kept
+            // unchanged.
+            string Font = (string)MDFont.SelectedItem ?? Settings.MDFont;
             SqlConnection Connection = null;
             try
             {
@@ -87,9 +90,7 @@ namespace Dorleno.Documents
                 SqlCommand Command = new SqlCommand(CmdText, Connection);
                 Command.Parameters.AddWithValue("@OPERATOR", Settings.Operator);
                 Command.Parameters.AddWithValue("@SESSION", Settings.Session);
-                // SelectedItem is null when no font is chosen; the stored font is then sent
-                // unchanged.
-                Command.Parameters.AddWithValue("@FONT", (string)MDFont.SelectedItem ?? Settings.MDFont);
+                Command.Parameters.AddWithValue("@FONT", Font);
                 Command.Parameters.AddWithValue("@SIZE", decimal.Parse((string)MDSize.SelectedItem));
                 Command.Parameters.AddWithValue("@WIDTH", MDWidth.Amount);
                 // Flags go to the procedure as "Y" or "N" strings, not as bits.
@@ -117,7 +118,7 @@ namespace Dorleno.Documents
             // leaves both sides on the old values.
             if (Done)
             {
-                Settings.MDFont = (string)MDFont.SelectedItem ?? Settings.MDFont;
+                Settings.MDFont = Font;
                 Settings.MDSize = decimal.Parse((string)MDSize.SelectedItem);
                 Settings.MDWidth = MDWidth.Amount;
                 Settings.MDItalic = (bool)MDItalic.IsChecked;

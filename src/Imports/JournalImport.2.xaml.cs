@@ -19,7 +19,7 @@ namespace Dorleno.Imports
         /// Replaced on every file selection, so Missing and Import always act on the last file
         /// read.
         /// </summary>
-        private JournalImportHelper TIHelper;
+        private JournalImportHelper JIHelper;
 
         public JournalImport()
         {
@@ -84,13 +84,13 @@ namespace Dorleno.Imports
             {
                 // Blocks a second selection while a read is in progress.
                 SelectFile.IsEnabled = false;
-                TIHelper = new JournalImportHelper(FileName);
-                Done = await TIHelper.ReadFileAsync();
+                JIHelper = new JournalImportHelper(FileName);
+                Done = await JIHelper.ReadFileAsync();
                 if (Done)
                 {
                     // Missing codes enable only the report; importing stays disabled until a file
                     // with no missing codes is read.
-                    if (TIHelper.Missing)
+                    if (JIHelper.Missing)
                     {
                         MissingButton.IsEnabled = true;
                     }
@@ -122,7 +122,7 @@ namespace Dorleno.Imports
             try
             {
                 Printer.CheckDataPath();
-                File.WriteAllText(TextFile, TIHelper.GetMissing());
+                File.WriteAllText(TextFile, JIHelper.GetMissing());
 
                 Printing.TextPrintPreview View = new Printing.TextPrintPreview();
                 {
@@ -146,7 +146,7 @@ namespace Dorleno.Imports
                 // Disabled before saving so the same file cannot be imported twice from this
                 // dialog.
                 ImportButton.IsEnabled = false;
-                TIHelper.SaveDataAsync();
+                JIHelper.SaveDataAsync();
             }
         }
     }

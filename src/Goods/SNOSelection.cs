@@ -57,6 +57,10 @@ namespace Dorleno.Goods
 				string Where = "ACTIVE = 'Y' AND GOODS  = " + RetParams.Goods.ToString();
 				SNOSGrid.AddWhere("GD", Where);
 				SNOSGrid.Reset();
+				if (RetParams.ID > 0)
+				{
+					SNOSGrid.RepositionNew(RetParams.ID.ToString());
+				}
 			}
 			catch (Exception ex)
 			{
@@ -65,21 +69,6 @@ namespace Dorleno.Goods
 			}
 			BarcodeSetup();
 			Started = true;
-			// Applied after Started is set; the first call removes the INSTOCK condition because
-			// the checkbox starts as null.
-			IsInStock();
-			if (RetParams.ID > 0)
-			{
-				try
-				{
-					SNOSGrid.RepositionNew(RetParams.ID.ToString());
-				}
-				catch (Exception ex)
-				{
-					this.Invalidate();
-					ExceptionMessage.ShowError(ex, Title);
-				}
-			}
 			PushFocus();
         }
 

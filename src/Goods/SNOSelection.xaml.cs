@@ -58,8 +58,8 @@ namespace Dorleno.Goods
 
             try
             {
-                // Null is the indeterminate state, meaning no stock filter; IsInStock applies it
-                // after loading.
+                // Null is the indeterminate state, meaning no stock filter, so no INSTOCK condition
+                // is added at load.
                 InStock.IsChecked = null;
                 StartGrid();
 
@@ -69,6 +69,13 @@ namespace Dorleno.Goods
                 string V = "ACTIVE = 'Y' AND GOODS  = "+ RetParams.Goods;
                 SNOSGrid.AddWhere("GD", V);
                 SNOSGrid.Reset();
+
+                // A positive ID from the caller moves the grid to that unit, so the previous
+                // choice is shown.
+                if (RetParams.ID > 0)
+                {
+                    SNOSGrid.RepositionNew(RetParams.ID.ToString());
+                }
             }
             catch (Exception T)
             {
@@ -79,21 +86,6 @@ namespace Dorleno.Goods
             // afterwards, so In Stock clicks during loading are ignored.
             BarcodeSetup();
             Started = true;
-            IsInStock();
-
-            // A positive ID from the caller moves the grid to that unit, so the previous choice
-            // is shown. This runs after IsInStock, whose Reset would lose the position.
-            if (RetParams.ID > 0)
-            {
-                try
-                {
-                    SNOSGrid.RepositionNew(RetParams.ID.ToString());
-                }
-                catch (Exception T)
-                {
-                    this.Invalidate(); ExceptionMessage.ShowError(T, this.Title);
-                }
-            }
             PushFocus();
         }
 

@@ -24,8 +24,8 @@ namespace Dorleno.Goods
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // Extends the selectable range one year past its current end so future-dated price
-            // changes can be picked; EndDate must already hold a value or .Value throws.
-            Date.EndDate = Date.EndDate.Value.AddDays(365);
+            // changes can be picked; with no end set (null) the range stays open.
+            Date.EndDate = Date.EndDate?.AddDays(365);
             Date.OriginalDate = Utility.GetReportDate();
             try
             {

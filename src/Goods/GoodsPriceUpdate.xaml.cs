@@ -31,9 +31,9 @@ namespace Dorleno.Goods
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // Pushes the picker's upper limit 365 days past its current value so later dates can
-            // be chosen, e.g. a limit of day N becomes day N + 365; Value is read without a check,
-            // so EndDate must already hold a date.
-            Date.EndDate = Date.EndDate.Value.AddDays(365);
+            // be chosen, e.g. a limit of day N becomes day N + 365; with no limit set (null, as
+            // here) the picker stays without one.
+            Date.EndDate = Date.EndDate?.AddDays(365);
 
             // The report date becomes the starting selection that SetFilter reads.
             Date.OriginalDate = Utility.GetReportDate();

@@ -39,9 +39,9 @@ namespace Dorleno.Goods
                     DocList.Add(new GeneralClass() { ID = document.ID, Name = document.Name });
                 }
                 Doc.ItemsSource = DocList;
-                // Document IDs are taken as 1-based positions in Settings.Documents, so ID 3
-                // selects index 2; this holds only while the list is ordered by ID without gaps.
-                Doc.SelectedIndex = Params.Document - 1;
+                // Each entry's value is its document ID (SelectedValuePath ID), so ID 3 selects
+                // the entry of document 3, whatever its position in Settings.Documents.
+                Doc.SelectedValue = Params.Document;
                 // The document picker only applies to sale document types; brands keep it
                 // collapsed and save 0.
                 if (Params.Type != "B")
@@ -94,9 +94,9 @@ namespace Dorleno.Goods
                     ShortName.Text = (string)Table.Rows[0]["SHORTNAME"];
                     if(Params.Type != "B")
                     {
-                        // Same 1-based mapping as in Window_Loaded: DOCUMENT 1 selects the first
-                        // list entry.
-                        Doc.SelectedIndex = (int)Table.Rows[0]["DOCUMENT"] - 1;
+                        // Same mapping as in Window_Loaded: DOCUMENT 1 selects the entry of
+                        // document ID 1.
+                        Doc.SelectedValue = (int)Table.Rows[0]["DOCUMENT"];
                     }                    
                 }
                 else
@@ -150,9 +150,9 @@ namespace Dorleno.Goods
                     command.Parameters.AddWithValue("@TYPE", Params.Type);
                     command.Parameters.AddWithValue("@BRAND", BrandText);
                     command.Parameters.AddWithValue("@SHORTNAME", ShortName.Text.GetValidatedSQLText().Trim());
-                    // Brands send 0; document types send the selected index plus one, the reverse
-                    // of the load mapping.
-                    command.Parameters.AddWithValue("@DOCUMENT", Params.Type == "B" ? 0 : Doc.SelectedIndex + 1);
+                    // Brands send 0; document types send the selected document's ID, or 0 when none
+                    // is selected.
+                    command.Parameters.AddWithValue("@DOCUMENT", Params.Type == "B" ? 0 : Doc.SelectedValue ?? 0);
                     command.Parameters.Add("@NID", System.Data.SqlDbType.Int);
                     command.Parameters["@NID"].Direction = ParameterDirection.Output;
                     command.ExecuteNonQuery();

@@ -42,17 +42,17 @@ namespace Dorleno.Goods
                 //Fill Document Combo (only Document Type)
                 DocList = [];
 
-                // Combo positions follow the order of Settings.Documents, so document number n is
-                // expected at index n-1. Save_Click undoes the same offset.
+                // Each combo entry carries its document ID as its value (SelectedValuePath ID), so
+                // a document is found by its ID, whatever its position in Settings.Documents.
                 foreach (Document doc in Settings.Documents)
                 {
                     DocList.Add(new GeneralClass() { ID = doc.ID, Name = doc.Name });
                 }
 
                 this.Doc.ItemsSource = DocList;
-                // Params.Document 2 preselects index 1, while a value of 0 gives -1 and leaves the
-                // combo empty.
-                this.Doc.SelectedIndex = (Params.Document - 1);
+                // Params.Document 2 preselects the document with ID 2, while a value of 0 matches
+                // none and leaves the combo empty.
+                this.Doc.SelectedValue = Params.Document;
 
                 if (Params.Type != "B")
                 {
@@ -108,8 +108,8 @@ namespace Dorleno.Goods
 
                     if (Params.Type != "B")
                     {
-                        // A stored document number of 3 selects index 2, the third combo entry.
-                        this.Doc.SelectedIndex = (int)dt.Rows[0]["DOCUMENT"] - 1;
+                        // A stored document number of 3 selects the entry of document ID 3.
+                        this.Doc.SelectedValue = (int)dt.Rows[0]["DOCUMENT"];
                     }
                 }
                 else
@@ -169,9 +169,9 @@ namespace Dorleno.Goods
                     cmd.Parameters.AddWithValue("@TYPE", Params.Type);
                     cmd.Parameters.AddWithValue("@BRAND", Name);
                     cmd.Parameters.AddWithValue("@SHORTNAME", Utility.GetValidatedSQLText(this.ShortName.Text).Trim());
-                    // Brands always send 0. For document types, index 2 sends 3, and no selection
-                    // (-1) also sends 0.
-                    cmd.Parameters.AddWithValue("@DOCUMENT", (Params.Type == "B" ? 0 : this.Doc.SelectedIndex + 1));
+                    // Brands always send 0. For document types, the chosen document's ID is sent, and
+                    // no selection also sends 0.
+                    cmd.Parameters.AddWithValue("@DOCUMENT", (Params.Type == "B" ? 0 : this.Doc.SelectedValue ?? 0));
                     cmd.Parameters.Add("@NID", SqlDbType.Int);
                     cmd.Parameters["@NID"].Direction = ParameterDirection.Output;
                     cmd.ExecuteNonQuery();

@@ -165,7 +165,8 @@ namespace Dorleno.Documents
 
         /// <summary>
         /// Enter or Space toggles the current row, e.g. "Y" becomes "N", while "N" or any other
-        /// value becomes "Y". Every key, not just these two, triggers a refresh and returns true.
+        /// value becomes "Y". Every key triggers a refresh; only these two return true, so the
+        /// grid still moves on the others.
         /// </summary>
         public bool ProcessKey(DGrid Grid, Key Key)
         {
@@ -175,7 +176,7 @@ namespace Dorleno.Documents
                 IO.NewPrice = IO.NewPrice == "Y" ? "N" : "Y";
             }
             NPGrid.RefreshGrid();
-            return true;
+            return Key == Key.Enter || Key == Key.Space;
         }
 
         /// <summary>

@@ -167,7 +167,7 @@ namespace Dorleno.Documents
             if (Key == Key.Space || Key == Key.Enter)
             {
                 // The space and Enter keys toggle the current row between "Y" and "N". Every key
-                // reaches the refresh and returns true.
+                // reaches the refresh; only these two return true, so the grid still moves on others.
                 InvetoryObject Object = (InvetoryObject)NPGrid.GetCurrentDataObject();
 
                 Object.NewPrice = Object.NewPrice == "Y" ? "N" : "Y";
@@ -175,7 +175,7 @@ namespace Dorleno.Documents
             
             NPGrid.RefreshGrid();
 
-            return true;
+            return Key == Key.Space || Key == Key.Enter;
         }
 
         private void SelectRows(bool selected)
